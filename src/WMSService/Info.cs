@@ -1,4 +1,3 @@
-using WmsTools.frmBase;
 namespace WMSService
 {
     public class Info

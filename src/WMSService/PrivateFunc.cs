@@ -5,7 +5,6 @@ using System.Text;
 using System.Management;
 using WmsTools.OrderStatus;
 using System.Text.RegularExpressions;
-using WmsTools.Function;
 namespace WMSService
 {
     public class PrivateFunc

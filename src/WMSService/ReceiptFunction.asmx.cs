@@ -138,9 +138,9 @@ namespace WMSService
                                         messageList[1] = "提交失败，商品" + invname + "的入库数量不能大于订单数+可超收数";
                                         return messageList;
                                     }
-                                        decimal invoverchargenum = decimal.Parse(Subsystem.Function.ToolsFunction.IfNull(billList1[0]["overchargenum"], "0").ToString()); //可超收数
-                                        decimal ordernum = decimal.Parse(Subsystem.Function.ToolsFunction.IfNull(billList1[0]["ordernum"], "0").ToString());//订单数量
-                                        decimal receivedNum = decimal.Parse(Subsystem.Function.ToolsFunction.IfNull(billList1[0]["receiptnum"], "").ToString());//待入库表中此商品累计收货数量
+                                        decimal invoverchargenum = decimal.Parse(pf.IfNull(billList1[0]["overchargenum"], "0").ToString()); //可超收数
+                                        decimal ordernum = decimal.Parse(pf.IfNull(billList1[0]["ordernum"], "0").ToString());//订单数量
+                                        decimal receivedNum = decimal.Parse(pf.IfNull(billList1[0]["receiptnum"], "").ToString());//待入库表中此商品累计收货数量
                                         if(ordernum<=0)
                                         {
                                             OE.Rollback();
@@ -214,7 +214,7 @@ namespace WMSService
                                             OE.commandText = sql;
                                             OE.ExecuteScalar();
 
-                                            OE.commandText = Subsystem.Function.ToolsFunction.GetStockChangeSQL(receiptnum, id, stockRes[1, 0], WmsTools.OrderStatus.ClsStatus.TaskBillType.receiptStorage, "0");
+                                            OE.commandText = pf.GetStockChangeSQL(receiptnum, id, stockRes[1, 0], WmsTools.OrderStatus.ClsStatus.TaskBillType.receiptStorage, "0");
                                             OE.ExecuteScalar();
                                         }
                                         #endregion
@@ -231,7 +231,7 @@ namespace WMSService
                                             OE.commandText = sql;
                                             object ObjID = OE.ExecuteScalarByResult();
                                             String newID = Convert.ToString(ObjID);
-                                            OE.commandText = Subsystem.Function.ToolsFunction.GetStockChangeSQL(receiptnum, id, newID, WmsTools.OrderStatus.ClsStatus.TaskBillType.receiptStorage, "1");
+                                            OE.commandText = pf.GetStockChangeSQL(receiptnum, id, newID, WmsTools.OrderStatus.ClsStatus.TaskBillType.receiptStorage, "1");
                                             OE.ExecuteScalar();
                                         }
                                         #endregion
@@ -284,8 +284,8 @@ namespace WMSService
                                     }
                                     foreach (Hashtable th in billList)
                                     {
-                                        string ordercode = Subsystem.Function.ToolsFunction.IfNull(th["ordercode"]);
-                                        string erp_warehouseid = Subsystem.Function.ToolsFunction.IfNull(th["erp_warehouseid"]);
+                                        string ordercode = pf.IfNull(th["ordercode"]);
+                                        string erp_warehouseid = pf.IfNull(th["erp_warehouseid"]);
                                         string erp_corp = string.Empty;
 
                                         //erp_corp
@@ -362,16 +362,16 @@ namespace WMSService
                                         }
                                         foreach (Hashtable Intable in InList)
                                         {
-                                            string invcode = Subsystem.Function.ToolsFunction.IfNull(Intable["invCode"]);
-                                            string producenum = Subsystem.Function.ToolsFunction.IfNull(Intable["producenum"]);
-                                            string producedate = Subsystem.Function.ToolsFunction.IfNull(Intable["producedate"]);
-                                            string expirydate = Subsystem.Function.ToolsFunction.IfNull(Intable["expirydate"]);
+                                            string invcode = pf.IfNull(Intable["invCode"]);
+                                            string producenum = pf.IfNull(Intable["producenum"]);
+                                            string producedate = pf.IfNull(Intable["producedate"]);
+                                            string expirydate = pf.IfNull(Intable["expirydate"]);
                                             decimal receiptnum = decimal.Parse(Intable["num"].ToString());//变化过箱规的收货数量
-                                            string BomCodeNum = Subsystem.Function.ToolsFunction.IfNull(Intable["BomCode_group"]);
-                                            string orderbID = Subsystem.Function.ToolsFunction.IfNull(Intable["orderbID"]);
-                                            string pronoIn1 = Subsystem.Function.ToolsFunction.IfNull(Intable["producenum_in"]);
-                                            string pronoIn2 = Subsystem.Function.ToolsFunction.IfNull(Intable["producenum_Pro"]);
-                                            string pronoIn3 = Subsystem.Function.ToolsFunction.IfNull(Intable["producenum_supplier"]);
+                                            string BomCodeNum = pf.IfNull(Intable["BomCode_group"]);
+                                            string orderbID = pf.IfNull(Intable["orderbID"]);
+                                            string pronoIn1 = pf.IfNull(Intable["producenum_in"]);
+                                            string pronoIn2 = pf.IfNull(Intable["producenum_Pro"]);
+                                            string pronoIn3 = pf.IfNull(Intable["producenum_supplier"]);
 
                                             decimal left = receiptnum;
 
@@ -405,16 +405,16 @@ namespace WMSService
                                             {
 
                                                 //声明变量
-                                                string billcode = Subsystem.Function.ToolsFunction.IfNull(inTh["ordercode"]);
-                                                string invname = Subsystem.Function.ToolsFunction.IfNull(inTh["invname"]);
+                                                string billcode = pf.IfNull(inTh["ordercode"]);
+                                                string invname = pf.IfNull(inTh["invname"]);
                                                 decimal cnum = decimal.Parse(inTh["cnum"].ToString());//订单明细需要入库数 = 订单数量 - 已经入库的数量
-                                                string unitcode = Subsystem.Function.ToolsFunction.IfNull(inTh["unitcode"]);
-                                                string inprice = Subsystem.Function.ToolsFunction.IfNull(inTh["inprice"]);//单价
-                                                string bidid = Subsystem.Function.ToolsFunction.IfNull(inTh["id"]); ;
-                                                string erporderbid = Subsystem.Function.ToolsFunction.IfNull(inTh["erp_order_bid"]);
-                                                string invspec = Subsystem.Function.ToolsFunction.IfNull(inTh["invspec"]);
-                                                string invshortname = Subsystem.Function.ToolsFunction.IfNull(inTh["invshortname"]);
-                                                string BomCode = Subsystem.Function.ToolsFunction.IfNull(inTh["BomCode"]);
+                                                string unitcode = pf.IfNull(inTh["unitcode"]);
+                                                string inprice = pf.IfNull(inTh["inprice"]);//单价
+                                                string bidid = pf.IfNull(inTh["id"]); ;
+                                                string erporderbid = pf.IfNull(inTh["erp_order_bid"]);
+                                                string invspec = pf.IfNull(inTh["invspec"]);
+                                                string invshortname = pf.IfNull(inTh["invshortname"]);
+                                                string BomCode = pf.IfNull(inTh["BomCode"]);
                                                 decimal overchargenum = cnum;//可入最大量
                                                 decimal sendnum = 0;//实收
                                                 if (left > overchargenum)
@@ -481,16 +481,16 @@ namespace WMSService
                                                 {
 
                                                     //声明变量
-                                                    string billcode = Subsystem.Function.ToolsFunction.IfNull(th2["ordercode"]);
-                                                    string invname = Subsystem.Function.ToolsFunction.IfNull(th2["invname"]);
+                                                    string billcode = pf.IfNull(th2["ordercode"]);
+                                                    string invname = pf.IfNull(th2["invname"]);
                                                     decimal cnum = decimal.Parse(th2["cnum"].ToString());//订单明细需要入库数 = 订单数量 - 已经入库的数量
-                                                    string unitcode = Subsystem.Function.ToolsFunction.IfNull(th2["unitcode"]);
-                                                    string inprice = Subsystem.Function.ToolsFunction.IfNull(th2["inprice"]);//单价
-                                                    string bidid = Subsystem.Function.ToolsFunction.IfNull(th2["id"]); ;
-                                                    string BomCode = Subsystem.Function.ToolsFunction.IfNull(th2["BomCode"]);
-                                                    string erp_order_bid = Subsystem.Function.ToolsFunction.IfNull(th2["erp_order_bid"]);
-                                                    string invspec = Subsystem.Function.ToolsFunction.IfNull(th2["invspec"]);
-                                                    string invshortname = Subsystem.Function.ToolsFunction.IfNull(th2["invshortname"]);
+                                                    string unitcode = pf.IfNull(th2["unitcode"]);
+                                                    string inprice = pf.IfNull(th2["inprice"]);//单价
+                                                    string bidid = pf.IfNull(th2["id"]); ;
+                                                    string BomCode = pf.IfNull(th2["BomCode"]);
+                                                    string erp_order_bid = pf.IfNull(th2["erp_order_bid"]);
+                                                    string invspec = pf.IfNull(th2["invspec"]);
+                                                    string invshortname = pf.IfNull(th2["invshortname"]);
                                                     decimal overchargenum = cnum;//可入最大量
                                                     decimal sendnum = 0;//实收
                                                     sendnum = left;

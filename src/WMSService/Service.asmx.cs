@@ -7,7 +7,6 @@ using System.Data.SqlClient;
 using System.Drawing.Printing;
 using Newtonsoft.Json;
 using WMSService.HZ;
-using Microsoft.JScript;
 using System.Collections.Concurrent;
 namespace WMSService
 {

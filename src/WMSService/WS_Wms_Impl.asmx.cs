@@ -581,14 +581,6 @@ namespace WMSService
         }
 
         /// <summary>
-        /// SQL字符串字面量转义
-        /// </summary>
-        private static string SqlText(string value)
-        {
-            return value == null ? string.Empty : value.Replace("'", "''");
-        }
-
-        /// <summary>
         /// SQL数值处理，非数值按字符串字面量处理
         /// </summary>
         private static string SqlNumber(string value)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.Services;
 using System.Web.Services.Protocols;
-using WMSMoudle;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;

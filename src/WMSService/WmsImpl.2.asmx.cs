@@ -635,7 +635,7 @@ namespace WMSService
 
                 if (receiptTpye.Length > 0 && !isCheck)
                 {
-                    if (receiptTpye == OrderStatus.ClsStatus.ReceiptType.scatteredReceipt)
+                    if (receiptTpye == WmsTools.OrderStatus.ClsStatus.ReceiptType.scatteredReceipt)
                     {
                         result[0] = "1";
                         result[1] = "零货只能上拆零区,请检查";

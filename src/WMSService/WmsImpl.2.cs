@@ -801,9 +801,5 @@ namespace WMSService
             return exObj.ConfirmPick_BZ(warehouseCode, id, taskNum, num, palletcode, type, operatorCode, DBNo);
         }
 
-        private static string EscapeSqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
     }
 }

@@ -1,4 +1,3 @@
-using AIO.Controllers.DataConversion;
 using Newtonsoft.Json;
 using RF.ReceiptStorage;
 using System;
@@ -765,14 +764,6 @@ namespace WMSService
             string strorderOPRATION = "('{0}','{1}','{2}','{3}',convert(varchar(10),getdate(),23),convert(varchar(10),getdate(),114),'{4}')";
             strOrderOpation += string.Format(strorderOPRATION, EscapeSqlLiteral(Orders), EscapeSqlLiteral(OrderType), EscapeSqlLiteral(OperationType), EscapeSqlLiteral(DoMan), EscapeSqlLiteral(warehouseCode));
             return strOrderOpation;
-        }
-
-        /// <summary>
-        /// 转义SQL字符串中的单引号
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? value : value.Replace("'", "''");
         }
 
         #endregion //RF【转货主方法】

@@ -11,16 +11,6 @@ namespace WMSService
 {
     public partial class WmsImpl : System.Web.Services.WebService
     {
-        /// <summary>
-        /// Doubles every single quote so the value can sit inside a quoted SQL literal; for example
-        /// O'Brien becomes O''Brien. A null input returns null, and concatenating null adds nothing
-        /// to the SQL text.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         //任务绑定拣选人
         public String[] BindPick(string warehouseCode, string orderCode, string doman, string operatorCode, string DBNo)
         {

@@ -7,10 +7,6 @@ using WMSService.Tools;
 using WmsTools.OrderStatus;
 using WMSService.HZ;
 using RF.ReceiptStorage;
-using RF.HZClass;
-using RF.WhStock;
-using WMSService.BehindStationClass;
-using WMSService.Language;
 
 
 namespace WMSService
@@ -258,11 +254,6 @@ namespace WMSService
             return result;
         }
         #endregion
-
-        private static string SqlValue(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
 
         public ErrorMessage GetErrorMessage(string ErrType, string ErrMsg)
         {

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Web.Services;
 using System.Web.Security;
-using WMSService.AppCode;
 using NPOI.HSSF.UserModel;
 using System.Collections.Generic;
 using Microsoft.Win32;

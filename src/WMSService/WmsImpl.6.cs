@@ -11,10 +11,6 @@ using WmsTools.OrderStatus;
 using WmsTools;
 using NPOI.SS.Util;
 using System.Collections.Generic;
-using Ksoft.Data;
-using WmsTools.Poco;
-using Rabl.Models.TableModels;
-using ClassExtensionLibrary;
 
 namespace WMSService
 {

@@ -774,15 +774,5 @@ namespace WMSService
 
         #endregion
 
-        /// <summary>
-        /// 转义SQL字符串中的单引号
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            // Doubling single quotes keeps a value inside its quoted SQL literal. null passes
-            // through unchanged.
-            return value == null ? null : value.Replace("'", "''");
-        }
-
     }
 }

@@ -1,20 +1,8 @@
-using Common.DataControl;
-using Common.NPOIExcelControl;
-using Common.StorageControl;
-using Common.WmsCommand;
-using isRock.LineBot;
-using isRock.LitJson;
-using Milevel.RF.QUATARO.Return;
-using isWMSService;
 using Newtonsoft.Json;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.Formula.Functions;
 using NPOI.SS.UserModel;
 using RF.ReceiptStorage;
-using RF.ReceiptStorage.Result;
-using RF.WebService.RF.ReceiptStorageWebService;
-using RF.WebService.RF.ReceiptStorageWebService.QUATARO_Impl;
-using RF.WebService.RF.ReceiptStorageWebService.Interface;
 using System;
 using System.Collections.Generic;
 using System.Data.Odbc;
@@ -86,7 +74,7 @@ namespace WMSService
         {
             // The actual commit logic lives in ReceiptFunction. This web method only passes every
             // field through, in the same order.
-            RF.ReceiptStorage.ReceiptFunction receiptClass = new RF.ReceiptStorage.ReceiptFunction();
+            global::RF.ReceiptStorage.ReceiptFunction receiptClass = new global::RF.ReceiptStorage.ReceiptFunction();
             return receiptClass.CommitReceipt_Simple(warehouseCode, palletcode, invCode, produceDate, produceNum, expiryDate, cl057, num, operatorCode
                 , qualityDayNum, DBNo, Language, producenum_in, producenum_pro, producenum_sp, erp_warehouseid, ownercode, custcode_out, zrzxcode,
                 deptno, BoxRule, BoxCnt, ErpReceipt, YLLY, YLBZ, YLPC);
@@ -436,7 +424,7 @@ namespace WMSService
         {
             // The edit logic lives in ReceiptFunction. This method only forwards the arguments in
             // the same order.
-            RF.ReceiptStorage.ReceiptFunction receiptClass = new RF.ReceiptStorage.ReceiptFunction();
+            global::RF.ReceiptStorage.ReceiptFunction receiptClass = new global::RF.ReceiptStorage.ReceiptFunction();
             return receiptClass.ModifyReceipt_Simple(warehouseCode, ReceiptID, invCode,
                 produceDate, produceNum, expiryDate, num,
                 operatorCode, DBNo, Language, producenum_in, producenum_pro, producenum_sp, erp_warehouseid, ownercode,
@@ -862,16 +850,6 @@ namespace WMSService
                 result[0][1] = "获取成熟度列表失败";
             }
             return result;
-        }
-
-        /// <summary>
-        /// 转义SQL字符串中的单引号
-        /// </summary>
-        private static string EscapeSqlText(string value)
-        {
-            // Doubling each single quote keeps the value inside one SQL string literal. For
-            // example, O'Neil becomes O''Neil. A null input stays null.
-            return value == null ? null : value.Replace("'", "''");
         }
 
         /// <summary>

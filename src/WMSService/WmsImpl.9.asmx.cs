@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
 using System.Web;
-using WMSService.BLL;
 using System.Web.Services;
-using WMSService.WmsTools;
 using System.IO;
 using System.Collections.Generic;
-using WMSService.WmsTools.OrderStatus;
+using WmsTools.OrderStatus;
 using Newtonsoft.Json;
 using Microsoft.Win32;
 using System.Diagnostics;
@@ -14,7 +12,6 @@ using System.Drawing.Imaging;
 using System.Drawing;
 using System.Web.Services.Protocols;
 using System.Data.Odbc;
-using WMSService.BLL.CGRK;
 using WMSService.HZ;
 namespace WMSService
 {
@@ -799,14 +796,5 @@ namespace WMSService
 
        }
 
-        /// <summary>
-        /// 转义SQL字符串常量中的单引号
-        /// </summary>
-        /// <param name="value">原始值</param>
-        /// <returns>转义后的值</returns>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
     }
 }

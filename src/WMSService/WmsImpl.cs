@@ -1,5 +1,4 @@
 using DevComponents.DotNetBar.Controls;
-using Microsoft.JScript;
 using NPOI.SS.Formula.Functions;
 using Newtonsoft.Json;
 using System;
@@ -14,24 +13,10 @@ using System.Web;
 using System.Web.Services;
 using System.Web.UI.WebControls;
 using WmsTools;
-using WMSService.BLL;
 using WMSService.HZ.出库.RF;
 using WMSService.RF;
-using WMSService.RF.BLL;
-using WMSService.RF.BLL.Model;
-using WMSService.RF.残次品;
-using WMSService.DG.Model;
-using WMSService.GZ.PDA.Model;
-using WMSService.HZ.SmartDevices;
-using WMSService.HZ.出库.PortUp;
-using WMSService.HZ.补货.AutoReplenishment;
-using WMSService.HZ.前端.Devices;
-using WMSService.HZ.品质系统;
-using WMSService.HZ.盘点.MobileBill;
-using WmsTools.LocalClass;
 using WmsTools.OrderStatus; 
 using RF.ReceiptStorage;
-using WMSService.BD;
 
 namespace WMSService 
 {
@@ -594,11 +579,6 @@ namespace WMSService
         {
             WMSService.HZ.出库.任务回滚.hz_RollbackTask c = new WMSService.HZ.出库.任务回滚.hz_RollbackTask();
             return c.Bandpicker(warehouseCode, strinfo, doman, palletcode, DBNo);
-        }
-
-        private static string EscapeSqlText(string value)
-        {
-            return value == null ? string.Empty : value.Replace("'", "''");
         }
 
     }

@@ -6,7 +6,6 @@ using System.Web.Services;
 using System.Net.Sockets;
 using System.Data.Sql;
 using System.Data.SqlClient;
-using Microsoft.JScript;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
 namespace WMSService
@@ -206,7 +205,7 @@ namespace WMSService
         public string[] CommitReceipt_2096(string warehouseCode, string storageCode, string receiptType, string mergeCode, string invCode, string produceDate, string produceNum,
     string expiryDate, string orderType, string cl057, string num, string customerCode, string overchargeNum, string orderNum, string erp_Corp, string erp_warehouseId, string barCode, string operatorCode, string ID, string package, string qualityDayNum, string DBNo, string Language, string producenum_in, string producenum_pro, string producenum_sp, string data, string data_names, string IsProducenum, string dhdate, string producenum_new)
         {
-            return new RF.ReceiptStorage.ReceiptFunction().CommitReceipt_2096(warehouseCode, storageCode, receiptType, mergeCode, invCode, produceDate, produceNum, expiryDate, orderType, cl057, num, customerCode, overchargeNum, orderNum, erp_Corp, erp_warehouseId, barCode, operatorCode, ID, package, qualityDayNum, DBNo, Language, producenum_in, producenum_pro, producenum_sp, data, data_names, IsProducenum, dhdate, producenum_new);
+            return new global::RF.ReceiptStorage.ReceiptFunction().CommitReceipt_2096(warehouseCode, storageCode, receiptType, mergeCode, invCode, produceDate, produceNum, expiryDate, orderType, cl057, num, customerCode, overchargeNum, orderNum, erp_Corp, erp_warehouseId, barCode, operatorCode, ID, package, qualityDayNum, DBNo, Language, producenum_in, producenum_pro, producenum_sp, data, data_names, IsProducenum, dhdate, producenum_new);
         }
 
         #endregion
@@ -225,7 +224,7 @@ namespace WMSService
         [WebMethod]
         public string[] CheckPurcode_SimpleProduce(string warehouseCode, string orderCode_first, string orderCodes, string orderCode, string orderType, string DBNo)
         {
-            return new RF.ReceiptStorage.ReceiptFunction().CheckPurcode_SimpleProduce(warehouseCode, orderCode_first, orderCodes, orderCode, orderType, DBNo);
+            return new global::RF.ReceiptStorage.ReceiptFunction().CheckPurcode_SimpleProduce(warehouseCode, orderCode_first, orderCodes, orderCode, orderType, DBNo);
         }
         #endregion
 
@@ -260,7 +259,7 @@ namespace WMSService
         public string[] CommitReceipt_SimpleProduce(string warehouseCode, string storageCode, string receiptType, string mergeCode, string invCode, string produceDate, string produceNum,
     string expiryDate, string orderType, string cl057, string num, string customerCode, string overchargeNum, string orderNum, string erp_Corp, string erp_warehouseId, string barCode, string operatorCode, string ID, string package, string qualityDayNum, string DBNo, string Language, string producenum_in, string producenum_pro, string producenum_sp, string BoxRule, string BoxCnt)
         {
-            return new RF.ReceiptStorage.ReceiptFunction().CommitReceipt_SimpleProduce(warehouseCode, storageCode, receiptType, mergeCode, invCode, produceDate, produceNum, expiryDate, orderType, cl057, num, customerCode, overchargeNum, orderNum, erp_Corp, erp_warehouseId, barCode, operatorCode, ID, package, qualityDayNum, DBNo, Language, producenum_in, producenum_pro, producenum_sp, BoxRule, BoxCnt);
+            return new global::RF.ReceiptStorage.ReceiptFunction().CommitReceipt_SimpleProduce(warehouseCode, storageCode, receiptType, mergeCode, invCode, produceDate, produceNum, expiryDate, orderType, cl057, num, customerCode, overchargeNum, orderNum, erp_Corp, erp_warehouseId, barCode, operatorCode, ID, package, qualityDayNum, DBNo, Language, producenum_in, producenum_pro, producenum_sp, BoxRule, BoxCnt);
         }
         #endregion
 

@@ -8,11 +8,9 @@ using System.Web.Services;
 using Newtonsoft.Json;
 using NPOI.HSSF.Util;
 using NPOI.XSSF.UserModel;
-using WMSService.Log;
 using WMSService.Tools;
 using System.Security.Cryptography;
 using WMSService.HZ;
-using Microsoft.JScript;
 
 namespace WMSService
 {

@@ -3,15 +3,12 @@ using System.Collections.Generic;
 using System.Data.Odbc;
 using System.Data.SqlClient;
 
-using RFTable;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
 using System.Collections;
 
-using CommonClass;
-using WmsTools.DockSystem;
 using WMSService;
 
 namespace RF.ReceiptStorage

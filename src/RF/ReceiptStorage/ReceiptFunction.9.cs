@@ -480,15 +480,6 @@ namespace RF.ReceiptStorage
 
 
         /// <summary>
-        /// Quotes are doubled so text can sit inside a single-quoted SQL literal, and null becomes
-        /// an empty string.
-        /// </summary>
-        private static string SqlText(string value)
-        {
-            return value == null ? string.Empty : value.Replace("'", "''");
-        }
-
-        /// <summary>
         /// A value that parses as a number is emitted in invariant form, for example "1,234.5"
         /// becomes 1234.5. Anything else is wrapped in a CAST, so a bad value fails in SQL rather
         /// than altering the statement.

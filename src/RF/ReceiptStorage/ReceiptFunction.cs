@@ -22,14 +22,6 @@ namespace RF.ReceiptStorage
             string systemType = api.g_System;
         }
 
-        /// <summary>
-        /// 转义SQL字符串中的单引号
-        /// </summary>
-        private static string SqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         #region ///托盘码校验///
 
         /// <summary>

@@ -1,5 +1,4 @@
 using DevComponents.DotNetBar;
-using Microsoft.JScript;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

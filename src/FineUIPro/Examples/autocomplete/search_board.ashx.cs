@@ -1,4 +1,3 @@
-using FineUIPro.Model;
 using FineUIPro;
 using System;
 using System.Linq;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using WMSBase;
 using System.Data.Odbc;
 using WMSService;
 using WMSService.Tools;

@@ -10,9 +10,7 @@ using System.Data.Odbc;
 
 using Newtonsoft.Json;
 using System.Management;
-using Microsoft.JScript;
 using System.Configuration.Assemblies;
-using Microsoft.JScript.Vsa;
 
 using NPOI.HSSF.UserModel;//xls
 using NPOI.HSSF.Util;

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Data.Odbc;
 using System.Web.Configuration;
 using System.Security.Cryptography;
-using ConnUtil;
-using WMSService.AddBarcode;
 
 namespace WMSService.HZ.移库
 {

@@ -2,7 +2,6 @@ using System;
 using System.Data.Odbc;
 using System.Collections;
 using System.Collections.Generic;
-using MiraTec_Service_DataLib;
 
 namespace WMSService.HZ.出库.订单取消
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Xml.Xsl;
 using System.Diagnostics;
 using System.Data.Odbc; 
-using Microsoft.JScript;
 
 
 namespace WMSService.HZ.出库.任务汇总

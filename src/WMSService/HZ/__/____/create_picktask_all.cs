@@ -3,12 +3,9 @@ using NPOI.XSSF.UserModel;
 using System.Collections.Generic;
 using System.Collections;
 using System.Data.Odbc;
-using Microsoft.JScript;
 using System;
 using System.Web.Services;
 using System.Web;
-using Vehicles;
-using WMSService.HZ.订单拣选;
 
 namespace WMSService.HZ.出库.任务汇总
 {

@@ -68,7 +68,7 @@ namespace WMSService.HZ.出库.任务汇总
             {
                 #region 校检该仓库是否正在被执行
                 sqlCtrl = "select status from sm_hzlock where lockcode ='01' and warehousecode ='" + warehouseSql + "' ";
-                string[,] Obj = WMSService._WMSService._QueryData(sqlCtrl, _DBNo);
+                string[,] Obj = _WMSService._QueryData(sqlCtrl, _DBNo);
                 if (Obj[0, 0] == "1")
                 {
                     returns[0] = "1";
@@ -147,7 +147,7 @@ namespace WMSService.HZ.出库.任务汇总
                     p_rehztype = "N";
                 }
                 sqlCtrl = " update wh_pick_short set hzstatus ='-' where 1=1 and isnull(hzstatus,'N') ='N'" + sqlcondition;
-                string[] str = WMSService._WMSService.ExecSQL(sqlCtrl, _DBNo);
+                string[] str = _WMSService.ExecSQL(sqlCtrl, _DBNo);
                 if (str[0].Equals("-1"))
                 {
                     SetLock(p_warehousecode, false, _DBNo);
@@ -157,7 +157,7 @@ namespace WMSService.HZ.出库.任务汇总
                 }
                 #endregion
 
-                using (OdbcConnection connection = WMSService._WMSService.OpenConnection(_DBNo))
+                using (OdbcConnection connection = _WMSService.OpenConnection(_DBNo))
                 {
                     if (connection != null)
                     {
@@ -281,7 +281,7 @@ namespace WMSService.HZ.出库.任务汇总
                                             #region 查询出erp库区对应的库区
 
                                             sqlCtrl = "select isnull(areacode,'') from  BD_ERPSTORETOAREA where warehousecode= '" + warehouseSql + "' and erp_corp ='" + ownercode + "' and erp_warehouseid = '" + erp_warehouseid + "'";
-                                            String[,] strerp = WMSService._WMSService._QueryData(sqlCtrl, _DBNo);
+                                            String[,] strerp = _WMSService._QueryData(sqlCtrl, _DBNo);
                                             if (strerp[0, 0] == "0")
                                             {
                                                 if (strerp[1, 0] == "")
@@ -295,7 +295,7 @@ namespace WMSService.HZ.出库.任务汇总
                                                 else
                                                 {
                                                     sqlCtrl = "select areatypecode from bd_areainfo where areacode = '" + strerp[1, 0] + "' and warehousecode = '" + warehouseSql + "'";
-                                                    String[,] strErpArea = WMSService._WMSService._QueryData(sqlCtrl, _DBNo);
+                                                    String[,] strErpArea = _WMSService._QueryData(sqlCtrl, _DBNo);
                                                     if (strErpArea[0, 0] == "0")
                                                     {
                                                         isCL = strErpArea[1, 0];
@@ -385,7 +385,7 @@ namespace WMSService.HZ.出库.任务汇总
                                               + @" areatypecode='0' ) "
                                               + @"  ";
 
-                                                string[,] strAvailableQuantity = WMSService._WMSService._QueryData(sqlCtrl, _DBNo);
+                                                string[,] strAvailableQuantity = _WMSService._QueryData(sqlCtrl, _DBNo);
                                                 if (strAvailableQuantity[0, 0] == "0")
                                                 {
                                                     string strQty = strAvailableQuantity[1, 0];
@@ -442,7 +442,7 @@ namespace WMSService.HZ.出库.任务汇总
                                             {
                                                 #region 检查该商品是否能拆零
                                                 sqlCtrl = "select top 1 ispiece from bd_inventory_property  where   invCode='" + invCode + "' and warehousecode ='" + warehouseSql + "'";
-                                                string[,] strFormula = WMSService._WMSService._QueryData(sqlCtrl, _DBNo);
+                                                string[,] strFormula = _WMSService._QueryData(sqlCtrl, _DBNo);
                                                 if (strFormula[0, 0] == "0")
                                                 {
                                                     ispiece = strFormula[1, 0];
@@ -471,7 +471,7 @@ namespace WMSService.HZ.出库.任务汇总
                                                             + @" and bd_storageinfo.ispiece=0 "
                                                             + @" and isnull(bd_storageinfo.replenishstatus,'0')='1' ";
 
-                                                    string[,] strHas = WMSService._WMSService._QueryData(sqlCtrl, odbcConnEx);
+                                                    string[,] strHas = _WMSService._QueryData(sqlCtrl, odbcConnEx);
                                                     if (strHas[0, 0] == "0")
                                                     {
                                                         cc = 1;
@@ -538,7 +538,7 @@ namespace WMSService.HZ.出库.任务汇总
                                             sqlList.Add(sqlCtrl);
                                             String[] Sql_String_Array_bh_create;
 
-                                            Sql_String_Array_bh_create = WMSService._WMSService.ExecSQLS(sqlList.ToArray(), _DBNo);
+                                            Sql_String_Array_bh_create = _WMSService.ExecSQLS(sqlList.ToArray(), _DBNo);
                                             if (Sql_String_Array_bh_create[0] != "0")
                                             {
                                                 SetLock(p_warehousecode, false, _DBNo);
@@ -615,7 +615,7 @@ namespace WMSService.HZ.出库.任务汇总
             string hdevercodePickMax = string.Empty;
             string Sql_String_Tx = "select top 1 CONVERT(varchar(10),GETDATE(),112),(select top 1 gather_waveno from WH_PICK where hzdate = convert(varchar(10),getdate(),120) order by gather_waveno desc),(select top 1 gather_waveno from WH_PICK_SHORT where hzdate = convert(varchar(10),getdate(),120) order by gather_waveno desc) from SYSOBJECTS";
 
-            string[,] Tx = WMSService._WMSService._QueryData(Sql_String_Tx, DBNo);
+            string[,] Tx = _WMSService._QueryData(Sql_String_Tx, DBNo);
 
             if (Tx[0, 0] == "0")
             {
@@ -666,7 +666,7 @@ namespace WMSService.HZ.出库.任务汇总
             string[] returns = new string[2];
             string resultCtrl = string.Empty;
             string sqlCtrl = "select ctrflag from bd_billtype_b aa where aa.billid='" + billtype + "' and ctrflag ='Y' and billtype ='S' ";
-            string[,] strAaa = WMSService._WMSService._QueryData(sqlCtrl, DBNo);
+            string[,] strAaa = _WMSService._QueryData(sqlCtrl, DBNo);
             if (strAaa[0, 0] == "0")
             {
                 returns = CheckOutDay(custCode, ownercode, invCode, billtype, DBNo);
@@ -697,7 +697,7 @@ namespace WMSService.HZ.出库.任务汇总
             if (Convert.ToInt32(safeOutday) > 0)
             {
                 string sqlCtrl = "select daysnum from BD_INVENTORYOUTDAY aa where aa.warehouseCode = '" + EscapeSql(p_warehousecode) + "' and invCode = '" + invCode + "' and  aa.typecode='" + billtype + "'";
-                string[,] strArr = WMSService._WMSService._QueryData(sqlCtrl, DBNo);
+                string[,] strArr = _WMSService._QueryData(sqlCtrl, DBNo);
                 if (strArr[0, 0] == "0")
                 {
                     string tmpSafeOutday = strArr[1, 0];
@@ -710,7 +710,7 @@ namespace WMSService.HZ.出库.任务汇总
                     return returns;
                 }
                 sqlCtrl = "select daysrate from BD_INVENTORYOUTDAY aa where aa.warehouseCode = '" + EscapeSql(p_warehousecode) + "' and invCode = '" + invCode + "' and  aa.typecode='" + billtype + "'";
-                string[,] strArr1 = WMSService._WMSService._QueryData(sqlCtrl, DBNo);
+                string[,] strArr1 = _WMSService._QueryData(sqlCtrl, DBNo);
                 if (strArr1[0, 0] == "0")
                 {
                     string dayRate = strArr1[1, 0];
@@ -724,7 +724,7 @@ namespace WMSService.HZ.出库.任务汇总
                 }
 
                 sqlCtrl = "select daysnum from BD_CUSTOMEROUTDAY aa where aa.warehouseCode = '" + EscapeSql(p_warehousecode) + "' and ownercode ='" + ownercode + "' and custCode = '" + custCode + "'  and charindex(dbo.trim(categorycode),dbo.trim('" + invCode + "')) = 1 and ctrtype ='1'";
-                string[,] strArr2 = WMSService._WMSService._QueryData(sqlCtrl, DBNo);
+                string[,] strArr2 = _WMSService._QueryData(sqlCtrl, DBNo);
                 if (strArr2[0, 0] == "0")
                 {
                     string tmpSafeOutday = strArr2[1, 0];
@@ -737,7 +737,7 @@ namespace WMSService.HZ.出库.任务汇总
                     return returns;
                 }
                 sqlCtrl = "select daysnum from BD_CUSTOMEROUTDAY aa where aa.warehouseCode = '" + EscapeSql(p_warehousecode) + "' and ownercode ='" + ownercode + "' and custCode = '" + custCode + "' and charindex(dbo.trim(categorycode),dbo.trim('" + invCode + "')) = 1 and ctrtype ='0'";
-                string[,] strArr3 = WMSService._WMSService._QueryData(sqlCtrl, DBNo);
+                string[,] strArr3 = _WMSService._QueryData(sqlCtrl, DBNo);
                 if (strArr3[0, 0] == "0")
                 {
                     string dayRate = strArr3[1, 0];
@@ -767,7 +767,7 @@ namespace WMSService.HZ.出库.任务汇总
             string[] returns = new string[2];
             decimal localAvailableQuantity = 0;
             string sqlCtrl = "select sum(num) from BD_BOOKSTOCK where warehouseCode = '" + EscapeSql(p_warehousecode) + "' and  invCode= '" + invCode + "' and flag='Y'  and custCode<>'" + custCode + "' and CONVERT(varchar(10),  enddate , 120) >= CONVERT(varchar(10),GETDATE(),120)";
-            string[,] strSubscribeQty = WMSService._WMSService._QueryData(sqlCtrl, DBNo);
+            string[,] strSubscribeQty = _WMSService._QueryData(sqlCtrl, DBNo);
             if (strSubscribeQty[0, 0] == "0")
             {
                 localAvailableQuantity = _pf.IsNumber(strSubscribeQty[1, 0]) ? decimal.Parse(strSubscribeQty[1, 0]) : 0;
@@ -795,7 +795,7 @@ namespace WMSService.HZ.出库.任务汇总
             string[] returns = new string[2];
             decimal safetyQty = 0;
             string sqlCtrl = "select isnull(safenum,0) from bd_inventory_property where invcode = '" + invCode + "' and warehousecode ='" + EscapeSql(p_warehousecode) + "'";
-            string[,] strSubscribeQty = WMSService._WMSService._QueryData(sqlCtrl, DBNo);
+            string[,] strSubscribeQty = _WMSService._QueryData(sqlCtrl, DBNo);
             if (strSubscribeQty[0, 0] == "0")
             {
                 safetyQty = _pf.IsNumber(strSubscribeQty[1, 0]) ? decimal.Parse(strSubscribeQty[1, 0]) : 0;
@@ -1009,7 +1009,7 @@ namespace WMSService.HZ.出库.任务汇总
             string[] returns = new string[2];
             string deversionyear = string.Empty;
             string Sql_String_Tx = "select  CONVERT(varchar(8), GETDATE(), 112)";
-            string[,] Tx = WMSService._WMSService._QueryData(Sql_String_Tx, DBNo);
+            string[,] Tx = _WMSService._QueryData(Sql_String_Tx, DBNo);
             if (Tx[0, 0] == "0")
             {
                 deversionyear = Tx[1, 0];
@@ -1023,7 +1023,7 @@ namespace WMSService.HZ.出库.任务汇总
             string DNMax = string.Empty;
             Sql_String_Tx = "select top 1 isnull((substring(ordercode,11,5)) ,'0') from so_orderpool_ordercode where warehousecode = '" + EscapeSql(p_warehousecode) + "' and orderdate =convert(varchar(10),getdate(),120) order by ordercode desc";
 
-            string[,] objDn = WMSService._WMSService._QueryData(Sql_String_Tx, DBNo);
+            string[,] objDn = _WMSService._QueryData(Sql_String_Tx, DBNo);
             if (objDn[0, 0] == "0")
             {
                 DNMax = objDn[1, 0];
@@ -1043,7 +1043,7 @@ namespace WMSService.HZ.出库.任务汇总
             }
             string ordercode = this.p_warehousecode.Trim() + deversionyear.Trim() + DNMax.Trim();
             string Sql_String = "insert into so_orderpool_ordercode (warehousecode,ordercode,orderdate) values('" + EscapeSql(p_warehousecode) + "','" + EscapeSql(ordercode) + "',convert(varchar(10),getdate(),120))";
-            string[] strArr1 =WMSService._WMSService.ExecSQL(Sql_String, DBNo);
+            string[] strArr1 =_WMSService.ExecSQL(Sql_String, DBNo);
             if (strArr1[0] == "0")
             { 
             }
@@ -1070,7 +1070,7 @@ namespace WMSService.HZ.出库.任务汇总
             string[] returns = new string[2];
             string deversionyear = string.Empty;
             string Sql_String_Tx = "select  CONVERT(varchar(8), GETDATE(), 112)";
-            string[,] Tx = WMSService._WMSService._QueryData(Sql_String_Tx, DBNo);
+            string[,] Tx = _WMSService._QueryData(Sql_String_Tx, DBNo);
             if (Tx[0, 0] == "0")
             {
                 deversionyear = Tx[1, 0];
@@ -1084,7 +1084,7 @@ namespace WMSService.HZ.出库.任务汇总
             string DNMax = string.Empty;
             Sql_String_Tx = "select top 1 isnull((substring(ordercode,11,5)) ,'0') from so_orderpoolbz_ordercode where warehousecode = '" + EscapeSql(p_warehousecode) + "' and orderdate =convert(varchar(10),getdate(),120) order by ordercode desc";
 
-            string[,] objDn = WMSService._WMSService._QueryData(Sql_String_Tx, DBNo);
+            string[,] objDn = _WMSService._QueryData(Sql_String_Tx, DBNo);
             if (objDn[0, 0] == "0")
             {
                 DNMax = objDn[1, 0];
@@ -1104,7 +1104,7 @@ namespace WMSService.HZ.出库.任务汇总
             }
             string ordercode = this.p_warehousecode.Trim() + deversionyear.Trim() + DNMax.Trim();
             string Sql_String = "insert into so_orderpoolbz_ordercode (warehousecode,ordercode,orderdate) values('" + EscapeSql(p_warehousecode) + "','" + EscapeSql(ordercode) + "',convert(varchar(10),getdate(),120))";
-            string[] strArr1 = WMSService._WMSService.ExecSQL(Sql_String, DBNo);
+            string[] strArr1 = _WMSService.ExecSQL(Sql_String, DBNo);
             if (strArr1[0] == "0")
             {
             }

@@ -75,7 +75,7 @@ namespace WMSService.HZ.出库.任务汇总
                 string[] Obj = { "select status from sm_hzlock where lockcode ='", lockNum, "' and warehousecode ='", p_warehousecode, "' " };
                 Sql_Check_Lock = string.Concat(Obj);
 
-                sResult = WMSService._WMSService._QueryData(Sql_Check_Lock, DBNo);
+                sResult = _WMSService._QueryData(Sql_Check_Lock, DBNo);
                 if (sResult[0, 0] == "1")
                 {
                     ReturnInfo[0] = "1";
@@ -149,7 +149,7 @@ namespace WMSService.HZ.出库.任务汇总
                 string gather_waveno = string.Empty; //波次号
 
                 Sql_Check_Lock = " update wh_pickbz_short set hzstatus ='-' where 1=1 and isnull(hzstatus,'N') ='N'" + sqlcodition;
-                s = WMSService._WMSService.ExecSQL(Sql_Check_Lock, DBNo);
+                s = _WMSService.ExecSQL(Sql_Check_Lock, DBNo);
                 if (s[0].Equals("-1"))
                 {
                     SetLock(p_warehousecode, false, DBNo);
@@ -157,7 +157,7 @@ namespace WMSService.HZ.出库.任务汇总
                     ReturnInfo[1] = "订单预处理失败：" + s[1];
                     return ReturnInfo;
                 }
-                using (OdbcConnection mysqlconnection = WMSService._WMSService.OpenConnection(_DBNo))
+                using (OdbcConnection mysqlconnection = _WMSService.OpenConnection(_DBNo))
                 {
                     if (mysqlconnection != null)
                     {
@@ -268,7 +268,7 @@ namespace WMSService.HZ.出库.任务汇总
                                             }
                                             //库区对应
                                             string Ret1 = string.Concat(new string[] { "select isnull(areacode,'') from  BD_ERPSTORETOAREA where warehousecode= '", p_warehousecode, "' and erp_corp ='", ownercode, "' and erp_warehouseid = '", erp_warehouseid, "'" });
-                                            string[,] ss3 = WMSService._WMSService._QueryData(Ret1, odbcConnEx);
+                                            string[,] ss3 = _WMSService._QueryData(Ret1, odbcConnEx);
                                             if (ss3[0, 0] == "0")
                                             {
                                                 if (ss3[1, 0] == "")
@@ -323,7 +323,7 @@ namespace WMSService.HZ.出库.任务汇总
                                             if (safetyQty > 0)
                                             {
                                                 Ret1 = string.Concat(new string[] { "select sum(num-tasknum) from wh_stock ,bd_storageinfo  where wh_stock.storagecode=bd_storageinfo.storagecode and  wh_stock.warehouseCode='", p_warehousecode, "'  and wh_stock.ownerCode='", ownercode, "' and invCode='", invCode, "' and isnull(wh_stock.freezestatus,'0')='0' and  isnull(bd_storageinfo.picktype,'0')='0' and isnull(bd_storageinfo.freezestatus,'0')='0'  and num-tasknum>0   and  bd_storageinfo.areacode   in (select areacode  from bd_areainfo where warehouseCode='", p_warehousecode, "' and  areatypecode='0' )   " });
-                                                string[,] ss = WMSService._WMSService._QueryData(Ret1, odbcConnEx);
+                                                string[,] ss = _WMSService._QueryData(Ret1, odbcConnEx);
                                                 if (ss[0, 0] == "0")
                                                 {
                                                     string localnum = ss[1, 0];
@@ -383,7 +383,7 @@ namespace WMSService.HZ.出库.任务汇总
                                                 //判断商品是否需要从整件缺货
 
                                                 string Obj5 = "select top 1 ispiece from bd_inventory_property  where  warehouseCode='" + p_warehousecode + "'  and  invCode='" + invCode + "'";
-                                                string[,] Ret5 = WMSService._WMSService._QueryData(Obj5, odbcConnEx);
+                                                string[,] Ret5 = _WMSService._QueryData(Obj5, odbcConnEx);
                                                 if (Ret5[0, 0] == "0")
                                                 {
                                                     piece = Ret5[1, 0];
@@ -399,7 +399,7 @@ namespace WMSService.HZ.出库.任务汇总
                                                 if (leftnum2 < package && s023 == "0" && piece == "1")
                                                 {
                                                     string WholeInvCode = " select   top 1 wh_stock.invCode  from wh_stock  ,bd_storageinfo  where wh_stock.storagecode=bd_storageinfo.storagecode   and wh_stock.warehouseCode='" + p_warehousecode + "' and isnull(wh_stock.ownerCode,'') ='" + ownercode + "' and wh_stock.invCode='" + invCode + "' and  isnull(bd_storageinfo.picktype,'0')='0' and isnull(bd_storageinfo.freezestatus,'0')='0'  and isnull(wh_stock.freezestatus,'0')='0' and ( cast(isnull(wh_stock.num,0)-isnull(wh_stock.tasknum,0)  as int  )/" + package + ")>0" + sqlwhere_items + " and bd_storageinfo.ispiece=0  and isnull(bd_storageinfo.replenishstatus,'0')='1' ";
-                                                    string[,] ss2 = WMSService._WMSService._QueryData(WholeInvCode, odbcConnEx);
+                                                    string[,] ss2 = _WMSService._QueryData(WholeInvCode, odbcConnEx);
                                                     if (ss2[0, 0] == "0")
                                                     {
                                                         bhFlag = 1; iReturn = 1;
@@ -536,7 +536,7 @@ namespace WMSService.HZ.出库.任务汇总
             string wavenmpick = string.Empty;
             string wavenumpick = string.Empty;
             string dateselectsql = "select top 1 CONVERT(varchar(10),GETDATE(),112),(select top 1 gather_waveno from WH_PICK where hzdate = convert(varchar(10),getdate(),120) order by gather_waveno desc),(select top 1 gather_waveno from WH_PICK_SHORT where hzdate = convert(varchar(10),getdate(),120) order by gather_waveno desc) from SYSOBJECTS";
-            string[,] dateresult = WMSService._WMSService._QueryData(dateselectsql, DBNo);
+            string[,] dateresult = _WMSService._QueryData(dateselectsql, DBNo);
             if (dateresult[0, 0] == "0")
             {
                 date1 = dateresult[1, 0];
@@ -581,7 +581,7 @@ namespace WMSService.HZ.出库.任务汇总
             string[] returnstr = new string[2];
             string headstr = string.Empty;
             string checkbillresql = "select ctrflag from bd_billtype_b aa where aa.billid='" + billtype + "' and ctrflag ='Y' and billtype ='S' ";//策略正在使用
-            string[,] ss = WMSService._WMSService._QueryData(checkbillresql, DBNo);
+            string[,] ss = _WMSService._QueryData(checkbillresql, DBNo);
             if (ss[0, 0] == "0")
             {
                 returnstr = CheckOutDay(custCode, invCode, billtype, DBNo);
@@ -608,7 +608,7 @@ namespace WMSService.HZ.出库.任务汇总
             if (Convert.ToInt32(qualitydaynum) > 0)
             {
                 string checkinvsql = "select daysnum from BD_INVENTORYOUTDAY aa where aa.warehouseCode = '" + p_warehousecode + "' and invCode = '" + invCode + "' and  aa.typecode='" + billtype + "'";
-                string[,] ss = WMSService._WMSService._QueryData(checkinvsql, DBNo);
+                string[,] ss = _WMSService._QueryData(checkinvsql, DBNo);
                 if (ss[0, 0] == "0")
                 {
                     string checknum = ss[1, 0];
@@ -621,7 +621,7 @@ namespace WMSService.HZ.出库.任务汇总
                     return returnstr;
                 }
                 string checkinvratesql = "select daysrate from BD_INVENTORYOUTDAY aa where aa.warehouseCode = '" + p_warehousecode + "' and invCode = '" + invCode + "' and  aa.typecode='" + billtype + "'";
-                string[,] ss1 = WMSService._WMSService._QueryData(checkinvratesql, DBNo);
+                string[,] ss1 = _WMSService._QueryData(checkinvratesql, DBNo);
                 if (ss1[0, 0] == "0")
                 {
                     string checkrate = ss1[1, 0];
@@ -634,7 +634,7 @@ namespace WMSService.HZ.出库.任务汇总
                     return returnstr;
                 }
                 string checkcussql = "select daysnum from BD_CUSTOMEROUTDAY aa where aa.warehouseCode = '" + p_warehousecode + "' and custCode = '" + custCode + "'  and charindex(dbo.trim(categorycode),dbo.trim('" + invCode + "')) = 1 and ctrtype ='1'";
-                string[,] ss2 = WMSService._WMSService._QueryData(checkcussql, DBNo);
+                string[,] ss2 = _WMSService._QueryData(checkcussql, DBNo);
                 if (ss2[0, 0] == "0")
                 {
                     string checknum = ss2[1, 0];
@@ -647,7 +647,7 @@ namespace WMSService.HZ.出库.任务汇总
                     return returnstr;
                 }
                 string checkcusratesql = "select daysnum from BD_CUSTOMEROUTDAY aa where aa.warehouseCode = '" + p_warehousecode + "' and custCode = '" + custCode + "' and charindex(dbo.trim(categorycode),dbo.trim('" + invCode + "')) = 1 and ctrtype ='0'";
-                string[,] ss3 = WMSService._WMSService._QueryData(checkcusratesql, DBNo);
+                string[,] ss3 = _WMSService._QueryData(checkcusratesql, DBNo);
                 if (ss3[0, 0] == "0")
                 {
                     string checkrate = ss3[1, 0];
@@ -677,7 +677,7 @@ namespace WMSService.HZ.出库.任务汇总
             string[] returnstr = new string[2];
             decimal localnum = 0;
             string selectsql = "select sum(num) from BD_BOOKSTOCK where warehouseCode = '" + p_warehousecode + "' and  invCode= '" + invCode + "' and flag='Y'  and custCode<>'" + custCode + "' and CONVERT(varchar(10),  enddate , 120) >= CONVERT(varchar(10),GETDATE(),120)";
-            string[,] ss = WMSService._WMSService._QueryData(selectsql, DBNo);
+            string[,] ss = _WMSService._QueryData(selectsql, DBNo);
             if (ss[0, 0] == "0")
             {
                 localnum = _pf.IsNumber(ss[1, 0]) ? decimal.Parse(ss[1, 0]) : 0;
@@ -704,7 +704,7 @@ namespace WMSService.HZ.出库.任务汇总
             string[] returnstr = new string[2];
             decimal localnum = 0;
             string selectsql = "select isnull(safenum,0) from bd_inventory_property where warehousecode = '" + p_warehousecode + "' and invcode = '" + invCode + "'";
-            string[,] ss = WMSService._WMSService._QueryData(selectsql, DBNo);
+            string[,] ss = _WMSService._QueryData(selectsql, DBNo);
             if (ss[0, 0] == "0")
             {
                 localnum = _pf.IsNumber(ss[1, 0]) ? decimal.Parse(ss[1, 0]) : 0;
@@ -842,7 +842,7 @@ namespace WMSService.HZ.出库.任务汇总
             string[] returnstr = new string[2];
             string headcode = string.Empty;
             string Sql_Order = "select  CONVERT(varchar(8), GETDATE(), 112)";
-            string[,] result = WMSService._WMSService._QueryData(Sql_Order, DBNo);
+            string[,] result = _WMSService._QueryData(Sql_Order, DBNo);
             if (result[0, 0] == "0")
             {
                 headcode = result[1, 0];
@@ -856,7 +856,7 @@ namespace WMSService.HZ.出库.任务汇总
 
             string datacode = string.Empty;
             Sql_Order = "select top 1 isnull((substring(ordercode,11,5)) ,'0') from so_orderpool_ordercode where warehousecode = '" + p_warehousecode + "' and orderdate =convert(varchar(10),getdate(),120) order by ordercode desc";
-            string[,] result1 = WMSService._WMSService._QueryData(Sql_Order, DBNo);
+            string[,] result1 = _WMSService._QueryData(Sql_Order, DBNo);
             if (result1[0, 0] == "0")
             {
                 datacode = result1[1, 0];
@@ -877,7 +877,7 @@ namespace WMSService.HZ.出库.任务汇总
 
             string ordercode = this.p_warehousecode.Trim() + headcode.Trim() + datacode.Trim();
             string sql = "insert into so_orderpool_ordercode (warehousecode,ordercode,orderdate) values('" + p_warehousecode + "','" + ordercode + "',convert(varchar(10),getdate(),120))";
-            string[] result2 = WMSService._WMSService.ExecSQL(sql, DBNo);
+            string[] result2 = _WMSService.ExecSQL(sql, DBNo);
             if (result2[0] == "0")
             {
             }
@@ -902,7 +902,7 @@ namespace WMSService.HZ.出库.任务汇总
             string[] returnstr = new string[2];
             string headcode = string.Empty;
             string Sql_Order = "select  CONVERT(varchar(8), GETDATE(), 112)";
-            string[,] result = WMSService._WMSService._QueryData(Sql_Order, DBNo);
+            string[,] result = _WMSService._QueryData(Sql_Order, DBNo);
             if (result[0, 0] == "0")
             {
                 headcode = result[1, 0];
@@ -916,7 +916,7 @@ namespace WMSService.HZ.出库.任务汇总
 
             string datacode = string.Empty;
             Sql_Order = "select top 1 isnull((substring(ordercode,11,5)) ,'0') from so_orderpoolbz_ordercode where warehousecode = '" + p_warehousecode + "' and orderdate =convert(varchar(10),getdate(),120) order by ordercode desc";
-            string[,] result1 = WMSService._WMSService._QueryData(Sql_Order, DBNo);
+            string[,] result1 = _WMSService._QueryData(Sql_Order, DBNo);
             if (result1[0, 0] == "0")
             {
                 datacode = result1[1, 0];
@@ -937,7 +937,7 @@ namespace WMSService.HZ.出库.任务汇总
 
             string ordercode = this.p_warehousecode.Trim() + headcode.Trim() + datacode.Trim();
             string sql = "insert into so_orderpoolbz_ordercode (warehousecode,ordercode,orderdate) values('" + p_warehousecode + "','" + ordercode + "',convert(varchar(10),getdate(),120))";
-            string[] result2 = WMSService._WMSService.ExecSQL(sql, DBNo);
+            string[] result2 = _WMSService.ExecSQL(sql, DBNo);
             if (result2[0] == "0")
             {
             }

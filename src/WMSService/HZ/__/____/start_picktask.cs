@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.Odbc;
-using WMSService.Model;
 namespace WMSService.HZ.出库.任务启动
 {
     /// <summary>
