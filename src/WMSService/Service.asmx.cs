@@ -72,7 +72,7 @@ namespace WMSService
         [WebMethod]
         public string[] ConfirmPick_bz(string warehouseCode, string id, decimal taskNum, decimal num, string palletcode, string type, string operatorCode, string DBNo)
         {
-            return new WMSService.HZ.出库.RF.PickFunction().ConfirmPick_bz(warehouseCode, id, taskNum, num, palletcode, type, operatorCode, DBNo);
+            return new WMSService.RF.ExTaskFunction().ConfirmPick_BZ(warehouseCode, id, taskNum, num, palletcode, type, operatorCode, DBNo);
         }
         /// <summary>
         /// 捆绑拣货明细信息
@@ -84,7 +84,7 @@ namespace WMSService
         [WebMethod]
         public string[] gettaskinfo_bz(string warehouseCode, string groupNo, string DBNo)
         {
-            return new WMSService.HZ.出库.RF.PickFunction().gettaskinfo_bz(warehouseCode, groupNo, DBNo);
+            return new WMSService.RF.ExTaskFunction().GetTaskInfo_BZ(warehouseCode, groupNo, DBNo);
         }
         /// <summary>
         /// 确认拣货
@@ -96,7 +96,7 @@ namespace WMSService
         [WebMethod]
         public string[] ConfirmTask_bz(string warehouseCode, string groupNo, string DBNo)
         {
-            return new WMSService.HZ.出库.RF.PickFunction().ConfirmTask_bz(warehouseCode, groupNo, DBNo);
+            return new WMSService.RF.ExTaskFunction().ConfirmTask_BZ(warehouseCode, groupNo, DBNo);
         }
         #endregion
 

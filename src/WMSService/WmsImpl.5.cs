@@ -373,7 +373,7 @@ namespace WMSService
         public  string[] GetInvInfo_KSHF(string warehouseCode, string invCode, string DBNo)
         {
             ReceiptFunction tempReceiptFunction = new ReceiptFunction();
-            return tempReceiptFunction.GetInvInfo_KSHF(warehouseCode, invCode, DBNo);
+            return tempReceiptFunction.GetInvInfo_SYLEVO(warehouseCode, invCode, DBNo);
         }
 
         /// <summary>

@@ -185,12 +185,12 @@ namespace WMSService
         }
 
         /// <summary>
-        /// 查询为字典列表: 第0项为 errNO/errMsg, 数据从第1项起
+        /// 查询为字典列表: 第0项为 errNO/errMsg(键不分大小写), 数据从第1项起
         /// </summary>
         public List<Dictionary<string, object>> QueryDataList(string sql, string DBNo, params object[] values)
         {
             List<Dictionary<string, object>> list = new List<Dictionary<string, object>>();
-            Dictionary<string, object> state = new Dictionary<string, object>();
+            Dictionary<string, object> state = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             list.Add(state);
             try
             {

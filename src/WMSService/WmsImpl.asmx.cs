@@ -27,6 +27,36 @@ namespace WMSService
         }
 
         [WebMethod]
+        public string[] Create_OrderPool(string p_warehousecode, string p_ownercode, string p_custcode, string p_groupcode, string p_ordercode,
+                                                                    string p_orderdate, string p_prearrivaldate, string p_billtype, string p_weekday, string p_isurgent, string p_sqlwhere, string p_strtype, string p_strinfo,
+            string p_hztype, string p_rehztype, String DBNo, String Language, string userID, string Cancelhdcode)
+        {
+
+            string[] resultStr = new string[2];
+            var Hz = new HZ.出库.任务汇总.create_orderpool();
+            resultStr = Hz.DoHZ(p_warehousecode, p_ownercode, p_custcode, p_groupcode, p_ordercode,
+             p_orderdate, p_prearrivaldate, p_billtype, p_weekday, p_isurgent, p_sqlwhere, p_strtype,
+            p_strinfo, p_hztype, p_rehztype, DBNo, Language, userID, Cancelhdcode);
+            return resultStr;
+
+        }
+
+        [WebMethod]
+        public string[] Create_PickTaskNew(string p_warehousecode, string p_ownercode, string p_custcode, string p_groupcode, string p_ordercode,
+                                                                    string p_orderdate, string p_prearrivaldate, string p_billtype, string p_weekday, string p_isurgent, string p_sqlwhere, string p_strtype, string p_strinfo,
+            string p_hztype, string p_rehztype, String DBNo, String Language, string UserID, string IsForce)
+        {
+
+            string[] resultStr = new string[2];
+            var Hz = new HZ.出库.任务汇总.create_picktask_new();
+            resultStr = Hz.DoHZ(p_warehousecode, p_ownercode, p_custcode, p_groupcode, p_ordercode,
+             p_orderdate, p_prearrivaldate, p_billtype, p_weekday, p_isurgent, p_sqlwhere, p_strtype,
+            p_strinfo, p_hztype, p_rehztype, DBNo, Language, UserID, IsForce);
+            return resultStr;
+
+        }
+
+        [WebMethod]
         public string[] Start_PickTask(string p_warehousecode, string p_ownercode, string p_sqlwhere, string p_strtype, string p_strinfo, int p_count,
       string p_pno, string p_picktype, string p_dpstype, decimal p_maxqty, String DBNo, String Language)
         {

@@ -296,7 +296,7 @@ namespace RF.ReceiptStorage
                 {
                     res[0] = "-1";
                     ht.InLog("ReceiptFunction.CommitReceipt,组盘收货提交，提交失败", execRes[1], operatorCode, DBNo);
-                    res[1] = api.GetResources("Public_Fail").AlertInfo;
+                    res[1] = ht.AlertFail();
                 }
 
                 return res;

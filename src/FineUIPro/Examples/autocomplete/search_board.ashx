@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="FineUIPro.Examples.autocomplete.search_board" %>
