@@ -134,6 +134,9 @@ CREATE OR REPLACE FUNCTION public.round(float8, int) RETURNS float8 LANGUAGE sql
 CREATE OR REPLACE FUNCTION public.round(numeric, int, int) RETURNS numeric LANGUAGE sql IMMUTABLE
   AS $$ SELECT CASE WHEN $3 = 0 THEN round($1, $2) ELSE trunc($1, $2) END $$;
 CREATE OR REPLACE FUNCTION public.newid() RETURNS uuid LANGUAGE sql VOLATILE AS $$ SELECT gen_random_uuid() $$;
+-- OBJECT_ID(name[, type]): not null when the table (or other relation) exists
+CREATE OR REPLACE FUNCTION public.object_id(text, text DEFAULT NULL) RETURNS bigint LANGUAGE sql STABLE
+  AS $$ SELECT to_regclass(lower(replace(replace($1, '[', ''), ']', '')))::oid::bigint $$;
 
 -- '+' on text: concatenation; text + number: T-SQL converts the text to a number
 CREATE OR REPLACE FUNCTION public.tsql_text_num(text, numeric) RETURNS numeric LANGUAGE sql IMMUTABLE

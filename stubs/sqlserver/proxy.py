@@ -5,16 +5,19 @@ A PostgreSQL wire-protocol proxy: the service's ODBC driver (psqlODBC, UseServer
 here; each T-SQL statement is rewritten to PostgreSQL on the way in, and column names get their letter
 case back on the way out (PostgreSQL folds them to lower case; the service reads rows by name).
 
-  python3 proxy.py [PORT]              listen on 127.0.0.1:PORT (default $TSQL_PROXY_PORT or 1433),
-                                       forward to $PGHOST:$PGPORT (default 127.0.0.1:5432)
-  python3 proxy.py --translate FILE    print FILE's T-SQL rewritten (batches split at GO lines or ';')
-  TSQL_PROXY_LOG=/path/file            log each statement as received and as rewritten, and each error
+  python3 proxy.py [--log FILE] [PORT]  listen on 127.0.0.1:PORT (default $TSQL_PROXY_PORT or 1433) and
+                                        forward to $PGHOST:$PGPORT (default 127.0.0.1:5432); with --log
+                                        (or $TSQL_PROXY_LOG) log each statement as received and as
+                                        rewritten, and each error PostgreSQL answers
+  python3 proxy.py --translate FILE     print FILE's T-SQL as PostgreSQL (batches split at GO lines), e.g.
+                                        to load db/wms.sql with psql
+Column names are restored as the query spells them, else as db/wms.sql or a CREATE TABLE seen spells them.
 """
 import os, re, socket, struct, sys, threading
 
 HERE = os.path.dirname(os.path.abspath(__file__))
 SCHEMA_FILES = [os.path.join(HERE, '..', '..', 'db', 'wms.sql'), os.path.join(HERE, 'compat.sql')]
-LOG = os.environ.get('TSQL_PROXY_LOG')
+LOG = os.environ.get('TSQL_PROXY_LOG')  # set by --log too
 LOG_LOCK = threading.Lock()
 
 # ---------------------------------------------------------------- tokens
@@ -39,7 +42,7 @@ class Tok:
     def l(self):  # lower-cased text of an identifier (quoted ones included), else the text itself
         if self.k == 'qid':
             return self.t[1:-1].lower()
-        return self.t.lower() if self.k == 'id' else self.t
+        return self.t.lower() if self.k in ('id', 'var') else self.t
 
     def __repr__(self):
         return self.t
@@ -57,15 +60,16 @@ def tokenize(sql):
 
 
 def T(text):
-    """Tokens for a snippet of SQL, after a space unless it starts with ',', ')' or '.'."""
+    """Tokens for a snippet of SQL, after a space unless it starts with '(', ',', ')' or '.'."""
     ts = tokenize(text)
     if ts:
-        ts[0].sp = text[0] not in ',).'
+        ts[0].sp = text[0] not in '(,).'
     return ts
 
 
 def render(ts):
-    return ''.join((' ' if t.sp and i else '') + t.t for i, t in enumerate(ts))
+    return ''.join((' ' if t.sp and i and ts[i - 1].t != '(' and t.t not in ',)' else '') + t.t
+                   for i, t in enumerate(ts))
 
 
 def close(ts, i):
@@ -113,7 +117,9 @@ def is_call(ts, i, name):
 
 # ---------------------------------------------------------------- types
 def map_type(ts):
-    """T-SQL type tokens (name [ (args) ]) -> PostgreSQL type tokens."""
+    """T-SQL type tokens (name [ (args) ]) -> PostgreSQL type tokens (after a space)."""
+    if ts:
+        ts = [Tok(ts[0].k, ts[0].t)] + ts[1:]
     if not ts or ts[0].k not in ('id', 'qid'):
         return ts
     n, args = ts[0].l, [t.l for t in ts[1:]]
@@ -127,7 +133,7 @@ def map_type(ts):
         return T(simple[n])
     if n in ('nvarchar', 'nchar'):
         return T(n[1:]) + ts[1:]
-    return [Tok('id', n, ts[0].sp)] + ts[1:]
+    return [Tok('id', n)] + ts[1:]
 
 
 def type_span(ts, i):
@@ -153,6 +159,11 @@ def r_tokens(ts):
             t.t = t.t[1:]
         elif t.k == 'qid' and t.t[0] == '[':
             t.t = '"' + t.t[1:-1].replace('"', '""').lower() + '"'
+        elif t.l == 'as' and i + 1 < len(ts) and ts[i + 1].k == 'str' and ts[i + 1].t[-1] == "'":
+            a = ts[i + 1].t.lstrip('Nn')[1:-1].replace("''", "'")  # AS 'alias' -> AS "alias"
+            out += [t, Tok('qid', '"%s"' % a.replace('"', '""'))]
+            i += 2
+            continue
         elif t.k == 'var' and t.l == '@@identity':
             out += [Tok('id', 'lastval', t.sp), Tok('op', '(', False), Tok('op', ')', False)]
             i += 1
@@ -241,8 +252,7 @@ def r_xmlpath(ts):
     """(SELECT x + ',' FROM .. FOR XML PATH('')) -> (SELECT string_agg((x)::text, '') FROM ..)."""
     i = 0
     while i < len(ts):
-        if [t.l for t in ts[i:i + 4]] == ['for', 'xml', 'path', '('] and ts[i + 5].t == ')' \
-                and ts[i + 4].t == "''":
+        if [t.l for t in ts[i:i + 6]] == ['for', 'xml', 'path', '(', "''", ')']:
             d, s = 0, i - 1
             while s >= 0:
                 d += {')': 1, '(': -1}.get(ts[s].t, 0)
@@ -310,11 +320,14 @@ def r_update_from(ts):
         if s is None:
             return ts
         target, f = ts[1:s], find0(ts, {'from'}, s)
-        sets = split_at(ts[s + 1:f], lambda t: t.t == ',')
-        for it in sets:  # SET a.col = .. -> SET col = ..
-            if len(it) > 3 and it[1].t == '.' and it[3].t == '=':
-                del it[:2]
+        e = find0(ts, {'from', 'where'}, s) or len(ts)
+        sets = split_at(ts[s + 1:e], lambda t: t.t == ',')
+        for it in sets:
+            if len(it) > 4 and it[1].t == '.' and (it[3].t == '=' or it[4].t == '='):
+                del it[:2]  # SET a.col = .. -> SET col = ..
                 it[0].sp = True
+            if len(it) > 3 and it[1].t in '+-*/' and it[2].t == '=':  # col += x -> col = col + (x)
+                it[1:] = T('=') + [Tok(it[0].k, it[0].t)] + [it[1]] + T('(') + it[3:] + T(')')
         setl = sets[0]
         for it in sets[1:]:
             setl += T(',') + it
@@ -328,7 +341,7 @@ def r_update_from(ts):
     else:
         return ts
     if f is None:
-        return pre
+        return pre + ts[e:] if pre else ts
     w = find0(ts, {'where'}, f + 1)
     items, where = from_items(ts[f + 1:w]), (ts[w + 1:] if w is not None else [])
     x = target[-1].l
@@ -394,11 +407,10 @@ def col_def(d):
     if not d or d[0].l in ('constraint', 'primary', 'unique', 'foreign', 'check', 'index'):
         return [t for t in d if t.l not in ('asc', 'desc')]
     e = type_span(d, 1)
-    out = d[:1] + map_type(d[1:e])
-    i = e
+    out, i = d[:1] + map_type(d[1:e]), e
     while i < len(d):
-        if d[i].l == 'identity':
-            out += T('GENERATED BY DEFAULT AS IDENTITY')
+        if d[i].l == 'identity':  # a serial: psqlODBC turns SELECT @@IDENTITY into currval of its sequence
+            out[1:] = T('bigserial' if out[1].l == 'bigint' else 'serial')
             i = close(d, i + 1) + 1 if i + 1 < len(d) and d[i + 1].t == '(' else i + 1
             continue
         out.append(d[i])
@@ -489,13 +501,9 @@ def split_batch(ts):
     return stmts + ([cur] if cur else [])
 
 
-def is_block_begin(st):
-    return st[0].l == 'begin' and len(st) == 1
-
-
 def take(stmts, i):
     """One T-SQL statement or BEGIN..END block from stmts[i:]: (list of statements, next index)."""
-    if is_block_begin(stmts[i]):
+    if stmts[i][0].l == 'begin' and len(stmts[i]) == 1:
         body, i = [], i + 1
         while i < len(stmts) and stmts[i][0].l != 'end':
             part, i = take(stmts, i)
@@ -526,7 +534,8 @@ def render_stmt(st, plpgsql=False):
     words = [t.l for t in st[:2]] + ['', '']
     if words[0] == 'set' and words[1] in DROP_SET:
         return ''
-    if words[0] in ('begin', 'commit', 'rollback') and words[1] in ('tran', 'transaction', 'work', ''):
+    if words[0] in ('begin', 'commit', 'rollback') and words[1] in ('tran', 'transaction', 'work', '') and \
+            (len(st) <= 2 or words[0] != 'begin'):  # BEGIN TRAN, COMMIT TRAN name
         sql = words[0].upper()
     elif words[0] in ('create', 'alter') and 'function' in (st[1].l, st[3].l if len(st) > 3 else ''):
         sql = render(r_function(st))
@@ -536,12 +545,13 @@ def render_stmt(st, plpgsql=False):
 
 
 def translate(sql):
-    """A T-SQL batch -> PostgreSQL text (';'-separated statements)."""
-    ts = r_tokens(tokenize(sql))
-    stmts, out, i = split_batch(ts), [], 0
-    while i < len(stmts):
-        part, i = take(stmts, i)
-        out += [s for s in (render_stmt(x) for x in part) if s]
+    """T-SQL (batches split at GO lines) -> PostgreSQL text (';'-separated statements)."""
+    out = []
+    for batch in re.split(r'(?im)^[ \t]*go[ \t]*$', sql):
+        stmts, i = split_batch(r_tokens(tokenize(batch))), 0
+        while i < len(stmts):
+            part, i = take(stmts, i)
+            out += [s for s in (render_stmt(x) for x in part) if s]
     return ';\n'.join(out)
 
 
@@ -556,6 +566,9 @@ def learn_schema(sql):
             for t in st:
                 if t.k in ('id', 'qid') and t.l != t.t.strip('[]"'):
                     SCHEMA_CASE.setdefault(t.l, t.t.strip('[]"'))
+
+
+SELECT_WORDS = {'select', 'distinct', 'all', 'top'}
 
 
 def query_case(ts):
@@ -573,8 +586,10 @@ def query_case(ts):
         elif sel and sel[-1] == depth and t.l in ('from', 'into', 'where', 'union', 'group', 'order', 'having'):
             sel.pop()
         elif sel and t.k in ('id', 'qid'):
-            name = t.t.strip('[]"')
-            (aliases if i and ts[i - 1].l == 'as' else names).setdefault(name.lower(), name)
+            name, nxt = t.t.strip('[]"'), (ts[i + 1] if i + 1 < len(ts) else Tok('op', ','))
+            alias = ts[i - 1].l == 'as' or (sel[-1] == depth and (nxt.t == ',' or nxt.l == 'from')
+                                            and ts[i - 1].t not in (',', '.') and ts[i - 1].l not in SELECT_WORDS)
+            (aliases if alias else names).setdefault(name.lower(), name)
     names.update(aliases)
     return names
 
@@ -610,6 +625,10 @@ def recv_exact(sock, n):
     return bytes(buf)
 
 
+# psqlODBC itself replaces "@@IDENTITY" and the character after it with NULL or currval('seq'::regclass)
+ODBC_IDENTITY = re.compile(r"(?i)\bselect\s+(?:NULL|currval\('[^']*'::regclass\))(?=as\s|\s*(?:;|$))")
+
+
 def rewrite_query(sql, conn):
     """Rewrite one Query message's text; remember the column-name spellings for its RowDescriptions."""
     try:
@@ -617,7 +636,7 @@ def rewrite_query(sql, conn):
         conn.names = query_case(ts)
         if any(t.l == 'table' for t in ts[:3]):
             learn_schema(sql)
-        new = translate(sql)
+        new = translate(ODBC_IDENTITY.sub('select lastval() ', sql))
     except Exception as e:  # a statement no rule understands goes to PostgreSQL as it came
         new = sql
         log(conn.id, 'rewrite failed: %r' % e)
@@ -666,14 +685,11 @@ class Conn:
             head = recv_exact(self.client, 5)
             typ, n = head[:1], struct.unpack('!i', head[1:])[0]
             body = recv_exact(self.client, n - 4)
-            if typ == b'Q':
-                sql = rewrite_query(body[:-1].decode('utf-8'), self).encode('utf-8') + b'\0'
-                body = sql
-            elif typ == b'P':
-                a = body.index(b'\0') + 1
+            if typ in (b'Q', b'P'):  # a simple Query, or the Parse of an extended-protocol one
+                a = 0 if typ == b'Q' else body.index(b'\0') + 1
                 b = body.index(b'\0', a)
-                sql = rewrite_query(body[a:b].decode('utf-8'), self).encode('utf-8')
-                body = body[:a] + sql + body[b:]
+                sql = rewrite_query(body[a:b].decode('utf-8', 'surrogateescape'), self)
+                body = body[:a] + sql.encode('utf-8', 'surrogateescape') + body[b:]
             self.server.sendall(typ + struct.pack('!i', len(body) + 4) + body)
             if typ == b'X':
                 return
@@ -718,12 +734,13 @@ def load_schema_case():
 
 
 def main():
+    global LOG
     args = sys.argv[1:]
+    if args[:1] == ['--log']:
+        LOG, args = args[1], args[2:]
     if args[:1] == ['--translate']:
         with open(args[1], encoding='utf-8-sig') as f:
-            for batch in re.split(r'(?im)^\s*go\s*$', f.read()):
-                if batch.strip():
-                    print(translate(batch) + ';')
+            print(translate(f.read()) + ';')
         return
     load_schema_case()
     port = int(args[0]) if args else int(os.environ.get('TSQL_PROXY_PORT', '1433'))

@@ -1,8 +1,12 @@
+using System;
 using System.Collections.Generic;
+using System.Data.Odbc;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Xml.Linq;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace WMSService.Tests
 {
@@ -11,7 +15,10 @@ namespace WMSService.Tests
     /// </summary>
     public static class Service
     {
-        public const string Root = "http://127.0.0.1:8080";
+        public static readonly string Root = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("WMS_PORT") ?? "8080");
+        static readonly string Database = "Driver={PostgreSQL Unicode};Server=127.0.0.1;Port="
+            + (Environment.GetEnvironmentVariable("WMS_PROXY_PORT") ?? "1433") + ";Database="
+            + (Environment.GetEnvironmentVariable("WMS_DB") ?? "wms") + ";Uid=wms;Pwd=wms;UseServerSidePrepare=0";
         static readonly HttpClient client = new HttpClient();
 
         public static string Get(string path)
@@ -28,6 +35,34 @@ namespace WMSService.Tests
             }
             var response = client.PostAsync(Root + path, new FormUrlEncodedContent(form)).Result;
             return response.Content.ReadAsStringAsync().Result;
+        }
+
+        /// <summary>
+        /// Runs T-SQL against the service's database (through SQL Server's stand-in) to insert a test's
+        /// rows or read what a job wrote; returns the first column of each row.
+        /// </summary>
+        public static List<string> Sql(string sql)
+        {
+            var rows = new List<string>();
+            using (var conn = new OdbcConnection(Database))
+            {
+                conn.Open();
+                using (var cmd = conn.CreateCommand())
+                {
+                    cmd.CommandText = sql;
+                    using (var reader = cmd.ExecuteReader())
+                    {
+                        do
+                        {
+                            while (reader.FieldCount > 0 && reader.Read())
+                            {
+                                rows.Add(Convert.ToString(reader.GetValue(0)));
+                            }
+                        } while (reader.NextResult());
+                    }
+                }
+            }
+            return rows;
         }
 
         /// <summary>
