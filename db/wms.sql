@@ -25,3 +25,386 @@ create table sys_sysinfo_type (
   SysType nvarchar(50),
   SysValue nvarchar(100)
 );
+
+-- == 收货、入库单、上架、箱码扫描 (J15-J19) ==
+-- 策略 (GetSm_StrategyInfoNew_Only)
+create table sm_strategyinfo (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  ownercode nvarchar(100),
+  strategycode nvarchar(100),
+  strategytype nvarchar(100)
+);
+-- 每日库存备份 (CheckStockEveryDay)
+create table wh_stock_everyday (
+  ID int identity(1,1) primary key,
+  hzdate nvarchar(100)
+);
+-- 入库订单
+create table po_order_h (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  ordercode nvarchar(100),
+  ordertype nvarchar(100),
+  billtype nvarchar(100),
+  orderstatus nvarchar(100),
+  custcode nvarchar(100),
+  ownercode nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  erp_orderid nvarchar(100),
+  receiptcount int,
+  fordercount int,
+  orderdate nvarchar(100),
+  makercode nvarchar(100)
+);
+create table po_order_b (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100),
+  invcode nvarchar(100),
+  ordernum decimal(18,4),
+  storenum decimal(18,4),
+  def nvarchar(100),
+  samplestatus nvarchar(100),
+  producedate nvarchar(100),
+  producenum nvarchar(100),
+  expirydate nvarchar(100),
+  erp_order_bid decimal(18,4)
+);
+-- 汇总单与订单
+create table wh_mergebill (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  mergecode nvarchar(100),
+  ordercode nvarchar(100),
+  ordertype nvarchar(100),
+  operatorcode nvarchar(100)
+);
+-- 收货组盘
+create table wh_receipt (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  mergecode nvarchar(100),
+  palletcode nvarchar(100),
+  barcode nvarchar(100),
+  invcode nvarchar(100),
+  num decimal(18,4),
+  ordernum decimal(18,4),
+  expirydate nvarchar(100),
+  producedate nvarchar(100),
+  producenum nvarchar(100),
+  operatorcode nvarchar(100),
+  status nvarchar(100),
+  ordertype nvarchar(100),
+  ownercode nvarchar(100),
+  warestatus nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  erp_corp nvarchar(100),
+  receipttype nvarchar(100),
+  dodate nvarchar(100),
+  dotime nvarchar(100),
+  inbatch nvarchar(100),
+  storagecode nvarchar(100),
+  iscross nvarchar(100),
+  billtype nvarchar(100),
+  orderbid decimal(18,4),
+  producenum_in nvarchar(100),
+  producenum_pro nvarchar(100),
+  producenum_supplier nvarchar(100),
+  confirmman nvarchar(100),
+  confirmdate nvarchar(100),
+  confirmtime nvarchar(100),
+  instockman nvarchar(100),
+  instockdate nvarchar(100),
+  instocktime nvarchar(100)
+);
+create table wh_receipt_backup (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  mergecode nvarchar(100),
+  invcode nvarchar(100),
+  num decimal(18,4),
+  orderbid decimal(18,4)
+);
+create table wh_receipt_uniquecode (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  mergecode nvarchar(100),
+  receiptid decimal(18,4),
+  palletcode nvarchar(100),
+  invcode nvarchar(100),
+  invsn nvarchar(100),
+  boxsn nvarchar(100),
+  producedate nvarchar(100),
+  scanman nvarchar(100),
+  scandate nvarchar(100),
+  scantime nvarchar(100),
+  status nvarchar(100),
+  iscross nvarchar(100)
+);
+create table wh_inbox (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  invcode nvarchar(100),
+  invsn nvarchar(100),
+  boxsn nvarchar(100),
+  zxtype nvarchar(100),
+  producedate nvarchar(100),
+  status nvarchar(100),
+  scanman nvarchar(100),
+  scandate nvarchar(100),
+  scantime nvarchar(100)
+);
+create table sys_uploadfile (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100),
+  filenames nvarchar(100),
+  filepath_o nvarchar(100),
+  filepath_m nvarchar(100),
+  filepath_real_o nvarchar(100),
+  filepath_real_m nvarchar(100),
+  warehousecode nvarchar(100),
+  producenum nvarchar(100),
+  receiptid decimal(18,4),
+  invcode nvarchar(100),
+  upwaveno nvarchar(100),
+  uploadman nvarchar(100),
+  uploaddate nvarchar(100),
+  uploadtime nvarchar(100)
+);
+-- 收货差异原因
+create table bd_receivingdifference (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  remark nvarchar(500)
+);
+-- 库位、库区与ERP仓库
+create table bd_storageinfo (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  storagecode nvarchar(100),
+  areacode nvarchar(100),
+  storagetype nvarchar(100),
+  storagetype_cc nvarchar(100),
+  ownercode nvarchar(100),
+  ispiece nvarchar(100),
+  bindtype nvarchar(100),
+  bindcode nvarchar(100),
+  freezestatus nvarchar(100)
+);
+create table bd_erpstoretoarea (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  areacode nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100)
+);
+-- 托盘
+create table bd_palletinfo (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  palletcode nvarchar(100),
+  usestatus nvarchar(100),
+  releaseman nvarchar(100),
+  releasetime nvarchar(100)
+);
+-- 商品
+create table bd_inventoryinfo (
+  ID int identity(1,1) primary key,
+  invcode nvarchar(100),
+  invname nvarchar(100),
+  invspec nvarchar(100),
+  unitcode nvarchar(100),
+  package decimal(18,4),
+  smallcategory nvarchar(100),
+  barcode nvarchar(100)
+);
+create table bd_inventory_property (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  invcode nvarchar(100),
+  ctrstatus nvarchar(100),
+  ctrdate nvarchar(100),
+  receiptrate nvarchar(100),
+  storagetype_cc nvarchar(100),
+  minfloor int,
+  maxfloor int,
+  qualitydaynum decimal(18,4),
+  isproducenum_in nvarchar(100),
+  isproducenum_pro nvarchar(100),
+  isproducenum_supplier nvarchar(100)
+);
+-- 待上架与库存
+create table wh_instock (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  receiptid decimal(18,4),
+  mergecode nvarchar(100),
+  palletcode nvarchar(100),
+  storagecode nvarchar(100),
+  storagetype nvarchar(100),
+  invcode nvarchar(100),
+  num decimal(18,4),
+  realnum decimal(18,4),
+  inbatch nvarchar(100),
+  ownercode nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  receipttype nvarchar(100),
+  producedate nvarchar(100),
+  producenum nvarchar(100),
+  expirydate nvarchar(100),
+  qualitydaynum decimal(18,4),
+  producenum_in nvarchar(100),
+  producenum_pro nvarchar(100),
+  producenum_supplier nvarchar(100),
+  status nvarchar(100),
+  operatorcode nvarchar(100),
+  dodate nvarchar(100),
+  bdotime nvarchar(100),
+  edotime nvarchar(100)
+);
+create table wh_instock_detail (
+  id int,
+  storagecode nvarchar(100),
+  invcode nvarchar(100),
+  num decimal(18,4),
+  operatorcode nvarchar(100),
+  dodate nvarchar(100),
+  dotime nvarchar(100)
+);
+create table wh_stock (
+  ID int identity(1,1) primary key,
+  ownercode nvarchar(100),
+  warehousecode nvarchar(100),
+  storagecode nvarchar(100),
+  palletcode nvarchar(100),
+  storagetype nvarchar(100),
+  areacode nvarchar(100),
+  inbatch nvarchar(100),
+  invcode nvarchar(100),
+  num decimal(18,4),
+  tasknum decimal(18,4),
+  package decimal(18,4),
+  qualitydaynum decimal(18,4),
+  producedate nvarchar(100),
+  expirydate nvarchar(100),
+  producenum nvarchar(100),
+  freezestatus nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  producenum_in nvarchar(100),
+  producenum_pro nvarchar(100),
+  producenum_supplier nvarchar(100),
+  custcode nvarchar(100),
+  containertype nvarchar(100),
+  containercnt decimal(18,4),
+  ripeness nvarchar(100)
+);
+create table bd_unitinfo (
+  ID int identity(1,1) primary key,
+  unitcode nvarchar(100),
+  unitname nvarchar(100)
+);
+-- 库区
+create table bd_areainfo (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  areacode nvarchar(100),
+  areaname nvarchar(100),
+  areashortname nvarchar(100)
+);
+-- 当前日期/时间: 'date' yyyy-mm-dd, 'time' hh:mi:ss
+create function dbo.getdatetime(@type nvarchar(10)) returns nvarchar(20) as begin return (case when @type = 'date' then convert(varchar(10), getdate(), 23) else convert(varchar(8), getdate(), 108) end) end;
+create function dbo.getpackage(@invcode nvarchar(100)) returns decimal(18,4) as begin return (select isnull(max(package), 1) from bd_inventoryinfo where invcode = @invcode) end;
+create function dbo.getinvname(@invcode nvarchar(100)) returns nvarchar(100) as begin return (select max(invname) from bd_inventoryinfo where invcode = @invcode) end;
+create function dbo.getunitname(@unitcode nvarchar(100)) returns nvarchar(100) as begin return (select isnull(max(unitname), @unitcode) from bd_unitinfo where unitcode = @unitcode) end;
+create function dbo.getareaname(@areacode nvarchar(100), @warehousecode nvarchar(100)) returns nvarchar(100) as begin return (select max(areaname) from bd_areainfo where areacode = @areacode and warehousecode = @warehousecode) end;
+create function dbo.getareashortname(@warehousecode nvarchar(100), @areacode nvarchar(100)) returns nvarchar(100) as begin return (select max(areashortname) from bd_areainfo where areacode = @areacode and warehousecode = @warehousecode) end;
+create function dbo.GetStorageType_New(@storagecode nvarchar(100)) returns nvarchar(100) as begin return (select max(storagetype) from bd_storageinfo where storagecode = @storagecode) end;
+-- 分步式收货(@filetype Y)与快速收货能否同用: @istodo 1 通用; 否则单号已有快速收货记录(直接写成状态1)时为 N
+create function dbo.CheckReceiptType(@mergecode nvarchar(100), @filetype nvarchar(10), @istodo nvarchar(10)) returns nvarchar(1) as begin return (case when @istodo = '1' or not exists (select 1 from wh_receipt where mergecode = @mergecode and status = '1' and isnull(confirmman, '') = '') then 'Y' else 'N' end) end;
+-- 货主
+create table bd_ownerinfo (
+  ID int identity(1,1) primary key,
+  ownercode nvarchar(100),
+  ownername nvarchar(100),
+  bd_status nvarchar(100)
+);
+-- 盘点单 (上架校检读)
+create table wh_stock_checkvouch (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  storagecode nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  num decimal(18,4),
+  status nvarchar(100)
+);
+-- 移库补货任务 (上架校检读)
+create table wh_task_movegoods (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  invcode nvarchar(100),
+  nstoragecode nvarchar(100),
+  npalletcode nvarchar(100),
+  status nvarchar(100),
+  producenum nvarchar(100),
+  expirydate nvarchar(100),
+  producenum_in nvarchar(100),
+  producenum_pro nvarchar(100),
+  producenum_supplier nvarchar(100)
+);
+alter table bd_storageinfo add palletnum int;
+alter table bd_storageinfo add goodsnum int;
+alter table bd_storageinfo add uporder int;
+alter table bd_storageinfo add abcdefinition nvarchar(100);
+alter table bd_storageinfo add picktype nvarchar(100);
+alter table bd_areainfo add uporder int;
+-- 物流分类
+create table bd_logiclass_category (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  categorycode nvarchar(100),
+  classcode nvarchar(100)
+);
+create table bd_logiclass_invcode (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  invcode nvarchar(100),
+  classcode nvarchar(100)
+);
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_RealNumBiggerThanOrderNum','zh_cn','实收数量大于订单数量,请检查');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_OrderIsNotExistInv','zh_cn','订单中不存在该商品,请检查');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_StorageERPNotSameToOrder','zh_cn','库位所属ERP仓库与订单不一致,请检查');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_MergeCodeNotExists','zh_cn','合单号:{0}在系统中找不到,请检查');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_SubmitSuccess','zh_cn','提交成功');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Public_UnqualifiedReasonNotExist','zh_cn','仓库{0}未维护不合格原因,请检查');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Public_clNotFound','zh_cn','策略{0}未设定,请检查');
+-- 库存变更记账 (GetStockChangeSQL)
+create table wh_stock_changeinfo (
+  ID int identity(1,1) primary key,
+  stockid int,
+  ownercode nvarchar(100),
+  warehousecode nvarchar(100),
+  storagecode nvarchar(100),
+  palletcode nvarchar(100),
+  storagetype nvarchar(100),
+  inbatch nvarchar(100),
+  invcode nvarchar(100),
+  ynum decimal(18,4),
+  cnum decimal(18,4),
+  producedate nvarchar(100),
+  expirydate nvarchar(100),
+  producenum nvarchar(100),
+  custcode nvarchar(100),
+  ordercode nvarchar(100),
+  type nvarchar(100),
+  dodate nvarchar(100),
+  dotime nvarchar(100),
+  ytasknum decimal(18,4),
+  producenum_in nvarchar(100),
+  producenum_pro nvarchar(100),
+  producenum_supplier nvarchar(100),
+  containertype nvarchar(100),
+  containercnt decimal(18,4),
+  ripeness nvarchar(100)
+);

@@ -193,6 +193,9 @@ def r_tokens(ts):
     return out
 
 
+SET_OPS = {'union', 'except', 'intersect'}
+
+
 def r_top(ts):
     """SELECT [DISTINCT] TOP n / TOP (n) -> LIMIT n at the end of that SELECT (its subquery or statement)."""
     i = 0
@@ -210,11 +213,14 @@ def r_top(ts):
                     e += 1
                 del ts[j:e]
                 d, k = 0, i
-                while k < len(ts) and d >= 0:
+                while k < len(ts) and d >= 0 and not (d == 0 and ts[k].l in SET_OPS):
                     d += {'(': 1, ')': -1}.get(ts[k].t, 0)
                     k += 1
                 k -= d < 0
                 ts[k:k] = T('LIMIT') + T('(') + n + [Tok('op', ')', False)]
+                if (k + len(n) + 3 < len(ts) and ts[k + len(n) + 3].l in SET_OPS) or (i and ts[i - 1].l in SET_OPS | {'all'}):
+                    ts[k + len(n) + 3:k + len(n) + 3] = [Tok('op', ')', False)]  # a UNION branch: (SELECT .. LIMIT n)
+                    ts[i:i] = [Tok('op', '(')]
         i += 1
     return ts
 
@@ -629,8 +635,13 @@ def recv_exact(sock, n):
 ODBC_IDENTITY = re.compile(r"(?i)\bselect\s+(?:NULL|currval\('[^']*'::regclass\))(?=as\s|\s*(?:;|$))")
 
 
+# psqlODBC's own look-up of the table of an INSERT before "@@IDENTITY" quotes the name as the INSERT spelled it
+ODBC_REGCLASS = re.compile(r"""(?<=')"([^"']+)"(?='::regclass)""")
+
+
 def rewrite_query(sql, conn):
     """Rewrite one Query message's text; remember the column-name spellings for its RowDescriptions."""
+    sql = ODBC_REGCLASS.sub(lambda m: m.group(1).lower(), sql)
     try:
         ts = tokenize(sql)
         conn.names = query_case(ts)
