@@ -56,7 +56,13 @@ create table po_order_h (
   receiptcount int,
   fordercount int,
   orderdate nvarchar(100),
-  makercode nvarchar(100)
+  makercode nvarchar(100),
+  prearrivaldate nvarchar(100),
+  isfromds nvarchar(100),
+  makername nvarchar(100),
+  auditorcode nvarchar(100),
+  auditorname nvarchar(100),
+  isback nvarchar(100)
 );
 create table po_order_b (
   ID int identity(1,1) primary key,
@@ -69,7 +75,13 @@ create table po_order_b (
   producedate nvarchar(100),
   producenum nvarchar(100),
   expirydate nvarchar(100),
-  erp_order_bid decimal(18,4)
+  erp_order_bid nvarchar(100),
+  unitcode nvarchar(100),
+  inprice decimal(18,4),
+  invname nvarchar(100),
+  invshortname nvarchar(100),
+  invspec nvarchar(100),
+  bomcode_b nvarchar(100)
 );
 -- 汇总单与订单
 create table wh_mergebill (
@@ -116,7 +128,10 @@ create table wh_receipt (
   confirmtime nvarchar(100),
   instockman nvarchar(100),
   instockdate nvarchar(100),
-  instocktime nvarchar(100)
+  instocktime nvarchar(100),
+  bomcode_receipt nvarchar(100),
+  tmppalletcode nvarchar(100),
+  ordercode nvarchar(100)
 );
 create table wh_receipt_backup (
   ID int identity(1,1) primary key,
@@ -408,3 +423,149 @@ create table wh_stock_changeinfo (
   containercnt decimal(18,4),
   ripeness nvarchar(100)
 );
+-- 汇总控制锁
+create table sm_hzlock (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  lockcode nvarchar(100),
+  status nvarchar(100)
+);
+-- 单据类型
+create table bd_billtype_b (
+  ID int identity(1,1) primary key,
+  billtype nvarchar(100),
+  billid nvarchar(100),
+  billname nvarchar(100),
+  isproducenum nvarchar(100)
+);
+-- 收货分组、入库单及其临时表 (generation_po_final)
+create table wh_receipt_group (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  ownercode nvarchar(100),
+  mergecode nvarchar(100),
+  invcode nvarchar(100),
+  num decimal(18,4),
+  surnum decimal(18,4),
+  producenum nvarchar(100),
+  expirydate nvarchar(100),
+  producedate nvarchar(100),
+  ordercode nvarchar(100),
+  ordertype nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  bomcode_group nvarchar(100),
+  orderbid decimal(18,4),
+  producenum_in nvarchar(100),
+  producenum_pro nvarchar(100),
+  producenum_supplier nvarchar(100)
+);
+create table po_final_h_tmp (
+  ID int identity(1,1) primary key,
+  ownercode nvarchar(100),
+  warehousecode nvarchar(100),
+  mergecode nvarchar(100),
+  billcode nvarchar(100),
+  ordercode nvarchar(100),
+  billdate nvarchar(100),
+  prearrivaldate nvarchar(100),
+  orderdate nvarchar(100),
+  custcode nvarchar(100),
+  status nvarchar(100),
+  printstatus nvarchar(100),
+  iprintcount decimal(18,4),
+  billtype nvarchar(100),
+  erp_orderid nvarchar(100),
+  isfromds nvarchar(100),
+  makercode nvarchar(100),
+  makername nvarchar(100),
+  auditorcode nvarchar(100),
+  auditorname nvarchar(100),
+  ordertype nvarchar(100),
+  isback nvarchar(100)
+);
+create table po_final_b_tmp (
+  ID int identity(1,1) primary key,
+  mergecode nvarchar(100),
+  ordercode nvarchar(100),
+  invcode nvarchar(100),
+  invname nvarchar(100),
+  unitcode nvarchar(100),
+  num decimal(18,4),
+  inprice decimal(18,4),
+  nmoney decimal(18,4),
+  producenum nvarchar(100),
+  producedate nvarchar(100),
+  expirydate nvarchar(100),
+  invshortname nvarchar(100),
+  invspec nvarchar(100),
+  erp_order_bid nvarchar(100),
+  mxid nvarchar(100),
+  bomcode_final nvarchar(100),
+  producenum_in nvarchar(100),
+  producenum_pro nvarchar(100),
+  producenum_supplier nvarchar(100),
+  orderbid decimal(18,4)
+);
+create table po_final_h (
+  ID int identity(1,1) primary key,
+  billcode nvarchar(100),
+  ordercode nvarchar(100),
+  warehousecode nvarchar(100),
+  orderdate nvarchar(100),
+  billdate nvarchar(100),
+  billtime nvarchar(100),
+  custcode nvarchar(100),
+  billtype nvarchar(100),
+  status nvarchar(100),
+  printstatus nvarchar(100),
+  iprintcount decimal(18,4),
+  ownercode nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  dockstatus nvarchar(100),
+  erp_orderid nvarchar(100),
+  isfromds nvarchar(100),
+  makercode nvarchar(100),
+  makername nvarchar(100),
+  auditorcode nvarchar(100),
+  auditorname nvarchar(100),
+  ordertype nvarchar(100),
+  isback nvarchar(100),
+  isfromerp nvarchar(100)
+);
+create table po_final_b (
+  ID int identity(1,1) primary key,
+  billcode nvarchar(100),
+  invcode nvarchar(100),
+  invname nvarchar(100),
+  invspec nvarchar(100),
+  unitcode nvarchar(100),
+  producenum nvarchar(100),
+  expirydate nvarchar(100),
+  producedate nvarchar(100),
+  inprice decimal(18,4),
+  num decimal(18,4),
+  erp_order_bid nvarchar(100),
+  mxid nvarchar(100),
+  bomcode_final nvarchar(100),
+  orderbid decimal(18,4),
+  producenum_in nvarchar(100),
+  producenum_pro nvarchar(100),
+  producenum_supplier nvarchar(100)
+);
+-- 单据操作记录
+create table wh_operation_order (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100),
+  ordertype nvarchar(100),
+  operationtype nvarchar(100),
+  doman nvarchar(100),
+  dodate nvarchar(100),
+  dotime nvarchar(100),
+  warehousecode nvarchar(100)
+);
+create function dbo.trim(@s nvarchar(4000)) returns nvarchar(4000) as begin return (ltrim(rtrim(@s))) end;
+-- 入库单是否按批次分单: 单据类型的 isproducenum
+create function dbo.GetFinal_IsProduceNum(@ordertype nvarchar(100), @billtype nvarchar(100)) returns nvarchar(1) as begin return (select isnull(max(isproducenum), 'N') from bd_billtype_b where billtype = @ordertype and billid = @billtype) end;
+-- 订单是否收完: 每行入库数量不小于订单数量时为 1
+create function dbo.CheckPoOrderDone(@ordercode nvarchar(100)) returns nvarchar(1) as begin return (case when exists (select 1 from po_order_b where ordercode = @ordercode and isnull(storenum, 0) < isnull(ordernum, 0)) then '0' else '1' end) end;

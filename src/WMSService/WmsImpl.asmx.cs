@@ -82,6 +82,16 @@ namespace WMSService
 
         }
 
+        /// <summary>
+        /// 入库单生成
+        /// </summary>
+        [WebMethod]
+        public string[] generation_po_final(string warehouseCode, string ownerCode, string DBNo)
+        {
+            var Hz = new HZ.入库单生成.generation_po_final();
+            return Hz.DoHZ(warehouseCode, ownerCode, DBNo);
+        }
+
 
         [WebMethod]
         public string[] Start_PickTask_BZ(string p_warehousecode, string p_ownercode, string p_sqlwhere, string p_strtype, string p_strinfo, int p_count,
