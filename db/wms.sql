@@ -277,7 +277,14 @@ create table wh_instock (
   operatorcode nvarchar(100),
   dodate nvarchar(100),
   bdotime nvarchar(100),
-  edotime nvarchar(100)
+  edotime nvarchar(100),
+  realstoragecode nvarchar(100),
+  tmppalletcode nvarchar(100),
+  checkcyflag nvarchar(100),
+  receiptdate nvarchar(100),
+  receipttime nvarchar(100),
+  wh_check_diff_flwid nvarchar(100),
+  ordertype nvarchar(100)
 );
 create table wh_instock_detail (
   id int,
@@ -366,7 +373,8 @@ create table wh_task_movegoods (
   expirydate nvarchar(100),
   producenum_in nvarchar(100),
   producenum_pro nvarchar(100),
-  producenum_supplier nvarchar(100)
+  producenum_supplier nvarchar(100),
+  tpalletcode nvarchar(100)
 );
 alter table bd_storageinfo add palletnum int;
 alter table bd_storageinfo add goodsnum int;
@@ -569,3 +577,95 @@ create function dbo.trim(@s nvarchar(4000)) returns nvarchar(4000) as begin retu
 create function dbo.GetFinal_IsProduceNum(@ordertype nvarchar(100), @billtype nvarchar(100)) returns nvarchar(1) as begin return (select isnull(max(isproducenum), 'N') from bd_billtype_b where billtype = @ordertype and billid = @billtype) end;
 -- 订单是否收完: 每行入库数量不小于订单数量时为 1
 create function dbo.CheckPoOrderDone(@ordercode nvarchar(100)) returns nvarchar(1) as begin return (case when exists (select 1 from po_order_b where ordercode = @ordercode and isnull(storenum, 0) < isnull(ordernum, 0)) then '0' else '1' end) end;
+-- 删除的收货组盘与待上架 (DeleteReceipt_One)
+create table wh_receipt_delbak (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  mergecode nvarchar(100),
+  palletcode nvarchar(100),
+  barcode nvarchar(100),
+  invcode nvarchar(100),
+  num decimal(18,4),
+  expirydate nvarchar(100),
+  producedate nvarchar(100),
+  inbatch nvarchar(100),
+  dodate nvarchar(100),
+  dotime nvarchar(100),
+  operatorcode nvarchar(100),
+  status nvarchar(100),
+  ordertype nvarchar(100),
+  producenum nvarchar(100),
+  ownercode nvarchar(100),
+  warestatus nvarchar(100),
+  ordercode nvarchar(100),
+  tmppalletcode nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  erp_corp nvarchar(100),
+  receipttype nvarchar(100),
+  ordernum decimal(18,4),
+  iscross nvarchar(100),
+  storagecode nvarchar(100),
+  delman nvarchar(100),
+  deldate nvarchar(100),
+  deltime nvarchar(100)
+);
+create table wh_instock_delbak (
+  ID int identity(1,1) primary key,
+  receiptid decimal(18,4),
+  warehousecode nvarchar(100),
+  palletcode nvarchar(100),
+  storagecode nvarchar(100),
+  realstoragecode nvarchar(100),
+  storagetype nvarchar(100),
+  invcode nvarchar(100),
+  num decimal(18,4),
+  realnum decimal(18,4),
+  mergecode nvarchar(100),
+  inbatch nvarchar(100),
+  dodate nvarchar(100),
+  bdotime nvarchar(100),
+  edotime nvarchar(100),
+  operatorcode nvarchar(100),
+  status nvarchar(100),
+  producenum nvarchar(100),
+  producedate nvarchar(100),
+  expirydate nvarchar(100),
+  qualitydaynum decimal(18,4),
+  ordertype nvarchar(100),
+  ownercode nvarchar(100),
+  tmppalletcode nvarchar(100),
+  checkcyflag nvarchar(100),
+  receiptdate nvarchar(100),
+  receipttime nvarchar(100),
+  wh_check_diff_flwid nvarchar(100),
+  receipttype nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  delman nvarchar(100),
+  deldate nvarchar(100),
+  deltime nvarchar(100)
+);
+-- 拣货、复核任务 (释放托盘时读)
+create table wh_pick (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  tpalletcode nvarchar(100),
+  taskstatus nvarchar(100)
+);
+create table wh_rechecktask (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  palletcode nvarchar(100),
+  status nvarchar(100)
+);
+create table wh_pickbz_h (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  tpalletcode nvarchar(100),
+  taskstatus nvarchar(100)
+);
+create table wh_pickbz_b (
+  ID int identity(1,1) primary key,
+  palletcode nvarchar(100),
+  orderstatus nvarchar(100)
+);

@@ -195,7 +195,7 @@ namespace RF.ReceiptStorage
                 {
                     strSQL = "select id from wh_instock where receiptid='" + SqlText(id) + "' and isnull(realnum,0)>0";
                     string[,] ArrStr1 = api._QueryData(strSQL, DBNo);
-                    if (ArrStr1[0, 0] == "1")
+                    if (ArrStr1[0, 0] == "0")
                     {
                         arr[0] = "1";
                         arr[1] = "该商品已有上架信息，不能删除";

@@ -1,0 +1,150 @@
+using Xunit;
+
+namespace WMSService.Tests
+{
+    /// <summary>
+    /// J15 RF receiving, J17 inbound bills, J18 put-away: warehouse W09, every code carries the test's tag.
+    /// </summary>
+    public class ReceivingTests
+    {
+        static ReceivingTests()
+        {
+            Service.Sql("insert into sm_strategyinfo(warehousecode,strategycode,strategytype) values ('W09','079','1');"
+                + "insert into sm_hzlock(warehousecode,lockcode,status) values ('W09','04','N')");
+        }
+
+        /// <summary>
+        /// An open purchase order PO{t} of 10 × I{t} for owner O{t}, merged as M{t}, and location L{t}0010011
+        /// in area A{t} of ERP warehouse E9; returns the order line's id.
+        /// </summary>
+        static string Order(string t)
+        {
+            Service.Sql("insert into po_order_h(warehousecode,ordercode,ordertype,billtype,orderstatus,ownercode,erp_corp,erp_warehouseid) values ('W09','PO" + t + "','P','B01','1','O" + t + "','O" + t + "','E9');"
+                + "insert into po_order_b(ordercode,invcode,ordernum,storenum,inprice) values ('PO" + t + "','I" + t + "',10,0,2);"
+                + "insert into wh_mergebill(warehousecode,mergecode,ordercode,ordertype) values ('W09','M" + t + "','PO" + t + "','P');"
+                + "insert into bd_ownerinfo(ownercode,bd_status) values ('O" + t + "','N');"
+                + "insert into bd_erpstoretoarea(warehousecode,areacode,erp_corp,erp_warehouseid) values ('W09','A" + t + "','O" + t + "','E9');"
+                + "insert into bd_storageinfo(warehousecode,storagecode,areacode,storagetype,ownercode,freezestatus) values ('W09','L" + t + "0010011','A" + t + "','01','O" + t + "','0');"
+                + "insert into bd_inventoryinfo(invcode,invname,unitcode,package) values ('I" + t + "','Goods " + t + "','PCS',1);"
+                + "insert into bd_inventory_property(warehousecode,invcode,ctrstatus) values ('W09','I" + t + "','0')");
+            return Service.Sql("select id from po_order_b where ordercode='PO" + t + "'")[0];
+        }
+
+        static string[] Receive(string t, string line, string num, string invCode = null)
+        {
+            return Service.Call("CommitReceipt", "warehouseCode", "W09", "storageCode", "L" + t + "0010011", "receiptType", "1",
+                "mergeCode", "M" + t, "invCode", invCode ?? "I" + t, "produceDate", "", "produceNum", "", "expiryDate", "",
+                "orderType", "P", "cl057", "", "num", num, "customerCode", "", "overchargeNum", "0", "orderNum", "10",
+                "erp_Corp", "O" + t, "erp_warehouseId", "E9", "barCode", "I" + t, "operatorCode", "u" + t, "ID", line,
+                "package", "1", "qualityDayNum", "0", "DBNo", "0", "Language", "zh_cn", "producenum_in", "",
+                "producenum_pro", "", "producenum_sp", "", "data", "", "data_names", "");
+        }
+
+        static string[] PutAway(string t, string id, string num, string location = null)
+        {
+            return Service.Call("commitInstock", "warehouseCode", "W09", "erp_Corp", "O" + t, "erp_warehouseId", "E9",
+                "oldStorageCode", "L" + t + "0010011", "newStorageCode", location ?? "L" + t + "0010011", "palletCode", "",
+                "invCode", "I" + t, "package", "1", "orderNum", "10", "num", num, "produceDate", "", "produceNum", "",
+                "expiryDate", "", "receiptType", "1", "id", id, "operatorCode", "u" + t, "DBNo", "0", "Language", "zh_cn",
+                "producenum_in", "", "producenum_Pro", "", "producenum_supplier", "");
+        }
+
+        static string InStock(string t, string receiptId)
+        {
+            Service.Sql("insert into wh_instock(warehousecode,receiptid,palletcode,storagecode,storagetype,invcode,num,realnum,inbatch,ownercode,erp_corp,erp_warehouseid,receipttype,producedate,producenum,expirydate,qualitydaynum,producenum_in,producenum_pro,producenum_supplier,status,operatorcode)"
+                + " values ('W09'," + receiptId + ",'','L" + t + "0010011','01','I" + t + "',10,0,'2026-01-01','O" + t + "','O" + t + "','E9','1','','','',0,'','','','0','u" + t + "')");
+            return Service.Sql("select max(id) from wh_instock where invcode='I" + t + "'")[0];
+        }
+
+        [Fact]
+        public void J15_ReceiveAgainstAnOrderAndConfirmIt()
+        {
+            string line = Order("15a");
+            Assert.Equal("0", Receive("15a", line, "4")[0]);
+            Assert.Equal("0", Receive("15a", line, "6")[0]);
+            Assert.Equal(new[] { "10.0000", "0" }, new[] { Service.Sql("select num from wh_receipt where mergecode='M15a'")[0], Service.Sql("select status from wh_receipt where mergecode='M15a'")[0] });
+            Assert.Equal("0", Service.Call("CheckReceiptStatus", "warehouseCode", "W09", "mergeCode", "M15a", "operatorCode", "u15a", "DBNo", "0")[0]);
+
+            Assert.Equal("0", Service.Call("ConfirmReceiptTask", "warehouseCode", "W09", "mergeCode", "M15a", "operatorCode", "u15a", "DBNo", "0")[0]);
+            Assert.Equal("10.0000", Service.Sql("select num from wh_stock where storagecode='L15a0010011' and invcode='I15a'")[0]);
+            Assert.Equal("2", Service.Sql("select orderstatus from po_order_h where ordercode='PO15a'")[0]);
+            Assert.Equal("1", Service.Sql("select status from wh_receipt where mergecode='M15a'")[0]);
+        }
+
+        [Fact]
+        public void ReceiptRefusedOverTheOrderOrForAnItemNotOnIt()
+        {
+            string line = Order("15b");
+            Assert.Equal("0", Receive("15b", line, "8")[0]);
+            Assert.Equal(new[] { "1", "实收数量大于订单数量,请检查" }, Receive("15b", line, "3"));
+            Assert.Equal(new[] { "1", "订单中不存在该商品,请检查" }, Receive("15b", line, "1", "I15z"));
+        }
+
+        [Fact]
+        public void AnOrderPastOpenBlocksConfirmation()
+        {
+            string line = Order("15c");
+            Assert.Equal("0", Receive("15c", line, "5")[0]);
+            Service.Sql("update po_order_h set orderstatus='3' where ordercode='PO15c'");
+            Assert.Equal(new[] { "1", "存在已被确认的订单,请检查" }, Service.Call("CheckReceiptStatus", "warehouseCode", "W09", "mergeCode", "M15c", "operatorCode", "u15c", "DBNo", "0"));
+            Assert.Equal(new[] { "1", "存在已被确认的订单,请检查" }, Service.Call("ConfirmReceiptTask", "warehouseCode", "W09", "mergeCode", "M15c", "operatorCode", "u15c", "DBNo", "0"));
+        }
+
+        [Fact]
+        public void AReceiptPutAwayCannotBeDeleted()
+        {
+            string line = Order("15d");
+            Assert.Equal("0", Receive("15d", line, "4")[0]);
+            string id = Service.Sql("select id from wh_receipt where mergecode='M15d'")[0];
+            InStock("15d", id);
+            Service.Sql("update wh_instock set realnum=4 where receiptid=" + id);
+            Assert.Equal(new[] { "1", "该商品已有上架信息，不能删除" }, Service.Call("DeleteReceipt_One", "warehouseCode", "W09", "operatorCode", "u15d", "id", id, "DBNo", "0"));
+
+            Service.Sql("update wh_instock set realnum=0 where receiptid=" + id);
+            Assert.Equal("0", Service.Call("DeleteReceipt_One", "warehouseCode", "W09", "operatorCode", "u15d", "id", id, "DBNo", "0")[0]);
+            Assert.Empty(Service.Sql("select id from wh_receipt where mergecode='M15d'"));
+            Assert.Equal("4.0000", Service.Sql("select num from wh_receipt_delbak where mergecode='M15d'")[0]);
+        }
+
+        [Fact]
+        public void J17_InboundBillFromTheConfirmedReceipts()
+        {
+            string line = Order("17a");
+            Assert.Equal("0", Receive("17a", line, "10")[0]);
+            Assert.Equal("0", Service.Call("ConfirmReceiptTask", "warehouseCode", "W09", "mergeCode", "M17a", "operatorCode", "u17a", "DBNo", "0")[0]);
+
+            Assert.Equal(new[] { "0", "汇总成功" }, Service.Call("generation_po_final", "warehouseCode", "W09", "ownerCode", "O17a", "DBNo", "0"));
+            Assert.Equal("10.0000", Service.Sql("select num from po_final_b where billcode in (select billcode from po_final_h where ordercode='PO17a')")[0]);
+            Assert.Equal("10.0000", Service.Sql("select storenum from po_order_b where ordercode='PO17a'")[0]);
+            Assert.Equal("3", Service.Sql("select orderstatus from po_order_h where ordercode='PO17a'")[0]);
+            Assert.Equal("2", Service.Sql("select status from wh_receipt where mergecode='M17a'")[0]);
+            Assert.Equal(new[] { "1", "货主号不能为空" }, Service.Call("generation_po_final", "warehouseCode", "W09", "ownerCode", "", "DBNo", "0"));
+        }
+
+        [Fact]
+        public void J18_PutAwayBooksTheStockLineByLine()
+        {
+            Order("18a");
+            string id = InStock("18a", "0");
+            Assert.Equal("0", PutAway("18a", id, "4")[0]);
+            Assert.Equal("0", PutAway("18a", id, "6")[0]);
+            Assert.Equal("1", Service.Sql("select status from wh_instock where id=" + id)[0]);
+            Assert.Equal("10.0000", Service.Sql("select num from wh_stock where storagecode='L18a0010011'")[0]);
+            Assert.Equal(new[] { "4.0000", "6.0000" }, Service.Sql("select cnum from wh_stock_changeinfo where storagecode='L18a0010011' order by id").ToArray());
+            Assert.Equal(new[] { "1", "待上架信息不存在或已确认,请检查" }, PutAway("18a", id, "1"));
+        }
+
+        [Fact]
+        public void PutAwayRefusedOnAFrozenOrMixedLocation()
+        {
+            Order("18b");
+            string id = InStock("18b", "0");
+            Service.Sql("update bd_storageinfo set freezestatus='1' where storagecode='L18b0010011'");
+            Assert.Equal(new[] { "1", "该库位已被冻结,请检查" }, PutAway("18b", id, "4"));
+
+            Service.Sql("update bd_storageinfo set freezestatus='0' where storagecode='L18b0010011';"
+                + "insert into wh_stock(warehousecode,storagecode,invcode,num,tasknum,ownercode,erp_warehouseid) values ('W09','L18b0010011','I18z',3,0,'O18b','E9')");
+            Assert.Equal(new[] { "1", "库位上存在其他商品或该商品其他批号效期的库存,请检查" }, PutAway("18b", id, "4"));
+        }
+    }
+}
