@@ -247,7 +247,10 @@ create table bd_inventory_property (
   qualitydaynum decimal(18,4),
   isproducenum_in nvarchar(100),
   isproducenum_pro nvarchar(100),
-  isproducenum_supplier nvarchar(100)
+  isproducenum_supplier nvarchar(100),
+  issample nvarchar(100),
+  samplenum decimal(18,4),
+  unqualifiedrate decimal(18,4)
 );
 -- 待上架与库存
 create table wh_instock (
@@ -444,7 +447,11 @@ create table bd_billtype_b (
   billtype nvarchar(100),
   billid nvarchar(100),
   billname nvarchar(100),
-  isproducenum nvarchar(100)
+  isproducenum nvarchar(100),
+  iszzcx nvarchar(100),
+  autoloadnum nvarchar(100),
+  isbased nvarchar(100),
+  ischeckproducenumrule nvarchar(100)
 );
 -- 收货分组、入库单及其临时表 (generation_po_final)
 create table wh_receipt_group (
@@ -669,3 +676,37 @@ create table wh_pickbz_b (
   palletcode nvarchar(100),
   orderstatus nvarchar(100)
 );
+-- 抽检
+create table wh_sample (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  ordercode nvarchar(100),
+  ordertype nvarchar(100),
+  custcode nvarchar(100),
+  invcode nvarchar(100),
+  ordernum decimal(18,4),
+  samplenum decimal(18,4),
+  unqualifiednum decimal(18,4),
+  sampleresult nvarchar(100),
+  remark nvarchar(500),
+  operatorcode nvarchar(100),
+  sampledate nvarchar(100),
+  sampletime nvarchar(100)
+);
+create table bd_sampleremark (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  remark nvarchar(500)
+);
+-- 客户/供应商
+create table bd_customerinfo (
+  ID int identity(1,1) primary key,
+  custcode nvarchar(100),
+  custname nvarchar(100)
+);
+-- 组装拆卸入库: 单据类型的 iszzcx
+create function dbo.getIsZZCX(@ordertype nvarchar(100), @billtype nvarchar(100)) returns nvarchar(1) as begin return (select isnull(max(iszzcx), 'N') from bd_billtype_b where billtype = @ordertype and billid = @billtype) end;
+create function dbo.GetbillName(@billtype nvarchar(100), @ordertype nvarchar(100)) returns nvarchar(100) as begin return (select max(billname) from bd_billtype_b where billid = @billtype and billtype = @ordertype) end;
+create function dbo.getcustomername_f(@custcode nvarchar(100)) returns nvarchar(100) as begin return (select max(custname) from bd_customerinfo where custcode = @custcode) end;
+-- 收货是否校验批号规则: 单据类型的 ischeckproducenumrule
+create function dbo.getProducenumCheckRule(@ordertype nvarchar(100), @billtype nvarchar(100)) returns nvarchar(1) as begin return (select isnull(max(ischeckproducenumrule), 'N') from bd_billtype_b where billtype = @ordertype and billid = @billtype) end;

@@ -120,7 +120,7 @@ namespace WMSService
         /// </summary>
         public List<Dictionary<string, object>> GetInventoryProperty(string warehouseCode, string invCode, string DBNo)
         {
-            string sql = "select invcode,storagetype_cc,cast(isnull(minfloor,1) as int) minfloor,cast(isnull(maxfloor,1) as int) maxfloor,ctrstatus,qualitydaynum," +
+            string sql = "select invcode,storagetype_cc,cast(isnull(minfloor,1) as int) minfloor,cast(isnull(maxfloor,1) as int) maxfloor,ctrstatus,qualitydaynum,UnqualifiedRate," +
                 " (select top 1 classcode from BD_INVENTORYINFO a1,BD_LOGICLASS_CATEGORY a2 where a2.warehouseCode = a.warehousecode and a1.smallcategory = a2.categorycode and a1.invCode = a.invCode) categorycode_classcode," +
                 " (select top 1 classcode from bd_logiclass_invcode a1 where a1.warehouseCode = a.warehousecode and a1.invCode = a.invCode) invcode_classcode" +
                 " from BD_INVENTORY_PROPERTY a where a.warehousecode=? and a.invcode=?";
