@@ -451,7 +451,8 @@ create table bd_billtype_b (
   iszzcx nvarchar(100),
   autoloadnum nvarchar(100),
   isbased nvarchar(100),
-  ischeckproducenumrule nvarchar(100)
+  ischeckproducenumrule nvarchar(100),
+  isflag nvarchar(100)
 );
 -- 收货分组、入库单及其临时表 (generation_po_final)
 create table wh_receipt_group (
@@ -674,7 +675,9 @@ create table wh_pickbz_h (
 create table wh_pickbz_b (
   ID int identity(1,1) primary key,
   palletcode nvarchar(100),
-  orderstatus nvarchar(100)
+  orderstatus nvarchar(100),
+  warehousecode nvarchar(100),
+  ordercode nvarchar(100)
 );
 -- 抽检
 create table wh_sample (
@@ -710,3 +713,35 @@ create function dbo.GetbillName(@billtype nvarchar(100), @ordertype nvarchar(100
 create function dbo.getcustomername_f(@custcode nvarchar(100)) returns nvarchar(100) as begin return (select max(custname) from bd_customerinfo where custcode = @custcode) end;
 -- 收货是否校验批号规则: 单据类型的 ischeckproducenumrule
 create function dbo.getProducenumCheckRule(@ordertype nvarchar(100), @billtype nvarchar(100)) returns nvarchar(1) as begin return (select isnull(max(ischeckproducenumrule), 'N') from bd_billtype_b where billtype = @ordertype and billid = @billtype) end;
+-- 已备份的入库单 (CheckDelHistory)
+create table po_final_h_backup (
+  ID int identity(1,1) primary key,
+  billcode nvarchar(100),
+  warehousecode nvarchar(100)
+);
+create table po_final_b_backup (
+  ID int identity(1,1) primary key,
+  billcode nvarchar(100),
+  invcode nvarchar(100),
+  producedate nvarchar(100),
+  num decimal(18,4)
+);
+-- 单号池 (GetFinalBillCode)
+create table wh_pool_ordercode (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100),
+  ordertype nvarchar(100),
+  orderdate nvarchar(100),
+  warehousecode nvarchar(100),
+  ordertime nvarchar(100)
+);
+-- 出库订单 (复核读写)
+create table so_order_h (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  ordercode nvarchar(100),
+  ustatus nvarchar(100),
+  orderstatus nvarchar(100)
+);
+-- 下一个单号: 类型 + 日期 + 当日第几个(4位)
+create function dbo.GetFinalBillCode(@type nvarchar(20), @warehousecode nvarchar(100)) returns nvarchar(50) as begin return (@type + convert(varchar(8), getdate(), 112) + right('0000' + cast((select count(*) + 1 from wh_pool_ordercode where ordertype = @type and warehousecode = @warehousecode and orderdate = convert(varchar(10), getdate(), 23)) as varchar(10)), 4)) end;
