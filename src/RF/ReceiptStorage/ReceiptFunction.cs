@@ -362,7 +362,7 @@ namespace RF.ReceiptStorage
                                     OdbcConnEx.ExecuteScalar();
 
                                     //维护库存信息
-                                    strSql = "select id from wh_stock where warehousecode  = '" + SqlText(warehouseCode) + "' and invcode= '" + SqlText(_invcode) + "' and storagecode in(select storagecode from bd_storagecode where warehousecode ='" + SqlText(warehouseCode) + "' and areacode in(select areacode from bd_erpstoretoarea where warehousecode ='" + SqlText(warehouseCode) + "' and erp_warehouseid ='04'))";
+                                    strSql = "select id from wh_stock where warehousecode  = '" + SqlText(warehouseCode) + "' and invcode= '" + SqlText(_invcode) + "' and storagecode in(select storagecode from bd_storageinfo where warehousecode ='" + SqlText(warehouseCode) + "' and areacode in(select areacode from bd_erpstoretoarea where warehousecode ='" + SqlText(warehouseCode) + "' and erp_warehouseid ='04'))";
                                     string[,] retHandle = api._QueryData(strSql, OdbcConnEx);
                                     if (retHandle[0, 0] == "0")
                                     {
