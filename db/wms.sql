@@ -250,7 +250,9 @@ create table bd_inventory_property (
   isproducenum_supplier nvarchar(100),
   issample nvarchar(100),
   samplenum decimal(18,4),
-  unqualifiedrate decimal(18,4)
+  unqualifiedrate decimal(18,4),
+  isovercharge nvarchar(100),
+  overchargenum decimal(18,4)
 );
 -- 待上架与库存
 create table wh_instock (
@@ -745,3 +747,31 @@ create table so_order_h (
 );
 -- 下一个单号: 类型 + 日期 + 当日第几个(4位)
 create function dbo.GetFinalBillCode(@type nvarchar(20), @warehousecode nvarchar(100)) returns nvarchar(50) as begin return (@type + convert(varchar(8), getdate(), 112) + right('0000' + cast((select count(*) + 1 from wh_pool_ordercode where ordertype = @type and warehousecode = @warehousecode and orderdate = convert(varchar(10), getdate(), 23)) as varchar(10)), 4)) end;
+-- 操作员
+create table sys_userinfo (
+  ID int identity(1,1) primary key,
+  operatorcode nvarchar(100),
+  operatorname nvarchar(100),
+  flag nvarchar(100)
+);
+-- 客户物流属性
+create table bd_customer_property (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  custcode nvarchar(100),
+  issample nvarchar(100),
+  mtype nvarchar(100)
+);
+-- 2096 批号登记
+create table wh_producenuminfo_2096 (
+  ID int identity(1,1) primary key,
+  producenum nvarchar(100),
+  custcode nvarchar(100),
+  ordercode nvarchar(100),
+  isnoorder nvarchar(100),
+  addman nvarchar(100),
+  adddate nvarchar(100),
+  addtime nvarchar(100)
+);
+create function dbo.getusername(@operatorcode nvarchar(100)) returns nvarchar(100) as begin return (select max(operatorname) from Sys_UserInfo where operatorcode = @operatorcode) end;
+create function dbo.getCustIssample(@custcode nvarchar(100), @warehousecode nvarchar(100)) returns nvarchar(10) as begin return (select isnull(max(issample), '0') from bd_customer_property where custcode = @custcode and warehousecode = @warehousecode) end;

@@ -166,3 +166,24 @@ BEGIN
     END LOOP;
   END LOOP;
 END $$;
+
+-- sysobjects: one row per table or view (name, id, xtype U/V); names compare without case, as in SQL Server
+CREATE EXTENSION IF NOT EXISTS citext SCHEMA public;
+CREATE OR REPLACE VIEW public.sysobjects AS
+  SELECT c.relname::citext AS name, c.oid::bigint AS id, CASE c.relkind WHEN 'v' THEN 'V' ELSE 'U' END::text AS xtype
+  FROM pg_class c JOIN pg_namespace n ON n.oid = c.relnamespace
+  WHERE c.relkind IN ('r', 'v', 'p') AND n.nspname IN ('dbo', 'public');
+-- syscolumns / systypes: the columns of each table (colstat 1 = identity) and T-SQL names of their types
+CREATE OR REPLACE VIEW public.systypes AS
+  SELECT CASE t.typname WHEN 'varchar' THEN 'nvarchar' WHEN 'bpchar' THEN 'nchar' WHEN 'text' THEN 'nvarchar'
+    WHEN 'numeric' THEN 'decimal' WHEN 'int4' THEN 'int' WHEN 'int8' THEN 'bigint' WHEN 'int2' THEN 'smallint'
+    WHEN 'float8' THEN 'float' WHEN 'float4' THEN 'real' WHEN 'timestamp' THEN 'datetime' ELSE t.typname::text END AS name,
+    t.oid::bigint AS xusertype
+  FROM pg_type t WHERE t.typname IN ('varchar', 'bpchar', 'text', 'numeric', 'int4', 'int8', 'int2', 'float8', 'float4', 'timestamp', 'date', 'uuid', 'bytea');
+CREATE OR REPLACE VIEW public.syscolumns AS
+  SELECT a.attname::text AS name, a.attrelid::bigint AS id, a.atttypid::bigint AS xusertype, a.attnum::int AS colid,
+    (CASE WHEN a.atttypmod < 0 THEN NULL WHEN a.atttypid = 'numeric'::regtype THEN (a.atttypmod - 4) >> 16 ELSE a.atttypmod - 4 END)::int AS prec,
+    (CASE WHEN a.atttypid = 'numeric'::regtype AND a.atttypmod >= 0 THEN (a.atttypmod - 4) & 65535 END)::int AS scale,
+    (CASE WHEN a.attidentity <> '' OR pg_get_expr(d.adbin, d.adrelid) LIKE 'nextval(%' THEN 1 ELSE 0 END)::int AS colstat
+  FROM pg_attribute a LEFT JOIN pg_attrdef d ON d.adrelid = a.attrelid AND d.adnum = a.attnum
+  WHERE a.attnum > 0 AND NOT a.attisdropped;

@@ -403,6 +403,7 @@ def r_create_table(ts):
         if ts[a].l == 'add' and ts[a + 1].l not in ('constraint', 'primary', 'unique', 'foreign', 'check'):
             out = ts[:a]
             for n, d in enumerate(split_at(ts[a + 1:], lambda t: t.t == ',')):
+                d[0].sp = True  # 'add a int,b int': b follows ADD after a space
                 out += T(', ADD' if n else 'ADD') + col_def(d)
             return out
     return ts
