@@ -62,7 +62,9 @@ create table po_order_h (
   makername nvarchar(100),
   auditorcode nvarchar(100),
   auditorname nvarchar(100),
-  isback nvarchar(100)
+  isback nvarchar(100),
+  tmswaveno nvarchar(100),
+  qhstatus nvarchar(100)
 );
 create table po_order_b (
   ID int identity(1,1) primary key,
@@ -775,3 +777,12 @@ create table wh_producenuminfo_2096 (
 );
 create function dbo.getusername(@operatorcode nvarchar(100)) returns nvarchar(100) as begin return (select max(operatorname) from Sys_UserInfo where operatorcode = @operatorcode) end;
 create function dbo.getCustIssample(@custcode nvarchar(100), @warehousecode nvarchar(100)) returns nvarchar(10) as begin return (select isnull(max(issample), '0') from bd_customer_property where custcode = @custcode and warehousecode = @warehousecode) end;
+-- ERP 仓库
+create table bd_erpstoreinfo (
+  ID int identity(1,1) primary key,
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  erp_warehousename nvarchar(100),
+  isth nvarchar(100)
+);
+create function dbo.GetERPStoreName_f(@erp_corp nvarchar(100), @erp_warehouseid nvarchar(100)) returns nvarchar(100) as begin return (select max(erp_warehousename) from bd_erpstoreinfo where erp_corp = @erp_corp and erp_warehouseid = @erp_warehouseid) end;
