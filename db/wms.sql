@@ -681,7 +681,15 @@ create table wh_pickbz_b (
   palletcode nvarchar(100),
   orderstatus nvarchar(100),
   warehousecode nvarchar(100),
-  ordercode nvarchar(100)
+  ordercode nvarchar(100),
+  invcode nvarchar(100),
+  outnum decimal(18,4),
+  upnum decimal(18,4),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  producedate nvarchar(100),
+  expirydate nvarchar(100),
+  producenum nvarchar(100)
 );
 -- 抽检
 create table wh_sample (
@@ -786,3 +794,14 @@ create table bd_erpstoreinfo (
   isth nvarchar(100)
 );
 create function dbo.GetERPStoreName_f(@erp_corp nvarchar(100), @erp_warehouseid nvarchar(100)) returns nvarchar(100) as begin return (select max(erp_warehousename) from bd_erpstoreinfo where erp_corp = @erp_corp and erp_warehouseid = @erp_warehouseid) end;
+-- 差异回库上架明细
+create table wh_pickbz_b_detail (
+  id int,
+  storagecode nvarchar(100),
+  invcode nvarchar(100),
+  num decimal(18,4),
+  operatorcode nvarchar(100),
+  dodate nvarchar(100),
+  dotime nvarchar(100)
+);
+create function dbo.GetOwnerName_f(@ownercode nvarchar(100)) returns nvarchar(100) as begin return (select max(ownername) from bd_ownerinfo where ownercode = @ownercode) end;

@@ -68,8 +68,9 @@ def T(text):
 
 
 def render(ts):
-    return ''.join((' ' if t.sp and i and ts[i - 1].t != '(' and t.t not in ',)' else '') + t.t
-                   for i, t in enumerate(ts))
+    # T-SQL reads '5Where' as 5 and WHERE; PostgreSQL wants the space
+    return ''.join((' ' if (t.sp or t.k == 'id' and ts[i - 1].k == 'num') and i and ts[i - 1].t != '('
+                    and t.t not in ',)' else '') + t.t for i, t in enumerate(ts))
 
 
 def close(ts, i):
