@@ -234,7 +234,8 @@ create table bd_inventoryinfo (
   unitcode nvarchar(100),
   package decimal(18,4),
   smallcategory nvarchar(100),
-  barcode nvarchar(100)
+  barcode nvarchar(100),
+  qualitydaynum decimal(18,4)
 );
 create table bd_inventory_property (
   ID int identity(1,1) primary key,
@@ -254,7 +255,8 @@ create table bd_inventory_property (
   samplenum decimal(18,4),
   unqualifiedrate decimal(18,4),
   isovercharge nvarchar(100),
-  overchargenum decimal(18,4)
+  overchargenum decimal(18,4),
+  isuniquecode nvarchar(100)
 );
 -- 待上架与库存
 create table wh_instock (
@@ -805,3 +807,73 @@ create table wh_pickbz_b_detail (
   dotime nvarchar(100)
 );
 create function dbo.GetOwnerName_f(@ownercode nvarchar(100)) returns nvarchar(100) as begin return (select max(ownername) from bd_ownerinfo where ownercode = @ownercode) end;
+-- 唯一码解析规则: typecode 5 总长(startbit), 3 码类型, 0 商品, 1 生产日期, 2 流水号, 4 产线 (startbit 起点, endbit 长度)
+create table sm_inventory_analysis (
+  ID int identity(1,1) primary key,
+  typecode nvarchar(100),
+  startbit int,
+  endbit int
+);
+create table bd_prasuniquecode_rule (
+  ID int identity(1,1) primary key,
+  uniquetype nvarchar(100),
+  part1_length int,
+  part2_length int,
+  part3_length int,
+  part4_length int,
+  part5_length int,
+  part6_length int,
+  part7_length int,
+  part8_length int,
+  part9_length int,
+  part10_length int
+);
+-- 唯一码池
+create table wh_pool_uniquecode (
+  ID int identity(1,1) primary key,
+  uniquecode nvarchar(100),
+  ordertype nvarchar(100),
+  invcode nvarchar(100),
+  producedate nvarchar(100),
+  isline nvarchar(100)
+);
+-- 商品条码
+create table bd_barcodeinfo (
+  ID int identity(1,1) primary key,
+  invcode nvarchar(100),
+  barcode nvarchar(100),
+  isyl nvarchar(100)
+);
+-- 唯一码的生产日期
+create function dbo.getSNproducedate(@sn nvarchar(100)) returns nvarchar(100) as begin return (select max(producedate) from wh_pool_UniqueCode where uniquecode = @sn) end;
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_MergeCodeNotEmpty','zh_cn','合单号不能为空');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_InvCodeNotEmpty','zh_cn','商品编码不能为空');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_ScannerNotEmpty','zh_cn','扫描人不能为空');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_PalletCodeNotEmpty','zh_cn','托盘号不能为空');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueCodeScanError','zh_cn','唯一码扫描错误,请检查');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_ScanInv','zh_cn','请扫描商品唯一码');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_ScanInvNotRight','zh_cn','扫描的商品与当前商品不符');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueCodeNotInBox','zh_cn','该唯一码未装箱');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueStatusIsNotInStock','zh_cn','唯一码状态为【{0}】,不能收货');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueCodeIsInStock','zh_cn','该唯一码已入库');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_ScanRepeated','zh_cn','重复扫描');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UinqueCodeIsUsed','zh_cn','该唯一码已被使用');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueCodeisScanToOtherPeople','zh_cn','该唯一码已被其他人扫描');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UinqueCodeToInvCodeNotBaseInfo','zh_cn','唯一码对应的商品{0}没有主档信息');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UinqueCodeToInvPropertyNotBaseInfo','zh_cn','唯一码对应的商品{0}没有物流属性');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UinqueCodeToBarcodeNotBaseInfo','zh_cn','唯一码对应的商品{0}没有条码信息');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_BoxNoIsMulProduceDate','zh_cn','箱码{0}中的商品生产日期不一致');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_BoxNoNoInv','zh_cn','箱码{0}中没有商品');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_BoxNoNoExist','zh_cn','箱码不存在{0}');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_BoxNoNotAgreementToInv','zh_cn','箱码{0}中的数量{1}与商品包装{2}不符');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_InvIsNotExist','zh_cn','商品不存在{0}');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_GetUniqueCodeProduceDate','zh_cn','获取唯一码{0}的生产日期失败');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_GetUniqueCodeExprity','zh_cn','获取唯一码{0}的失效日期失败');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_ScanNumLessThan0','zh_cn','扫描数量必须大于0');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_ProduceDateNotLess','zh_cn','生产日期不能早于{0}');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueRuleNotEmpty','zh_cn','未维护唯一码解析规则');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueLengthEx','zh_cn','唯一码长度不符合解析规则');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueNotExist','zh_cn','唯一码{0}不存在');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_BoxNoIsUsed','zh_cn','该箱号已被使用');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_OtherPeopleScan','zh_cn','该唯一码正被其他人扫描');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueCodeInOtherBox','zh_cn','该唯一码已装入其他包装箱');
