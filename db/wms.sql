@@ -256,7 +256,8 @@ create table bd_inventory_property (
   unqualifiedrate decimal(18,4),
   isovercharge nvarchar(100),
   overchargenum decimal(18,4),
-  isuniquecode nvarchar(100)
+  isuniquecode nvarchar(100),
+  abcdefinition nvarchar(100)
 );
 -- 待上架与库存
 create table wh_instock (
@@ -877,3 +878,20 @@ insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_BoxNoIsUsed','zh_cn','该箱号已被使用');
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_OtherPeopleScan','zh_cn','该唯一码正被其他人扫描');
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueCodeInOtherBox','zh_cn','该唯一码已装入其他包装箱');
+-- 商品ABC定义 (Apply_Property)
+create table abc_byhand (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  invcode nvarchar(100),
+  abctype nvarchar(100)
+);
+create table abc_apply_log (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  invcode nvarchar(100),
+  invname nvarchar(100),
+  abctype nvarchar(100),
+  doman nvarchar(100),
+  dodate nvarchar(100),
+  dotime nvarchar(100)
+);

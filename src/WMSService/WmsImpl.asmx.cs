@@ -92,6 +92,26 @@ namespace WMSService
             return Hz.DoHZ(warehouseCode, ownerCode, DBNo);
         }
 
+        /// <summary>
+        /// 应用某一商品的ABC定义
+        /// </summary>
+        [WebMethod]
+        public string[] Apply_ABC_One(string warehousecode, string invcode, string DoMan, string DBNo)
+        {
+            var Hz = new ActiveX.ABC.Apply_Property();
+            return Hz.Apply_ABC_One(warehousecode, invcode, DoMan, DBNo);
+        }
+
+        /// <summary>
+        /// 应用全部商品的ABC定义
+        /// </summary>
+        [WebMethod]
+        public string[] Apply_ABC_ALL(string warehousecode, string DoMan, string DBNo)
+        {
+            var Hz = new ActiveX.ABC.Apply_Property();
+            return Hz.Apply_ABC_ALL(warehousecode, DoMan, DBNo);
+        }
+
 
         [WebMethod]
         public string[] Start_PickTask_BZ(string p_warehousecode, string p_ownercode, string p_sqlwhere, string p_strtype, string p_strinfo, int p_count,
