@@ -133,7 +133,17 @@ create table wh_receipt (
   instocktime nvarchar(100),
   bomcode_receipt nvarchar(100),
   tmppalletcode nvarchar(100),
-  ordercode nvarchar(100)
+  ordercode nvarchar(100),
+  deptno nvarchar(100),
+  zrzxcode nvarchar(100),
+  custcode_out nvarchar(100),
+  isgreenhouse nvarchar(100),
+  boxrule decimal(18,4),
+  boxcnt decimal(18,4),
+  erpreceipttype nvarchar(100),
+  ylly nvarchar(100),
+  ylbz nvarchar(100),
+  ylpc nvarchar(100)
 );
 create table wh_receipt_backup (
   ID int identity(1,1) primary key,
@@ -895,3 +905,7 @@ create table abc_apply_log (
   dodate nvarchar(100),
   dotime nvarchar(100)
 );
+-- 新的入库批次: RK + 日期 + 当日第几个批次(4位); 结果码 0
+create procedure dbo.CreateUnCode_RK @invcode nvarchar(50), @operatorcode nvarchar(50), @result_errno int output, @result varchar(4096) output as begin set @result_errno = 0 set @result = 'RK' + convert(varchar(8), getdate(), 112) + right('0000' + cast((select count(distinct producenum) + 1 from wh_receipt where producenum like 'RK' + convert(varchar(8), getdate(), 112) + '%') as varchar(10)), 4) end;
+create procedure dbo.CreateUnCode_RK_ZJ @invcode nvarchar(50), @custcode nvarchar(50), @operatorcode nvarchar(50), @result_errno int output, @result varchar(4096) output as begin set @result_errno = 0 set @result = 'RK' + convert(varchar(8), getdate(), 112) + right('0000' + cast((select count(distinct producenum) + 1 from wh_receipt where producenum like 'RK' + convert(varchar(8), getdate(), 112) + '%') as varchar(10)), 4) end;
+create procedure dbo.CreateUnCode_RK_2096 @invcode nvarchar(50), @custcode nvarchar(50), @ordercode nvarchar(50), @operatorcode nvarchar(50), @dhdate nvarchar(20), @result_errno int output, @result varchar(4096) output as begin set @result_errno = 0 set @result = 'RK' + convert(varchar(8), getdate(), 112) + right('0000' + cast((select count(distinct producenum) + 1 from wh_receipt where producenum like 'RK' + convert(varchar(8), getdate(), 112) + '%') as varchar(10)), 4) end;

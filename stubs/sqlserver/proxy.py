@@ -452,6 +452,40 @@ def r_function(ts):
         T('LANGUAGE sql AS $tsqlfn$ SELECT') + body + T('$tsqlfn$')
 
 
+def r_exec(ts):
+    """DECLARE @v .. EXEC dbo.p @a = x, @b = @v OUTPUT SELECT @v AS 'n' -> SELECT b AS "n" FROM dbo.p(a => x)."""
+    e = find0(ts, {'exec', 'execute'})
+    s = find0(ts, {'select'}, e) if e is not None else None
+    if not ts or ts[0].l != 'declare' or s is None:
+        return ts
+    a = next(i for i in range(e + 1, s) if ts[i].k == 'var')
+    args, outs = [], {}
+    for part in split_at(ts[a:s], lambda t: t.t == ','):
+        if part[-1].l in ('output', 'out'):
+            outs[part[2].l] = part[0].t[1:]
+        else:
+            args += (T(',') if args else []) + [Tok('id', part[0].t[1:])] + T('=>') + part[2:]
+    sel = [Tok('id', outs[t.l], t.sp) if t.k == 'var' and t.l in outs else t for t in ts[s:]]
+    return sel + T('FROM') + ts[e + 1:a] + T('(') + args + T(')')
+
+
+def r_procedure(ts):
+    """CREATE PROCEDURE dbo.p @a type, @r type OUTPUT AS BEGIN SET @r = expr .. END -> a plpgsql function."""
+    a = next(i for i, t in enumerate(ts) if t.k == 'var')
+    b = find0(ts, {'as'}, a)
+    sig = []
+    for part in split_at(ts[a:b], lambda t: t.t == ','):
+        out = part[-1].l in ('output', 'out')
+        sig += (T(',') if sig else []) + (T('OUT') if out else []) + [Tok('id', part[0].t[1:])] + \
+            map_type(part[1:type_span(part, 1)])
+    body = []
+    for st in split_at(ts[b + 2:len(ts) - (ts[-1].l == 'end')], lambda t: t.l == 'set')[1:]:
+        body += [Tok('id', st[0].t[1:])] + T(':=') + rewrite_stmt(st[2:]) + T(';')
+    body = [Tok('id', t.t[1:], t.sp) if t.k == 'var' else t for t in body]
+    return T('CREATE OR REPLACE FUNCTION') + ts[2:a] + T('(') + sig + T(') LANGUAGE plpgsql AS $tsqlproc$') + \
+        T('#variable_conflict use_column\nBEGIN') + body + T('END $tsqlproc$')
+
+
 def rewrite_stmt(ts):
     """All statement-level rules, for one statement's tokens."""
     for rule in (r_xmlpath, r_top, r_convert_cast, r_update_from, r_create_table):
@@ -547,6 +581,8 @@ def render_stmt(st, plpgsql=False):
         sql = words[0].upper()
     elif words[0] in ('create', 'alter') and 'function' in (st[1].l, st[3].l if len(st) > 3 else ''):
         sql = render(r_function(st))
+    elif words[0] in ('create', 'alter') and words[1] in ('procedure', 'proc'):
+        sql = render(r_procedure(st))
     else:
         sql = render(rewrite_stmt(st))
     return sql + ';' if plpgsql else sql
@@ -556,7 +592,7 @@ def translate(sql):
     """T-SQL (batches split at GO lines) -> PostgreSQL text (';'-separated statements)."""
     out = []
     for batch in re.split(r'(?im)^[ \t]*go[ \t]*$', sql):
-        stmts, i = split_batch(r_tokens(tokenize(batch))), 0
+        stmts, i = split_batch(r_exec(r_tokens(tokenize(batch)))), 0
         while i < len(stmts):
             part, i = take(stmts, i)
             out += [s for s in (render_stmt(x) for x in part) if s]
