@@ -730,7 +730,10 @@ create table bd_sampleremark (
 create table bd_customerinfo (
   ID int identity(1,1) primary key,
   custcode nvarchar(100),
-  custname nvarchar(100)
+  custname nvarchar(100),
+  type nvarchar(100),
+  ownercode nvarchar(100),
+  fdeptproperty nvarchar(100)
 );
 -- 组装拆卸入库: 单据类型的 iszzcx
 create function dbo.getIsZZCX(@ordertype nvarchar(100), @billtype nvarchar(100)) returns nvarchar(1) as begin return (select isnull(max(iszzcx), 'N') from bd_billtype_b where billtype = @ordertype and billid = @billtype) end;
@@ -909,3 +912,17 @@ create table abc_apply_log (
 create procedure dbo.CreateUnCode_RK @invcode nvarchar(50), @operatorcode nvarchar(50), @result_errno int output, @result varchar(4096) output as begin set @result_errno = 0 set @result = 'RK' + convert(varchar(8), getdate(), 112) + right('0000' + cast((select count(distinct producenum) + 1 from wh_receipt where producenum like 'RK' + convert(varchar(8), getdate(), 112) + '%') as varchar(10)), 4) end;
 create procedure dbo.CreateUnCode_RK_ZJ @invcode nvarchar(50), @custcode nvarchar(50), @operatorcode nvarchar(50), @result_errno int output, @result varchar(4096) output as begin set @result_errno = 0 set @result = 'RK' + convert(varchar(8), getdate(), 112) + right('0000' + cast((select count(distinct producenum) + 1 from wh_receipt where producenum like 'RK' + convert(varchar(8), getdate(), 112) + '%') as varchar(10)), 4) end;
 create procedure dbo.CreateUnCode_RK_2096 @invcode nvarchar(50), @custcode nvarchar(50), @ordercode nvarchar(50), @operatorcode nvarchar(50), @dhdate nvarchar(20), @result_errno int output, @result varchar(4096) output as begin set @result_errno = 0 set @result = 'RK' + convert(varchar(8), getdate(), 112) + right('0000' + cast((select count(distinct producenum) + 1 from wh_receipt where producenum like 'RK' + convert(varchar(8), getdate(), 112) + '%') as varchar(10)), 4) end;
+create function dbo.getinvspec(@invcode nvarchar(100)) returns nvarchar(100) as begin return (select max(invspec) from bd_inventoryinfo where invcode = @invcode) end;
+-- 商品的主计量单位
+create function dbo.getmainunit(@invcode nvarchar(100), @warehousecode nvarchar(100)) returns nvarchar(100) as begin return (select max(unitcode) from bd_inventoryinfo where invcode = @invcode) end;
+create function dbo.GetInvUnitName(@invcode nvarchar(100)) returns nvarchar(100) as begin return (select max(b.unitname) from bd_inventoryinfo a, bd_unitinfo b where a.unitcode = b.unitcode and a.invcode = @invcode) end;
+-- 货主 ERP 仓库对应库区的第一个库位
+create function dbo.GetDefaultStoragecode(@ownercode nvarchar(100), @erp_warehouseid nvarchar(100), @warehousecode nvarchar(100)) returns nvarchar(100) as begin return (select min(a.storagecode) from bd_storageinfo a, bd_erpstoretoarea b where a.warehousecode = b.warehousecode and a.areacode = b.areacode and b.erp_corp = @ownercode and b.erp_warehouseid = @erp_warehouseid and a.warehousecode = @warehousecode) end;
+-- 责任中心
+create table bd_zrzx (
+  ID int identity(1,1) primary key,
+  ownercode nvarchar(100),
+  code nvarchar(100),
+  name nvarchar(100)
+);
+create function dbo.GetErpWarehouseIDName_new(@erp_warehouseid nvarchar(100), @warehousecode nvarchar(100), @erp_corp nvarchar(100)) returns nvarchar(100) as begin return (select max(erp_warehousename) from bd_erpstoreinfo where erp_corp = @erp_corp and erp_warehouseid = @erp_warehouseid) end;
