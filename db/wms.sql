@@ -143,7 +143,12 @@ create table wh_receipt (
   erpreceipttype nvarchar(100),
   ylly nvarchar(100),
   ylbz nvarchar(100),
-  ylpc nvarchar(100)
+  ylpc nvarchar(100),
+  zjflag nvarchar(100),
+  containertype nvarchar(100),
+  containercnt decimal(18,4),
+  ripeness nvarchar(100),
+  yinvcode nvarchar(100)
 );
 create table wh_receipt_backup (
   ID int identity(1,1) primary key,
@@ -245,7 +250,8 @@ create table bd_inventoryinfo (
   package decimal(18,4),
   smallcategory nvarchar(100),
   barcode nvarchar(100),
-  qualitydaynum decimal(18,4)
+  qualitydaynum decimal(18,4),
+  inprice decimal(18,4)
 );
 create table bd_inventory_property (
   ID int identity(1,1) primary key,
@@ -564,7 +570,9 @@ create table po_final_h (
   auditorname nvarchar(100),
   ordertype nvarchar(100),
   isback nvarchar(100),
-  isfromerp nvarchar(100)
+  isfromerp nvarchar(100),
+  zrzxcode nvarchar(100),
+  erpreceipttype nvarchar(100)
 );
 create table po_final_b (
   ID int identity(1,1) primary key,
@@ -584,7 +592,15 @@ create table po_final_b (
   orderbid decimal(18,4),
   producenum_in nvarchar(100),
   producenum_pro nvarchar(100),
-  producenum_supplier nvarchar(100)
+  producenum_supplier nvarchar(100),
+  containertype nvarchar(100),
+  containercnt decimal(18,4),
+  ripeness nvarchar(100),
+  deptno nvarchar(100),
+  yinvcode nvarchar(100),
+  ylly nvarchar(100),
+  ylbz nvarchar(100),
+  ylpc nvarchar(100)
 );
 -- 单据操作记录
 create table wh_operation_order (
@@ -926,3 +942,4 @@ create table bd_zrzx (
   name nvarchar(100)
 );
 create function dbo.GetErpWarehouseIDName_new(@erp_warehouseid nvarchar(100), @warehousecode nvarchar(100), @erp_corp nvarchar(100)) returns nvarchar(100) as begin return (select max(erp_warehousename) from bd_erpstoreinfo where erp_corp = @erp_corp and erp_warehouseid = @erp_warehouseid) end;
+create function dbo.getusername_f(@operatorcode nvarchar(100)) returns nvarchar(100) as begin return (select max(operatorname) from Sys_UserInfo where operatorcode = @operatorcode) end;
