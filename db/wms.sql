@@ -148,7 +148,8 @@ create table wh_receipt (
   containertype nvarchar(100),
   containercnt decimal(18,4),
   ripeness nvarchar(100),
-  yinvcode nvarchar(100)
+  yinvcode nvarchar(100),
+  inventorygroup nvarchar(100)
 );
 create table wh_receipt_backup (
   ID int identity(1,1) primary key,
@@ -273,7 +274,8 @@ create table bd_inventory_property (
   isovercharge nvarchar(100),
   overchargenum decimal(18,4),
   isuniquecode nvarchar(100),
-  abcdefinition nvarchar(100)
+  abcdefinition nvarchar(100),
+  isgreenhouse nvarchar(100)
 );
 -- 待上架与库存
 create table wh_instock (
@@ -943,3 +945,12 @@ create table bd_zrzx (
 );
 create function dbo.GetErpWarehouseIDName_new(@erp_warehouseid nvarchar(100), @warehousecode nvarchar(100), @erp_corp nvarchar(100)) returns nvarchar(100) as begin return (select max(erp_warehousename) from bd_erpstoreinfo where erp_corp = @erp_corp and erp_warehouseid = @erp_warehouseid) end;
 create function dbo.getusername_f(@operatorcode nvarchar(100)) returns nvarchar(100) as begin return (select max(operatorname) from Sys_UserInfo where operatorcode = @operatorcode) end;
+create function dbo.getisgreenhouse(@invcode nvarchar(50), @warehousecode nvarchar(50)) returns nvarchar(1) as begin return (select top 1 isnull(isgreenhouse, 'N') from BD_INVENTORY_PROPERTY where invcode = @invcode and warehousecode = @warehousecode) end;
+-- 周转工具
+create table BD_TOOLINFO (
+  toolcode nvarchar(50) primary key,
+  toolname nvarchar(100)
+);
+create function dbo.gettransfertool(@toolcode nvarchar(50)) returns nvarchar(100) as begin return (select top 1 toolname from BD_TOOLINFO where toolcode = @toolcode) end;
+create function dbo.Getqualityday(@invcode nvarchar(100)) returns decimal(18,4) as begin return (select max(qualitydaynum) from bd_inventoryinfo where invcode = @invcode) end;
+create function dbo.GetAreaCodeByStorageCode(@storagecode nvarchar(100), @warehousecode nvarchar(100)) returns nvarchar(100) as begin return (select max(areacode) from bd_storageinfo where storagecode = @storagecode and warehousecode = @warehousecode) end;
