@@ -149,7 +149,8 @@ create table wh_receipt (
   containercnt decimal(18,4),
   ripeness nvarchar(100),
   yinvcode nvarchar(100),
-  inventorygroup nvarchar(100)
+  inventorygroup nvarchar(100),
+  unionflag nvarchar(100)
 );
 create table wh_receipt_backup (
   ID int identity(1,1) primary key,
@@ -954,3 +955,14 @@ create table BD_TOOLINFO (
 create function dbo.gettransfertool(@toolcode nvarchar(50)) returns nvarchar(100) as begin return (select top 1 toolname from BD_TOOLINFO where toolcode = @toolcode) end;
 create function dbo.Getqualityday(@invcode nvarchar(100)) returns decimal(18,4) as begin return (select max(qualitydaynum) from bd_inventoryinfo where invcode = @invcode) end;
 create function dbo.GetAreaCodeByStorageCode(@storagecode nvarchar(100), @warehousecode nvarchar(100)) returns nvarchar(100) as begin return (select max(areacode) from bd_storageinfo where storagecode = @storagecode and warehousecode = @warehousecode) end;
+-- 默认值描述
+create table sys_default (
+  defaultid varchar(10),
+  DefaultValue nvarchar(50),
+  Defaultdesc nvarchar(100)
+);
+create function dbo.getdefaultdesc(@value nvarchar(50), @defaultid varchar(10), @language varchar(10)) returns nvarchar(100) as begin return (select Defaultdesc from sys_default where defaultid = @defaultid and DefaultValue = @value) end;
+-- 温室组盘状态
+insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000115','0','待称重');
+insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000115','1','已称重');
+insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000115','2','已上架');
