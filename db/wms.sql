@@ -966,3 +966,13 @@ create function dbo.getdefaultdesc(@value nvarchar(50), @defaultid varchar(10), 
 insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000115','0','待称重');
 insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000115','1','已称重');
 insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000115','2','已上架');
+-- 温室合托记录
+create table wh_palletunion_b (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  mainpalletcode nvarchar(100),
+  childpalletcode nvarchar(100),
+  dodate nvarchar(100),
+  dotime nvarchar(100),
+  doman nvarchar(100)
+);
