@@ -152,7 +152,7 @@ namespace WMSService
                                     Conn.Rollback();
                                     results[0] = "-1";
                                     results[1] = "提交失败";
-                                    InLog("获取入库批次失败", "错误信息：\r\n" + proBatch_EPR[1, 1]
+                                    InLog("获取入库批次失败", "错误信息：\r\n" + proBatch_EPR[0, 1]
                                     + "\r\nsql语句:" + sql, operatorCode, warehouseCode);
                                     return results;
                                 }

@@ -247,7 +247,7 @@ namespace RF.ReceiptStorage
                     {
                         res[0] = "-1";
                         res[1] = "提交失败";
-                        api.InLog("获取入库批次失败", "错误信息：\r\n" + result[1, 1] + "\r\nsql语句:" + sql, operatorCode, warehouseCode);
+                        api.InLog("获取入库批次失败", "错误信息：\r\n" + result[0, 1] + "\r\nsql语句:" + sql, operatorCode, warehouseCode);
                         return res;
                     }
                 }
@@ -267,7 +267,7 @@ namespace RF.ReceiptStorage
                 }
                 res[0] = "-1";
                 res[1] = "提交失败";
-                api.InLog("判断订单是否指定了批次失败", "错误信息：\r\n" + result[1, 1] + "\r\nsql语句:" + sql, operatorCode, warehouseCode);
+                api.InLog("判断订单是否指定了批次失败", "错误信息：\r\n" + result[0, 1] + "\r\nsql语句:" + sql, operatorCode, warehouseCode);
                 return res;
             }
             if (IsProducenum == "Y")

@@ -608,7 +608,7 @@ namespace RF.ReceiptStorage
                                     oConn.Rollback();
                                     ret[0] = "-1";
                                     ret[1] = "提交失败";
-                                    api.InLog("获取入库批次失败", "错误信息：\r\n" + dt[1, 1] + "\r\nsql语句:" + sql, operatorCode, warehouseCode);
+                                    api.InLog("获取入库批次失败", "错误信息：\r\n" + dt[0, 1] + "\r\nsql语句:" + sql, operatorCode, warehouseCode);
 
                                     return ret;
                                 }
