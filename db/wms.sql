@@ -478,7 +478,8 @@ create table bd_billtype_b (
   autoloadnum nvarchar(100),
   isbased nvarchar(100),
   ischeckproducenumrule nvarchar(100),
-  isflag nvarchar(100)
+  isflag nvarchar(100),
+  isonereceipt nvarchar(100)
 );
 -- 收货分组、入库单及其临时表 (generation_po_final)
 create table wh_receipt_group (
@@ -976,3 +977,6 @@ create table wh_palletunion_b (
   dotime nvarchar(100),
   doman nvarchar(100)
 );
+create function dbo.getinvoverchargenum(@invcode nvarchar(100), @warehousecode nvarchar(100)) returns decimal(18,4) as begin return (select isnull(max(overchargenum), 0) from bd_inventory_property where invcode = @invcode and warehousecode = @warehousecode) end;
+create function dbo.GetStorageType_StorageCode(@storagecode nvarchar(100)) returns nvarchar(100) as begin return (select max(storagetype) from bd_storageinfo where storagecode = @storagecode) end;
+create function dbo.getstoragearea(@storagecode nvarchar(100)) returns nvarchar(100) as begin return (select max(areacode) from bd_storageinfo where storagecode = @storagecode) end;
