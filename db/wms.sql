@@ -980,3 +980,58 @@ create table wh_palletunion_b (
 create function dbo.getinvoverchargenum(@invcode nvarchar(100), @warehousecode nvarchar(100)) returns decimal(18,4) as begin return (select isnull(max(overchargenum), 0) from bd_inventory_property where invcode = @invcode and warehousecode = @warehousecode) end;
 create function dbo.GetStorageType_StorageCode(@storagecode nvarchar(100)) returns nvarchar(100) as begin return (select max(storagetype) from bd_storageinfo where storagecode = @storagecode) end;
 create function dbo.getstoragearea(@storagecode nvarchar(100)) returns nvarchar(100) as begin return (select max(areacode) from bd_storageinfo where storagecode = @storagecode) end;
+-- 转货主/调拨单 (调拨明细删除、待调拨数量、上架前查单)
+create table so_transowner_h (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(50),
+  warehousecode nvarchar(50),
+  ownercode nvarchar(50),
+  erp_warehouseid nvarchar(50),
+  ownercode_in nvarchar(50),
+  erp_warehouseid_in nvarchar(50),
+  orderdate varchar(10),
+  ordertime varchar(10),
+  receiptdate varchar(10),
+  receipttime varchar(10),
+  status varchar(1),
+  sendflag varchar(1),
+  plandate varchar(10),
+  filename nvarchar(200),
+  y_ordercode nvarchar(50)
+);
+create table so_transowner_b (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(50),
+  invcode nvarchar(50),
+  ninvcode nvarchar(50),
+  ordernum decimal(18,4),
+  realnum decimal(18,4) default 0,
+  erp_corp nvarchar(50),
+  erp_warehouseid nvarchar(50),
+  erp_corp_in nvarchar(50),
+  erp_corpname_in nvarchar(100),
+  erp_warehouseid_in nvarchar(50),
+  erp_warehousename_in nvarchar(100),
+  producenum nvarchar(50),
+  producedate varchar(10),
+  expirydate varchar(10)
+);
+create table wh_transowner_detail (
+  id int,
+  Fid nvarchar(50),
+  ordercode nvarchar(50),
+  warehousecode nvarchar(50),
+  stockid int,
+  invcode nvarchar(50),
+  num decimal(18,4),
+  nstoragecode nvarchar(50),
+  npalletcode nvarchar(50),
+  erp_corp_in nvarchar(50),
+  erp_warehouseid_in nvarchar(50),
+  operatorcode nvarchar(50),
+  dodate varchar(10),
+  dotime varchar(10)
+);
+insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000074','0','未开始');
+insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000074','1','扫描中');
+insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000074','2','已确认');
