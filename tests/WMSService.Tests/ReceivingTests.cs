@@ -146,5 +146,48 @@ namespace WMSService.Tests
                 + "insert into wh_stock(warehousecode,storagecode,invcode,num,tasknum,ownercode,erp_warehouseid) values ('W09','L18b0010011','I18z',3,0,'O18b','E9')");
             Assert.Equal(new[] { "1", "库位上存在其他商品或该商品其他批号效期的库存,请检查" }, PutAway("18b", id, "4"));
         }
+
+        [Fact]
+        public void APalletTakenByAnotherTaskIsRefused()
+        {
+            Service.Sql("insert into bd_palletinfo(warehousecode,palletcode,usestatus) values ('W09','P18c','0')");
+            string[] check = { "warehouseCode", "W09", "palletCode", "P18c", "receiptType", "1", "mergeCode", "M18c", "invCode", "I18c", "produceNum", "", "expiryDate", "", "DBNo", "0" };
+            Assert.Equal("0", Service.Call("CheckPalletcodeStatus", check)[0]);
+            Assert.Equal("1", Service.Sql("select usestatus from bd_palletinfo where palletcode='P18c'")[0]);
+            Assert.Equal(new[] { "C", "该托盘已被其他任务占用,请检查" }, Service.Call("CheckPalletcodeStatus", check));
+
+            Assert.Equal("0", Service.Call("ReleasePalletCode", "warehouseCode", "W09", "palletCode", "P18c", "DBNo", "0")[0]);
+            Assert.Equal("0", Service.Sql("select usestatus from bd_palletinfo where palletcode='P18c'")[0]);
+        }
+
+        [Fact]
+        public void J16_SimpleReceiptGetsANewBatchEachTime()
+        {
+            string[] fields = { "warehouseCode", "01", "palletcode", "P16a", "invCode", "I16a", "produceDate", "2026-01-01", "produceNum", "",
+                "expiryDate", "2027-01-01", "cl057", "", "num", "5", "operatorCode", "u16a", "qualityDayNum", "365", "DBNo", "0", "Language", "zh_cn",
+                "producenum_in", "", "producenum_pro", "", "producenum_sp", "", "erp_warehouseid", "E9", "ownercode", "O16a", "custcode_out", "V16a",
+                "zrzxcode", "", "deptno", "", "BoxRule", "1", "BoxCnt", "5", "ErpReceipt", "", "YLLY", "", "YLBZ", "", "YLPC", "" };
+            string first = Service.Call("CommitReceipt_Simple", fields)[1];
+            string[] second = Service.Call("CommitReceipt_Simple", fields);
+            Assert.Equal("0", second[0]);
+            Assert.StartsWith("RK" + System.DateTime.Now.ToString("yyyyMMdd"), first);
+            Assert.NotEqual(first, second[1]);
+            Assert.Equal(new[] { "5.0000", "5.0000" }, Service.Sql("select num from wh_receipt where invcode='I16a' and status='0' and producenum in ('" + first + "','" + second[1] + "')").ToArray());
+            Assert.Equal("Y", Service.Sql("select isnoorder from wh_producenuminfo_2096 where producenum='" + first + "'")[0]);
+        }
+
+        [Fact]
+        public void AGreenhousePalletOnceWeighedCannotBeReceivedAgain()
+        {
+            Service.Sql("insert into bd_inventory_property(warehousecode,invcode,ctrstatus,isgreenhouse) values ('W09','I16b','0','Y');"
+                + "insert into bd_palletinfo(warehousecode,palletcode,usestatus) values ('W09','P16b','0')");
+            string[] fields = { "warehouseCode", "W09", "palletcode", "P16b", "invCode", "I16b", "produceDate", "2026-01-01", "produceNum", "",
+                "expiryDate", "2027-01-01", "cl057", "", "num", "3", "operatorCode", "u16b", "qualityDayNum", "365", "DBNo", "0", "Language", "zh_cn",
+                "producenum_in", "", "producenum_pro", "", "producenum_sp", "", "inventorygroup", "G1", "containertype", "T1" };
+            Assert.Equal("0", Service.Call("CommitReceipt_GreenHouse", fields)[0]);
+            Assert.Equal("3.0000", Service.Sql("select containercnt from wh_receipt where palletcode='P16b' and billtype='A'")[0]);
+            Service.Sql("update wh_receipt set status='1' where palletcode='P16b'");
+            Assert.Equal(new[] { "1", "该托盘已称重，无法修改" }, Service.Call("CommitReceipt_GreenHouse", fields));
+        }
     }
 }
