@@ -135,7 +135,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void PutAwayRefusedOnAFrozenOrMixedLocation()
+        public void PutAwayRefusedOnAFrozenMixedOrFullLocation()
         {
             Order("18b");
             string id = InStock("18b", "0");
@@ -145,6 +145,28 @@ namespace WMSService.Tests
             Service.Sql("update bd_storageinfo set freezestatus='0' where storagecode='L18b0010011';"
                 + "insert into wh_stock(warehousecode,storagecode,invcode,num,tasknum,ownercode,erp_warehouseid) values ('W09','L18b0010011','I18z',3,0,'O18b','E9')");
             Assert.Equal(new[] { "1", "库位上存在其他商品或该商品其他批号效期的库存,请检查" }, PutAway("18b", id, "4"));
+
+            // a mixed location (04) takes as many items as its goodsnum
+            Service.Sql("update bd_storageinfo set storagetype='04' where storagecode='L18b0010011'");
+            Assert.Equal(new[] { "1", "库位达到最大单品数,请更换库位", "" }, PutAway("18b", id, "4"));
+            Service.Sql("update bd_storageinfo set goodsnum=2 where storagecode='L18b0010011'");
+            Assert.Equal("0", PutAway("18b", id, "4")[0]);
+        }
+
+        [Fact]
+        public void ConfirmingLocksTheLinesAndMarksTheirCodesReceived()
+        {
+            string line = Order("15e");
+            Assert.Equal("0", Receive("15e", line, "2")[0]);
+            string id = Service.Sql("select id from wh_receipt where mergecode='M15e'")[0];
+            Service.Sql("update wh_receipt set iscross='N' where id=" + id + ";"
+                + "insert into wh_receipt_uniquecode(warehousecode,mergecode,receiptid,invcode,invsn,scanman,status) values ('W09','M15e'," + id + ",'I15e','SN15e','u15e','0');"
+                + "insert into wh_inbox(warehousecode,invcode,invsn,status) values ('W09','I15e','SN15e','1')");
+            Assert.Equal("0", Service.Call("ConfirmReceipt", "warehouseCode", "W09", "mergeCode", "M15e", "operatorCode", "u15e", "DBNo", "0")[0]);
+            Assert.Equal("1", Service.Sql("select status from wh_receipt where id=" + id)[0]);
+            Assert.Equal("1", Service.Sql("select status from wh_receipt_uniquecode where invsn='SN15e'")[0]);
+            Assert.Equal("2", Service.Sql("select status from wh_inbox where invsn='SN15e'")[0]);
+            Assert.Equal(new[] { "1", "未找到未确认的组盘明细,请先确认" }, Service.Call("ConfirmReceipt", "warehouseCode", "W09", "mergeCode", "M15e", "operatorCode", "u15e", "DBNo", "0"));
         }
 
         [Fact]
