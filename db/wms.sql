@@ -253,7 +253,8 @@ create table bd_inventoryinfo (
   smallcategory nvarchar(100),
   barcode nvarchar(100),
   qualitydaynum decimal(18,4),
-  inprice decimal(18,4)
+  inprice decimal(18,4),
+  inventorygroup nvarchar(100)
 );
 create table bd_inventory_property (
   ID int identity(1,1) primary key,
@@ -1035,3 +1036,101 @@ create table wh_transowner_detail (
 insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000074','0','未开始');
 insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000074','1','扫描中');
 insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000074','2','已确认');
+-- 出库单 (无单领料 Commit_NoOrder)
+create table SO_FINAL_H (
+  ID int identity(1,1),
+  billcode nvarchar(50),
+  warehousecode nvarchar(20),
+  ownercode nvarchar(20),
+  shopid nvarchar(50),
+  custcode nvarchar(50),
+  ordercode nvarchar(50),
+  billtype nvarchar(20),
+  billdate nvarchar(10),
+  billtime nvarchar(10),
+  orderdate nvarchar(10),
+  ordertime nvarchar(10),
+  isurgent nvarchar(1),
+  printstatus nvarchar(1),
+  dockstatus nvarchar(1),
+  status nvarchar(1),
+  applicantcode nvarchar(50),
+  applicantname nvarchar(50),
+  auditorcode nvarchar(50),
+  auditorname nvarchar(50),
+  makercode nvarchar(50),
+  makername nvarchar(50),
+  mtype nvarchar(10),
+  ispay nvarchar(1),
+  isgetself nvarchar(1),
+  isFromDS nvarchar(1),
+  remark nvarchar(500),
+  erp_orderID nvarchar(50),
+  platcode nvarchar(50),
+  gather_waveno nvarchar(50),
+  hdcode nvarchar(50),
+  ordertype nvarchar(10),
+  o_ordercode nvarchar(50),
+  tmswaveno nvarchar(50),
+  E_PalletForm nvarchar(50),
+  isfromerp nvarchar(1),
+  deptno nvarchar(50),
+  zrzxcode nvarchar(50)
+);
+create table SO_FINAL_B (
+  ID int identity(1,1),
+  billcode nvarchar(50),
+  ordercode nvarchar(50),
+  invcode nvarchar(50),
+  invname nvarchar(200),
+  unitcode nvarchar(20),
+  producenum nvarchar(50),
+  producedate nvarchar(10),
+  expirydate nvarchar(10),
+  rprice decimal(18,4),
+  ordernum decimal(18,4),
+  realnum decimal(18,4),
+  nmoney decimal(18,2),
+  erp_corp nvarchar(20),
+  erp_warehouseid nvarchar(20),
+  erp_orderbID nvarchar(50),
+  outtracecode nvarchar(50),
+  producenum_in nvarchar(50),
+  producenum_Pro nvarchar(50),
+  producenum_supplier nvarchar(50),
+  mxid int,
+  FDiscountRate decimal(18,4),
+  FTaxNetPrice decimal(18,4),
+  projectid nvarchar(50),
+  requirdate nvarchar(10),
+  inventorygroup nvarchar(50),
+  yinvcode nvarchar(50)
+);
+-- 无单领料
+create table wh_pick_noorder (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100),
+  warehousecode nvarchar(100),
+  ownercode nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  status nvarchar(100),
+  invcode nvarchar(100),
+  num decimal(18,4),
+  producedate nvarchar(100),
+  expirydate nvarchar(100),
+  producenum nvarchar(100),
+  producenum_in nvarchar(100),
+  producenum_pro nvarchar(100),
+  producenum_supplier nvarchar(100),
+  stockid int,
+  dodate nvarchar(100),
+  dotime nvarchar(100),
+  doman nvarchar(100),
+  containertype nvarchar(100),
+  containercnt decimal(18,4),
+  deptno nvarchar(100),
+  zrzxcode nvarchar(100),
+  yinvcode nvarchar(100)
+);
+create function dbo.GetUnitCode(@invcode nvarchar(100)) returns nvarchar(100) as begin return (select max(unitcode) from bd_inventoryinfo where invcode = @invcode) end;
+create function dbo.getInvGroup(@invcode nvarchar(100)) returns nvarchar(100) as begin return (select max(inventorygroup) from bd_inventoryinfo where invcode = @invcode) end;
