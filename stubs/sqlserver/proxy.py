@@ -401,6 +401,9 @@ def r_create_table(ts):
         if ts[a].l == 'alter' and ts[a + 1].l == 'column':  # ALTER COLUMN c type -> ALTER COLUMN c TYPE type
             e = type_span(ts, a + 3)
             return ts[:a + 3] + T('TYPE') + map_type(ts[a + 3:e])
+        if ts[a].l == 'add' and ts[a + 1].l == 'default':  # ADD DEFAULT x FOR c -> ALTER COLUMN c SET DEFAULT x
+            f = find0(ts, {'for'}, a)
+            return ts[:a] + T('ALTER COLUMN') + ts[f + 1:f + 2] + T('SET DEFAULT') + ts[a + 2:f]
         if ts[a].l == 'add' and ts[a + 1].l not in ('constraint', 'primary', 'unique', 'foreign', 'check'):
             out = ts[:a]
             for n, d in enumerate(split_at(ts[a + 1:], lambda t: t.t == ',')):
