@@ -404,7 +404,7 @@ create table wh_task_movegoods (
   producenum_in nvarchar(100),
   producenum_pro nvarchar(100),
   producenum_supplier nvarchar(100),
-  tpalletcode nvarchar(100)
+  tpalletcode nvarchar(100) default ''
 );
 alter table bd_storageinfo add palletnum int;
 alter table bd_storageinfo add goodsnum int;
@@ -695,24 +695,24 @@ create table wh_instock_delbak (
 create table wh_pick (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100),
-  tpalletcode nvarchar(100),
+  tpalletcode nvarchar(100) default '',
   taskstatus nvarchar(100)
 );
 create table wh_rechecktask (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100),
-  palletcode nvarchar(100),
+  palletcode nvarchar(100) default '',
   status nvarchar(100)
 );
 create table wh_pickbz_h (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100),
-  tpalletcode nvarchar(100),
+  tpalletcode nvarchar(100) default '',
   taskstatus nvarchar(100)
 );
 create table wh_pickbz_b (
   ID int identity(1,1) primary key,
-  palletcode nvarchar(100),
+  palletcode nvarchar(100) default '',
   orderstatus nvarchar(100),
   warehousecode nvarchar(100),
   ordercode nvarchar(100),
