@@ -219,9 +219,11 @@ def r_top(ts):
                     k += 1
                 k -= d < 0
                 ts[k:k] = T('LIMIT') + T('(') + n + [Tok('op', ')', False)]
-                if (k + len(n) + 3 < len(ts) and ts[k + len(n) + 3].l in SET_OPS) or (i and ts[i - 1].l in SET_OPS | {'all'}):
-                    ts[k + len(n) + 3:k + len(n) + 3] = [Tok('op', ')', False)]  # a UNION branch: (SELECT .. LIMIT n)
-                    ts[i:i] = [Tok('op', '(')]
+                e = k + len(n) + 3
+                if (e < len(ts) and ts[e].l in SET_OPS) or (i and ts[i - 1].l in SET_OPS | {'all'}):
+                    ts.insert(e, Tok('op', ')', False))  # a UNION branch keeps its own LIMIT
+                    ts.insert(i, Tok('op', '(', ts[i].sp))
+                    i += 1
         i += 1
     return ts
 
