@@ -167,23 +167,42 @@ BEGIN
   END LOOP;
 END $$;
 
--- sysobjects: one row per table or view (name, id, xtype U/V); names compare without case, as in SQL Server
+-- assignments T-SQL converts implicitly: text into a number or date column
+DO $$
+DECLARE s text; t text;
+BEGIN
+  FOR s, t IN SELECT a, b FROM unnest(ARRAY['text', 'character varying']) a,
+                               unnest(ARRAY['numeric', 'integer', 'smallint', 'bigint', 'timestamp without time zone']) b LOOP
+    IF NOT EXISTS (SELECT 1 FROM pg_cast WHERE castsource = s::regtype AND casttarget = t::regtype) THEN
+      EXECUTE format('CREATE CAST (%s AS %s) WITH INOUT AS ASSIGNMENT', s, t);
+    END IF;
+  END LOOP;
+END $$;
+-- ISDATE(s): 1 when s reads as a date/time, else 0
+CREATE OR REPLACE FUNCTION public.isdate(text) RETURNS int LANGUAGE plpgsql STABLE AS $$
+  BEGIN PERFORM $1::timestamp; RETURN 1; EXCEPTION WHEN others THEN RETURN 0; END $$;
+
+-- dbo.split(list, separator): the table function the code selects from (one column a per item)
+CREATE OR REPLACE FUNCTION dbo.split(text, text) RETURNS TABLE(a text) LANGUAGE sql IMMUTABLE
+  AS $$ SELECT string_to_table($1, $2) $$;
+
+-- SQL Server's old catalog views (sysobjects, syscolumns, systypes) over the dbo schema, as DBTools reads
+-- them; names compare case-insensitively (citext) as under SQL Server's default collation; colstat 1: identity
 CREATE EXTENSION IF NOT EXISTS citext SCHEMA public;
 CREATE OR REPLACE VIEW public.sysobjects AS
-  SELECT c.relname::citext AS name, c.oid::bigint AS id, CASE c.relkind WHEN 'v' THEN 'V' ELSE 'U' END::text AS xtype
-  FROM pg_class c JOIN pg_namespace n ON n.oid = c.relnamespace
-  WHERE c.relkind IN ('r', 'v', 'p') AND n.nspname IN ('dbo', 'public');
--- syscolumns / systypes: the columns of each table (colstat 1 = identity) and T-SQL names of their types
-CREATE OR REPLACE VIEW public.systypes AS
-  SELECT CASE t.typname WHEN 'varchar' THEN 'nvarchar' WHEN 'bpchar' THEN 'nchar' WHEN 'text' THEN 'nvarchar'
-    WHEN 'numeric' THEN 'decimal' WHEN 'int4' THEN 'int' WHEN 'int8' THEN 'bigint' WHEN 'int2' THEN 'smallint'
-    WHEN 'float8' THEN 'float' WHEN 'float4' THEN 'real' WHEN 'timestamp' THEN 'datetime' ELSE t.typname::text END AS name,
-    t.oid::bigint AS xusertype
-  FROM pg_type t WHERE t.typname IN ('varchar', 'bpchar', 'text', 'numeric', 'int4', 'int8', 'int2', 'float8', 'float4', 'timestamp', 'date', 'uuid', 'bytea');
+  SELECT c.oid::int AS id, c.relname::citext AS name, (CASE c.relkind WHEN 'v' THEN 'V' ELSE 'U' END)::varchar AS xtype
+  FROM pg_class c JOIN pg_namespace n ON n.oid = c.relnamespace WHERE n.nspname = 'dbo' AND c.relkind IN ('r', 'v');
 CREATE OR REPLACE VIEW public.syscolumns AS
-  SELECT a.attname::text AS name, a.attrelid::bigint AS id, a.atttypid::bigint AS xusertype, a.attnum::int AS colid,
-    (CASE WHEN a.atttypmod < 0 THEN NULL WHEN a.atttypid = 'numeric'::regtype THEN (a.atttypmod - 4) >> 16 ELSE a.atttypmod - 4 END)::int AS prec,
-    (CASE WHEN a.atttypid = 'numeric'::regtype AND a.atttypmod >= 0 THEN (a.atttypmod - 4) & 65535 END)::int AS scale,
-    (CASE WHEN a.attidentity <> '' OR pg_get_expr(d.adbin, d.adrelid) LIKE 'nextval(%' THEN 1 ELSE 0 END)::int AS colstat
+  SELECT a.attrelid::int AS id, a.attname::citext AS name, a.attnum::int AS colid, a.atttypid::int AS xusertype,
+    (CASE WHEN a.atttypid = 'numeric'::regtype THEN ((a.atttypmod - 4) >> 16) & 65535
+          WHEN a.atttypmod > 4 THEN a.atttypmod - 4 WHEN a.atttypid = 'int4'::regtype THEN 10
+          WHEN a.atttypid = 'float8'::regtype THEN 53 ELSE -1 END)::int AS prec,
+    (CASE WHEN a.atttypid = 'numeric'::regtype THEN (a.atttypmod - 4) & 65535 ELSE 0 END)::int AS scale,
+    (CASE WHEN a.attidentity <> '' OR pg_get_expr(d.adbin, d.adrelid) LIKE 'nextval%' THEN 1 ELSE 0 END)::int AS colstat
   FROM pg_attribute a LEFT JOIN pg_attrdef d ON d.adrelid = a.attrelid AND d.adnum = a.attnum
   WHERE a.attnum > 0 AND NOT a.attisdropped;
+CREATE OR REPLACE VIEW public.systypes AS
+  SELECT t.oid::int AS xusertype, (CASE t.typname WHEN 'int4' THEN 'int' WHEN 'int2' THEN 'smallint' WHEN 'int8' THEN 'bigint'
+    WHEN 'numeric' THEN 'decimal' WHEN 'timestamp' THEN 'datetime' WHEN 'bpchar' THEN 'char' WHEN 'float8' THEN 'float'
+    WHEN 'text' THEN 'varchar' ELSE t.typname END)::varchar AS name
+  FROM pg_type t;
