@@ -224,7 +224,12 @@ create table bd_storageinfo (
   ispiece nvarchar(100),
   bindtype nvarchar(100),
   bindcode nvarchar(100),
-  freezestatus nvarchar(100)
+  freezestatus nvarchar(100),
+  palletnum int,
+  goodsnum int,
+  uporder int,
+  abcdefinition nvarchar(100),
+  picktype nvarchar(100)
 );
 create table bd_erpstoretoarea (
   ID int identity(1,1) primary key,
@@ -363,7 +368,8 @@ create table bd_areainfo (
   warehousecode nvarchar(100),
   areacode nvarchar(100),
   areaname nvarchar(100),
-  areashortname nvarchar(100)
+  areashortname nvarchar(100),
+  uporder int
 );
 -- 当前日期/时间: 'date' yyyy-mm-dd, 'time' hh:mi:ss
 create function dbo.getdatetime(@type nvarchar(10)) returns nvarchar(20) as begin return (case when @type = 'date' then convert(varchar(10), getdate(), 23) else convert(varchar(8), getdate(), 108) end) end;
@@ -406,12 +412,6 @@ create table wh_task_movegoods (
   producenum_supplier nvarchar(100),
   tpalletcode nvarchar(100) default ''
 );
-alter table bd_storageinfo add palletnum int;
-alter table bd_storageinfo add goodsnum int;
-alter table bd_storageinfo add uporder int;
-alter table bd_storageinfo add abcdefinition nvarchar(100);
-alter table bd_storageinfo add picktype nvarchar(100);
-alter table bd_areainfo add uporder int;
 -- 物流分类
 create table bd_logiclass_category (
   ID int identity(1,1) primary key,
