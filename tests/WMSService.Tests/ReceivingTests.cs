@@ -40,10 +40,10 @@ namespace WMSService.Tests
                 "producenum_pro", "", "producenum_sp", "", "data", "", "data_names", "");
         }
 
-        static string[] PutAway(string t, string id, string num, string location = null)
+        static string[] PutAway(string t, string id, string num)
         {
             return Service.Call("commitInstock", "warehouseCode", "W09", "erp_Corp", "O" + t, "erp_warehouseId", "E9",
-                "oldStorageCode", "L" + t + "0010011", "newStorageCode", location ?? "L" + t + "0010011", "palletCode", "",
+                "oldStorageCode", "L" + t + "0010011", "newStorageCode", "L" + t + "0010011", "palletCode", "",
                 "invCode", "I" + t, "package", "1", "orderNum", "10", "num", num, "produceDate", "", "produceNum", "",
                 "expiryDate", "", "receiptType", "1", "id", id, "operatorCode", "u" + t, "DBNo", "0", "Language", "zh_cn",
                 "producenum_in", "", "producenum_Pro", "", "producenum_supplier", "");
