@@ -25,3 +25,121 @@ create table sys_sysinfo_type (
   SysType nvarchar(50),
   SysValue nvarchar(100)
 );
+
+-- == HTTP gateways and warehouse dashboards (J30, J31) ==
+-- 仓库 (看板 flag 0)
+create table bd_warehouseinfo (
+  warehousecode nvarchar(20),
+  warehousename nvarchar(100)
+);
+
+-- 看板 search_board.ashx: 今日数据(1) 库位利用率(2) 预警数据(3) 库存盘点(4A/4B) 动碰库存(5) 零级包装(6/7)
+-- 出库及时率(8) 出入完成率(9) 库存动态(10) 周/月拣货量(11/12)
+create table board_warehouseinfo (
+  warehousecode nvarchar(20),
+  storecnt int,
+  areacnt int,
+  invcnt int,
+  allpack int
+);
+create table board_storerate (
+  warehousecode nvarchar(20),
+  hlall int, hluse int,
+  gball int, gbuse int,
+  ddall int, dduse int
+);
+create table board_stocklist (
+  warehousecode nvarchar(20),
+  warehousename nvarchar(100),
+  areaname nvarchar(100),
+  value decimal(18,2),
+  MaxNum decimal(18,2),
+  MinNum decimal(18,2),
+  addtime datetime
+);
+create table board_checkstock (
+  warehousecode nvarchar(20),
+  checkyear int,
+  checkmonth int,
+  monthdiff_invcode int,
+  monthall_invcode int,
+  jddiff_invcode int,
+  jdall_invcode int
+);
+-- 某年某月(季度时为季度首月)的盘点差异品项数与盘点品项数; @warehousecode 为空时全部仓库
+create function dbo.board_checkstock_month(@warehousecode nvarchar(20), @year int, @month int)
+returns table as return (
+  select * from board_checkstock
+  where (@warehousecode = '' or warehousecode = @warehousecode) and checkyear = @year and checkmonth = @month
+);
+create table board_dzstocklist (
+  warehousecode nvarchar(20),
+  warehousename nvarchar(100),
+  invname nvarchar(200),
+  num decimal(18,2),
+  dzday int
+);
+create table board_dzinfo (
+  warehousecode nvarchar(20),
+  warehouename nvarchar(100),
+  rate decimal(18,2)
+);
+create table board_dzlist (
+  warehousecode nvarchar(20),
+  qssku int, qsqty int,
+  ybsku int, ybqty int
+);
+create table board_outstockrate (
+  warehousecode nvarchar(20),
+  warehousename nvarchar(100),
+  finishcnt int,
+  ordercnt int
+);
+create table board_inoutrate (
+  warehousecode nvarchar(20),
+  outfinishcnt int, outordercnt int,
+  infinishcnt int, inordercnt int
+);
+create table board_stockreport (
+  warehousecode nvarchar(20),
+  todaynum int, monthnum int, lastweeknum int,
+  todaysku int, monthsku int, lastweeksku int
+);
+-- 周/月拣货量图表: 每仓库按 seq 四行图表数据(第一列); 全部仓库时 warehousecode 为空
+create table board_task (
+  info nvarchar(max),
+  period nvarchar(10),
+  warehousecode nvarchar(20),
+  seq int
+);
+create function dbo.getTask_week(@warehousecode nvarchar(20))
+returns table as return (
+  select top 4 * from board_task where period = 'week' and warehousecode = @warehousecode order by seq
+);
+create function dbo.getTask_month(@warehousecode nvarchar(20))
+returns table as return (
+  select top 4 * from board_task where period = 'month' and warehousecode = @warehousecode order by seq
+);
+
+-- 看板 search_board_humtury.ashx: 温湿度设备(1) 明细(2) 预警(3, board_stocklist) 异常率(4)
+create table board_humturyinfo (
+  warehousecode nvarchar(20),
+  allcnt int,
+  onlinecnt int,
+  offlinecnt int
+);
+create table board_humturyinfo_detail (
+  title nvarchar(100),
+  wdinfo nvarchar(50),
+  sdinfo nvarchar(50),
+  maxtemp nvarchar(50),
+  mintemp nvarchar(50),
+  maxhumi nvarchar(50),
+  minhumi nvarchar(50),
+  warehousecode nvarchar(20)
+);
+create table board_humitureRate (
+  warehousecode nvarchar(20),
+  daycnt int, dayall int,
+  monthcnt int, monthall int
+);

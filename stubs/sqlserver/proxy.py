@@ -429,6 +429,14 @@ def r_function(ts):
     pos = {x[0].l: '$%d' % (n + 1) for n, x in enumerate(params)}
     ptypes = [map_type(x[1 + (x[1].l == 'as'):type_span(x, 1 + (x[1].l == 'as'))]) for x in params]
     r = find0(ts, {'returns'}, e + 1)
+    if ts[r + 1].l == 'table':  # inline table function RETURNS TABLE AS RETURN (SELECT * FROM t ..) -> SETOF t
+        k = find0(ts, {'return'}, r + 2)
+        body = [Tok('id', pos[t.l], t.sp) if t.k == 'var' and t.l in pos else t for t in ts[k + 2:close(ts, k + 1)]]
+        f = find0(body, {'from'}) + 1
+        tbl = body[f:f + 3] if body[f + 1].t == '.' else body[f:f + 1]
+        sig = sum([(T(',') if n else []) + pt for n, pt in enumerate(ptypes)], [])
+        return T('CREATE OR REPLACE FUNCTION') + name + T('(') + sig + T(') RETURNS SETOF') + tbl + \
+            T('LANGUAGE sql AS $tsqlfn$') + rewrite_stmt(body) + T('$tsqlfn$')
     rt_end = type_span(ts, r + 1)
     rtype = map_type(ts[r + 1:rt_end])
     k = find0(ts, {'return'}, rt_end)

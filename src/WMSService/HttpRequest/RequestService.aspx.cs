@@ -193,7 +193,7 @@ namespace WMSService.HttpRequest
                 Dictionary<string, string> dicRecord = new Dictionary<string, string>();
                 for (int j = 0; j < result[0].Length; j++)
                 {
-                    dicRecord.Add((i + j).ToString(), result[i][j]);
+                    dicRecord.Add(j.ToString(), result[i][j]);
                 }
                 detail.Add(dicRecord);
             }
@@ -206,7 +206,7 @@ namespace WMSService.HttpRequest
                 Dictionary<string, string> dicRecord = new Dictionary<string, string>();
                 for (int j = 0; j < result.GetLength(1); j++)
                 {
-                    dicRecord.Add((i+j).ToString(),result[i,j]);
+                    dicRecord.Add(j.ToString(),result[i,j]);
                 }
                 detail.Add(dicRecord);
             }

@@ -1,0 +1,79 @@
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace WMSService.Tests
+{
+    /// <summary>
+    /// J30: the HTTP gateways RequestService.aspx, RequestService_erp.aspx (form POST, method first) and
+    /// SQLInterface_H5.aspx (query string, method first) call a WmsImpl method by name and answer JSON.
+    /// </summary>
+    public class GatewayTests
+    {
+        const string Path = "/WMSService/HttpRequest/";
+        const string Sql = "select warehousecode,warehousename from bd_warehouseinfo where warehousecode='W30'";
+
+        static JObject Post(string page, params string[] fields)
+        {
+            return JObject.Parse(Service.Post(Path + page, fields));
+        }
+
+        static JObject H5(string query)
+        {
+            return JObject.Parse(Service.Get(Path + "SQLInterface_H5.aspx?" + query));
+        }
+
+        public GatewayTests()
+        {
+            Service.Sql("delete from bd_warehouseinfo where warehousecode='W30'; insert into bd_warehouseinfo values('W30','三十号仓')");
+        }
+
+        [Fact]
+        public void J30_GatewaysRunAMethodOnTheRowsAndAnswerJson()
+        {
+            foreach (string page in new[] { "RequestService.aspx", "RequestService_erp.aspx" })
+            {
+                var json = Post(page, "method", "QueryData", "sql", Sql, "DBNo", "0");
+                Assert.Equal("0", (string)json["code"]);
+                Assert.Equal("W30", (string)json["detail"][1]["0"]);
+                Assert.Equal("三十号仓", (string)json["detail"][1]["1"]);
+            }
+            var h5 = H5("method=QueryData&sql=" + System.Uri.EscapeDataString(Sql) + "&DBNo=0");
+            Assert.Equal("0", (string)h5["code"]);
+            Assert.Equal("W30", (string)h5["detail"][0]["0"]);
+        }
+
+        [Fact]
+        public void EachResultShapeBecomesItsJson()
+        {
+            // string[,]: the status row, then the rows, keyed by column; no rows: code "1"
+            var rows = Post("RequestService.aspx", "method", "QueryDataNew", "sql", Sql, "DBNo", "0");
+            Assert.Equal("三十号仓", (string)rows["detail"][1]["1"]);
+            var none = H5("method=QueryDataNew&sql=" + System.Uri.EscapeDataString(Sql + " and 1=0") + "&DBNo=0");
+            Assert.Equal("1", (string)none["code"]);
+            Assert.Empty(none["detail"]);
+            // string[]: the status, then the rest from key "1"
+            var done = Post("RequestService.aspx", "method", "InLog", "OperationType", "J30", "ErrMsg", "e", "OperatorCode", "W30", "DBNo", "0");
+            Assert.Equal("0", (string)done["code"]);
+            Assert.Equal("0", (string)done["detail"][0]["0"]);
+            Assert.Contains("J30", Service.Sql("select OperationType from wh_OperationLog where OperatorCode='W30'"));
+        }
+
+        [Fact]
+        public void UnknownMethodsAndWrongParameterCountsAnswerTheGatewaysMessage()
+        {
+            foreach (string page in new[] { "RequestService.aspx", "RequestService_erp.aspx" })
+            {
+                var wrong = Post(page, "method", "InLog", "OperationType", "J30", "DBNo", "0");
+                Assert.Equal("-1", (string)wrong["code"]);
+                Assert.Contains("参数与方法所需方法不匹配", (string)wrong["msg"]);
+                Assert.Contains("获取方法:NoSuch出错", (string)Post(page, "method", "NoSuch", "DBNo", "0")["msg"]);
+            }
+            Assert.Contains("参数与方法所需方法不匹配", (string)H5("method=InLog&DBNo=0")["msg"]);
+            // the erp gateway answers QueryStock's text as it is, the H5 one its order lists in their own JSON
+            Assert.StartsWith("方法调用发生异常:获取方法:QueryStock", Service.Post(Path + "RequestService_erp.aspx", "method", "QueryStock", "DBNo", "0"));
+            var list = H5("method=QueryPoOrderList&DBNo=0");
+            Assert.Equal(0, (int)list["code"]);
+            Assert.Contains("QueryPoOrderList", (string)list["msg"]);
+        }
+    }
+}
