@@ -12,6 +12,7 @@ mkdir -p "$run/tmp"
 export MONO_IOMAP=all
 port=${WMS_PORT:-8080} fcgi=${WMS_FCGI_PORT:-9000} proxy=${WMS_PROXY_PORT:-1433} db=${WMS_DB:-wms}
 
+mkdir -p obj && gcc -shared -fPIC -O2 -o obj/libwmsprofile.so stubs/kernel32/profile.c  # kernel32's profile functions
 dotnet build WMSService.csproj -nologo -v q -clp:ErrorsOnly
 
 # PostgreSQL and the database
