@@ -143,3 +143,71 @@ create table board_humitureRate (
   daycnt int, dayall int,
   monthcnt int, monthall int
 );
+
+-- == query templates (J32, WMSQueryTemplet.GetSysQuery) ==
+-- 查询模板主表: 每个菜单(MenuID)的模板(TempletID)
+create table Sys_Query (
+  MenuID nvarchar(50), TempletID nvarchar(50),
+  TempletName nvarchar(100), MenuName nvarchar(100), Remark nvarchar(500), DBNo nvarchar(20),
+  TableName nvarchar(max), FromCondition nvarchar(max), WhereCondition nvarchar(max),
+  GroupByCondition nvarchar(max), HavingCondition nvarchar(max), QueryType nvarchar(20),
+  TableNameDet nvarchar(max), FromConditionDet nvarchar(max), WhereConditionDet nvarchar(max),
+  GroupByConditionDet nvarchar(max), HavingConditionDet nvarchar(max),
+  LinkCondition nvarchar(max), LinkConditionDet nvarchar(max), AfterAdd nvarchar(max), AfterAdd_Detail nvarchar(max),
+  AddMan nvarchar(50), AddTime datetime, UpdateCheck nvarchar(max),
+  IsDistinct int, IsDistinctDet int, IsBoard int, Inverval int, FontSize int,
+  AllowUpdate int, AllowRowCnt int, canInsert int, canUpdate int, canDelete int, MulModify int
+);
+-- 主表(Sys_QueryDe)与子表(Sys_QueryDetail)的列; 操作员自己的列设置在 *_User
+create table Sys_QueryDe (
+  Flwid int identity(1,1) primary key, MenuID nvarchar(50), TempletID nvarchar(50), serial int,
+  TableName nvarchar(100), ColName nvarchar(200), CustomCol nvarchar(max), ConditionRefer nvarchar(50),
+  ColRemark nvarchar(100), QueryCol nvarchar(200), IsQueryCondition int, ColWidth int, IsNumber int,
+  IsEmptyAble int, IsVisible int, IsGroupBy int, IsHaving int, DisplayOrders int, IsFuzzy int,
+  CanMulSelect int, QueryType nvarchar(20), QueryTypeNo nvarchar(50), SortOrder int, SortType nvarchar(10),
+  QueryReference nvarchar(max), IsNeedSum int, IsReturnCol int, ParamFlag int, SelectorID nvarchar(50),
+  SelectorTempletID nvarchar(50), IsSubTotal int, WhereFlag int, CustomSum nvarchar(max), WhereOrder int
+);
+create table Sys_QueryDetail (
+  Flwid int identity(1,1) primary key, MenuID nvarchar(50), TempletID nvarchar(50), serial int,
+  TableName nvarchar(100), ColName nvarchar(200), CustomCol nvarchar(max), ConditionRefer nvarchar(50),
+  ColRemark nvarchar(100), QueryCol nvarchar(200), IsQueryCondition int, ColWidth int, IsNumber int,
+  IsEmptyAble int, IsVisible int, IsGroupBy int, IsHaving int, DisplayOrders int, IsFuzzy int,
+  QueryType nvarchar(20), QueryTypeNo nvarchar(50), SortOrder int, SortType nvarchar(10),
+  QueryReference nvarchar(max), IsNeedSum int, IsPageSum int, IsReturnCol int, IsSubTotal int,
+  CustomSum nvarchar(max), RoundTo int
+);
+create table Sys_QueryDe_User (
+  MenuID nvarchar(50), TempletID nvarchar(50), serial int, operatorCode nvarchar(50),
+  ColRemark nvarchar(100), ColWidth int, SortOrder int, SortType nvarchar(10), IsVisible int, DisplayOrders int
+);
+create table Sys_QueryDetail_User (
+  MenuID nvarchar(50), TempletID nvarchar(50), serial int, operatorCode nvarchar(50),
+  ColRemark nvarchar(100), ColWidth int, SortOrder int, SortType nvarchar(10), IsVisible int, DisplayOrders int
+);
+-- 列标题的多语言(此处为列标题本身)
+create function dbo.GetColRemark_Language(@menuid nvarchar(50), @templetid nvarchar(50), @colremark nvarchar(100), @tablename nvarchar(50), @serial int)
+returns nvarchar(max) as begin return (@colremark) end;
+create table Sys_QueryAdd (MenuID nvarchar(50), TempletID nvarchar(50), ColName nvarchar(200), ColRemark nvarchar(100), DisplayOrders int);
+create table Sys_QueryAdd_Detail (MenuID nvarchar(50), TempletID nvarchar(50), ColName nvarchar(200), ColRemark nvarchar(100), DisplayOrders int);
+-- 颜色筛选: 列值满足条件时显示为 Color
+create table Sys_QueryDe_Filter (
+  MenuID nvarchar(50), TempletID nvarchar(50), ColNameFilter nvarchar(200),
+  Condition1 nvarchar(10), Value1 nvarchar(100), IsNumber1 nvarchar(1), LinkCondition nvarchar(10),
+  Condition2 nvarchar(10), Value2 nvarchar(100), IsNumber2 nvarchar(1), Color nvarchar(50)
+);
+create table Sys_QueryDetail_Filter (
+  MenuID nvarchar(50), TempletID nvarchar(50), ColNameFilter nvarchar(200),
+  Condition1 nvarchar(10), Value1 nvarchar(100), IsNumber1 nvarchar(1), LinkCondition nvarchar(10),
+  Condition2 nvarchar(10), Value2 nvarchar(100), IsNumber2 nvarchar(1), Color nvarchar(50)
+);
+create table Sys_QueryDe_Button (Flwid int identity(1,1) primary key, MenuID nvarchar(50), TempletID nvarchar(50), ButtonParm nvarchar(max), serial int);
+create table Sys_QueryDe_DelCheck (MenuID nvarchar(50), TempletID nvarchar(50), CheckSQL nvarchar(max));
+create table Sys_QueryDe_Print (
+  Flwid int identity(1,1) primary key, MenuID nvarchar(50), TempletID nvarchar(50), PrintFile nvarchar(200),
+  PrimaryKey nvarchar(200), IPrintCount int, AfterPrint nvarchar(max), PageHeight int, PageWidth int,
+  LeftMargin int, RightMargin int, TopMargin int, BottomMargin int, PageCount int, AutoFill int, IsMultiPrint int
+);
+create table Sys_QueryDe_PrintInfo (MenuID nvarchar(50), TempletID nvarchar(50));
+-- 语言
+create table sys_language (lanauageID nvarchar(20), lanauageName nvarchar(50));
