@@ -3,7 +3,7 @@
 # under Mono and ends with the line "N passed, N failed". Exits non-zero when a test fails.
 set -uo pipefail
 cd "$(dirname "$0")/.."
-pkgs="mono-complete mono-fastcgi-server4 nginx-light postgresql odbc-postgresql unixodbc curl"
+pkgs="mono-complete mono-fastcgi-server4 nginx-light postgresql odbc-postgresql unixodbc curl gcc libc6-dev"
 missing=$(for p in $pkgs; do dpkg -s "$p" >/dev/null 2>&1 || echo "$p"; done)
 if [ -n "$missing" ]; then
   apt-get update -q && DEBIAN_FRONTEND=noninteractive apt-get install -y -q $missing || exit 1
