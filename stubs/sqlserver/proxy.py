@@ -248,6 +248,42 @@ def r_convert_cast(ts):
     return ts
 
 
+TEXT_CALLS = {'substring', 'left', 'right', 'ltrim', 'rtrim', 'upper', 'lower', 'replace'}
+
+
+def r_case_types(ts):
+    """CASE whose results mix text calls (substring(..)) and numbers: T-SQL turns the text into the number."""
+    i = 0
+    while i < len(ts):
+        if ts[i].l == 'case':
+            spans, start, d, c = [], None, 0, 0
+            for j in range(i + 1, len(ts)):
+                d += {'(': 1, ')': -1}.get(ts[j].t, 0)
+                w = ts[j].l if d == 0 and ts[j].k == 'id' else None
+                if w == 'case' or (w == 'end' and c):
+                    c += 1 if w == 'case' else -1
+                elif c == 0 and w in ('when', 'then', 'else', 'end'):
+                    if start is not None:
+                        spans.append((start, j))
+                    start = j + 1 if w in ('then', 'else') else None
+                    if w == 'end':
+                        break
+            kinds = []
+            for a, b in spans:
+                while b - a > 1 and ts[a].t == '(' and close(ts, a) == b - 1:
+                    a, b = a + 1, b - 1
+                x = ts[a:b]
+                text = len(x) > 1 and x[0].l in TEXT_CALLS and x[1].t == '(' and close(x, 1) == len(x) - 1
+                num = len(split_at(x, lambda t: t.t in ('*', '/', '%'))) > 1 or (len(x) == 1 and x[0].k == 'num')
+                kinds.append('text' if text else 'num' if num else '')
+            if 'text' in kinds and 'num' in kinds:
+                for (a, b), k in reversed(list(zip(spans, kinds))):
+                    if k == 'text':
+                        ts[a:b] = T('cast(') + ts[a:b] + T('as numeric)')
+        i += 1
+    return ts
+
+
 def r_xmlpath(ts):
     """(SELECT x + ',' FROM .. FOR XML PATH('')) -> (SELECT string_agg((x)::text, '') FROM ..)."""
     i = 0
@@ -446,7 +482,7 @@ def r_function(ts):
 
 def rewrite_stmt(ts):
     """All statement-level rules, for one statement's tokens."""
-    for rule in (r_xmlpath, r_top, r_convert_cast, r_update_from, r_create_table):
+    for rule in (r_xmlpath, r_top, r_convert_cast, r_case_types, r_update_from, r_create_table):
         ts = rule(ts)
     return ts
 
