@@ -193,6 +193,9 @@ def r_tokens(ts):
     return out
 
 
+SET_OPS = {'union', 'except', 'intersect'}
+
+
 def r_top(ts):
     """SELECT [DISTINCT] TOP n / TOP (n) -> LIMIT n at the end of that SELECT (its subquery or statement)."""
     i = 0
@@ -210,11 +213,16 @@ def r_top(ts):
                     e += 1
                 del ts[j:e]
                 d, k = 0, i
-                while k < len(ts) and d >= 0:
+                while k < len(ts) and d >= 0 and not (d == 0 and ts[k].l in SET_OPS):
                     d += {'(': 1, ')': -1}.get(ts[k].t, 0)
                     k += 1
                 k -= d < 0
                 ts[k:k] = T('LIMIT') + T('(') + n + [Tok('op', ')', False)]
+                e = k + len(n) + 3
+                if (e < len(ts) and ts[e].l in SET_OPS) or (i and ts[i - 1].l in SET_OPS | {'all'}):
+                    ts.insert(e, Tok('op', ')', False))  # a UNION branch keeps its own LIMIT
+                    ts.insert(i, Tok('op', '(', ts[i].sp))
+                    i += 1
         i += 1
     return ts
 
