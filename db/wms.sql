@@ -399,3 +399,4 @@ insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_M
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_GetTaskGroupNo','zh_cn','获取任务组号失败');
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_MoveTaskStart_NoLock','zh_cn','缺少移库补货任务汇总控制状态(sm_hzlock 06),请检查');
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_IsRunning','zh_cn','后台正在汇总,请稍后再试');
+create function dbo.getdatetime(@type varchar(10)) returns varchar(10) as begin return (case when @type = 'date' then convert(varchar(10),getdate(),120) else convert(varchar(8),getdate(),108) end) end;

@@ -307,7 +307,7 @@ namespace WMSService
             type = EscapeSql(type);
             stockID = EscapeSql(stockID);
             // With flag "0" the current stock num and tasknum are recorded as the before-values.
-            // Any other flag records 0 for both.
+            // Any other flag records 0 for both; a new row's id given as "(select max(ID) from wh_stock)" stays unquoted.
             if (flag == "0")
             {
                 strsql = "insert into wh_stock_changeinfo( stockID,ownercode,warehousecode,storagecode,palletcode,storagetype,inbatch,invcode,ynum,cnum,producedate,expirydate, producenum,custcode,ordercode,type,DODATE,dotime,ytasknum,producenum_in,producenum_pro,producenum_supplier,ContainerType,ContainerCnt,ripeness)  select id,ownercode,warehousecode ,storagecode ,palletcode ,storagetype,inbatch ,invcode ,num,"
@@ -317,7 +317,7 @@ namespace WMSService
             else
             {
                 strsql = "insert into wh_stock_changeinfo( stockID,ownercode,warehousecode,storagecode,palletcode,storagetype,inbatch,invcode,ynum,cnum,producedate,expirydate, producenum,custcode,ordercode,type,DODATE,dotime,ytasknum,producenum_in,producenum_pro,producenum_supplier,ContainerType,ContainerCnt,ripeness)  select id,ownercode,warehousecode ,storagecode ,palletcode ,storagetype,inbatch ,invcode ,0,"
-                      + num + ",producedate,expirydate ,producenum, custcode,'" + taskID + "','" + type + "',CONVERT(varchar(10),GETDATE(),120),CONVERT(varchar(10),GETDATE(),8),0,producenum_in,producenum_pro,producenum_supplier,ContainerType,ContainerCnt,ripeness from wh_stock where ID  = '" + stockID + "'";
+                      + num + ",producedate,expirydate ,producenum, custcode,'" + taskID + "','" + type + "',CONVERT(varchar(10),GETDATE(),120),CONVERT(varchar(10),GETDATE(),8),0,producenum_in,producenum_pro,producenum_supplier,ContainerType,ContainerCnt,ripeness from wh_stock where ID  = " + (stockID == "(select max(ID) from wh_stock)" ? stockID : "'" + stockID + "'");
             }
             return strsql;
         }
