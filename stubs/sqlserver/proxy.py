@@ -170,6 +170,9 @@ def r_tokens(ts):
             continue
         elif is_call(ts, i, 'isnull'):
             t.t = 'coalesce'
+            alt = split_at(ts[i + 2:close(ts, i + 1)], lambda x: x.t == ',')[-1]
+            if len(alt) == 1 and alt[0].k == 'num':  # ISNULL takes x's type: a number literal goes in quoted
+                alt[0].k, alt[0].t = 'str', "'%s'" % alt[0].t
         elif (t.t == '(' or t.l == 'with') and i + 2 < len(ts) and \
                 (ts[i + 1].l in HINTS or (ts[i + 1].t == '(' and ts[i + 2].l in HINTS)):
             j = i + (t.t != '(')
