@@ -69,6 +69,8 @@ namespace WMSService.Tests
             string[] down = { "warehouseCode", "W11", "id", id, "palletCode", "T11", "palletCodeCheck", "", "stockId", stockId, "taskNum", "60", "operatorCode", "u11", "DBNo", "0", "num" };
             Assert.Equal(new[] { "1", "下架数量必须大于0且不能大于任务数量,请检查" }, Service.Call("ConfirmMoveDown", Append(down, "61")));
             Assert.Equal(new[] { "0", "下架成功" }, Service.Call("ConfirmMoveDown", Append(down, "60")));
+            Assert.Equal(new[] { "1", "该移库任务已取消或已开始作业,不能取消" }, Service.Call("Cancel_MoveTask", "p_warehousecode", "W11", "p_ownercode", "O11",
+                "p_ID", id, "p_operatorcode", "u11", "DBNo", "0", "Language", "zh_cn"));
             Assert.Equal("I11A", Service.Call("GetMoveUpInvcodeInfo", "warehouseCode", "W11", "palletCode", "T11", "barCode", "69I11A", "DBNo", "0")[1]);
 
             Assert.Equal(new[] { "0", "上架成功" }, Service.Call("ConfirmMoveUp", "warehouseCode", "W11", "palletCode", "", "storageCode", target, "id", id,
