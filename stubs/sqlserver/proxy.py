@@ -170,6 +170,9 @@ def r_tokens(ts):
             continue
         elif is_call(ts, i, 'isnull'):
             t.t = 'coalesce'
+            alt = split_at(ts[i + 2:close(ts, i + 1)], lambda x: x.t == ',')[-1]
+            if len(alt) == 1 and alt[0].k == 'num':  # ISNULL takes x's type: a number literal goes in quoted
+                alt[0].k, alt[0].t = 'str', "'%s'" % alt[0].t
         elif (t.t == '(' or t.l == 'with') and i + 2 < len(ts) and \
                 (ts[i + 1].l in HINTS or (ts[i + 1].t == '(' and ts[i + 2].l in HINTS)):
             j = i + (t.t != '(')
@@ -193,6 +196,9 @@ def r_tokens(ts):
     return out
 
 
+SET_OPS = {'union', 'except', 'intersect'}
+
+
 def r_top(ts):
     """SELECT [DISTINCT] TOP n / TOP (n) -> LIMIT n at the end of that SELECT (its subquery or statement)."""
     i = 0
@@ -210,11 +216,16 @@ def r_top(ts):
                     e += 1
                 del ts[j:e]
                 d, k = 0, i
-                while k < len(ts) and d >= 0:
+                while k < len(ts) and d >= 0 and not (d == 0 and ts[k].l in SET_OPS):
                     d += {'(': 1, ')': -1}.get(ts[k].t, 0)
                     k += 1
                 k -= d < 0
                 ts[k:k] = T('LIMIT') + T('(') + n + [Tok('op', ')', False)]
+                e = k + len(n) + 3
+                if (e < len(ts) and ts[e].l in SET_OPS) or (i and ts[i - 1].l in SET_OPS | {'all'}):
+                    ts.insert(e, Tok('op', ')', False))  # a UNION branch keeps its own LIMIT
+                    ts.insert(i, Tok('op', '(', ts[i].sp))
+                    i += 1
         i += 1
     return ts
 
@@ -244,6 +255,42 @@ def r_convert_cast(ts):
                     a = k
             if a is not None:
                 ts[a + 1:e] = map_type(ts[a + 1:e])
+        i += 1
+    return ts
+
+
+TEXT_CALLS = {'substring', 'left', 'right', 'ltrim', 'rtrim', 'upper', 'lower', 'replace'}
+
+
+def r_case_types(ts):
+    """CASE whose results mix text calls (substring(..)) and numbers: T-SQL turns the text into the number."""
+    i = 0
+    while i < len(ts):
+        if ts[i].l == 'case':
+            spans, start, d, c = [], None, 0, 0
+            for j in range(i + 1, len(ts)):
+                d += {'(': 1, ')': -1}.get(ts[j].t, 0)
+                w = ts[j].l if d == 0 and ts[j].k == 'id' else None
+                if w == 'case' or (w == 'end' and c):
+                    c += 1 if w == 'case' else -1
+                elif c == 0 and w in ('when', 'then', 'else', 'end'):
+                    if start is not None:
+                        spans.append((start, j))
+                    start = j + 1 if w in ('then', 'else') else None
+                    if w == 'end':
+                        break
+            kinds = []
+            for a, b in spans:
+                while b - a > 1 and ts[a].t == '(' and close(ts, a) == b - 1:
+                    a, b = a + 1, b - 1
+                x = ts[a:b]
+                text = len(x) > 1 and x[0].l in TEXT_CALLS and x[1].t == '(' and close(x, 1) == len(x) - 1
+                num = len(split_at(x, lambda t: t.t in ('*', '/', '%'))) > 1 or (len(x) == 1 and x[0].k == 'num')
+                kinds.append('text' if text else 'num' if num else '')
+            if 'text' in kinds and 'num' in kinds:
+                for (a, b), k in reversed(list(zip(spans, kinds))):
+                    if k == 'text':
+                        ts[a:b] = T('cast(') + ts[a:b] + T('as numeric)')
         i += 1
     return ts
 
@@ -454,7 +501,7 @@ def r_function(ts):
 
 def rewrite_stmt(ts):
     """All statement-level rules, for one statement's tokens."""
-    for rule in (r_xmlpath, r_top, r_convert_cast, r_update_from, r_create_table):
+    for rule in (r_xmlpath, r_top, r_convert_cast, r_case_types, r_update_from, r_create_table):
         ts = rule(ts)
     return ts
 
