@@ -1,7 +1,6 @@
 -- WMSService database, in SQL Server's dialect as the service is deployed. Loaded through SQL
 -- Server's stand-in (stubs/sqlserver) by scripts/start.sh into a fresh database. No demo data:
 -- each test inserts the rows it needs.
-
 -- 操作日志 (InLog)
 create table wh_OperationLog (
   ID int identity(1,1) primary key,
@@ -25,7 +24,6 @@ create table sys_sysinfo_type (
   SysType nvarchar(50),
   SysValue nvarchar(100)
 );
-
 -- == stock and master-data queries (J29) ==
 -- 商品主档
 create table bd_inventoryinfo (
@@ -34,12 +32,32 @@ create table bd_inventoryinfo (
   invspec nvarchar(200),
   unitcode nvarchar(20),
   package decimal(18,4),
-  zpnum decimal(18,4)
+  zpnum decimal(18,4),
+  ownercode nvarchar(50),
+  bigcategory nvarchar(50),
+  midcategory nvarchar(50),
+  smallcategory nvarchar(50),
+  invshortname nvarchar(100),
+  pym nvarchar(100),
+  rprice decimal(18,4),
+  inprice decimal(18,4),
+  createdate varchar(10),
+  taxrate decimal(18,4),
+  receivedate varchar(10),
+  lenth decimal(18,4),
+  width decimal(18,4),
+  height decimal(18,4),
+  weight decimal(18,4),
+  vdef1 nvarchar(100),
+  vdef2 nvarchar(100),
+  vdef3 nvarchar(100),
+  vdef4 nvarchar(100),
+  vdef5 nvarchar(100)
 );
 
 -- 商品物流属性(按仓库)
 create table BD_INVENTORY_PROPERTY (
-  id int identity(1,1) primary key,
+  id int identity(1,1),
   warehousecode nvarchar(50),
   invcode nvarchar(50),
   isreceiptrate nvarchar(1),
@@ -55,53 +73,44 @@ create table BD_INVENTORY_PROPERTY (
   IsProducenum_In nvarchar(1),
   Isproducenum_Pro nvarchar(1),
   Isproducenum_supplier nvarchar(1),
-  isgreenhouse nvarchar(1)
--- == 移库与转货主 (J20 stock moves, J21 owner transfer) ==
--- 汇总控制锁 (lockcode 06: 移库补货任务汇总/启动)
-create table SM_HZLOCK (
-  ID int identity(1,1) primary key,
-  lockcode varchar(10),
-  lockname nvarchar(100),
-  status varchar(1),
-  warehousecode nvarchar(50)
+  isgreenhouse nvarchar(1),
+  storagetype_cc varchar(10),
+  abcdefinition varchar(1),
+  minfloor int,
+  maxfloor int
 );
 
--- 策略 (strategycode -> strategytype; ownercode 为空时为仓库默认策略)
-create table sm_strategyinfo (
-  ID int identity(1,1) primary key,
-  warehousecode nvarchar(50),
-  ownercode nvarchar(50),
-  strategycode varchar(10),
-  strategytype nvarchar(50)
+-- 计量单位
+create table bd_unitinfo (
+  unitcode nvarchar(20) primary key,
+  unitname nvarchar(50)
 );
 
--- 货主
-create table bd_ownerinfo (
-  ownercode nvarchar(50) primary key,
-  ownername nvarchar(100),
-  bd_status varchar(1)
+-- 周转工具
+create table BD_TOOLINFO (
+  toolcode nvarchar(50) primary key,
+  toolname nvarchar(100)
 );
 
--- 区域
-create table BD_AREAINFO (
-  warehousecode nvarchar(50),
-  areacode nvarchar(50),
-  areaname nvarchar(100),
-  pickroute varchar(1),
-  uporder int
+-- ERP仓库
+create table bd_erpstoreinfo (
+  erp_corp nvarchar(50),
+  erp_warehouseid nvarchar(50),
+  erp_warehousename nvarchar(100),
+  IsTH varchar(1)
 );
 
 -- 库位
-create table BD_STORAGEINFO (
+create table bd_storageinfo (
   warehousecode nvarchar(50),
-  ownercode nvarchar(50),
   storagecode nvarchar(50),
+  freezestatus nvarchar(1),
+  ownercode nvarchar(50),
   storagename nvarchar(100),
   storagetype varchar(2),
   picktype varchar(2),
   bindtype varchar(1),
   bindcode nvarchar(50),
-  freezestatus varchar(1),
   freezetype varchar(2),
   freezeoperator nvarchar(50),
   freezetime datetime,
@@ -126,46 +135,6 @@ create table BD_STORAGEINFO (
   modifytime datetime
 );
 
--- ERP 账套仓库与 WMS 区域的对应
-create table BD_ERPSTORETOAREA (
-  warehousecode nvarchar(50),
-  areacode nvarchar(50),
-  erp_corp nvarchar(50),
-  erp_warehouseid nvarchar(50)
-);
-
--- ERP 仓库
-create table bd_erpstoreinfo (
-  erp_corp nvarchar(50),
-  erp_warehouseid nvarchar(50),
-  erp_warehousename nvarchar(100),
-  IsTH varchar(1)
-);
-
--- 托盘
-create table BD_PALLETINFO (
-  palletcode nvarchar(50) primary key,
-  usestatus varchar(1)
-);
-
--- 计量单位
-create table bd_unitinfo (
-  unitcode nvarchar(20) primary key,
-  unitname nvarchar(50)
-);
-
--- 周转工具
-create table BD_TOOLINFO (
-  toolcode nvarchar(50) primary key,
-  toolname nvarchar(100)
-);
-
--- ERP仓库
-
-
--- 库位
-
-
 -- 库存
 create table wh_stock (
   id int identity(1,1) primary key,
@@ -181,12 +150,18 @@ create table wh_stock (
   producenum_in nvarchar(50),
   producenum_Pro nvarchar(50),
   producenum_supplier nvarchar(50),
-  num decimal(18,4),
-  tasknum decimal(18,4),
+  num decimal(18,4) default 0,
+  tasknum decimal(18,4) default 0,
   Containertype nvarchar(50),
-  containercnt decimal(18,4),
+  ContainerCnt nvarchar(50),
   erp_warehouseid nvarchar(50),
-  freezestatus nvarchar(1)
+  freezestatus nvarchar(1),
+  storagetype varchar(2),
+  inbatch nvarchar(50),
+  package decimal(18,4),
+  qualitydaynum int,
+  custcode nvarchar(50),
+  ripeness nvarchar(50)
 );
 
 -- 盘点明细 (importStock)
@@ -273,9 +248,12 @@ create table board_warehouseinfo (
 );
 create table board_storerate (
   warehousecode nvarchar(20),
-  hlall int, hluse int,
-  gball int, gbuse int,
-  ddall int, dduse int
+  hlall int,
+  hluse int,
+  gball int,
+  gbuse int,
+  ddall int,
+  dduse int
 );
 create table board_stocklist (
   warehousecode nvarchar(20),
@@ -315,8 +293,10 @@ create table board_dzinfo (
 );
 create table board_dzlist (
   warehousecode nvarchar(20),
-  qssku int, qsqty int,
-  ybsku int, ybqty int
+  qssku int,
+  qsqty int,
+  ybsku int,
+  ybqty int
 );
 create table board_outstockrate (
   warehousecode nvarchar(20),
@@ -326,13 +306,19 @@ create table board_outstockrate (
 );
 create table board_inoutrate (
   warehousecode nvarchar(20),
-  outfinishcnt int, outordercnt int,
-  infinishcnt int, inordercnt int
+  outfinishcnt int,
+  outordercnt int,
+  infinishcnt int,
+  inordercnt int
 );
 create table board_stockreport (
   warehousecode nvarchar(20),
-  todaynum int, monthnum int, lastweeknum int,
-  todaysku int, monthsku int, lastweeksku int
+  todaynum int,
+  monthnum int,
+  lastweeknum int,
+  todaysku int,
+  monthsku int,
+  lastweeksku int
 );
 -- 周/月拣货量图表: 每仓库按 seq 四行图表数据(第一列); 全部仓库时 warehousecode 为空
 create table board_task (
@@ -369,103 +355,283 @@ create table board_humturyinfo_detail (
 );
 create table board_humitureRate (
   warehousecode nvarchar(20),
-  daycnt int, dayall int,
-  monthcnt int, monthall int
+  daycnt int,
+  dayall int,
+  monthcnt int,
+  monthall int
 );
 
 -- == query templates (J32, WMSQueryTemplet.GetSysQuery) ==
 -- 查询模板主表: 每个菜单(MenuID)的模板(TempletID)
 create table Sys_Query (
-  MenuID nvarchar(50), TempletID nvarchar(50),
-  TempletName nvarchar(100), MenuName nvarchar(100), Remark nvarchar(500), DBNo nvarchar(20),
-  TableName nvarchar(max), FromCondition nvarchar(max), WhereCondition nvarchar(max),
-  GroupByCondition nvarchar(max), HavingCondition nvarchar(max), QueryType nvarchar(20),
-  TableNameDet nvarchar(max), FromConditionDet nvarchar(max), WhereConditionDet nvarchar(max),
-  GroupByConditionDet nvarchar(max), HavingConditionDet nvarchar(max),
-  LinkCondition nvarchar(max), LinkConditionDet nvarchar(max), AfterAdd nvarchar(max), AfterAdd_Detail nvarchar(max),
-  AddMan nvarchar(50), AddTime datetime, UpdateCheck nvarchar(max),
-  IsDistinct int, IsDistinctDet int, IsBoard int, Inverval int, FontSize int,
-  AllowUpdate int, AllowRowCnt int, canInsert int, canUpdate int, canDelete int, MulModify int
+  MenuID nvarchar(50),
+  TempletID nvarchar(50),
+  TempletName nvarchar(100),
+  MenuName nvarchar(100),
+  Remark nvarchar(500),
+  DBNo nvarchar(20),
+  TableName nvarchar(max),
+  FromCondition nvarchar(max),
+  WhereCondition nvarchar(max),
+  GroupByCondition nvarchar(max),
+  HavingCondition nvarchar(max),
+  QueryType nvarchar(20),
+  TableNameDet nvarchar(max),
+  FromConditionDet nvarchar(max),
+  WhereConditionDet nvarchar(max),
+  GroupByConditionDet nvarchar(max),
+  HavingConditionDet nvarchar(max),
+  LinkCondition nvarchar(max),
+  LinkConditionDet nvarchar(max),
+  AfterAdd nvarchar(max),
+  AfterAdd_Detail nvarchar(max),
+  AddMan nvarchar(50),
+  AddTime datetime,
+  UpdateCheck nvarchar(max),
+  IsDistinct int,
+  IsDistinctDet int,
+  IsBoard int,
+  Inverval int,
+  FontSize int,
+  AllowUpdate int,
+  AllowRowCnt int,
+  canInsert int,
+  canUpdate int,
+  canDelete int,
+  MulModify int
 );
 -- 主表(Sys_QueryDe)与子表(Sys_QueryDetail)的列; 操作员自己的列设置在 *_User
 create table Sys_QueryDe (
-  Flwid int identity(1,1) primary key, MenuID nvarchar(50), TempletID nvarchar(50), serial int,
-  TableName nvarchar(100), ColName nvarchar(200), CustomCol nvarchar(max), ConditionRefer nvarchar(50),
-  ColRemark nvarchar(100), QueryCol nvarchar(200), IsQueryCondition int, ColWidth int, IsNumber int,
-  IsEmptyAble int, IsVisible int, IsGroupBy int, IsHaving int, DisplayOrders int, IsFuzzy int,
-  CanMulSelect int, QueryType nvarchar(20), QueryTypeNo nvarchar(50), SortOrder int, SortType nvarchar(10),
-  QueryReference nvarchar(max), IsNeedSum int, IsReturnCol int, ParamFlag int, SelectorID nvarchar(50),
-  SelectorTempletID nvarchar(50), IsSubTotal int, WhereFlag int, CustomSum nvarchar(max), WhereOrder int
+  Flwid int identity(1,1) primary key,
+  MenuID nvarchar(50),
+  TempletID nvarchar(50),
+  serial int,
+  TableName nvarchar(100),
+  ColName nvarchar(200),
+  CustomCol nvarchar(max),
+  ConditionRefer nvarchar(50),
+  ColRemark nvarchar(100),
+  QueryCol nvarchar(200),
+  IsQueryCondition int,
+  ColWidth int,
+  IsNumber int,
+  IsEmptyAble int,
+  IsVisible int,
+  IsGroupBy int,
+  IsHaving int,
+  DisplayOrders int,
+  IsFuzzy int,
+  CanMulSelect int,
+  QueryType nvarchar(20),
+  QueryTypeNo nvarchar(50),
+  SortOrder int,
+  SortType nvarchar(10),
+  QueryReference nvarchar(max),
+  IsNeedSum int,
+  IsReturnCol int,
+  ParamFlag int,
+  SelectorID nvarchar(50),
+  SelectorTempletID nvarchar(50),
+  IsSubTotal int,
+  WhereFlag int,
+  CustomSum nvarchar(max),
+  WhereOrder int
 );
 create table Sys_QueryDetail (
-  Flwid int identity(1,1) primary key, MenuID nvarchar(50), TempletID nvarchar(50), serial int,
-  TableName nvarchar(100), ColName nvarchar(200), CustomCol nvarchar(max), ConditionRefer nvarchar(50),
-  ColRemark nvarchar(100), QueryCol nvarchar(200), IsQueryCondition int, ColWidth int, IsNumber int,
-  IsEmptyAble int, IsVisible int, IsGroupBy int, IsHaving int, DisplayOrders int, IsFuzzy int,
-  QueryType nvarchar(20), QueryTypeNo nvarchar(50), SortOrder int, SortType nvarchar(10),
-  QueryReference nvarchar(max), IsNeedSum int, IsPageSum int, IsReturnCol int, IsSubTotal int,
-  CustomSum nvarchar(max), RoundTo int
+  Flwid int identity(1,1) primary key,
+  MenuID nvarchar(50),
+  TempletID nvarchar(50),
+  serial int,
+  TableName nvarchar(100),
+  ColName nvarchar(200),
+  CustomCol nvarchar(max),
+  ConditionRefer nvarchar(50),
+  ColRemark nvarchar(100),
+  QueryCol nvarchar(200),
+  IsQueryCondition int,
+  ColWidth int,
+  IsNumber int,
+  IsEmptyAble int,
+  IsVisible int,
+  IsGroupBy int,
+  IsHaving int,
+  DisplayOrders int,
+  IsFuzzy int,
+  QueryType nvarchar(20),
+  QueryTypeNo nvarchar(50),
+  SortOrder int,
+  SortType nvarchar(10),
+  QueryReference nvarchar(max),
+  IsNeedSum int,
+  IsPageSum int,
+  IsReturnCol int,
+  IsSubTotal int,
+  CustomSum nvarchar(max),
+  RoundTo int
 );
 create table Sys_QueryDe_User (
-  MenuID nvarchar(50), TempletID nvarchar(50), serial int, operatorCode nvarchar(50),
-  ColRemark nvarchar(100), ColWidth int, SortOrder int, SortType nvarchar(10), IsVisible int, DisplayOrders int
+  MenuID nvarchar(50),
+  TempletID nvarchar(50),
+  serial int,
+  operatorCode nvarchar(50),
+  ColRemark nvarchar(100),
+  ColWidth int,
+  SortOrder int,
+  SortType nvarchar(10),
+  IsVisible int,
+  DisplayOrders int
 );
 create table Sys_QueryDetail_User (
-  MenuID nvarchar(50), TempletID nvarchar(50), serial int, operatorCode nvarchar(50),
-  ColRemark nvarchar(100), ColWidth int, SortOrder int, SortType nvarchar(10), IsVisible int, DisplayOrders int
+  MenuID nvarchar(50),
+  TempletID nvarchar(50),
+  serial int,
+  operatorCode nvarchar(50),
+  ColRemark nvarchar(100),
+  ColWidth int,
+  SortOrder int,
+  SortType nvarchar(10),
+  IsVisible int,
+  DisplayOrders int
 );
 -- 列标题的多语言(此处为列标题本身)
 create function dbo.GetColRemark_Language(@menuid nvarchar(50), @templetid nvarchar(50), @colremark nvarchar(100), @tablename nvarchar(50), @serial int)
 returns nvarchar(max) as begin return (@colremark) end;
-create table Sys_QueryAdd (MenuID nvarchar(50), TempletID nvarchar(50), ColName nvarchar(200), ColRemark nvarchar(100), DisplayOrders int);
-create table Sys_QueryAdd_Detail (MenuID nvarchar(50), TempletID nvarchar(50), ColName nvarchar(200), ColRemark nvarchar(100), DisplayOrders int);
+create table Sys_QueryAdd (
+  MenuID nvarchar(50),
+  TempletID nvarchar(50),
+  ColName nvarchar(200),
+  ColRemark nvarchar(100),
+  DisplayOrders int
+);
+create table Sys_QueryAdd_Detail (
+  MenuID nvarchar(50),
+  TempletID nvarchar(50),
+  ColName nvarchar(200),
+  ColRemark nvarchar(100),
+  DisplayOrders int
+);
 -- 颜色筛选: 列值满足条件时显示为 Color
 create table Sys_QueryDe_Filter (
-  MenuID nvarchar(50), TempletID nvarchar(50), ColNameFilter nvarchar(200),
-  Condition1 nvarchar(10), Value1 nvarchar(100), IsNumber1 nvarchar(1), LinkCondition nvarchar(10),
-  Condition2 nvarchar(10), Value2 nvarchar(100), IsNumber2 nvarchar(1), Color nvarchar(50)
+  MenuID nvarchar(50),
+  TempletID nvarchar(50),
+  ColNameFilter nvarchar(200),
+  Condition1 nvarchar(10),
+  Value1 nvarchar(100),
+  IsNumber1 nvarchar(1),
+  LinkCondition nvarchar(10),
+  Condition2 nvarchar(10),
+  Value2 nvarchar(100),
+  IsNumber2 nvarchar(1),
+  Color nvarchar(50)
 );
 create table Sys_QueryDetail_Filter (
-  MenuID nvarchar(50), TempletID nvarchar(50), ColNameFilter nvarchar(200),
-  Condition1 nvarchar(10), Value1 nvarchar(100), IsNumber1 nvarchar(1), LinkCondition nvarchar(10),
-  Condition2 nvarchar(10), Value2 nvarchar(100), IsNumber2 nvarchar(1), Color nvarchar(50)
+  MenuID nvarchar(50),
+  TempletID nvarchar(50),
+  ColNameFilter nvarchar(200),
+  Condition1 nvarchar(10),
+  Value1 nvarchar(100),
+  IsNumber1 nvarchar(1),
+  LinkCondition nvarchar(10),
+  Condition2 nvarchar(10),
+  Value2 nvarchar(100),
+  IsNumber2 nvarchar(1),
+  Color nvarchar(50)
 );
-create table Sys_QueryDe_Button (Flwid int identity(1,1) primary key, MenuID nvarchar(50), TempletID nvarchar(50), ButtonParm nvarchar(max), serial int);
-create table Sys_QueryDe_DelCheck (MenuID nvarchar(50), TempletID nvarchar(50), CheckSQL nvarchar(max));
+create table Sys_QueryDe_Button (
+  Flwid int identity(1,1) primary key,
+  MenuID nvarchar(50),
+  TempletID nvarchar(50),
+  ButtonParm nvarchar(max),
+  serial int
+);
+create table Sys_QueryDe_DelCheck (
+  MenuID nvarchar(50),
+  TempletID nvarchar(50),
+  CheckSQL nvarchar(max)
+);
 create table Sys_QueryDe_Print (
-  Flwid int identity(1,1) primary key, MenuID nvarchar(50), TempletID nvarchar(50), PrintFile nvarchar(200),
-  PrimaryKey nvarchar(200), IPrintCount int, AfterPrint nvarchar(max), PageHeight int, PageWidth int,
-  LeftMargin int, RightMargin int, TopMargin int, BottomMargin int, PageCount int, AutoFill int, IsMultiPrint int
+  Flwid int identity(1,1) primary key,
+  MenuID nvarchar(50),
+  TempletID nvarchar(50),
+  PrintFile nvarchar(200),
+  PrimaryKey nvarchar(200),
+  IPrintCount int,
+  AfterPrint nvarchar(max),
+  PageHeight int,
+  PageWidth int,
+  LeftMargin int,
+  RightMargin int,
+  TopMargin int,
+  BottomMargin int,
+  PageCount int,
+  AutoFill int,
+  IsMultiPrint int
 );
-create table Sys_QueryDe_PrintInfo (MenuID nvarchar(50), TempletID nvarchar(50));
+create table Sys_QueryDe_PrintInfo (
+  MenuID nvarchar(50),
+  TempletID nvarchar(50)
+);
 -- 语言
-create table sys_language (lanauageID nvarchar(20), lanauageName nvarchar(50));
-  unitcode nvarchar(50) primary key,
-  unitname nvarchar(50)
+create table sys_language (
+  lanauageID nvarchar(20),
+  lanauageName nvarchar(50)
 );
+-- == 移库与转货主 (J20 stock moves, J21 owner transfer) ==
+-- 汇总控制锁 (lockcode 06: 移库补货任务汇总/启动)
+create table SM_HZLOCK (
+  ID int identity(1,1) primary key,
+  lockcode varchar(10),
+  lockname nvarchar(100),
+  status varchar(1),
+  warehousecode nvarchar(50)
+);
+
+-- 策略 (strategycode -> strategytype; ownercode 为空时为仓库默认策略)
+create table sm_strategyinfo (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(50),
+  ownercode nvarchar(50),
+  strategycode varchar(10),
+  strategytype nvarchar(50)
+);
+
+-- 货主
+create table bd_ownerinfo (
+  ownercode nvarchar(50) primary key,
+  ownername nvarchar(100),
+  bd_status varchar(1)
+);
+
+-- 区域
+create table BD_AREAINFO (
+  warehousecode nvarchar(50),
+  areacode nvarchar(50),
+  areaname nvarchar(100),
+  pickroute varchar(1),
+  uporder int
+);
+
+-- 库位
+
+-- ERP 账套仓库与 WMS 区域的对应
+create table BD_ERPSTORETOAREA (
+  warehousecode nvarchar(50),
+  areacode nvarchar(50),
+  erp_corp nvarchar(50),
+  erp_warehouseid nvarchar(50)
+);
+
+-- ERP 仓库
+
+-- 托盘
+create table BD_PALLETINFO (
+  palletcode nvarchar(50) primary key,
+  usestatus varchar(1)
+);
+
+-- 计量单位
 
 -- 商品
-alter table BD_INVENTORYINFO add ownercode nvarchar(50);
-alter table BD_INVENTORYINFO add bigcategory nvarchar(50);
-alter table BD_INVENTORYINFO add midcategory nvarchar(50);
-alter table BD_INVENTORYINFO add smallcategory nvarchar(50);
-alter table BD_INVENTORYINFO add invshortname nvarchar(100);
-alter table BD_INVENTORYINFO add pym nvarchar(100);
-alter table BD_INVENTORYINFO add rprice decimal(18,4);
-alter table BD_INVENTORYINFO add inprice decimal(18,4);
-alter table BD_INVENTORYINFO add createdate varchar(10);
-alter table BD_INVENTORYINFO add taxrate decimal(18,4);
-alter table BD_INVENTORYINFO add receivedate varchar(10);
-alter table BD_INVENTORYINFO add lenth decimal(18,4);
-alter table BD_INVENTORYINFO add width decimal(18,4);
-alter table BD_INVENTORYINFO add height decimal(18,4);
-alter table BD_INVENTORYINFO add weight decimal(18,4);
-alter table BD_INVENTORYINFO add vdef1 nvarchar(100);
-alter table BD_INVENTORYINFO add vdef2 nvarchar(100);
-alter table BD_INVENTORYINFO add vdef3 nvarchar(100);
-alter table BD_INVENTORYINFO add vdef4 nvarchar(100);
-alter table BD_INVENTORYINFO add vdef5 nvarchar(100);
-
 
 -- 条码
 create table bd_barcodeinfo (
@@ -474,11 +640,6 @@ create table bd_barcodeinfo (
 );
 
 -- 商品在仓库的物流属性
-alter table BD_INVENTORY_PROPERTY add storagetype_cc varchar(10);
-alter table BD_INVENTORY_PROPERTY add abcdefinition varchar(1);
-alter table BD_INVENTORY_PROPERTY add minfloor int;
-alter table BD_INVENTORY_PROPERTY add maxfloor int;
-
 
 -- 物流分类
 create table BD_LOGICLASS_CATEGORY (
@@ -500,13 +661,6 @@ create table sys_default (
 );
 
 -- 库存
-alter table WH_STOCK add storagetype varchar(2);
-alter table WH_STOCK add inbatch nvarchar(50);
-alter table WH_STOCK add package decimal(18,4);
-alter table WH_STOCK add qualitydaynum int;
-alter table WH_STOCK add custcode nvarchar(50);
-alter table WH_STOCK add ripeness nvarchar(50);
-
 
 -- 库存变化
 create table wh_stock_changeinfo (
@@ -661,6 +815,7 @@ create table wh_transowner_detail (
   dodate varchar(10),
   dotime varchar(10)
 );
+
 create function dbo.getdefaultdesc(@value nvarchar(50), @defaultid varchar(10), @language varchar(10)) returns nvarchar(100) as begin return (select Defaultdesc from sys_default where defaultid = @defaultid and DefaultValue = @value) end;
 create function dbo.GetERPStoreName_f(@erp_corp nvarchar(50), @erp_warehouseid nvarchar(50)) returns nvarchar(100) as begin return (select top 1 erp_warehousename from bd_erpstoreinfo where erp_corp = @erp_corp and erp_warehouseid = @erp_warehouseid) end;
 

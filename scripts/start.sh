@@ -20,6 +20,7 @@ pg_ctlcluster 15 main start 2>/dev/null || true
 for i in $(seq 1 30); do pg_isready -q -h 127.0.0.1 && break; sleep 1; done
 runuser -u postgres -- psql -q -v ON_ERROR_STOP=1 <<'SQL'
 DO $$ BEGIN IF NOT EXISTS (SELECT 1 FROM pg_roles WHERE rolname = 'wms') THEN CREATE ROLE wms LOGIN PASSWORD 'wms'; END IF; END $$;
+ALTER ROLE wms SUPERUSER;
 SQL
 "$root/scripts/stop.sh" >/dev/null 2>&1 || true
 runuser -u postgres -- psql -q -c "DROP DATABASE IF EXISTS $db" -c "CREATE DATABASE $db OWNER wms ENCODING 'UTF8' TEMPLATE template0"

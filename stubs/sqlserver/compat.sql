@@ -166,3 +166,15 @@ BEGIN
     END LOOP;
   END LOOP;
 END $$;
+
+-- assignments T-SQL converts implicitly: text into a number or date column
+DO $$
+DECLARE s text; t text;
+BEGIN
+  FOR s, t IN SELECT a, b FROM unnest(ARRAY['text', 'character varying']) a,
+                               unnest(ARRAY['numeric', 'integer', 'smallint', 'bigint', 'timestamp without time zone']) b LOOP
+    IF NOT EXISTS (SELECT 1 FROM pg_cast WHERE castsource = s::regtype AND casttarget = t::regtype) THEN
+      EXECUTE format('CREATE CAST (%s AS %s) WITH INOUT AS ASSIGNMENT', s, t);
+    END IF;
+  END LOOP;
+END $$;
