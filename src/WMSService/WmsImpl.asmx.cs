@@ -151,6 +151,17 @@ namespace WMSService
         }
 
         [WebMethod]
+        public string[] create_uptask_diff_bz(string p_warehousecode, string p_ownercode, string p_ordercode, string p_operatorcode, string DBNo)
+        {
+
+            string[] resultStr = new string[2];
+            var Hz = new HZ.出库.差异处理.create_uptask_diff_bz();
+            resultStr = Hz.DoHZ(p_warehousecode, p_ownercode, p_ordercode, p_operatorcode, DBNo);
+            return resultStr;
+
+        }
+
+        [WebMethod]
         public string[] Create_Replenish_order(string p_warehousecode, string ownercode, string DBNo, string Language)
         {
 

@@ -444,9 +444,31 @@ def r_function(ts):
         T('LANGUAGE sql AS $tsqlfn$ SELECT') + body + T('$tsqlfn$')
 
 
+def r_case_int(ts):
+    """CASE mixing CAST(.. AS int) results with bare SUBSTRING(..) results: T-SQL converts the text ones to int."""
+    for i in [k for k, t in enumerate(ts) if t.l == 'case']:
+        d, n, parts, cur = 0, 0, [], None
+        for k in range(i, len(ts)):
+            t = ts[k]
+            d += {'(': 1, ')': -1}.get(t.t, 0)
+            n += {'case': 1, 'end': -1}.get(t.l, 0) if t.k == 'id' else 0
+            if d == 0 and (n == 1 or (n == 0 and t.l == 'end')) and t.l in ('then', 'else', 'when', 'end'):
+                if cur is not None:
+                    parts.append((cur, k))
+                cur = k + 1 if t.l in ('then', 'else') else None
+            if n == 0:
+                break
+        ints = any(any(ts[a].l == 'as' and ts[a + 1].l == 'int' for a in range(s, e - 1)) for s, e in parts)
+        for s, e in reversed(parts):
+            b = [x for x in ts[s:e] if x.t not in '()']
+            if ints and b and b[0].l == 'substring' and not any(x.l == 'cast' for x in b):
+                ts[s:e] = T('CAST(') + ts[s:e] + T('AS int)')
+    return ts
+
+
 def rewrite_stmt(ts):
     """All statement-level rules, for one statement's tokens."""
-    for rule in (r_xmlpath, r_top, r_convert_cast, r_update_from, r_create_table):
+    for rule in (r_xmlpath, r_top, r_convert_cast, r_case_int, r_update_from, r_create_table):
         ts = rule(ts)
     return ts
 

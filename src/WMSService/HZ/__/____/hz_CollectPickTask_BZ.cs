@@ -57,6 +57,7 @@ namespace WMSService.HZ.出库.任务回收
                 string[] getsm = GetSm_StrategyInfoNew_Only(p_warehousecode, "055", DBNo, Language);
                 if (getsm[0] != "0")
                 {
+                    SetLock(p_warehousecode, false, DBNo);
                     return getsm;
                 }
 

@@ -171,7 +171,7 @@ namespace WMSService.HZ.出库.任务启动
                     return returnstr;
                 }
 
-                if (start_waveno.Equals(""))
+                if (str_2[0, 0] != "0" || str_2[1, 0].Trim().Equals(""))
                 {
                     start_waveno = "10000000001";
                     p_tstart_waveno = "1";

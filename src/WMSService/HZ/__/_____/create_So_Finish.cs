@@ -83,7 +83,7 @@ namespace WMSService.HZ.出库.生成出库单
                                 List<Hashtable> h_01 = connEx.QueryData(sqlstr);
                                 if (h_01 == null)
                                 {
-                                    SetLock(p_warehousecode, false, p_warehousecode);
+                                    SetLock(p_warehousecode, false, DBNo);
                                     conn.Close();
                                     RetStr[0] = "-1";
                                     RetStr[1] = "过滤不符合生成出库单条件的信息,查询出库订单池中状态为H的信息失败,sql语句:" + sqlstr;
@@ -105,7 +105,7 @@ namespace WMSService.HZ.出库.生成出库单
                                         }
                                         else if (retStr211[0, 0] == "-1")//查询失败
                                         {
-                                            SetLock(p_warehousecode, false, p_warehousecode);//将锁关闭
+                                            SetLock(p_warehousecode, false, DBNo);//将锁关闭
                                             conn.Close();
                                             RetStr[0] = "-1";
                                             RetStr[1] = "过滤不符合生成出库单条件的信息,查询状态不为5的拣选信息失败,sql语句:" + sqlstr + " 原因:" + retStr211[0, 1];
@@ -128,7 +128,7 @@ namespace WMSService.HZ.出库.生成出库单
                                         }
                                         else if (retStr212[0, 0] == "-1")
                                         {
-                                            SetLock(p_warehousecode, false, "0");//将锁关闭
+                                            SetLock(p_warehousecode, false, DBNo);//将锁关闭
                                             conn.Close();
                                             RetStr[0] = "-1";
                                             RetStr[1] = "过滤不符合生成出库单条件的信息,查询状态等于5且复核数量大于0的拣选信息失败,sql语句:" + sqlstr + " 原因:" + retStr212[0, 1];
@@ -176,7 +176,7 @@ namespace WMSService.HZ.出库.生成出库单
                             }
                             catch (Exception ex)
                             {
-                                SetLock(p_warehousecode, false, "0");//将锁关闭
+                                SetLock(p_warehousecode, false, DBNo);//将锁关闭
                                 conn.Close();
                                 SetLock(p_warehousecode, false, DBNo);//将锁关闭
                                 RetStr[0] = "-1";
@@ -208,7 +208,7 @@ namespace WMSService.HZ.出库.生成出库单
                                 }
                                 else if (h_011.Count == 0)//没有更新到数据
                                 {
-                                    SetLock(p_warehousecode, false, "0");//将锁关闭
+                                    SetLock(p_warehousecode, false, DBNo);//将锁关闭
                                     conn.Close();
                                     RetStr[0] = "0";
                                     RetStr[1] = "汇总成功";
@@ -380,7 +380,7 @@ namespace WMSService.HZ.出库.生成出库单
                             catch (Exception ex)
                             {
                                 connEx.Rollback();
-                                SetLock(p_warehousecode, false, "0");//将锁关闭
+                                SetLock(p_warehousecode, false, DBNo);//将锁关闭
                                 conn.Close();
                                 RetStr[0] = "-1";
                                 RetStr[1] = "汇总失败,抛出异常:" + getErrorRowNow(ex.StackTrace, FileName) + "\r\n 错误信息:" + ex.Message;
