@@ -73,7 +73,6 @@ create table BD_STORAGEINFO (
 );
 
 create table bd_inventoryinfo (
-  ID int identity(1,1) primary key,
   invcode nvarchar(50),
   invname nvarchar(200),
   unitcode nvarchar(20),
@@ -617,3 +616,215 @@ insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Sys_Ro
 insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Sys_BZCKHSNoExist', 'zh_cn', '缺少播种出库回收的汇总控制状态sm_hzlock--08,请检查');
 insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Business_HasStartingTask', 'zh_cn', '有已启动的任务不能撤销,请刷新页面,重新操作');
 insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Business_TaskStatusNotRight', 'zh_cn', '任务状态不合理,请刷新页面,重新操作');
+
+-- == RF 拣选/播种/按单拣选/复核集货 (J11-J14) ==
+alter table so_order_h add carcode nvarchar(50), deptno nvarchar(50), zrzxcode nvarchar(50), incarflag nvarchar(1), incarman nvarchar(50), incardate nvarchar(10), incartime nvarchar(10);
+alter table so_order_b add FIsFree nvarchar(10), FDiscountRate decimal(18,4), FTaxNetPrice decimal(18,4), projectid nvarchar(50), requirdate nvarchar(10);
+alter table so_orderpool_h add CyFlag nvarchar(1);
+alter table SO_FINAL_H add deptno nvarchar(50), zrzxcode nvarchar(50);
+alter table SO_FINAL_B add mxid int, FDiscountRate decimal(18,4), FTaxNetPrice decimal(18,4), projectid nvarchar(50), requirdate nvarchar(10);
+alter table bd_billtype_b add isflag nvarchar(1), NoPoint_producenum nvarchar(1), onereceipt nvarchar(1);
+alter table bd_inventoryinfo add invspec nvarchar(100), ownercode nvarchar(20);
+alter table BD_AREAINFO add shortname nvarchar(20);
+alter table BD_STORAGEINFO add shortname nvarchar(20);
+alter table wh_stock add storagetype nvarchar(10), custcode nvarchar(50), ContainerType nvarchar(20), ContainerCnt decimal(18,4), ripeness nvarchar(20);
+alter table WH_RECHECKTASK add fhman nvarchar(50), fhtcode nvarchar(10), fhdate nvarchar(10), fhtime nvarchar(10);
+alter table wh_pickbz_h add dpsstatus nvarchar(1), bzman nvarchar(50), confirmdate nvarchar(10), confirmtime nvarchar(20), producenum_in nvarchar(50), producenum_Pro nvarchar(50), producenum_supplier nvarchar(50);
+alter table wh_pickbz_b add bzman nvarchar(50), cyflag nvarchar(1), producenum_in nvarchar(50), producenum_Pro nvarchar(50), producenum_supplier nvarchar(50);
+
+create table Sys_UserInfo (
+  ID int identity(1,1) primary key,
+  operatorcode nvarchar(50),
+  operatorname nvarchar(50)
+);
+
+create table bd_unitinfo (
+  ID int identity(1,1) primary key,
+  unitcode nvarchar(20),
+  unitname nvarchar(50)
+);
+
+create table BD_TOOLINFO (
+  ID int identity(1,1) primary key,
+  toolcode nvarchar(20),
+  toolname nvarchar(50)
+);
+
+-- 拣选区域权限 (cl054)
+create table sm_pickarea (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(20),
+  staffcode nvarchar(50),
+  areacode nvarchar(20),
+  ustatus nvarchar(1),
+  isspecial nvarchar(1)
+);
+
+create table bd_barcodeinfo (
+  ID int identity(1,1) primary key,
+  invcode nvarchar(50),
+  barcode nvarchar(100)
+);
+
+-- 商品物流属性
+create table BD_INVENTORY_PROPERTY (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(20),
+  invcode nvarchar(50),
+  ispiece nvarchar(1),
+  isexcess nvarchar(1),
+  excessnum decimal(18,4),
+  ctrstatus nvarchar(1),
+  ctrdate nvarchar(1),
+  Isproducenum_in nvarchar(1),
+  Isproducenum_Pro nvarchar(1),
+  Isproducenum_supplier nvarchar(1),
+  storagetype_cc nvarchar(10),
+  minfloor int,
+  maxfloor int,
+  qualitydaynum int
+);
+
+-- 库存变动记录 (GetStockChangeSQL)
+create table wh_stock_changeinfo (
+  ID int identity(1,1) primary key,
+  stockID int,
+  ownercode nvarchar(20),
+  warehousecode nvarchar(20),
+  storagecode nvarchar(30),
+  palletcode nvarchar(50),
+  storagetype nvarchar(10),
+  inbatch nvarchar(50),
+  invcode nvarchar(50),
+  ynum decimal(18,4),
+  cnum decimal(18,4),
+  producedate nvarchar(10),
+  expirydate nvarchar(10),
+  producenum nvarchar(50),
+  custcode nvarchar(50),
+  ordercode nvarchar(50),
+  type nvarchar(10),
+  DODATE nvarchar(10),
+  dotime nvarchar(10),
+  ytasknum decimal(18,4),
+  producenum_in nvarchar(50),
+  producenum_pro nvarchar(50),
+  producenum_supplier nvarchar(50),
+  ContainerType nvarchar(20),
+  ContainerCnt decimal(18,4),
+  ripeness nvarchar(20)
+);
+
+-- 复核任务占用
+create table WH_RECHECKTASK_OCCUPY (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(20),
+  groupno nvarchar(10),
+  fhman nvarchar(50)
+);
+
+-- 播种明细记录
+create table wh_pickbz_detail (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(20),
+  pickcode nvarchar(50),
+  groupno nvarchar(10),
+  tpalletcode nvarchar(50),
+  invcode nvarchar(50),
+  bznum decimal(18,4),
+  bzman nvarchar(50),
+  bzwareno nvarchar(20),
+  bzdate nvarchar(10),
+  bztime nvarchar(10)
+);
+
+-- 按单直接拣选记录
+create table wh_short_pick (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(20),
+  ordercode nvarchar(50),
+  orderbID int,
+  erp_orderbid nvarchar(50),
+  invcode nvarchar(50),
+  num decimal(18,4),
+  producedate nvarchar(10),
+  expirydate nvarchar(10),
+  producenum nvarchar(50),
+  producenum_in nvarchar(50),
+  producenum_pro nvarchar(50),
+  producenum_supplier nvarchar(50),
+  erp_corp nvarchar(20),
+  erp_warehouseid nvarchar(20),
+  flag nvarchar(1),
+  doman nvarchar(50),
+  dodate nvarchar(10),
+  dotime nvarchar(10),
+  storagecode nvarchar(30),
+  areacode nvarchar(20),
+  billtype nvarchar(20),
+  custcode nvarchar(50),
+  DelStockPoint nvarchar(1),
+  StockID int
+);
+
+-- 单号记录 (GetFinalBillCode)
+create table wh_pool_orderCode (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(50),
+  ordertype nvarchar(10),
+  orderdate nvarchar(10),
+  ordertime nvarchar(10),
+  warehousecode nvarchar(20)
+);
+
+-- 集货: 发货口、集货格、包裹绑定
+create table bd_outplatform (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(20),
+  platcode nvarchar(20),
+  platname nvarchar(50)
+);
+
+create table bd_outplatcellinfo (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(20),
+  platcode nvarchar(20),
+  cellno nvarchar(20)
+);
+
+create table wh_BoxInfo_boxid (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(20),
+  ordercode nvarchar(50),
+  boxcode nvarchar(50),
+  platcode nvarchar(20),
+  cellno nvarchar(20),
+  ustatus nvarchar(1),
+  jhman nvarchar(50),
+  jhdate nvarchar(10),
+  jhtime nvarchar(10)
+);
+
+create function dbo.getdatetime(@type nvarchar(10)) returns nvarchar(10) as begin return (case when @type = 'date' then convert(varchar(10), getdate(), 120) else convert(varchar(10), getdate(), 108) end) end;
+create function dbo.getpackage(@invcode nvarchar(50)) returns decimal(18,4) as begin return (isnull((select top 1 package from bd_inventoryinfo where invcode = @invcode), 1)) end;
+create function dbo.getusername_f(@operatorcode nvarchar(50)) returns nvarchar(50) as begin return ((select top 1 operatorname from Sys_UserInfo where operatorcode = @operatorcode)) end;
+create function dbo.getcustomername_f(@custcode nvarchar(50)) returns nvarchar(200) as begin return ((select top 1 custname from bd_customerinfo where custcode = @custcode)) end;
+create function dbo.GetCustNameImpl(@warehousecode nvarchar(20), @ordercode nvarchar(50)) returns nvarchar(200) as begin return ((select top 1 b.custname from so_order_h a, bd_customerinfo b where a.custcode = b.custcode and a.warehousecode = @warehousecode and a.ordercode = @ordercode)) end;
+create function dbo.getunitname(@unitcode nvarchar(20)) returns nvarchar(50) as begin return ((select top 1 unitname from bd_unitinfo where unitcode = @unitcode)) end;
+create function dbo.getAreaShortName(@warehousecode nvarchar(20), @areacode nvarchar(20)) returns nvarchar(20) as begin return ((select top 1 shortname from BD_AREAINFO where warehousecode = @warehousecode and areacode = @areacode)) end;
+create function dbo.GetStorageShortName(@storagecode nvarchar(30)) returns nvarchar(20) as begin return ((select top 1 shortname from BD_STORAGEINFO where storagecode = @storagecode)) end;
+create function dbo.GetAreaCodeByStorageCode(@storagecode nvarchar(30), @warehousecode nvarchar(20)) returns nvarchar(20) as begin return ((select top 1 areacode from BD_STORAGEINFO where storagecode = @storagecode and warehousecode = @warehousecode)) end;
+create function dbo.GetPlatCodeName(@warehousecode nvarchar(20), @platcode nvarchar(20)) returns nvarchar(50) as begin return ((select top 1 platname from bd_outplatform where warehousecode = @warehousecode and platcode = @platcode)) end;
+create function dbo.getOneReceipt(@ordertype nvarchar(10), @billtype nvarchar(20)) returns nvarchar(1) as begin return (isnull((select top 1 onereceipt from bd_billtype_b where billtype = @ordertype and billid = @billtype), 'N')) end;
+-- 件数显示: 整件数 + '件' + 零头
+create function dbo.getjian(@num float, @package float) returns nvarchar(50) as begin return (cast(cast(floor(@num / @package) as int) as varchar(20)) + '件' + cast(@num - floor(@num / @package) * @package as varchar(20))) end;
+-- 播种可用数: 拣选单该商品已拣数 - 已播数
+create function dbo.GetKyNumByInvCode_BZ(@warehousecode nvarchar(20), @pickcode nvarchar(50), @invcode nvarchar(50), @hdcodeb_ID int) returns decimal(18,4) as begin return (isnull((select sum(picknum) from wh_pickbz_h where warehousecode = @warehousecode and pickcode = @pickcode and invcode = @invcode), 0) - isnull((select sum(outnum) from wh_pickbz_b where warehousecode = @warehousecode and pickcode = @pickcode and invcode = @invcode), 0)) end;
+-- 播种剩余数: 拣选单已拣数 - 已播数
+create function dbo.GetBzLeftNumByPickCode_BZ(@warehousecode nvarchar(20), @pickcode nvarchar(50)) returns int as begin return (cast(isnull((select sum(picknum) from wh_pickbz_h where warehousecode = @warehousecode and pickcode = @pickcode), 0) - isnull((select sum(outnum) from wh_pickbz_b where warehousecode = @warehousecode and pickcode = @pickcode), 0) as int)) end;
+-- 订单是否允许差异出库 (订单池 CyFlag)
+create function dbo.GetOrderCY(@ordercode nvarchar(50)) returns nvarchar(1) as begin return (isnull((select top 1 CyFlag from so_orderpool_h where hdcode in (select hdcode from so_order_h where ordercode = @ordercode)), 'N')) end;
+-- 出库单号: 类型 + 仓库 + 日期 + 当日序号
+create function dbo.GetFinalBillCode(@type nvarchar(10), @warehousecode nvarchar(20)) returns nvarchar(50) as begin return (@type + @warehousecode + convert(varchar(8), getdate(), 112) + right('0000' + cast((select count(*) + 1 from wh_pool_orderCode where ordertype = @type and warehousecode = @warehousecode and orderdate = convert(varchar(10), getdate(), 120)) as varchar(10)), 4)) end;
+-- 货主条码解析: 返回 (flag, 条码@$@到期日yyyyMMdd@$@批号); 无货主解析规则时条码原样返回
+create function dbo.getOwner_analyzing(@ownercode nvarchar(50), @barcode nvarchar(200)) returns table as return (select '0' as flag, @barcode + '@$@@$@' as info);

@@ -359,7 +359,7 @@ namespace WMSService
         {
             RF.ExTaskFunction myBa = new RF.ExTaskFunction();
             return myBa.ConfirmPick_Zj(warehouseCode, orderCode, erp_corp, erp_warehouseid, storageCode, invCode, orderbID, StockID, erp_orderbID, produceDate, expiryDate,
-                                                                produceNum, num, billtype, operatorCode, DBNo, CustCode, producenum_in, producenum_pro, producenum_supplier,CL139);
+                                                                produceNum, producenum_in, producenum_pro, producenum_supplier, num, billtype, operatorCode, DBNo, CustCode, CL139);
         }
 
 

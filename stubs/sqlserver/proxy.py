@@ -437,11 +437,16 @@ def r_function(ts):
         body = body[:-1]
     body = [Tok('id', pos[t.l], t.sp) if t.k == 'var' and t.l in pos else t for t in body]
     body = rewrite_stmt(body)
+    head = 'LANGUAGE sql AS $tsqlfn$ SELECT'
+    if ts[r + 1].l == 'table':  # inline table function: RETURNS TABLE AS RETURN (SELECT x AS a, ..)
+        body = body[1:-1] if body[0].t == '(' else body
+        items = split_at(body[1:find0(body, {'from'}, 1) or len(body)], lambda t: t.t == ',')
+        rtype, head = T('TABLE(%s)' % ', '.join('%s text' % it[-1].t for it in items)), 'LANGUAGE sql AS $tsqlfn$'
     sig = []
     for n, pt in enumerate(ptypes):
         sig += (T(',') if n else []) + pt
     return T('CREATE OR REPLACE FUNCTION') + name + T('(') + sig + T(') RETURNS') + rtype + \
-        T('LANGUAGE sql AS $tsqlfn$ SELECT') + body + T('$tsqlfn$')
+        T(head) + body + T('$tsqlfn$')
 
 
 def r_case_int(ts):
@@ -466,9 +471,22 @@ def r_case_int(ts):
     return ts
 
 
+def r_insert_cols(ts):
+    """INSERT INTO t (a.col, ..): T-SQL ignores a prefix on a name in the column list."""
+    if [t.l for t in ts[:2]] == ['insert', 'into']:
+        i = 2
+        while i + 2 < len(ts) and ts[i + 1].t == '.':
+            i += 2
+        if i + 1 < len(ts) and ts[i + 1].t == '(':
+            e = close(ts, i + 1)
+            cols = [t for k, t in enumerate(ts[i + 2:e]) if t.t != '.' and ts[i + 3 + k].t != '.']
+            ts[i + 2:e] = cols
+    return ts
+
+
 def rewrite_stmt(ts):
     """All statement-level rules, for one statement's tokens."""
-    for rule in (r_xmlpath, r_top, r_convert_cast, r_case_int, r_update_from, r_create_table):
+    for rule in (r_xmlpath, r_top, r_convert_cast, r_case_int, r_insert_cols, r_update_from, r_create_table):
         ts = rule(ts)
     return ts
 
