@@ -256,7 +256,7 @@ create table wh_pick (
   taskstatus nvarchar(1),
   fhtaskstatus nvarchar(1) default 'N',
   cyflag nvarchar(1),
-  dpsstatus nvarchar(1),
+  dpsstatus nvarchar(1) default 'N',
   clflag nvarchar(1),
   sflag nvarchar(1),
   shopid nvarchar(50),

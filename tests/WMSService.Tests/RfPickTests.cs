@@ -91,6 +91,18 @@ namespace WMSService.Tests
         }
 
         [Fact]
+        public void J11_GetExNewTask_OffersOnlyAreasThePickerMayPick()
+        {
+            string stock = Base("J7Y", "I7Y", 20, 4);
+            Pick("J7Y", "PK7Y", "I7Y", 4, "0", "70000008", stock, "00000001");
+            string[] ask = { "warehouseCode", "J7Y", "orderCode", "", "cl054", "1", "cl034", "1", "areaCode", "A1", "orderType", "", "platCode", "", "clflag", "", "isurgent", "", "toolCode", "T1", "custCode", "", "shopID", "", "carCode", "", "operatorCode", "J7YU1", "DBNo", "0" };
+
+            Assert.Contains("您没有任何区域的拣选权限，请联系信息管理员", Service.Post("/WMSService/WmsImpl.asmx/GetExNewTask", ask));
+            Sql("insert into sm_pickarea(warehousecode,staffcode,areacode,ustatus,isspecial) values('J7Y','J7YU1','A1','Y','N')");
+            Assert.Contains("<string>70000008</string>", Service.Post("/WMSService/WmsImpl.asmx/GetExNewTask", ask));
+        }
+
+        [Fact]
         public void J11_RfPicking_APalletHoldingAnotherPickCodeIsRefused()
         {
             string stock = Base("J7R", "I7R", 20, 8);
