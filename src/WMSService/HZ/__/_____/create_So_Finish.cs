@@ -176,7 +176,6 @@ namespace WMSService.HZ.出库.生成出库单
                             }
                             catch (Exception ex)
                             {
-                                SetLock(p_warehousecode, false, DBNo);//将锁关闭
                                 conn.Close();
                                 SetLock(p_warehousecode, false, DBNo);//将锁关闭
                                 RetStr[0] = "-1";
