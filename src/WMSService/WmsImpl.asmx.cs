@@ -151,6 +151,17 @@ namespace WMSService
         }
 
         [WebMethod]
+        public string[] create_uptask_diff_bz(string p_warehousecode, string p_ownercode, string p_ordercode, string p_operatorcode, string DBNo)
+        {
+
+            string[] resultStr = new string[2];
+            var Hz = new HZ.出库.差异处理.create_uptask_diff_bz();
+            resultStr = Hz.DoHZ(p_warehousecode, p_ownercode, p_ordercode, p_operatorcode, DBNo);
+            return resultStr;
+
+        }
+
+        [WebMethod]
         public string[] Create_Replenish_order(string p_warehousecode, string ownercode, string DBNo, string Language)
         {
 
@@ -348,7 +359,7 @@ namespace WMSService
         {
             RF.ExTaskFunction myBa = new RF.ExTaskFunction();
             return myBa.ConfirmPick_Zj(warehouseCode, orderCode, erp_corp, erp_warehouseid, storageCode, invCode, orderbID, StockID, erp_orderbID, produceDate, expiryDate,
-                                                                produceNum, num, billtype, operatorCode, DBNo, CustCode, producenum_in, producenum_pro, producenum_supplier,CL139);
+                                                                produceNum, producenum_in, producenum_pro, producenum_supplier, num, billtype, operatorCode, DBNo, CustCode, CL139);
         }
 
 

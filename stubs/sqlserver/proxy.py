@@ -492,16 +492,56 @@ def r_function(ts):
         body = body[:-1]
     body = [Tok('id', pos[t.l], t.sp) if t.k == 'var' and t.l in pos else t for t in body]
     body = rewrite_stmt(body)
+    head = 'LANGUAGE sql AS $tsqlfn$ SELECT'
+    if ts[r + 1].l == 'table':  # inline table function: RETURNS TABLE AS RETURN (SELECT x AS a, ..)
+        body = body[1:-1] if body[0].t == '(' else body
+        items = split_at(body[1:find0(body, {'from'}, 1) or len(body)], lambda t: t.t == ',')
+        rtype, head = T('TABLE(%s)' % ', '.join('%s text' % it[-1].t for it in items)), 'LANGUAGE sql AS $tsqlfn$'
     sig = []
     for n, pt in enumerate(ptypes):
         sig += (T(',') if n else []) + pt
     return T('CREATE OR REPLACE FUNCTION') + name + T('(') + sig + T(') RETURNS') + rtype + \
-        T('LANGUAGE sql AS $tsqlfn$ SELECT') + body + T('$tsqlfn$')
+        T(head) + body + T('$tsqlfn$')
+
+
+def r_case_int(ts):
+    """CASE mixing CAST(.. AS int) results with bare SUBSTRING(..) results: T-SQL converts the text ones to int."""
+    for i in [k for k, t in enumerate(ts) if t.l == 'case']:
+        d, n, parts, cur = 0, 0, [], None
+        for k in range(i, len(ts)):
+            t = ts[k]
+            d += {'(': 1, ')': -1}.get(t.t, 0)
+            n += {'case': 1, 'end': -1}.get(t.l, 0) if t.k == 'id' else 0
+            if d == 0 and (n == 1 or (n == 0 and t.l == 'end')) and t.l in ('then', 'else', 'when', 'end'):
+                if cur is not None:
+                    parts.append((cur, k))
+                cur = k + 1 if t.l in ('then', 'else') else None
+            if n == 0:
+                break
+        ints = any(any(ts[a].l == 'as' and ts[a + 1].l == 'int' for a in range(s, e - 1)) for s, e in parts)
+        for s, e in reversed(parts):
+            b = [x for x in ts[s:e] if x.t not in '()']
+            if ints and b and b[0].l == 'substring' and not any(x.l == 'cast' for x in b):
+                ts[s:e] = T('CAST(') + ts[s:e] + T('AS int)')
+    return ts
+
+
+def r_insert_cols(ts):
+    """INSERT INTO t (a.col, ..): T-SQL ignores a prefix on a name in the column list."""
+    if [t.l for t in ts[:2]] == ['insert', 'into']:
+        i = 2
+        while i + 2 < len(ts) and ts[i + 1].t == '.':
+            i += 2
+        if i + 1 < len(ts) and ts[i + 1].t == '(':
+            e = close(ts, i + 1)
+            cols = [t for k, t in enumerate(ts[i + 2:e]) if t.t != '.' and ts[i + 3 + k].t != '.']
+            ts[i + 2:e] = cols
+    return ts
 
 
 def rewrite_stmt(ts):
     """All statement-level rules, for one statement's tokens."""
-    for rule in (r_xmlpath, r_top, r_convert_cast, r_case_types, r_update_from, r_create_table):
+    for rule in (r_xmlpath, r_top, r_convert_cast, r_case_types, r_case_int, r_insert_cols, r_update_from, r_create_table):
         ts = rule(ts)
     return ts
 
