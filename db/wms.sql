@@ -848,19 +848,30 @@ create function dbo.GetERPStoreName_f(@erp_corp nvarchar(50), @erp_warehouseid n
 insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000074','0','未开始');
 insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000074','1','扫描中');
 insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000074','2','已确认');
-
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_WarehouseCodeNotEmpty','zh_cn','仓库编码不能为空');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_OrderTypeIsNotEmpty','zh_cn','单据类型不能为空');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_clNotFound','zh_cn','未找到策略{0},请检查');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_WarehouseNoCL','zh_cn','仓库{0}未设定策略,请检查');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_NoERPtoArea','zh_cn','仓库{0}货主{1}区域{2}未维护ERP库区对应关系');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_OwnerNotEmpty','zh_cn','货主不能为空');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_MoveTaskError1','zh_cn','原ERP仓库与原区域不能同时为空');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_MoveTaskError2','zh_cn','目标ERP仓库与目标区域不能同时为空');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_MoveTaskIsCancel','zh_cn','该移库任务已取消或已开始作业,不能取消');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_GetTaskGroupNo','zh_cn','获取任务组号失败');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_MoveTaskStart_NoLock','zh_cn','缺少移库补货任务汇总控制状态(sm_hzlock 06),请检查');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_IsRunning','zh_cn','后台正在汇总,请稍后再试');
+
 create function dbo.getdatetime(@type varchar(10)) returns varchar(10) as begin return (case when @type = 'date' then convert(varchar(10),getdate(),120) else convert(varchar(8),getdate(),108) end) end;
 -- == 出库: 任务启动/回滚/回收/出库单/差异 (J06-J10) ==
 -- 汇总控制锁: lockcode 01 任务启动, 02 出库回收, 03 生成出库单, 07 播种启动, 08 播种回收, 09 差异, 11 播种出库单, 13 任务回滚
@@ -1362,16 +1373,17 @@ create function dbo.trim(@s nvarchar(4000)) returns nvarchar(4000) as begin retu
 -- 拼音码: 平台无拼音表时取原文
 create function dbo.fn_GetPy(@s nvarchar(4000)) returns nvarchar(4000) as begin return (@s) end;
 
-insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Public_WarehouseCodeNotEmpty', 'zh_cn', '仓库编码不能为空');
-insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Public_WarehouseNoCL', 'zh_cn', '仓库{0}未设定策略,请检查');
-insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Public_clNotFound', 'zh_cn', '未设定策略({0}),请检查');
-insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Sys_IsRunning', 'zh_cn', '后台正在汇总,请稍后再试');
-insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Sys_ZGRWHZ_NoLock', 'zh_cn', '缺少出库任务启动的汇总控制状态sm_hzlock--01,请检查');
-insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Sys_BZTaskStart_NoLock', 'zh_cn', '缺少播种任务启动的汇总控制状态sm_hzlock--07,请检查');
-insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Sys_RoolBackLockNotExist', 'zh_cn', '缺少任务回滚的汇总控制状态sm_hzlock--13,请检查');
-insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Sys_BZCKHSNoExist', 'zh_cn', '缺少播种出库回收的汇总控制状态sm_hzlock--08,请检查');
-insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Business_HasStartingTask', 'zh_cn', '有已启动的任务不能撤销,请刷新页面,重新操作');
-insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Business_TaskStatusNotRight', 'zh_cn', '任务状态不合理,请刷新页面,重新操作');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_ZGRWHZ_NoLock','zh_cn','缺少出库任务启动的汇总控制状态sm_hzlock--01,请检查');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_BZTaskStart_NoLock','zh_cn','缺少播种任务启动的汇总控制状态sm_hzlock--07,请检查');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_RoolBackLockNotExist','zh_cn','缺少任务回滚的汇总控制状态sm_hzlock--13,请检查');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_BZCKHSNoExist','zh_cn','缺少播种出库回收的汇总控制状态sm_hzlock--08,请检查');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_HasStartingTask','zh_cn','有已启动的任务不能撤销,请刷新页面,重新操作');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_TaskStatusNotRight','zh_cn','任务状态不合理,请刷新页面,重新操作');
 
 -- == RF 拣选/播种/按单拣选/复核集货 (J11-J14) ==
 

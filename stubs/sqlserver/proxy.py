@@ -476,8 +476,8 @@ def r_function(ts):
     pos = {x[0].l: '$%d' % (n + 1) for n, x in enumerate(params)}
     ptypes = [map_type(x[1 + (x[1].l == 'as'):type_span(x, 1 + (x[1].l == 'as'))]) for x in params]
     r = find0(ts, {'returns'}, e + 1)
-    if ts[r + 1].l == 'table':  # inline table function RETURNS TABLE AS RETURN (SELECT * FROM t ..) -> SETOF t
-        k = find0(ts, {'return'}, r + 2)
+    k = find0(ts, {'return'}, r + 2) if ts[r + 1].l == 'table' else None
+    if k is not None and ts[(find0(ts, {'from'}, k + 2) or 1) - 1].t == '*':  # inline table function RETURNS TABLE AS RETURN (SELECT * FROM t ..) -> SETOF t
         body = [Tok('id', pos[t.l], t.sp) if t.k == 'var' and t.l in pos else t for t in ts[k + 2:close(ts, k + 1)]]
         f = find0(body, {'from'}) + 1
         tbl = body[f:f + 3] if body[f + 1].t == '.' else body[f:f + 1]
@@ -504,28 +504,6 @@ def r_function(ts):
         T(head) + body + T('$tsqlfn$')
 
 
-def r_case_int(ts):
-    """CASE mixing CAST(.. AS int) results with bare SUBSTRING(..) results: T-SQL converts the text ones to int."""
-    for i in [k for k, t in enumerate(ts) if t.l == 'case']:
-        d, n, parts, cur = 0, 0, [], None
-        for k in range(i, len(ts)):
-            t = ts[k]
-            d += {'(': 1, ')': -1}.get(t.t, 0)
-            n += {'case': 1, 'end': -1}.get(t.l, 0) if t.k == 'id' else 0
-            if d == 0 and (n == 1 or (n == 0 and t.l == 'end')) and t.l in ('then', 'else', 'when', 'end'):
-                if cur is not None:
-                    parts.append((cur, k))
-                cur = k + 1 if t.l in ('then', 'else') else None
-            if n == 0:
-                break
-        ints = any(any(ts[a].l == 'as' and ts[a + 1].l == 'int' for a in range(s, e - 1)) for s, e in parts)
-        for s, e in reversed(parts):
-            b = [x for x in ts[s:e] if x.t not in '()']
-            if ints and b and b[0].l == 'substring' and not any(x.l == 'cast' for x in b):
-                ts[s:e] = T('CAST(') + ts[s:e] + T('AS int)')
-    return ts
-
-
 def r_insert_cols(ts):
     """INSERT INTO t (a.col, ..): T-SQL ignores a prefix on a name in the column list."""
     if [t.l for t in ts[:2]] == ['insert', 'into']:
@@ -541,7 +519,7 @@ def r_insert_cols(ts):
 
 def rewrite_stmt(ts):
     """All statement-level rules, for one statement's tokens."""
-    for rule in (r_xmlpath, r_top, r_convert_cast, r_case_types, r_case_int, r_insert_cols, r_update_from, r_create_table):
+    for rule in (r_xmlpath, r_top, r_convert_cast, r_case_types, r_insert_cols, r_update_from, r_create_table):
         ts = rule(ts)
     return ts
 

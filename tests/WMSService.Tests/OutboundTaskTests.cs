@@ -98,7 +98,7 @@ namespace WMSService.Tests
 
             Assert.Equal(new[] { "0", "汇总成功" }, StartPickTask("Start_PickTask_BZ", "J7C", "B7C1"));
             Assert.Equal(new[] { "0|00000001|00000001", "0|00000001|00000002" },
-                Service.Sql("select taskstatus+'|'+groupno+'|'+orderno from wh_pickbz_h where pickcode='B7C1' order by id").ToArray());
+                Service.Sql("select taskstatus+'|'+groupno+'|'+orderno from wh_pickbz_h where pickcode='B7C1' order by orderno").ToArray());
             Assert.Equal(new[] { "SO7C1|1", "SO7C2|2" }, Service.Sql("select ordercode+'|'+bzwareno from wh_pickbz_b where pickcode='B7C1' order by ordercode").ToArray());
         }
 
