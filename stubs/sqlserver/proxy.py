@@ -249,7 +249,8 @@ def r_convert_cast(ts):
 
 
 def r_xmlpath(ts):
-    """(SELECT x + ',' FROM .. FOR XML PATH('')) -> (SELECT string_agg((x)::text, '') FROM ..)."""
+    """(SELECT x + ',' FROM .. FOR XML PATH('')) -> (SELECT string_agg((x)::text, '') FROM ..);
+    standing alone it returns no row when no row matches, as SQL Server does."""
     i = 0
     while i < len(ts):
         if [t.l for t in ts[i:i + 6]] == ['for', 'xml', 'path', '(', "''", ')']:
@@ -268,6 +269,8 @@ def r_xmlpath(ts):
             body = ts[s + 1 + len(dist):f] if f else ts[s + 1 + len(dist):end]
             agg = T('string_agg(') + dist + T('(') + body + T(')::text') + T(",''") + order + T(')')
             rest = ts[f:end] if f else []
+            if s == 0 or ts[s - 1].t != '(':  # a statement of its own: no rows in, no rows out
+                rest += T('HAVING count(*) > 0')
             ts[s:i + 6] = [ts[s]] + agg + rest
         i += 1
     return ts
