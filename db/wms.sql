@@ -70,7 +70,7 @@ create table so_order_h_receive (
   drivertel nvarchar(100), hzstatus nvarchar(100), y_erp_corp nvarchar(100), ydDate nvarchar(100),
   ydTime nvarchar(100), ydMan nvarchar(100), groupcode nvarchar(100), y_billtype nvarchar(100),
   y_ordercode nvarchar(100), custname_new nvarchar(100), city_new nvarchar(100), Express nvarchar(100),
-  E_PalletForm nvarchar(100)
+  E_PalletForm nvarchar(100), deliveryname nvarchar(100)
 );
 
 -- 出库订单接收明细
@@ -170,7 +170,6 @@ create table bd_warehouseinfo (
 
 -- 商品主档
 create table bd_inventoryinfo (
-  ID int identity(1,1) primary key,
   invcode nvarchar(100), invname nvarchar(100), invspec nvarchar(100), unitcode nvarchar(100),
   package decimal(18,4), bigcategory nvarchar(100), smallcategory nvarchar(100), drawingno nvarchar(100)
 );
@@ -179,7 +178,7 @@ create table bd_inventoryinfo (
 create table bd_inventory_property (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100), invcode nvarchar(100), isbig nvarchar(100), storagetype_cc nvarchar(100),
-  minfloor nvarchar(100), maxfloor nvarchar(100), ctrstatus nvarchar(100), qualitydaynum decimal(18,4)
+  minfloor nvarchar(100), maxfloor nvarchar(100), ctrstatus nvarchar(100), qualitydaynum decimal(18,4), InvType nvarchar(100)
 );
 
 -- ERP账套、ERP库区与WMS库区对应
@@ -375,3 +374,40 @@ insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values
   ('Public_NoBLStorage','zh_cn','没有补零库位'),
   ('Public_NoBZstorage','zh_cn','没有播种库位'),
   ('Business_BLStorageNotZero','zh_cn','补零库位不为空');
+-- BOM: 父件 invcode_f, 子件 invcode_c 与用量 num
+create table bd_bom (
+  ID int identity(1,1) primary key,
+  bomcode nvarchar(100), ownercode nvarchar(100), invcode_f nvarchar(100)
+);
+create table bd_BomChild (
+  ID int identity(1,1) primary key,
+  bomcode nvarchar(100), invcode_c nvarchar(100), num decimal(18,4)
+);
+create view v_bominfo as
+  select a.bomcode BomCode, a.ownercode, a.invcode_f Invcode_f, b.invcode_c Invcode_c, b.num from bd_bom a, bd_BomChild b where a.bomcode = b.bomcode;
+-- 每个父件最新的 BOM
+create view v_Bom_MaxID_InvcodeF as
+  select a.bomcode, a.invcode_f Invcode_F from bd_bom a where a.ID = (select max(ID) from bd_bom where invcode_f = a.invcode_f);
+create function dbo.trim(@s nvarchar(100)) returns nvarchar(100) as begin
+  return (ltrim(rtrim(@s))) end;
+-- 入库订单接收(ERP下发原单)
+create table po_order_h_receive (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), ownercode nvarchar(100), ordercode nvarchar(100), orderdate nvarchar(100),
+  ordertime nvarchar(100), custcode nvarchar(100), custname nvarchar(100), billtype nvarchar(100),
+  orderstatus nvarchar(100), makercode nvarchar(100), makername nvarchar(100), erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100), erp_orderID nvarchar(100), printstatus nvarchar(100), iprintcount int,
+  receiptcount decimal(18,4), ordertype nvarchar(100), fordercount decimal(18,4), remark nvarchar(500),
+  deliverycode nvarchar(100), hz_date nvarchar(100), hz_time nvarchar(100), remark_receive nvarchar(500)
+);
+
+-- 入库订单接收明细
+create table po_order_b_receive (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100), invcode nvarchar(100), invname nvarchar(100), unitcode nvarchar(100),
+  invspec nvarchar(100), inprice decimal(18,4), ordernum decimal(18,4), producenum nvarchar(100),
+  producedate nvarchar(100), expirydate nvarchar(100), samplestatus nvarchar(100), erp_order_bid nvarchar(100),
+  minproducedate nvarchar(100), taxprice decimal(18,4), taxrate decimal(18,4), fproductno nvarchar(100),
+  producenum_in nvarchar(100), producenum_Pro nvarchar(100), producenum_supplier nvarchar(100)
+);
+

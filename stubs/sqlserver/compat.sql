@@ -166,3 +166,7 @@ BEGIN
     END LOOP;
   END LOOP;
 END $$;
+
+-- ISDATE(s): 1 when s reads as a date/time, else 0
+CREATE OR REPLACE FUNCTION public.isdate(text) RETURNS int LANGUAGE plpgsql STABLE AS $$
+  BEGIN PERFORM $1::timestamp; RETURN 1; EXCEPTION WHEN others THEN RETURN 0; END $$;
