@@ -320,7 +320,7 @@ create table po_order_h (
   orderType nvarchar(100), tmsflag nvarchar(100), deliverycode nvarchar(100), erp_orderid nvarchar(100),
   auditorcode nvarchar(100), auditorname nvarchar(100), erp_ordercode nvarchar(100), printstatus nvarchar(100),
   iprintcount int, receiptcount decimal(18,4), isFromDS nvarchar(100), remark nvarchar(500),
-  qhstatus nvarchar(100), fordercount decimal(18,4), receivetdate nvarchar(100), receivettime nvarchar(100)
+  qhstatus nvarchar(100), fordercount decimal(18,4), receivetdate nvarchar(100), receivettime nvarchar(100), filename nvarchar(100)
 );
 
 -- 入库订单明细
@@ -331,7 +331,7 @@ create table po_order_b (
   nmoney decimal(18,4), producenum nvarchar(100), expirydate nvarchar(100), producedate nvarchar(100),
   producenum_in nvarchar(100), producenum_Pro nvarchar(100), producenum_supplier nvarchar(100),
   erp_order_bid nvarchar(100), receiveid nvarchar(100), fproductno nvarchar(100), minproducedate nvarchar(100),
-  samplestatus nvarchar(100), taxprice decimal(18,4), taxrate decimal(18,4)
+  samplestatus nvarchar(100), taxprice decimal(18,4), taxrate decimal(18,4), filename nvarchar(100)
 );
 
 -- 商品名称、规格
@@ -411,3 +411,139 @@ create table po_order_b_receive (
   producenum_in nvarchar(100), producenum_Pro nvarchar(100), producenum_supplier nvarchar(100)
 );
 
+-- 入库订单接收(SAP文件下发, filename 为文件名)
+create table po_order_h_sap (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), ownercode nvarchar(100), ordercode nvarchar(100), orderdate nvarchar(100),
+  ordertime nvarchar(100), custcode nvarchar(100), custname nvarchar(100), billtype nvarchar(100),
+  orderstatus nvarchar(100), makercode nvarchar(100), makername nvarchar(100), erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100), erp_orderID nvarchar(100), printstatus nvarchar(100), iprintcount int,
+  receiptcount decimal(18,4), ordertype nvarchar(100), fordercount decimal(18,4), remark nvarchar(500),
+  deliverycode nvarchar(100), hz_date nvarchar(100), hz_time nvarchar(100), remark_receive nvarchar(500),
+  factory nvarchar(100), filename nvarchar(100)
+);
+
+-- 入库订单接收明细(SAP)
+create table po_order_b_sap (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100), invcode nvarchar(100), invname nvarchar(100), unitcode nvarchar(100),
+  invspec nvarchar(100), inprice decimal(18,4), ordernum decimal(18,4), producenum nvarchar(100),
+  producedate nvarchar(100), expirydate nvarchar(100), samplestatus nvarchar(100), erp_order_bid nvarchar(100),
+  minproducedate nvarchar(100), taxprice decimal(18,4), taxrate decimal(18,4), fproductno nvarchar(100),
+  filename nvarchar(100)
+);
+
+-- 出库订单接收(SAP文件下发)
+create table so_order_h_sap (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), ordercode nvarchar(100), custcode nvarchar(100), billtype nvarchar(100),
+  orderdate nvarchar(100), ordertime nvarchar(100), prearrivaldate nvarchar(100), receiptdate nvarchar(100),
+  receipttime nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100), isurgent nvarchar(100),
+  applicantcode nvarchar(100), applicantname nvarchar(100), auditorcode nvarchar(100),
+  auditorname nvarchar(100), makercode nvarchar(100), makername nvarchar(100), hstatus nvarchar(100),
+  ostatus nvarchar(100), printstatus nvarchar(100), iprintcount int, ustatus nvarchar(100),
+  REMARK nvarchar(500), ownercode nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100),
+  erp_ordercode nvarchar(100), erp_coopordercode nvarchar(100), shopid nvarchar(100), sendflag nvarchar(100),
+  erp_orderID nvarchar(100), hz_token nvarchar(100), hz_date nvarchar(100), hz_time nvarchar(100),
+  hz_man nvarchar(100), gather_waveno nvarchar(100), closeman nvarchar(100), closedate nvarchar(100),
+  closetime nvarchar(100), shortstatus nvarchar(100), sflag nvarchar(100), mtype nvarchar(100),
+  hdcode nvarchar(100), outtype nvarchar(100), platcode nvarchar(100), ispay nvarchar(100),
+  isgetself nvarchar(100), isFromDS nvarchar(100), fqtime nvarchar(100), sendname nvarchar(100),
+  pmt_order nvarchar(100), fqman nvarchar(100), audittime nvarchar(100), fqcode nvarchar(100),
+  fqdate nvarchar(100), deliverycode nvarchar(100), deptno nvarchar(100), type nvarchar(100),
+  Ownercode_in nvarchar(100), erp_warehouseid_in nvarchar(100), supplierCode nvarchar(100),
+  custname nvarchar(100), remark_receive nvarchar(500), BusinessType nvarchar(100), province nvarchar(100),
+  city nvarchar(100), area nvarchar(100), street nvarchar(100), address nvarchar(500), receiver nvarchar(100),
+  phone nvarchar(100), FBillTypeID nvarchar(100), sendflag_cancel nvarchar(100), sendtime_cancel nvarchar(100),
+  money decimal(18,4), sendflag_in nvarchar(100), FTransferBizType nvarchar(100), senddate nvarchar(100),
+  sendtime nvarchar(100), sender nvarchar(100), senderphone nvarchar(100), auditman nvarchar(100),
+  auditdate nvarchar(100), auditman_fan nvarchar(100), auditdate_fan nvarchar(100),
+  audittime_fan nvarchar(100), printtype nvarchar(100), carcode nvarchar(100), driver nvarchar(100),
+  drivertel nvarchar(100), hzstatus nvarchar(100), y_erp_corp nvarchar(100), ydDate nvarchar(100),
+  ydTime nvarchar(100), ydMan nvarchar(100), groupcode nvarchar(100), y_billtype nvarchar(100),
+  y_ordercode nvarchar(100), custname_new nvarchar(100), city_new nvarchar(100), Express nvarchar(100),
+  E_PalletForm nvarchar(100), filename nvarchar(100)
+);
+
+-- 出库订单接收明细(SAP)
+create table so_order_b_sap (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100), invcode nvarchar(100), invname nvarchar(100), unitcode nvarchar(100),
+  rprice decimal(18,4), ordernum decimal(18,4), nmoney decimal(18,4), producenum nvarchar(100),
+  storagecode nvarchar(100), erp_orderbid nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100),
+  hdcodeb_ID nvarchar(100), p_shop_id nvarchar(100), p_product_id nvarchar(100), clflag nvarchar(100),
+  ini_ID nvarchar(100), bproducedate nvarchar(100), eproducedate nvarchar(100), subordercode nvarchar(100),
+  pmt_order nvarchar(100), cost_freight decimal(18,4), nprice decimal(18,4), taxrate decimal(18,4),
+  taxprice decimal(18,4), yunitcode nvarchar(100), yordernum decimal(18,4), expirydate nvarchar(100),
+  invspec nvarchar(100), barcode nvarchar(100), erp_warehousename_in nvarchar(100),
+  erp_warehouseid_in nvarchar(100), erp_corp_in nvarchar(100), bomcode_so nvarchar(100),
+  F_invcode nvarchar(100), pushnum decimal(18,4), y_erp_corp nvarchar(100), y_erp_warehouseid nvarchar(100),
+  y_producedate nvarchar(100), y_expirydate nvarchar(100), producedate nvarchar(100),
+  orderbid_pre nvarchar(100), producenum_pre nvarchar(100), outnum decimal(18,4), shortnum decimal(18,4),
+  fhnum decimal(18,4), producenum_in nvarchar(100), producenum_Pro nvarchar(100),
+  producenum_supplier nvarchar(100), FIsFree nvarchar(100), IsReceipt nvarchar(100), filename nvarchar(100)
+);
+
+-- 出库订单(SAP 预处理)
+create table so_order_h_pre (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), ordercode nvarchar(100), custcode nvarchar(100), billtype nvarchar(100),
+  orderdate nvarchar(100), ordertime nvarchar(100), prearrivaldate nvarchar(100), receiptdate nvarchar(100),
+  receipttime nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100), isurgent nvarchar(100),
+  applicantcode nvarchar(100), applicantname nvarchar(100), auditorcode nvarchar(100),
+  auditorname nvarchar(100), makercode nvarchar(100), makername nvarchar(100), hstatus nvarchar(100),
+  ostatus nvarchar(100), printstatus nvarchar(100), iprintcount int, ustatus nvarchar(100),
+  REMARK nvarchar(500), ownercode nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100),
+  erp_ordercode nvarchar(100), erp_coopordercode nvarchar(100), shopid nvarchar(100),
+  erp_orderID nvarchar(100), shortstatus nvarchar(100), mtype nvarchar(100), ispay nvarchar(100),
+  isgetself nvarchar(100), isFromDS nvarchar(100), outtype nvarchar(100), platcode nvarchar(100),
+  pmt_order nvarchar(100), deliverycode nvarchar(100), driver nvarchar(100), carcode nvarchar(100),
+  drivertel nvarchar(100), custname_new nvarchar(100), city_new nvarchar(100), y_ordercode nvarchar(100),
+  filename nvarchar(100), address nvarchar(500), receiver nvarchar(100), phone nvarchar(100)
+);
+
+-- 出库订单明细(SAP 预处理)
+create table so_order_b_pre (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100), invcode nvarchar(100), invname nvarchar(100), unitcode nvarchar(100),
+  rprice decimal(18,4), ordernum decimal(18,4), nmoney decimal(18,4), storagecode nvarchar(100),
+  erp_orderbid nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100), outnum decimal(18,4),
+  shortnum decimal(18,4), fhnum decimal(18,4), hdcodeb_ID nvarchar(100), p_shop_id nvarchar(100),
+  p_product_id nvarchar(100), clflag nvarchar(100), ini_ID nvarchar(100), bproducedate nvarchar(100),
+  eproducedate nvarchar(100), BomCode_So nvarchar(100), F_invcode nvarchar(100), producenum nvarchar(100),
+  producedate nvarchar(100), expirydate nvarchar(100)
+);
+
+-- 货主转移单
+create table so_transowner_h (
+  ID int identity(1,1) primary key,
+  Ordercode nvarchar(100), Warehousecode nvarchar(100), Ownercode nvarchar(100), Erp_warehouseid nvarchar(100),
+  Ownercode_in nvarchar(100), Erp_warehouseid_in nvarchar(100), Orderdate nvarchar(100),
+  Ordertime nvarchar(100), Receiptdate nvarchar(100), Receipttime nvarchar(100), Status nvarchar(100),
+  sendflag nvarchar(100), plandate nvarchar(100), filename nvarchar(100), y_ordercode nvarchar(100)
+);
+
+-- 货主转移单明细
+create table so_transowner_b (
+  ID int identity(1,1) primary key,
+  Ordercode nvarchar(100), invcode nvarchar(100), ordernum decimal(18,4), realnum decimal(18,4),
+  erp_warehouseid nvarchar(100), erp_warehouseid_in nvarchar(100), erp_corp nvarchar(100),
+  erp_warehousename_in nvarchar(100), erp_corp_in nvarchar(100), erp_corpname_in nvarchar(100),
+  ninvcode nvarchar(100), producenum nvarchar(100), producedate nvarchar(100), expirydate nvarchar(100)
+);
+
+-- 接单时间阈值
+create table sm_ordertime (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), ordertime nvarchar(100), num int
+);
+
+-- 服务器日期('date')或时间('time')
+create function dbo.getdatetime(@type nvarchar(10)) returns nvarchar(20) as begin
+  return (case when @type = 'date' then convert(varchar(10), getdate(), 23) else convert(varchar(8), getdate(), 108) end) end;
+-- 商品的对应编码、计量单位
+create function dbo.GetInvcodeDy_New(@invcode nvarchar(100)) returns nvarchar(100) as begin
+  return (@invcode) end;
+create function dbo.GetUnitCode(@invcode nvarchar(100)) returns nvarchar(100) as begin
+  return (select top 1 unitcode from bd_inventoryinfo where invcode = @invcode) end;
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Public_JDQZNoExist','zh_cn','仓库未维护接单时间阈值');
