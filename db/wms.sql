@@ -146,7 +146,7 @@ create table wh_operation_Order (
 create table bd_billtype_b (
   ID int identity(1,1) primary key,
   billtype nvarchar(100), billid nvarchar(100), billname nvarchar(100), ordertype nvarchar(100),
-  auditflag nvarchar(100), isflag nvarchar(100), iszlfl nvarchar(100), ISZZCX nvarchar(100)
+  auditflag nvarchar(100), isflag nvarchar(100), iszlfl nvarchar(100), ISZZCX nvarchar(100), iscyck nvarchar(100)
 );
 
 -- 客商
@@ -547,3 +547,30 @@ create function dbo.GetInvcodeDy_New(@invcode nvarchar(100)) returns nvarchar(10
 create function dbo.GetUnitCode(@invcode nvarchar(100)) returns nvarchar(100) as begin
   return (select top 1 unitcode from bd_inventoryinfo where invcode = @invcode) end;
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Public_JDQZNoExist','zh_cn','仓库未维护接单时间阈值');
+-- 库位
+create table bd_storageinfo (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), storagecode nvarchar(100), storagename nvarchar(100), ownercode nvarchar(100),
+  areacode nvarchar(100), storagetype nvarchar(100), storagetype_cc nvarchar(100), ispiece nvarchar(100),
+  bindtype nvarchar(100), bindcode nvarchar(100), freezestatus nvarchar(100), palletnum int,
+  goodsnum int, replenishstatus nvarchar(100), row_b nvarchar(100), col_b nvarchar(100),
+  floor_b nvarchar(100), storagesort nvarchar(100), isflag nvarchar(100)
+);
+
+-- 库位的库位类型
+create function dbo.getStorageTypeByStorageCode(@storagecode nvarchar(100)) returns nvarchar(100) as begin
+  return (select top 1 storagetype from bd_storageinfo where storagecode = @storagecode) end;
+-- 订单是否允许差异出库(单据类型的 iscyck)
+create function dbo.GetIsFHCY(@ordercode nvarchar(100)) returns nvarchar(10) as begin
+  return (select top 1 isnull(b.iscyck,'N') from so_order_h a, bd_billtype_b b where a.ordercode = @ordercode and b.billid = a.billtype and b.billtype in ('S','T')) end;
+-- 操作员
+create table Sys_UserInfo (
+  ID int identity(1,1) primary key,
+  operatorcode nvarchar(100), operatorname nvarchar(100), flag nvarchar(10)
+);
+-- 操作员姓名
+create function dbo.getusername_F(@operatorcode nvarchar(100)) returns nvarchar(100) as begin
+  return (select top 1 operatorname from Sys_UserInfo where operatorcode = @operatorcode) end;
+-- 再次发货的新单号: 原单号-序号
+create function dbo.getSO_PushOrderCode(@o_ordercode nvarchar(100)) returns nvarchar(100) as begin
+  return (@o_ordercode + '-' + cast((select count(*) from so_order_h where o_ordercode = @o_ordercode) as nvarchar(10))) end;

@@ -248,7 +248,7 @@ namespace WMSService
                 CopyCols.Add(Db.GetCopy_ColInfo("hdcodeb_id", "", "=", ""));
                 copytemp = Db.GetTableSql("so_order_b", " and ordercode='" + ToSqlLiteral(orderCode) + "' and ordernum-isnull(outnum,0)>0 ", "", CopyCols);
                 tempList_copy.Add(copytemp);
-                string[] temp_copyResult = Db.CopyTable_Mul(tempList_copy, operatorCode, DBNo);
+                string[] temp_copyResult = Db.CopyTable_Mul(tempList_copy, operatorCode, DBNo, false);
                 if (temp_copyResult[0] == "0")
                 {
                     for (int i = 1; i < temp_copyResult.Length; i++)

@@ -170,3 +170,20 @@ END $$;
 -- ISDATE(s): 1 when s reads as a date/time, else 0
 CREATE OR REPLACE FUNCTION public.isdate(text) RETURNS int LANGUAGE plpgsql STABLE AS $$
   BEGIN PERFORM $1::timestamp; RETURN 1; EXCEPTION WHEN others THEN RETURN 0; END $$;
+
+-- SQL Server's catalog as DBTools reads it: sysobjects (tables, views), syscolumns (colstat 1: identity), systypes
+CREATE OR REPLACE VIEW public.sysobjects AS
+  SELECT c.oid::int AS id, c.relname::text AS name, (CASE c.relkind WHEN 'v' THEN 'V' ELSE 'U' END)::text AS xtype
+  FROM pg_class c JOIN pg_namespace n ON n.oid = c.relnamespace WHERE n.nspname = 'dbo' AND c.relkind IN ('r', 'v');
+CREATE OR REPLACE VIEW public.systypes AS
+  SELECT t.oid::int AS xusertype, (CASE t.typname WHEN 'int4' THEN 'int' WHEN 'int8' THEN 'bigint' WHEN 'int2' THEN 'smallint'
+    WHEN 'numeric' THEN 'decimal' WHEN 'float8' THEN 'float' WHEN 'varchar' THEN 'nvarchar' WHEN 'bpchar' THEN 'nchar'
+    WHEN 'timestamp' THEN 'datetime' WHEN 'bool' THEN 'bit' ELSE t.typname::text END)::text AS name FROM pg_type t;
+CREATE OR REPLACE VIEW public.syscolumns AS
+  SELECT a.attrelid::int AS id, a.attname::text AS name, a.attnum::int AS colid, a.atttypid::int AS xusertype,
+    (CASE WHEN a.atttypid = 1700 AND a.atttypmod > 0 THEN (a.atttypmod - 4) >> 16
+          WHEN a.atttypmod > 4 THEN a.atttypmod - 4 WHEN a.atttypid = 23 THEN 10 ELSE 0 END) AS prec,
+    (CASE WHEN a.atttypid = 1700 AND a.atttypmod > 0 THEN (a.atttypmod - 4) & 65535 ELSE 0 END) AS scale,
+    (CASE WHEN a.attidentity <> '' OR pg_get_expr(d.adbin, d.adrelid) LIKE 'nextval(%' THEN 1 ELSE 0 END) AS colstat
+  FROM pg_attribute a LEFT JOIN pg_attrdef d ON d.adrelid = a.attrelid AND d.adnum = a.attnum
+  WHERE a.attnum > 0 AND NOT a.attisdropped;
