@@ -111,7 +111,7 @@ create table so_order_h (
   address nvarchar(500), o_ordercode nvarchar(100), ordertype nvarchar(100), E_PalletForm nvarchar(100),
   province nvarchar(100), city nvarchar(100), area nvarchar(100), hdcode nvarchar(100), dshdcode nvarchar(100),
   IsReFlag nvarchar(100), IsFromERP nvarchar(100), fqman nvarchar(100), fqdate nvarchar(100),
-  fqtime nvarchar(100), gather_waveno nvarchar(100)
+  fqtime nvarchar(100), gather_waveno nvarchar(100), hz_date nvarchar(100), hz_time nvarchar(100)
 );
 
 -- 出库订单明细
@@ -208,7 +208,7 @@ create table bd_groupweek (
 -- ERP订单取消请求 (flag 'N'/空 待处理, 'Y' 已处理)
 create table impl_so_order_cancle (
   ID int identity(1,1) primary key,
-  ordercode nvarchar(100), doman nvarchar(100), flag nvarchar(100), dodate nvarchar(100), dotime nvarchar(100)
+  ordercode nvarchar(100), doman nvarchar(100), flag nvarchar(100), dodate nvarchar(100), dotime nvarchar(100), erp_corp nvarchar(100)
 );
 
 -- 合单(波次)
@@ -574,3 +574,160 @@ create function dbo.getusername_F(@operatorcode nvarchar(100)) returns nvarchar(
 -- 再次发货的新单号: 原单号-序号
 create function dbo.getSO_PushOrderCode(@o_ordercode nvarchar(100)) returns nvarchar(100) as begin
   return (@o_ordercode + '-' + cast((select count(*) from so_order_h where o_ordercode = @o_ordercode) as nvarchar(10))) end;
+
+-- == 出库: 订单分析、任务汇总 (J05) ==
+
+-- 合单明细
+create table so_orderpool_b (
+  ID int identity(1,1) primary key,
+  hdcode nvarchar(100), orderbid nvarchar(100), invcode nvarchar(100), invname nvarchar(100),
+  ordernum decimal(18,4), picknum decimal(18,4), storagecode nvarchar(100), producenum nvarchar(100),
+  erp_corp nvarchar(100), erp_warehouseid nvarchar(100), bproducedate nvarchar(100),
+  eproducedate nvarchar(100), clflag nvarchar(100), producedate nvarchar(100), expirydate nvarchar(100),
+  producenum_pre nvarchar(100), producenum_in nvarchar(100), producenum_Pro nvarchar(100),
+  producenum_supplier nvarchar(100)
+);
+
+-- 合单单号流水
+create table so_orderpool_ordercode (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), ordercode nvarchar(100), orderdate nvarchar(100)
+);
+
+-- 播种合单
+create table so_orderpoolbz_h (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), hdcode nvarchar(100), cdate nvarchar(100), ctime nvarchar(100),
+  ustatus nvarchar(100), outtype nvarchar(100), mtype nvarchar(100), gather_waveno nvarchar(100)
+);
+
+-- 播种合单明细
+create table so_orderpoolbz_b (
+  ID int identity(1,1) primary key,
+  hdcode nvarchar(100), invcode nvarchar(100), ordernum decimal(18,4), picknum decimal(18,4),
+  clflag nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100)
+);
+
+-- 播种合单单号流水
+create table so_orderpoolbz_ordercode (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), ordercode nvarchar(100), orderdate nvarchar(100)
+);
+
+-- 波次号流水
+create table so_gather_waveno (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), wavecode nvarchar(100), dodate nvarchar(100)
+);
+
+-- 客户组(配送线路)
+create table bd_group (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), groupcode nvarchar(100), groupname nvarchar(100), platcode nvarchar(100)
+);
+
+-- 客户组的客户
+create table bd_grouptocust (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), groupcode nvarchar(100), custcode nvarchar(100)
+);
+
+-- 库存
+create table wh_stock (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), ownercode nvarchar(100), storagecode nvarchar(100), storagetype nvarchar(100),
+  areacode nvarchar(100), palletcode nvarchar(100), invcode nvarchar(100), num decimal(18,4),
+  tasknum decimal(18,4), package decimal(18,4), qualitydaynum decimal(18,4), inbatch nvarchar(100),
+  producedate nvarchar(100), expirydate nvarchar(100), producenum nvarchar(100), producenum_in nvarchar(100),
+  producenum_Pro nvarchar(100), producenum_supplier nvarchar(100), erp_warehouseid nvarchar(100),
+  custcode nvarchar(100), freezestatus nvarchar(100), month nvarchar(100)
+);
+
+-- 拣货任务(摘果)
+create table wh_pick (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), ownercode nvarchar(100), pickcode nvarchar(100), yordercode nvarchar(100),
+  orderbid nvarchar(100), sordrbid nvarchar(100), stockid nvarchar(100), storagecode nvarchar(100),
+  areacode nvarchar(100), palletcode nvarchar(100), invcode nvarchar(100), tasknum decimal(18,4),
+  picknum decimal(18,4), taskpack nvarchar(100), taskstatus nvarchar(100), toolcode nvarchar(100),
+  inbatch nvarchar(100), producedate nvarchar(100), expirydate nvarchar(100), producenum nvarchar(100),
+  producenum_in nvarchar(100), producenum_Pro nvarchar(100), producenum_supplier nvarchar(100),
+  erp_warehouseid nvarchar(100), custcode nvarchar(100), custgroupcode nvarchar(100), shopid nvarchar(100),
+  billtype nvarchar(100), isurgent nvarchar(100), mtype nvarchar(100), outtype nvarchar(100),
+  clflag nvarchar(100), cktype nvarchar(100), sflag nvarchar(100), platcode nvarchar(100),
+  deliverycode nvarchar(100), gather_waveno nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100)
+);
+
+-- 拣货缺货
+create table wh_pick_short (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), ownercode nvarchar(100), pickcode nvarchar(100), invcode nvarchar(100),
+  invname nvarchar(100), unitcode nvarchar(100), ordernum decimal(18,4), shortnum decimal(18,4),
+  producenum nvarchar(100), bproducedate nvarchar(100), eproducedate nvarchar(100),
+  producenum_in nvarchar(100), producenum_Pro nvarchar(100), producenum_supplier nvarchar(100),
+  erp_warehouseid nvarchar(100), custcode nvarchar(100), custgroupcode nvarchar(100), shopid nvarchar(100),
+  billtype nvarchar(100), mtype nvarchar(100), gather_waveno nvarchar(100), hzdate nvarchar(100),
+  hztime nvarchar(100)
+);
+
+-- 待补货商品
+create table wh_replenish_incode (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), ownercode nvarchar(100), invcode nvarchar(100), storagecode nvarchar(100),
+  leftnum decimal(18,4), rate nvarchar(100), status nvarchar(100), ctrtype nvarchar(100),
+  bproducedate nvarchar(100), eproducedate nvarchar(100), producenum nvarchar(100),
+  producenum_in nvarchar(100), producenum_Pro nvarchar(100), producenum_supplier nvarchar(100),
+  erp_warehouseid nvarchar(100), hztime nvarchar(100)
+);
+
+-- 客户商品出库日期控制
+create table bd_customeroutday (
+  ID int identity(1,1) primary key,
+  custcode nvarchar(100), ownercode nvarchar(100), invcode nvarchar(100), billtype nvarchar(100),
+  outday nvarchar(100)
+);
+
+-- 商品出库日期控制
+create table bd_inventoryoutday (
+  ID int identity(1,1) primary key,
+  invcode nvarchar(100), ownercode nvarchar(100), billtype nvarchar(100), outday nvarchar(100)
+);
+
+-- 出库类型日期控制
+create table bd_mtype_ctrdate (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), billtype nvarchar(100), ctrdate nvarchar(100)
+);
+
+-- 库区
+create table bd_areainfo (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), areacode nvarchar(100), areaname nvarchar(100), areatype nvarchar(100),
+  ispick nvarchar(100), ownercode nvarchar(100), erp_warehouseid nvarchar(100)
+);
+
+-- 预订库存
+create table bd_bookstock (
+  ID int identity(1,1) primary key,
+  custcode nvarchar(100), invcode nvarchar(100), num decimal(18,4)
+);
+
+-- 移库任务
+create table wh_task_movegoods (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), groupno nvarchar(100), invcode nvarchar(100), storagecode nvarchar(100),
+  nstoragecode nvarchar(100), tasknum decimal(18,4), status nvarchar(100)
+);
+
+-- 收货
+create table wh_receipt (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), invcode nvarchar(100), num decimal(18,4), status nvarchar(100)
+);
+
+-- 待上架
+create table wh_instock (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), invcode nvarchar(100), num decimal(18,4), status nvarchar(100)
+);
+
