@@ -146,7 +146,7 @@ create table wh_operation_Order (
 create table bd_billtype_b (
   ID int identity(1,1) primary key,
   billtype nvarchar(100), billid nvarchar(100), billname nvarchar(100), ordertype nvarchar(100),
-  auditflag nvarchar(100), isflag nvarchar(100), iszlfl nvarchar(100), ISZZCX nvarchar(100), iscyck nvarchar(100)
+  auditflag nvarchar(100), isflag nvarchar(100), iszlfl nvarchar(100), ISZZCX nvarchar(100), iscyck nvarchar(100), isfhcy nvarchar(100), ctrflag nvarchar(100)
 );
 
 -- 客商
@@ -178,7 +178,7 @@ create table bd_inventoryinfo (
 create table bd_inventory_property (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100), invcode nvarchar(100), isbig nvarchar(100), storagetype_cc nvarchar(100),
-  minfloor nvarchar(100), maxfloor nvarchar(100), ctrstatus nvarchar(100), qualitydaynum decimal(18,4), InvType nvarchar(100)
+  minfloor int, maxfloor int, ctrstatus nvarchar(100), qualitydaynum decimal(18,4), InvType nvarchar(100), safenum decimal(18,4)
 );
 
 -- ERP账套、ERP库区与WMS库区对应
@@ -219,7 +219,7 @@ create table so_orderpool_h (
   isurgent nvarchar(100), shopid nvarchar(100), groupcode nvarchar(100), platcode nvarchar(100),
   deliverycode nvarchar(100), carcode nvarchar(100), driver nvarchar(100), Express nvarchar(100),
   E_PalletForm nvarchar(100), tmswaveno nvarchar(100), analyseflag nvarchar(100), cdate nvarchar(100),
-  ctime nvarchar(100)
+  ctime nvarchar(100), hz_date nvarchar(100), hz_time nvarchar(100), bhstatus nvarchar(100), sjflag nvarchar(100)
 );
 
 -- 出库单
@@ -554,7 +554,7 @@ create table bd_storageinfo (
   areacode nvarchar(100), storagetype nvarchar(100), storagetype_cc nvarchar(100), ispiece nvarchar(100),
   bindtype nvarchar(100), bindcode nvarchar(100), freezestatus nvarchar(100), palletnum int,
   goodsnum int, replenishstatus nvarchar(100), row_b nvarchar(100), col_b nvarchar(100),
-  floor_b nvarchar(100), storagesort nvarchar(100), isflag nvarchar(100)
+  floor_b nvarchar(100), storagesort nvarchar(100), isflag nvarchar(100), toolcode nvarchar(100), picktype nvarchar(100)
 );
 
 -- 库位的库位类型
@@ -585,7 +585,7 @@ create table so_orderpool_b (
   erp_corp nvarchar(100), erp_warehouseid nvarchar(100), bproducedate nvarchar(100),
   eproducedate nvarchar(100), clflag nvarchar(100), producedate nvarchar(100), expirydate nvarchar(100),
   producenum_pre nvarchar(100), producenum_in nvarchar(100), producenum_Pro nvarchar(100),
-  producenum_supplier nvarchar(100)
+  producenum_supplier nvarchar(100), sjflag nvarchar(100), shortnum decimal(18,4)
 );
 
 -- 合单单号流水
@@ -674,43 +674,29 @@ create table wh_pick_short (
 create table wh_replenish_incode (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100), ownercode nvarchar(100), invcode nvarchar(100), storagecode nvarchar(100),
-  leftnum decimal(18,4), rate nvarchar(100), status nvarchar(100), ctrtype nvarchar(100),
+  leftnum decimal(18,4), rate decimal(18,4), status nvarchar(100), ctrtype nvarchar(100),
   bproducedate nvarchar(100), eproducedate nvarchar(100), producenum nvarchar(100),
   producenum_in nvarchar(100), producenum_Pro nvarchar(100), producenum_supplier nvarchar(100),
-  erp_warehouseid nvarchar(100), hztime nvarchar(100)
+  erp_warehouseid nvarchar(100), hztime datetime, areacode nvarchar(100)
 );
 
--- 客户商品出库日期控制
-create table bd_customeroutday (
-  ID int identity(1,1) primary key,
-  custcode nvarchar(100), ownercode nvarchar(100), invcode nvarchar(100), billtype nvarchar(100),
-  outday nvarchar(100)
-);
 
--- 商品出库日期控制
-create table bd_inventoryoutday (
-  ID int identity(1,1) primary key,
-  invcode nvarchar(100), ownercode nvarchar(100), billtype nvarchar(100), outday nvarchar(100)
-);
 
--- 出库类型日期控制
-create table bd_mtype_ctrdate (
+
+-- 预订库存: flag 'Y' 有效, 至 enddate
+create table bd_bookstock (
   ID int identity(1,1) primary key,
-  warehousecode nvarchar(100), billtype nvarchar(100), ctrdate nvarchar(100)
+  warehousecode nvarchar(100), custcode nvarchar(100), invcode nvarchar(100), num decimal(18,4), flag nvarchar(10),
+  enddate datetime
 );
 
 -- 库区
 create table bd_areainfo (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100), areacode nvarchar(100), areaname nvarchar(100), areatype nvarchar(100),
-  ispick nvarchar(100), ownercode nvarchar(100), erp_warehouseid nvarchar(100)
+  ispick nvarchar(100), ownercode nvarchar(100), erp_warehouseid nvarchar(100), areatypecode nvarchar(100), downorder nvarchar(100)
 );
 
--- 预订库存
-create table bd_bookstock (
-  ID int identity(1,1) primary key,
-  custcode nvarchar(100), invcode nvarchar(100), num decimal(18,4)
-);
 
 -- 移库任务
 create table wh_task_movegoods (
@@ -731,3 +717,30 @@ create table wh_instock (
   warehousecode nvarchar(100), invcode nvarchar(100), num decimal(18,4), status nvarchar(100)
 );
 
+-- 单号中最后一个分隔符之后的序号(没有分隔符为 0)
+create function dbo.GetLastOrderCnt(@sep nvarchar(10), @code nvarchar(100)) returns int as begin
+  return (case when charindex(@sep, @code) = 0 then 0 else cast(right(@code, charindex(@sep, reverse(@code)) - 1) as int) end) end;
+-- 商品码盘规则: 每层箱数 Ti, 层数 Hi
+create table bd_inventoryinfo_zp (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), invcode nvarchar(100), Ti decimal(18,4), Hi decimal(18,4)
+);
+-- 商品一托的数量(码盘 Ti*Hi, 未维护为 0)
+create function dbo.getzpnum(@invcode nvarchar(100)) returns decimal(18,4) as begin
+  return (isnull((select top 1 Ti * Hi from bd_inventoryinfo_zp where invcode = @invcode), 0)) end;
+-- 物流分类: 按品类、按商品
+create table BD_LOGICLASS_CATEGORY (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), categorycode nvarchar(100), classcode nvarchar(100)
+);
+create table bd_logiclass_invcode (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), invcode nvarchar(100), classcode nvarchar(100)
+);
+-- 货主名称、ERP库区名称、库区简称
+create function dbo.getownername(@ownercode nvarchar(100)) returns nvarchar(100) as begin
+  return (select top 1 ownername from bd_ownerinfo where ownercode = @ownercode) end;
+create function dbo.geterpstorename(@erp_warehouseid nvarchar(100)) returns nvarchar(100) as begin
+  return (select top 1 erp_warehousename from bd_erpstoreinfo where erp_warehouseid = @erp_warehouseid) end;
+create function dbo.getAreaShortName(@warehousecode nvarchar(100), @areacode nvarchar(100)) returns nvarchar(100) as begin
+  return (select top 1 areaname from bd_areainfo where warehousecode = @warehousecode and areacode = @areacode) end;

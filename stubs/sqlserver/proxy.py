@@ -157,6 +157,8 @@ def r_tokens(ts):
         t = ts[i]
         if t.k == 'str' and t.t[0] in 'Nn':
             t.t = t.t[1:]
+        elif t.k == 'str' and out and out[-1].t in ('=', '<>', '!=') and t.t.endswith(" '"):
+            t.t = t.t[:-1].rstrip(' ') + "'"  # = 'x  ': T-SQL compares strings without trailing blanks
         elif t.k == 'qid' and t.t[0] == '[':
             t.t = '"' + t.t[1:-1].replace('"', '""').lower() + '"'
         elif t.l == 'as' and i + 1 < len(ts) and ts[i + 1].k == 'str' and ts[i + 1].t[-1] == "'":
@@ -537,6 +539,9 @@ def render_stmt(st, plpgsql=False):
     words = [t.l for t in st[:2]] + ['', '']
     if words[0] == 'set' and words[1] in DROP_SET:
         return ''
+    if words[0] == 'set' and words[1] == 'lock_timeout':  # SET LOCK_TIMEOUT ms (-1: wait for ever)
+        v = render(st[2:]).replace(' ', '')
+        return 'SET lock_timeout = %s' % ('0' if v == '-1' else v) + (';' if plpgsql else '')
     if words[0] in ('begin', 'commit', 'rollback') and words[1] in ('tran', 'transaction', 'work', '') and \
             (len(st) <= 2 or words[0] != 'begin'):  # BEGIN TRAN, COMMIT TRAN name
         sql = words[0].upper()
