@@ -554,7 +554,7 @@ create table bd_storageinfo (
   areacode nvarchar(100), storagetype nvarchar(100), storagetype_cc nvarchar(100), ispiece nvarchar(100),
   bindtype nvarchar(100), bindcode nvarchar(100), freezestatus nvarchar(100), palletnum int,
   goodsnum int, replenishstatus nvarchar(100), row_b nvarchar(100), col_b nvarchar(100),
-  floor_b nvarchar(100), storagesort nvarchar(100), isflag nvarchar(100), toolcode nvarchar(100), picktype nvarchar(100)
+  floor_b nvarchar(100), storagesort nvarchar(100), isflag nvarchar(100), toolcode nvarchar(100), picktype nvarchar(100), outtype nvarchar(100)
 );
 
 -- 库位的库位类型
@@ -655,7 +655,7 @@ create table wh_pick (
   erp_warehouseid nvarchar(100), custcode nvarchar(100), custgroupcode nvarchar(100), shopid nvarchar(100),
   billtype nvarchar(100), isurgent nvarchar(100), mtype nvarchar(100), outtype nvarchar(100),
   clflag nvarchar(100), cktype nvarchar(100), sflag nvarchar(100), platcode nvarchar(100),
-  deliverycode nvarchar(100), gather_waveno nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100)
+  deliverycode nvarchar(100), gather_waveno nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100), start_waveno nvarchar(100), tstart_waveno nvarchar(100), startdate nvarchar(100), starttime nvarchar(100), startman nvarchar(100), groupno nvarchar(100), orderno nvarchar(100), dpsstatus nvarchar(100)
 );
 
 -- 拣货缺货
@@ -694,7 +694,7 @@ create table bd_bookstock (
 create table bd_areainfo (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100), areacode nvarchar(100), areaname nvarchar(100), areatype nvarchar(100),
-  ispick nvarchar(100), ownercode nvarchar(100), erp_warehouseid nvarchar(100), areatypecode nvarchar(100), downorder nvarchar(100)
+  ispick nvarchar(100), ownercode nvarchar(100), erp_warehouseid nvarchar(100), areatypecode nvarchar(100), downorder nvarchar(100), onepick nvarchar(100), pickroute nvarchar(100)
 );
 
 
@@ -744,3 +744,22 @@ create function dbo.geterpstorename(@erp_warehouseid nvarchar(100)) returns nvar
   return (select top 1 erp_warehousename from bd_erpstoreinfo where erp_warehouseid = @erp_warehouseid) end;
 create function dbo.getAreaShortName(@warehousecode nvarchar(100), @areacode nvarchar(100)) returns nvarchar(100) as begin
   return (select top 1 areaname from bd_areainfo where warehousecode = @warehousecode and areacode = @areacode) end;
+-- 启用的语言
+create table sys_language (
+  ID int identity(1,1) primary key,
+  lanauageID nvarchar(20), lanauageName nvarchar(100), isflag nvarchar(10)
+);
+-- 定时任务汇总: TempletID 模板, ButtonFunc 执行的方法, ButtonParm 参数(storeNo: 仓库, owner: 各货主, 其余原样)
+create table Sys_HzConfig (
+  ID int identity(1,1) primary key,
+  TempletID nvarchar(100), ButtonFunc nvarchar(100), ButtonParm nvarchar(500), ButtonText nvarchar(100), isshow nvarchar(10)
+);
+-- 定时任务汇总日志
+create table wh_TimmingSummary_Log (
+  ID int identity(1,1) primary key,
+  TempletID nvarchar(100), ButtonText nvarchar(100), LanguageID nvarchar(20), ErrorNo nvarchar(10), ErrorMsg nvarchar(max),
+  ErrDate nvarchar(10), ErrTime nvarchar(12), OwnerCode nvarchar(100), WarehouseCode nvarchar(100), LogTitle nvarchar(100)
+);
+-- 汇总按钮的文字
+create function dbo.GetSummaryButtonText_Language(@language nvarchar(20), @templetid nvarchar(100)) returns nvarchar(100) as begin
+  return (select top 1 ButtonText from Sys_HzConfig where TempletID = @templetid) end;
