@@ -178,7 +178,7 @@ create table bd_inventoryinfo (
 create table bd_inventory_property (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100), invcode nvarchar(100), isbig nvarchar(100), storagetype_cc nvarchar(100),
-  minfloor int, maxfloor int, ctrstatus nvarchar(100), qualitydaynum decimal(18,4), InvType nvarchar(100), safenum decimal(18,4)
+  minfloor int, maxfloor int, ctrstatus nvarchar(100), qualitydaynum decimal(18,4), InvType nvarchar(100), safenum decimal(18,4), ispiece nvarchar(100)
 );
 
 -- ERP账套、ERP库区与WMS库区对应
@@ -202,7 +202,7 @@ create table sm_category_t (
 -- 客户规律性配送日
 create table bd_groupweek (
   ID int identity(1,1) primary key,
-  warehousecode nvarchar(100), custcode nvarchar(100), daynum int
+  warehousecode nvarchar(100), custcode nvarchar(100), daynum int, groupcode nvarchar(100)
 );
 
 -- ERP订单取消请求 (flag 'N'/空 待处理, 'Y' 已处理)
@@ -687,7 +687,7 @@ create table wh_replenish_incode (
 create table bd_bookstock (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100), custcode nvarchar(100), invcode nvarchar(100), num decimal(18,4), flag nvarchar(10),
-  enddate datetime
+  enddate datetime, ownercode nvarchar(100)
 );
 
 -- 库区
@@ -763,3 +763,22 @@ create table wh_TimmingSummary_Log (
 -- 汇总按钮的文字
 create function dbo.GetSummaryButtonText_Language(@language nvarchar(20), @templetid nvarchar(100)) returns nvarchar(100) as begin
   return (select top 1 ButtonText from Sys_HzConfig where TempletID = @templetid) end;
+-- 出库订单预处理明细(按商品汇总)
+create table so_order_preprocess (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), ownercode nvarchar(100), ordercode nvarchar(100), hzdate nvarchar(100),
+  hztime nvarchar(100), prearrivaldate nvarchar(100), custcode nvarchar(100), invcode nvarchar(100),
+  invname nvarchar(100), unitcode nvarchar(100), ordernum decimal(18,4), realnum decimal(18,4),
+  storagecode nvarchar(100), producenum nvarchar(100), billtype nvarchar(100), hstatus nvarchar(100),
+  detailstatus nvarchar(100), outorderstatus nvarchar(100), remark nvarchar(500), orderbid nvarchar(100),
+  erp_corp nvarchar(100), erp_warehouseid nvarchar(100), isurgent nvarchar(100), shopid nvarchar(100),
+  rprice decimal(18,4), nmoney decimal(18,4), erp_orderbid nvarchar(100), gather_waveno nvarchar(100),
+  pickcode nvarchar(100)
+);
+
+-- 待补货商品(临时)
+create table wh_replenish_incodetmp (
+  ID int identity(1,1) primary key,
+  invcode nvarchar(100)
+);
+
