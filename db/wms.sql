@@ -554,7 +554,7 @@ create table bd_storageinfo (
   areacode nvarchar(100), storagetype nvarchar(100), storagetype_cc nvarchar(100), ispiece nvarchar(100),
   bindtype nvarchar(100), bindcode nvarchar(100), freezestatus nvarchar(100), palletnum int,
   goodsnum int, replenishstatus nvarchar(100), row_b nvarchar(100), col_b nvarchar(100),
-  floor_b nvarchar(100), storagesort nvarchar(100), isflag nvarchar(100), toolcode nvarchar(100), picktype nvarchar(100), outtype nvarchar(100)
+  floor_b nvarchar(100), storagesort nvarchar(100), isflag nvarchar(100), toolcode nvarchar(100), picktype nvarchar(100), outtype nvarchar(100), freezetype nvarchar(100)
 );
 
 -- 库位的库位类型
@@ -598,14 +598,14 @@ create table so_orderpool_ordercode (
 create table so_orderpoolbz_h (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100), hdcode nvarchar(100), cdate nvarchar(100), ctime nvarchar(100),
-  ustatus nvarchar(100), outtype nvarchar(100), mtype nvarchar(100), gather_waveno nvarchar(100)
+  ustatus nvarchar(100), outtype nvarchar(100), mtype nvarchar(100), gather_waveno nvarchar(100), hz_date nvarchar(100), hz_time nvarchar(100), bhstatus nvarchar(100), sjflag nvarchar(100)
 );
 
 -- 播种合单明细
 create table so_orderpoolbz_b (
   ID int identity(1,1) primary key,
   hdcode nvarchar(100), invcode nvarchar(100), ordernum decimal(18,4), picknum decimal(18,4),
-  clflag nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100)
+  clflag nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100), sjflag nvarchar(100), shortnum decimal(18,4)
 );
 
 -- 播种合单单号流水
@@ -701,20 +701,21 @@ create table bd_areainfo (
 -- 移库任务
 create table wh_task_movegoods (
   ID int identity(1,1) primary key,
-  warehousecode nvarchar(100), groupno nvarchar(100), invcode nvarchar(100), storagecode nvarchar(100),
-  nstoragecode nvarchar(100), tasknum decimal(18,4), status nvarchar(100)
+  warehousecode nvarchar(100), groupno nvarchar(100), invcode nvarchar(100), tasknum decimal(18,4), status nvarchar(100),
+  billtype nvarchar(100), n_erp_warehouseid nvarchar(100)
 );
 
 -- 收货
 create table wh_receipt (
   ID int identity(1,1) primary key,
-  warehousecode nvarchar(100), invcode nvarchar(100), num decimal(18,4), status nvarchar(100)
+  warehousecode nvarchar(100), invcode nvarchar(100), num decimal(18,4), erp_warehouseid nvarchar(100), warestatus nvarchar(100)
 );
 
 -- 待上架
 create table wh_instock (
   ID int identity(1,1) primary key,
-  warehousecode nvarchar(100), invcode nvarchar(100), num decimal(18,4), status nvarchar(100)
+  warehousecode nvarchar(100), invcode nvarchar(100), num decimal(18,4), erp_warehouseid nvarchar(100), status nvarchar(100),
+  ordertype nvarchar(100)
 );
 
 -- 单号中最后一个分隔符之后的序号(没有分隔符为 0)
@@ -780,5 +781,36 @@ create table so_order_preprocess (
 create table wh_replenish_incodetmp (
   ID int identity(1,1) primary key,
   invcode nvarchar(100)
+);
+
+-- 播种拣货任务
+create table wh_pickbz_h (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), ownercode nvarchar(100), pickcode nvarchar(100), hdcodeb_id nvarchar(100),
+  stockid nvarchar(100), storagecode nvarchar(100), areacode nvarchar(100), palletcode nvarchar(100),
+  invcode nvarchar(100), tasknum decimal(18,4), picknum decimal(18,4), taskpack nvarchar(100),
+  taskstatus nvarchar(100), toolcode nvarchar(100), inbatch nvarchar(100), producedate nvarchar(100),
+  expirydate nvarchar(100), producenum nvarchar(100), producenum_Pro nvarchar(100),
+  producenum_supplier nvarchar(100), erp_warehouseid nvarchar(100), clflag nvarchar(100), mtype nvarchar(100),
+  outtype nvarchar(100), gather_waveno nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100), producenum_in nvarchar(100)
+);
+
+-- 播种任务的订单明细
+create table wh_pickbz_b (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), pickcode nvarchar(100), ordercode nvarchar(100), invcode nvarchar(100),
+  ordernum decimal(18,4), outnum decimal(18,4), shortnum decimal(18,4), fhnum decimal(18,4),
+  hdcodeb_id nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100), price nvarchar(100),
+  orderbid nvarchar(100), picktype nvarchar(100), clflag nvarchar(100), mtype nvarchar(100),
+  outtype nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100)
+);
+
+-- 播种拣货缺货
+create table wh_pickbz_short (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), ownercode nvarchar(100), pickcode nvarchar(100), hdcodeb_id nvarchar(100),
+  invcode nvarchar(100), unitcode nvarchar(100), ordernum decimal(18,4), shortnum decimal(18,4),
+  erp_warehouseid nvarchar(100), clflag nvarchar(100), mtype nvarchar(100), outtype nvarchar(100),
+  hzdate nvarchar(100), hztime nvarchar(100), invname nvarchar(100)
 );
 
