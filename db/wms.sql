@@ -667,7 +667,7 @@ create table wh_pick_short (
   producenum_in nvarchar(100), producenum_Pro nvarchar(100), producenum_supplier nvarchar(100),
   erp_warehouseid nvarchar(100), custcode nvarchar(100), custgroupcode nvarchar(100), shopid nvarchar(100),
   billtype nvarchar(100), mtype nvarchar(100), gather_waveno nvarchar(100), hzdate nvarchar(100),
-  hztime nvarchar(100)
+  hztime nvarchar(100), hzstatus nvarchar(100)
 );
 
 -- 待补货商品
@@ -812,5 +812,11 @@ create table wh_pickbz_short (
   invcode nvarchar(100), unitcode nvarchar(100), ordernum decimal(18,4), shortnum decimal(18,4),
   erp_warehouseid nvarchar(100), clflag nvarchar(100), mtype nvarchar(100), outtype nvarchar(100),
   hzdate nvarchar(100), hztime nvarchar(100), invname nvarchar(100)
+);
+
+-- 拣货单
+create table wh_pick_h (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100), pickcode nvarchar(100), taskstatus nvarchar(100), gather_waveno nvarchar(100)
 );
 

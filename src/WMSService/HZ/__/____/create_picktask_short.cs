@@ -528,6 +528,7 @@ namespace WMSService.HZ.出库.任务汇总
                                         {
                                             odbcConnEx.commandText = " update wh_pick_h set taskstatus='m',gather_waveno='" + gather_waveno + "'" + " where  pickcode='" + pickCodeSql + "' and warehousecode ='" + warehouseSql + "'";
                                             odbcConnEx.ExecuteScalar();
+                                            odbcConnEx.Commit();
                                         }
                                         #endregion
                                         #region 缺货生成补货
@@ -663,7 +664,7 @@ namespace WMSService.HZ.出库.任务汇总
         /// <returns></returns>
         public string[] CheckBillTypeCtrl(string custCode, string ownercode, string invCode, string billtype, string DBNo)
         {
-            string[] returns = new string[2];
+            string[] returns = new string[] { "0", "" };
             string resultCtrl = string.Empty;
             string sqlCtrl = "select ctrflag from bd_billtype_b aa where aa.billid='" + billtype + "' and ctrflag ='Y' and billtype ='S' ";
             string[,] strAaa = _WMSService._QueryData(sqlCtrl, DBNo);
