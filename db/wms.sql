@@ -802,7 +802,7 @@ create table wh_pickbz_b (
   ordernum decimal(18,4), outnum decimal(18,4), shortnum decimal(18,4), fhnum decimal(18,4),
   hdcodeb_id nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100), price nvarchar(100),
   orderbid nvarchar(100), picktype nvarchar(100), clflag nvarchar(100), mtype nvarchar(100),
-  outtype nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100)
+  outtype nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100), orderstatus nvarchar(100)
 );
 
 -- 播种拣货缺货
@@ -811,7 +811,7 @@ create table wh_pickbz_short (
   warehousecode nvarchar(100), ownercode nvarchar(100), pickcode nvarchar(100), hdcodeb_id nvarchar(100),
   invcode nvarchar(100), unitcode nvarchar(100), ordernum decimal(18,4), shortnum decimal(18,4),
   erp_warehouseid nvarchar(100), clflag nvarchar(100), mtype nvarchar(100), outtype nvarchar(100),
-  hzdate nvarchar(100), hztime nvarchar(100), invname nvarchar(100)
+  hzdate nvarchar(100), hztime nvarchar(100), invname nvarchar(100), hzstatus nvarchar(100)
 );
 
 -- 拣货单
