@@ -368,7 +368,7 @@ insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values
   ('Public_AreaInfoNotAll','zh_cn','库区{0}信息不完整'),
   ('Public_CustFHKNotexist','zh_cn','客户{0}未维护发货口'),
   ('Public_CustPSLXNotexist','zh_cn','客户{0}未维护配送路线'),
-  ('Public_OrderTypeIsCYCK','zh_cn','单据类型{0}为差异出库,不能汇总'),
+  ('Public_OrderTypeIsCYCK','zh_cn','单据类型{0}不允许差异出库,库存不足不能汇总'),
   ('Public_OrderTypeIsDateNotExist','zh_cn','单据类型的出库日期控制未维护'),
   ('Public_NoBLArea','zh_cn','没有补零库区'),
   ('Public_NoBLStorage','zh_cn','没有补零库位'),
@@ -708,7 +708,7 @@ create table wh_task_movegoods (
 -- 收货
 create table wh_receipt (
   ID int identity(1,1) primary key,
-  warehousecode nvarchar(100), invcode nvarchar(100), num decimal(18,4), erp_warehouseid nvarchar(100), warestatus nvarchar(100)
+  warehousecode nvarchar(100), invcode nvarchar(100), num decimal(18,4), erp_warehouseid nvarchar(100), warestatus nvarchar(100), ordertype nvarchar(100)
 );
 
 -- 待上架
