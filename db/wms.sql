@@ -79,7 +79,7 @@ create table so_order_b_receive (
   ordercode nvarchar(100), invcode nvarchar(100), invname nvarchar(100), unitcode nvarchar(100),
   rprice decimal(18,4), ordernum decimal(18,4), nmoney decimal(18,4), producenum nvarchar(100),
   storagecode nvarchar(100), erp_orderbid nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100),
-  hdcodeb_ID nvarchar(100), p_shop_id nvarchar(100), p_product_id nvarchar(100), clflag nvarchar(100),
+  hdcodeb_ID int, p_shop_id nvarchar(100), p_product_id nvarchar(100), clflag nvarchar(100),
   ini_ID nvarchar(100), bproducedate nvarchar(100), eproducedate nvarchar(100), subordercode nvarchar(100),
   pmt_order nvarchar(100), cost_freight decimal(18,4), nprice decimal(18,4), taxrate decimal(18,4),
   taxprice decimal(18,4), yunitcode nvarchar(100), yordernum decimal(18,4), expirydate nvarchar(100),
@@ -120,7 +120,7 @@ create table so_order_b (
   ordercode nvarchar(100), invcode nvarchar(100), invname nvarchar(100), unitcode nvarchar(100),
   rprice decimal(18,4), ordernum decimal(18,4), nmoney decimal(18,4), producenum nvarchar(100),
   storagecode nvarchar(100), erp_orderbid nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100),
-  outnum decimal(18,4), shortnum decimal(18,4), fhnum decimal(18,4), hdcodeb_ID nvarchar(100),
+  outnum decimal(18,4), shortnum decimal(18,4), fhnum decimal(18,4), hdcodeb_ID int,
   p_shop_id nvarchar(100), p_product_id nvarchar(100), clflag nvarchar(100), ini_ID nvarchar(100),
   bproducedate nvarchar(100), eproducedate nvarchar(100), producedate nvarchar(100), expirydate nvarchar(100),
   orderbid_pre nvarchar(100), producenum_pre nvarchar(100), producenum_in nvarchar(100),
@@ -471,7 +471,7 @@ create table so_order_b_sap (
   ordercode nvarchar(100), invcode nvarchar(100), invname nvarchar(100), unitcode nvarchar(100),
   rprice decimal(18,4), ordernum decimal(18,4), nmoney decimal(18,4), producenum nvarchar(100),
   storagecode nvarchar(100), erp_orderbid nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100),
-  hdcodeb_ID nvarchar(100), p_shop_id nvarchar(100), p_product_id nvarchar(100), clflag nvarchar(100),
+  hdcodeb_ID int, p_shop_id nvarchar(100), p_product_id nvarchar(100), clflag nvarchar(100),
   ini_ID nvarchar(100), bproducedate nvarchar(100), eproducedate nvarchar(100), subordercode nvarchar(100),
   pmt_order nvarchar(100), cost_freight decimal(18,4), nprice decimal(18,4), taxrate decimal(18,4),
   taxprice decimal(18,4), yunitcode nvarchar(100), yordernum decimal(18,4), expirydate nvarchar(100),
@@ -508,7 +508,7 @@ create table so_order_b_pre (
   ordercode nvarchar(100), invcode nvarchar(100), invname nvarchar(100), unitcode nvarchar(100),
   rprice decimal(18,4), ordernum decimal(18,4), nmoney decimal(18,4), storagecode nvarchar(100),
   erp_orderbid nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100), outnum decimal(18,4),
-  shortnum decimal(18,4), fhnum decimal(18,4), hdcodeb_ID nvarchar(100), p_shop_id nvarchar(100),
+  shortnum decimal(18,4), fhnum decimal(18,4), hdcodeb_ID int, p_shop_id nvarchar(100),
   p_product_id nvarchar(100), clflag nvarchar(100), ini_ID nvarchar(100), bproducedate nvarchar(100),
   eproducedate nvarchar(100), BomCode_So nvarchar(100), F_invcode nvarchar(100), producenum nvarchar(100),
   producedate nvarchar(100), expirydate nvarchar(100)
@@ -786,7 +786,7 @@ create table wh_replenish_incodetmp (
 -- 播种拣货任务
 create table wh_pickbz_h (
   ID int identity(1,1) primary key,
-  warehousecode nvarchar(100), ownercode nvarchar(100), pickcode nvarchar(100), hdcodeb_id nvarchar(100),
+  warehousecode nvarchar(100), ownercode nvarchar(100), pickcode nvarchar(100), hdcodeb_id int,
   stockid nvarchar(100), storagecode nvarchar(100), areacode nvarchar(100), palletcode nvarchar(100),
   invcode nvarchar(100), tasknum decimal(18,4), picknum decimal(18,4), taskpack nvarchar(100),
   taskstatus nvarchar(100), toolcode nvarchar(100), inbatch nvarchar(100), producedate nvarchar(100),
@@ -800,7 +800,7 @@ create table wh_pickbz_b (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100), pickcode nvarchar(100), ordercode nvarchar(100), invcode nvarchar(100),
   ordernum decimal(18,4), outnum decimal(18,4), shortnum decimal(18,4), fhnum decimal(18,4),
-  hdcodeb_id nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100), price nvarchar(100),
+  hdcodeb_id int, erp_corp nvarchar(100), erp_warehouseid nvarchar(100), price decimal(18,4),
   orderbid nvarchar(100), picktype nvarchar(100), clflag nvarchar(100), mtype nvarchar(100),
   outtype nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100), orderstatus nvarchar(100)
 );
@@ -808,7 +808,7 @@ create table wh_pickbz_b (
 -- 播种拣货缺货
 create table wh_pickbz_short (
   ID int identity(1,1) primary key,
-  warehousecode nvarchar(100), ownercode nvarchar(100), pickcode nvarchar(100), hdcodeb_id nvarchar(100),
+  warehousecode nvarchar(100), ownercode nvarchar(100), pickcode nvarchar(100), hdcodeb_id int,
   invcode nvarchar(100), unitcode nvarchar(100), ordernum decimal(18,4), shortnum decimal(18,4),
   erp_warehouseid nvarchar(100), clflag nvarchar(100), mtype nvarchar(100), outtype nvarchar(100),
   hzdate nvarchar(100), hztime nvarchar(100), invname nvarchar(100), hzstatus nvarchar(100)
