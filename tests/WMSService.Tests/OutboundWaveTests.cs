@@ -115,6 +115,21 @@ namespace WMSService.Tests
         }
 
         [Fact]
+        public void SeedingShortOfStockWaitsForGoodsAwaitingPutaway()
+        {
+            Warehouse("6E", 3);
+            Service.Sql("insert into wh_instock(warehousecode,invcode,num,erp_warehouseid,status) values ('6E','6EI',30,'E1','0');"
+                + "insert into so_orderpoolbz_h(warehousecode,hdcode,ustatus,outtype,mtype) values ('6E','6E-HD1','0','2','2');"
+                + "insert into so_orderpoolbz_b(hdcode,invcode,ordernum,clflag,erp_corp,erp_warehouseid) values ('6E-HD1','6EI',25,'Y','6EO','E1')");
+            Assert.Equal("0", Service.Call("Create_PickTaskall", "p_warehousecode", "6E", "p_ownercode", "", "p_custcode", "", "p_groupcode", "",
+                "p_ordercode", "", "p_orderdate", "", "p_prearrivaldate", "", "p_billtype", "", "p_weekday", "", "p_isurgent", "", "p_sqlwhere", "",
+                "p_strtype", "2", "p_strinfo", "6E-HD1", "p_hztype", "", "p_rehztype", "", "DBNo", "0", "Language", "zh_cn", "UserID", "U1")[0]);
+            Assert.Equal(new[] { "0|N|Y" }, Service.Sql("select ustatus+'|'+bhstatus+'|'+sjflag from so_orderpoolbz_h where hdcode='6E-HD1'"));
+            Assert.Empty(Tasks("wh_pickbz_h", "6E"));
+            Assert.Equal(new[] { "0.0000" }, Service.Sql("select sum(tasknum) from wh_stock where warehousecode='6E'"));
+        }
+
+        [Fact]
         public void TimingSummariesRunTheConfiguredMethodAndLogIt()
         {
             Assert.Equal(new[] { "-1", "系统未设置可用语言" }, Service.Call("TimingSummary_OneByOne", "WarehouseCode", "01"));

@@ -775,7 +775,7 @@ namespace WMSService.HZ.出库.任务汇总
                                                     stocks.Add(string.Format(sql));
 
                                                     //追加操作记录
-                                                    sql = GetOrderOpationSQL_Where("so_order_h", "ordercode", " and hdcode ='" + hd_code + "' and warehousecode ='" + p_warehousecode + "')", "出库订单", "波次汇总，有待上架", UserID, p_warehousecode);
+                                                    sql = GetOrderOpationSQL_Where("so_order_h", "ordercode", " and hdcode ='" + hd_code + "' and warehousecode ='" + p_warehousecode + "'", "出库订单", "波次汇总，有待上架", UserID, p_warehousecode);
                                                     stocks.Add(string.Format(sql));
 
                                                     //执行SQL
@@ -797,7 +797,7 @@ namespace WMSService.HZ.出库.任务汇总
                                                     stocks.Add(string.Format(sql));
 
                                                     //追加操作记录
-                                                    sql = GetOrderOpationSQL_Where("so_order_h", "ordercode", " and hdcode ='" + hd_code + "' and warehousecode ='" + p_warehousecode + "')", "出库订单", "波次汇总，需补货", UserID, p_warehousecode);
+                                                    sql = GetOrderOpationSQL_Where("so_order_h", "ordercode", " and hdcode ='" + hd_code + "' and warehousecode ='" + p_warehousecode + "'", "出库订单", "波次汇总，需补货", UserID, p_warehousecode);
                                                     stocks.Add(string.Format(sql));
 
                                                     //执行SQL
@@ -818,7 +818,7 @@ namespace WMSService.HZ.出库.任务汇总
                                                     stocks.Add(string.Format(sql));
 
                                                     //追加操作记录
-                                                    sql = GetOrderOpationSQL_Where("so_order_h", "ordercode", " and hdcode ='" + hd_code + "' and warehousecode ='" + p_warehousecode + "')", "出库订单", "波次汇总，有待上架且需补货", UserID, p_warehousecode);
+                                                    sql = GetOrderOpationSQL_Where("so_order_h", "ordercode", " and hdcode ='" + hd_code + "' and warehousecode ='" + p_warehousecode + "'", "出库订单", "波次汇总，有待上架且需补货", UserID, p_warehousecode);
                                                     stocks.Add(string.Format(sql));
 
                                                     //执行SQL
