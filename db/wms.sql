@@ -37,8 +37,7 @@ create table sm_hzlock (
 -- 仓库策略 (GetSm_StrategyInfo*): strategycode 策略编号, strategytype 策略值
 create table sm_strategyinfo (
   ID int identity(1,1) primary key,
-  warehousecode nvarchar(100), ownercode nvarchar(100), strategycode nvarchar(100), strategyname nvarchar(100),
-  strategytype nvarchar(100)
+  warehousecode nvarchar(100), ownercode nvarchar(100), strategycode nvarchar(100), strategytype nvarchar(100)
 );
 
 -- 出库订单接收(ERP下发原单)
@@ -47,30 +46,29 @@ create table so_order_h_receive (
   warehousecode nvarchar(100), ordercode nvarchar(100), custcode nvarchar(100), billtype nvarchar(100),
   orderdate nvarchar(100), ordertime nvarchar(100), prearrivaldate nvarchar(100), receiptdate nvarchar(100),
   receipttime nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100), isurgent nvarchar(100),
-  applicantcode nvarchar(100), applicantname nvarchar(100), auditorcode nvarchar(100),
-  auditorname nvarchar(100), makercode nvarchar(100), makername nvarchar(100), hstatus nvarchar(100),
-  ostatus nvarchar(100), printstatus nvarchar(100), iprintcount int, ustatus nvarchar(100),
-  REMARK nvarchar(500), ownercode nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100),
-  erp_ordercode nvarchar(100), erp_coopordercode nvarchar(100), shopid nvarchar(100), sendflag nvarchar(100),
-  erp_orderID nvarchar(100), hz_token nvarchar(100), hz_date nvarchar(100), hz_time nvarchar(100),
-  hz_man nvarchar(100), gather_waveno nvarchar(100), closeman nvarchar(100), closedate nvarchar(100),
-  closetime nvarchar(100), shortstatus nvarchar(100), sflag nvarchar(100), mtype nvarchar(100),
-  hdcode nvarchar(100), outtype nvarchar(100), platcode nvarchar(100), ispay nvarchar(100),
-  isgetself nvarchar(100), isFromDS nvarchar(100), fqtime nvarchar(100), sendname nvarchar(100),
-  pmt_order nvarchar(100), fqman nvarchar(100), audittime nvarchar(100), fqcode nvarchar(100),
-  fqdate nvarchar(100), deliverycode nvarchar(100), deptno nvarchar(100), type nvarchar(100),
-  Ownercode_in nvarchar(100), erp_warehouseid_in nvarchar(100), supplierCode nvarchar(100),
-  custname nvarchar(100), remark_receive nvarchar(500), BusinessType nvarchar(100), province nvarchar(100),
-  city nvarchar(100), area nvarchar(100), street nvarchar(100), address nvarchar(500), receiver nvarchar(100),
-  phone nvarchar(100), FBillTypeID nvarchar(100), sendflag_cancel nvarchar(100), sendtime_cancel nvarchar(100),
-  money decimal(18,4), sendflag_in nvarchar(100), FTransferBizType nvarchar(100), senddate nvarchar(100),
-  sendtime nvarchar(100), sender nvarchar(100), senderphone nvarchar(100), auditman nvarchar(100),
-  auditdate nvarchar(100), auditman_fan nvarchar(100), auditdate_fan nvarchar(100),
-  audittime_fan nvarchar(100), printtype nvarchar(100), carcode nvarchar(100), driver nvarchar(100),
-  drivertel nvarchar(100), hzstatus nvarchar(100), y_erp_corp nvarchar(100), ydDate nvarchar(100),
-  ydTime nvarchar(100), ydMan nvarchar(100), groupcode nvarchar(100), y_billtype nvarchar(100),
-  y_ordercode nvarchar(100), custname_new nvarchar(100), city_new nvarchar(100), Express nvarchar(100),
-  E_PalletForm nvarchar(100), deliveryname nvarchar(100)
+  applicantcode nvarchar(100), applicantname nvarchar(100), auditorcode nvarchar(100), auditorname nvarchar(100),
+  makercode nvarchar(100), makername nvarchar(100), hstatus nvarchar(100), ostatus nvarchar(100),
+  printstatus nvarchar(100), iprintcount int, ustatus nvarchar(100), REMARK nvarchar(500),
+  ownercode nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100), erp_ordercode nvarchar(100),
+  erp_coopordercode nvarchar(100), shopid nvarchar(100), sendflag nvarchar(100), erp_orderID nvarchar(100),
+  hz_token nvarchar(100), hz_date nvarchar(100), hz_time nvarchar(100), hz_man nvarchar(100),
+  gather_waveno nvarchar(100), closeman nvarchar(100), closedate nvarchar(100), closetime nvarchar(100),
+  shortstatus nvarchar(100), sflag nvarchar(100), mtype nvarchar(100), hdcode nvarchar(100),
+  outtype nvarchar(100), platcode nvarchar(100), ispay nvarchar(100), isgetself nvarchar(100),
+  isFromDS nvarchar(100), fqtime nvarchar(100), sendname nvarchar(100), pmt_order nvarchar(100),
+  fqman nvarchar(100), audittime nvarchar(100), fqcode nvarchar(100), fqdate nvarchar(100),
+  deliverycode nvarchar(100), deptno nvarchar(100), type nvarchar(100), Ownercode_in nvarchar(100),
+  erp_warehouseid_in nvarchar(100), supplierCode nvarchar(100), custname nvarchar(100),
+  remark_receive nvarchar(500), BusinessType nvarchar(100), province nvarchar(100), city nvarchar(100),
+  area nvarchar(100), street nvarchar(100), address nvarchar(500), receiver nvarchar(100), phone nvarchar(100),
+  FBillTypeID nvarchar(100), sendflag_cancel nvarchar(100), sendtime_cancel nvarchar(100), money decimal(18,4),
+  sendflag_in nvarchar(100), FTransferBizType nvarchar(100), senddate nvarchar(100), sendtime nvarchar(100),
+  sender nvarchar(100), senderphone nvarchar(100), auditman nvarchar(100), auditdate nvarchar(100),
+  auditman_fan nvarchar(100), auditdate_fan nvarchar(100), audittime_fan nvarchar(100), printtype nvarchar(100),
+  carcode nvarchar(100), driver nvarchar(100), drivertel nvarchar(100), hzstatus nvarchar(100),
+  y_erp_corp nvarchar(100), ydDate nvarchar(100), ydTime nvarchar(100), ydMan nvarchar(100),
+  groupcode nvarchar(100), y_billtype nvarchar(100), y_ordercode nvarchar(100), custname_new nvarchar(100),
+  city_new nvarchar(100), Express nvarchar(100), E_PalletForm nvarchar(100), deliveryname nvarchar(100)
 );
 
 -- 出库订单接收明细
@@ -84,12 +82,12 @@ create table so_order_b_receive (
   pmt_order nvarchar(100), cost_freight decimal(18,4), nprice decimal(18,4), taxrate decimal(18,4),
   taxprice decimal(18,4), yunitcode nvarchar(100), yordernum decimal(18,4), expirydate nvarchar(100),
   invspec nvarchar(100), barcode nvarchar(100), erp_warehousename_in nvarchar(100),
-  erp_warehouseid_in nvarchar(100), erp_corp_in nvarchar(100), bomcode_so nvarchar(100),
-  F_invcode nvarchar(100), pushnum decimal(18,4), y_erp_corp nvarchar(100), y_erp_warehouseid nvarchar(100),
-  y_producedate nvarchar(100), y_expirydate nvarchar(100), producedate nvarchar(100),
-  orderbid_pre nvarchar(100), producenum_pre nvarchar(100), outnum decimal(18,4), shortnum decimal(18,4),
-  fhnum decimal(18,4), producenum_in nvarchar(100), producenum_Pro nvarchar(100),
-  producenum_supplier nvarchar(100), FIsFree nvarchar(100), IsReceipt nvarchar(100)
+  erp_warehouseid_in nvarchar(100), erp_corp_in nvarchar(100), bomcode_so nvarchar(100), F_invcode nvarchar(100),
+  pushnum decimal(18,4), y_erp_corp nvarchar(100), y_erp_warehouseid nvarchar(100), y_producedate nvarchar(100),
+  y_expirydate nvarchar(100), producedate nvarchar(100), orderbid_pre nvarchar(100),
+  producenum_pre nvarchar(100), outnum decimal(18,4), shortnum decimal(18,4), fhnum decimal(18,4),
+  producenum_in nvarchar(100), producenum_Pro nvarchar(100), producenum_supplier nvarchar(100),
+  FIsFree nvarchar(100), IsReceipt nvarchar(100)
 );
 
 -- 出库订单(订单池)
@@ -98,20 +96,20 @@ create table so_order_h (
   warehousecode nvarchar(100), ordercode nvarchar(100), custcode nvarchar(100), billtype nvarchar(100),
   orderdate nvarchar(100), ordertime nvarchar(100), prearrivaldate nvarchar(100), receiptdate nvarchar(100),
   receipttime nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100), isurgent nvarchar(100),
-  applicantcode nvarchar(100), applicantname nvarchar(100), auditorcode nvarchar(100),
-  auditorname nvarchar(100), makercode nvarchar(100), makername nvarchar(100), hstatus nvarchar(100),
-  ostatus nvarchar(100), printstatus nvarchar(100), iprintcount int, ustatus nvarchar(100),
-  REMARK nvarchar(500), ownercode nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100),
-  erp_ordercode nvarchar(100), erp_coopordercode nvarchar(100), shopid nvarchar(100), sendflag nvarchar(100),
-  erp_orderID nvarchar(100), shortstatus nvarchar(100), mtype nvarchar(100), ispay nvarchar(100),
-  isgetself nvarchar(100), isFromDS nvarchar(100), outtype nvarchar(100), platcode nvarchar(100),
-  pmt_order nvarchar(100), deliverycode nvarchar(100), deliveryname nvarchar(100), driver nvarchar(100),
-  carcode nvarchar(100), drivertel nvarchar(100), y_ordercode nvarchar(100), custname_new nvarchar(100),
-  city_new nvarchar(100), Express nvarchar(100), receiver nvarchar(100), phone nvarchar(100),
-  address nvarchar(500), o_ordercode nvarchar(100), ordertype nvarchar(100), E_PalletForm nvarchar(100),
-  province nvarchar(100), city nvarchar(100), area nvarchar(100), hdcode nvarchar(100), dshdcode nvarchar(100),
-  IsReFlag nvarchar(100), IsFromERP nvarchar(100), fqman nvarchar(100), fqdate nvarchar(100),
-  fqtime nvarchar(100), gather_waveno nvarchar(100), hz_date nvarchar(100), hz_time nvarchar(100)
+  applicantcode nvarchar(100), applicantname nvarchar(100), auditorcode nvarchar(100), auditorname nvarchar(100),
+  makercode nvarchar(100), makername nvarchar(100), hstatus nvarchar(100), ostatus nvarchar(100),
+  printstatus nvarchar(100), iprintcount int, ustatus nvarchar(100), REMARK nvarchar(500),
+  ownercode nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100), erp_ordercode nvarchar(100),
+  erp_coopordercode nvarchar(100), shopid nvarchar(100), sendflag nvarchar(100), erp_orderID nvarchar(100),
+  shortstatus nvarchar(100), mtype nvarchar(100), ispay nvarchar(100), isgetself nvarchar(100),
+  isFromDS nvarchar(100), outtype nvarchar(100), platcode nvarchar(100), pmt_order nvarchar(100),
+  deliverycode nvarchar(100), deliveryname nvarchar(100), driver nvarchar(100), carcode nvarchar(100),
+  drivertel nvarchar(100), y_ordercode nvarchar(100), custname_new nvarchar(100), city_new nvarchar(100),
+  Express nvarchar(100), receiver nvarchar(100), phone nvarchar(100), address nvarchar(500),
+  o_ordercode nvarchar(100), ordertype nvarchar(100), E_PalletForm nvarchar(100), province nvarchar(100),
+  city nvarchar(100), area nvarchar(100), hdcode nvarchar(100), dshdcode nvarchar(100), IsReFlag nvarchar(100),
+  IsFromERP nvarchar(100), fqman nvarchar(100), fqdate nvarchar(100), fqtime nvarchar(100),
+  gather_waveno nvarchar(100), hz_date nvarchar(100), hz_time nvarchar(100)
 );
 
 -- 出库订单明细
@@ -120,12 +118,12 @@ create table so_order_b (
   ordercode nvarchar(100), invcode nvarchar(100), invname nvarchar(100), unitcode nvarchar(100),
   rprice decimal(18,4), ordernum decimal(18,4), nmoney decimal(18,4), producenum nvarchar(100),
   storagecode nvarchar(100), erp_orderbid nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100),
-  outnum decimal(18,4), shortnum decimal(18,4), fhnum decimal(18,4), hdcodeb_ID int,
-  p_shop_id nvarchar(100), p_product_id nvarchar(100), clflag nvarchar(100), ini_ID nvarchar(100),
-  bproducedate nvarchar(100), eproducedate nvarchar(100), producedate nvarchar(100), expirydate nvarchar(100),
-  orderbid_pre nvarchar(100), producenum_pre nvarchar(100), producenum_in nvarchar(100),
-  producenum_Pro nvarchar(100), producenum_supplier nvarchar(100), receiveid nvarchar(100),
-  FIsFree nvarchar(100), bomcode_so nvarchar(100), F_invcode nvarchar(100)
+  outnum decimal(18,4), shortnum decimal(18,4), fhnum decimal(18,4), hdcodeb_ID int, p_shop_id nvarchar(100),
+  p_product_id nvarchar(100), clflag nvarchar(100), ini_ID nvarchar(100), bproducedate nvarchar(100),
+  eproducedate nvarchar(100), producedate nvarchar(100), expirydate nvarchar(100), orderbid_pre nvarchar(100),
+  producenum_pre nvarchar(100), producenum_in nvarchar(100), producenum_Pro nvarchar(100),
+  producenum_supplier nvarchar(100), receiveid nvarchar(100), FIsFree nvarchar(100), bomcode_so nvarchar(100),
+  F_invcode nvarchar(100)
 );
 
 -- 订单状态跟踪
@@ -146,7 +144,8 @@ create table wh_operation_Order (
 create table bd_billtype_b (
   ID int identity(1,1) primary key,
   billtype nvarchar(100), billid nvarchar(100), billname nvarchar(100), ordertype nvarchar(100),
-  auditflag nvarchar(100), isflag nvarchar(100), iszlfl nvarchar(100), ISZZCX nvarchar(100), iscyck nvarchar(100), isfhcy nvarchar(100), ctrflag nvarchar(100)
+  auditflag nvarchar(100), isflag nvarchar(100), iszlfl nvarchar(100), ISZZCX nvarchar(100),
+  isfhcy nvarchar(100), ctrflag nvarchar(100)
 );
 
 -- 客商
@@ -178,7 +177,8 @@ create table bd_inventoryinfo (
 create table bd_inventory_property (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100), invcode nvarchar(100), isbig nvarchar(100), storagetype_cc nvarchar(100),
-  minfloor int, maxfloor int, ctrstatus nvarchar(100), qualitydaynum decimal(18,4), InvType nvarchar(100), safenum decimal(18,4), ispiece nvarchar(100)
+  minfloor int, maxfloor int, ctrstatus nvarchar(100), qualitydaynum decimal(18,4), InvType nvarchar(100),
+  safenum decimal(18,4), ispiece nvarchar(100)
 );
 
 -- ERP账套、ERP库区与WMS库区对应
@@ -208,7 +208,8 @@ create table bd_groupweek (
 -- ERP订单取消请求 (flag 'N'/空 待处理, 'Y' 已处理)
 create table impl_so_order_cancle (
   ID int identity(1,1) primary key,
-  ordercode nvarchar(100), doman nvarchar(100), flag nvarchar(100), dodate nvarchar(100), dotime nvarchar(100), erp_corp nvarchar(100)
+  ordercode nvarchar(100), doman nvarchar(100), flag nvarchar(100), dodate nvarchar(100), dotime nvarchar(100),
+  erp_corp nvarchar(100)
 );
 
 -- 合单(波次)
@@ -219,7 +220,8 @@ create table so_orderpool_h (
   isurgent nvarchar(100), shopid nvarchar(100), groupcode nvarchar(100), platcode nvarchar(100),
   deliverycode nvarchar(100), carcode nvarchar(100), driver nvarchar(100), Express nvarchar(100),
   E_PalletForm nvarchar(100), tmswaveno nvarchar(100), analyseflag nvarchar(100), cdate nvarchar(100),
-  ctime nvarchar(100), hz_date nvarchar(100), hz_time nvarchar(100), bhstatus nvarchar(100), sjflag nvarchar(100)
+  ctime nvarchar(100), hz_date nvarchar(100), hz_time nvarchar(100), bhstatus nvarchar(100),
+  sjflag nvarchar(100)
 );
 
 -- 出库单
@@ -320,7 +322,8 @@ create table po_order_h (
   orderType nvarchar(100), tmsflag nvarchar(100), deliverycode nvarchar(100), erp_orderid nvarchar(100),
   auditorcode nvarchar(100), auditorname nvarchar(100), erp_ordercode nvarchar(100), printstatus nvarchar(100),
   iprintcount int, receiptcount decimal(18,4), isFromDS nvarchar(100), remark nvarchar(500),
-  qhstatus nvarchar(100), fordercount decimal(18,4), receivetdate nvarchar(100), receivettime nvarchar(100), filename nvarchar(100)
+  qhstatus nvarchar(100), fordercount decimal(18,4), receivetdate nvarchar(100), receivettime nvarchar(100),
+  filename nvarchar(100)
 );
 
 -- 入库订单明细
@@ -439,30 +442,29 @@ create table so_order_h_sap (
   warehousecode nvarchar(100), ordercode nvarchar(100), custcode nvarchar(100), billtype nvarchar(100),
   orderdate nvarchar(100), ordertime nvarchar(100), prearrivaldate nvarchar(100), receiptdate nvarchar(100),
   receipttime nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100), isurgent nvarchar(100),
-  applicantcode nvarchar(100), applicantname nvarchar(100), auditorcode nvarchar(100),
-  auditorname nvarchar(100), makercode nvarchar(100), makername nvarchar(100), hstatus nvarchar(100),
-  ostatus nvarchar(100), printstatus nvarchar(100), iprintcount int, ustatus nvarchar(100),
-  REMARK nvarchar(500), ownercode nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100),
-  erp_ordercode nvarchar(100), erp_coopordercode nvarchar(100), shopid nvarchar(100), sendflag nvarchar(100),
-  erp_orderID nvarchar(100), hz_token nvarchar(100), hz_date nvarchar(100), hz_time nvarchar(100),
-  hz_man nvarchar(100), gather_waveno nvarchar(100), closeman nvarchar(100), closedate nvarchar(100),
-  closetime nvarchar(100), shortstatus nvarchar(100), sflag nvarchar(100), mtype nvarchar(100),
-  hdcode nvarchar(100), outtype nvarchar(100), platcode nvarchar(100), ispay nvarchar(100),
-  isgetself nvarchar(100), isFromDS nvarchar(100), fqtime nvarchar(100), sendname nvarchar(100),
-  pmt_order nvarchar(100), fqman nvarchar(100), audittime nvarchar(100), fqcode nvarchar(100),
-  fqdate nvarchar(100), deliverycode nvarchar(100), deptno nvarchar(100), type nvarchar(100),
-  Ownercode_in nvarchar(100), erp_warehouseid_in nvarchar(100), supplierCode nvarchar(100),
-  custname nvarchar(100), remark_receive nvarchar(500), BusinessType nvarchar(100), province nvarchar(100),
-  city nvarchar(100), area nvarchar(100), street nvarchar(100), address nvarchar(500), receiver nvarchar(100),
-  phone nvarchar(100), FBillTypeID nvarchar(100), sendflag_cancel nvarchar(100), sendtime_cancel nvarchar(100),
-  money decimal(18,4), sendflag_in nvarchar(100), FTransferBizType nvarchar(100), senddate nvarchar(100),
-  sendtime nvarchar(100), sender nvarchar(100), senderphone nvarchar(100), auditman nvarchar(100),
-  auditdate nvarchar(100), auditman_fan nvarchar(100), auditdate_fan nvarchar(100),
-  audittime_fan nvarchar(100), printtype nvarchar(100), carcode nvarchar(100), driver nvarchar(100),
-  drivertel nvarchar(100), hzstatus nvarchar(100), y_erp_corp nvarchar(100), ydDate nvarchar(100),
-  ydTime nvarchar(100), ydMan nvarchar(100), groupcode nvarchar(100), y_billtype nvarchar(100),
-  y_ordercode nvarchar(100), custname_new nvarchar(100), city_new nvarchar(100), Express nvarchar(100),
-  E_PalletForm nvarchar(100), filename nvarchar(100)
+  applicantcode nvarchar(100), applicantname nvarchar(100), auditorcode nvarchar(100), auditorname nvarchar(100),
+  makercode nvarchar(100), makername nvarchar(100), hstatus nvarchar(100), ostatus nvarchar(100),
+  printstatus nvarchar(100), iprintcount int, ustatus nvarchar(100), REMARK nvarchar(500),
+  ownercode nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100), erp_ordercode nvarchar(100),
+  erp_coopordercode nvarchar(100), shopid nvarchar(100), sendflag nvarchar(100), erp_orderID nvarchar(100),
+  hz_token nvarchar(100), hz_date nvarchar(100), hz_time nvarchar(100), hz_man nvarchar(100),
+  gather_waveno nvarchar(100), closeman nvarchar(100), closedate nvarchar(100), closetime nvarchar(100),
+  shortstatus nvarchar(100), sflag nvarchar(100), mtype nvarchar(100), hdcode nvarchar(100),
+  outtype nvarchar(100), platcode nvarchar(100), ispay nvarchar(100), isgetself nvarchar(100),
+  isFromDS nvarchar(100), fqtime nvarchar(100), sendname nvarchar(100), pmt_order nvarchar(100),
+  fqman nvarchar(100), audittime nvarchar(100), fqcode nvarchar(100), fqdate nvarchar(100),
+  deliverycode nvarchar(100), deptno nvarchar(100), type nvarchar(100), Ownercode_in nvarchar(100),
+  erp_warehouseid_in nvarchar(100), supplierCode nvarchar(100), custname nvarchar(100),
+  remark_receive nvarchar(500), BusinessType nvarchar(100), province nvarchar(100), city nvarchar(100),
+  area nvarchar(100), street nvarchar(100), address nvarchar(500), receiver nvarchar(100), phone nvarchar(100),
+  FBillTypeID nvarchar(100), sendflag_cancel nvarchar(100), sendtime_cancel nvarchar(100), money decimal(18,4),
+  sendflag_in nvarchar(100), FTransferBizType nvarchar(100), senddate nvarchar(100), sendtime nvarchar(100),
+  sender nvarchar(100), senderphone nvarchar(100), auditman nvarchar(100), auditdate nvarchar(100),
+  auditman_fan nvarchar(100), auditdate_fan nvarchar(100), audittime_fan nvarchar(100), printtype nvarchar(100),
+  carcode nvarchar(100), driver nvarchar(100), drivertel nvarchar(100), hzstatus nvarchar(100),
+  y_erp_corp nvarchar(100), ydDate nvarchar(100), ydTime nvarchar(100), ydMan nvarchar(100),
+  groupcode nvarchar(100), y_billtype nvarchar(100), y_ordercode nvarchar(100), custname_new nvarchar(100),
+  city_new nvarchar(100), Express nvarchar(100), E_PalletForm nvarchar(100), filename nvarchar(100)
 );
 
 -- 出库订单接收明细(SAP)
@@ -476,12 +478,12 @@ create table so_order_b_sap (
   pmt_order nvarchar(100), cost_freight decimal(18,4), nprice decimal(18,4), taxrate decimal(18,4),
   taxprice decimal(18,4), yunitcode nvarchar(100), yordernum decimal(18,4), expirydate nvarchar(100),
   invspec nvarchar(100), barcode nvarchar(100), erp_warehousename_in nvarchar(100),
-  erp_warehouseid_in nvarchar(100), erp_corp_in nvarchar(100), bomcode_so nvarchar(100),
-  F_invcode nvarchar(100), pushnum decimal(18,4), y_erp_corp nvarchar(100), y_erp_warehouseid nvarchar(100),
-  y_producedate nvarchar(100), y_expirydate nvarchar(100), producedate nvarchar(100),
-  orderbid_pre nvarchar(100), producenum_pre nvarchar(100), outnum decimal(18,4), shortnum decimal(18,4),
-  fhnum decimal(18,4), producenum_in nvarchar(100), producenum_Pro nvarchar(100),
-  producenum_supplier nvarchar(100), FIsFree nvarchar(100), IsReceipt nvarchar(100), filename nvarchar(100)
+  erp_warehouseid_in nvarchar(100), erp_corp_in nvarchar(100), bomcode_so nvarchar(100), F_invcode nvarchar(100),
+  pushnum decimal(18,4), y_erp_corp nvarchar(100), y_erp_warehouseid nvarchar(100), y_producedate nvarchar(100),
+  y_expirydate nvarchar(100), producedate nvarchar(100), orderbid_pre nvarchar(100),
+  producenum_pre nvarchar(100), outnum decimal(18,4), shortnum decimal(18,4), fhnum decimal(18,4),
+  producenum_in nvarchar(100), producenum_Pro nvarchar(100), producenum_supplier nvarchar(100),
+  FIsFree nvarchar(100), IsReceipt nvarchar(100), filename nvarchar(100)
 );
 
 -- 出库订单(SAP 预处理)
@@ -490,16 +492,16 @@ create table so_order_h_pre (
   warehousecode nvarchar(100), ordercode nvarchar(100), custcode nvarchar(100), billtype nvarchar(100),
   orderdate nvarchar(100), ordertime nvarchar(100), prearrivaldate nvarchar(100), receiptdate nvarchar(100),
   receipttime nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100), isurgent nvarchar(100),
-  applicantcode nvarchar(100), applicantname nvarchar(100), auditorcode nvarchar(100),
-  auditorname nvarchar(100), makercode nvarchar(100), makername nvarchar(100), hstatus nvarchar(100),
-  ostatus nvarchar(100), printstatus nvarchar(100), iprintcount int, ustatus nvarchar(100),
-  REMARK nvarchar(500), ownercode nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100),
-  erp_ordercode nvarchar(100), erp_coopordercode nvarchar(100), shopid nvarchar(100),
-  erp_orderID nvarchar(100), shortstatus nvarchar(100), mtype nvarchar(100), ispay nvarchar(100),
-  isgetself nvarchar(100), isFromDS nvarchar(100), outtype nvarchar(100), platcode nvarchar(100),
-  pmt_order nvarchar(100), deliverycode nvarchar(100), driver nvarchar(100), carcode nvarchar(100),
-  drivertel nvarchar(100), custname_new nvarchar(100), city_new nvarchar(100), y_ordercode nvarchar(100),
-  filename nvarchar(100), address nvarchar(500), receiver nvarchar(100), phone nvarchar(100)
+  applicantcode nvarchar(100), applicantname nvarchar(100), auditorcode nvarchar(100), auditorname nvarchar(100),
+  makercode nvarchar(100), makername nvarchar(100), hstatus nvarchar(100), ostatus nvarchar(100),
+  printstatus nvarchar(100), iprintcount int, ustatus nvarchar(100), REMARK nvarchar(500),
+  ownercode nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100), erp_ordercode nvarchar(100),
+  erp_coopordercode nvarchar(100), shopid nvarchar(100), erp_orderID nvarchar(100), shortstatus nvarchar(100),
+  mtype nvarchar(100), ispay nvarchar(100), isgetself nvarchar(100), isFromDS nvarchar(100),
+  outtype nvarchar(100), platcode nvarchar(100), pmt_order nvarchar(100), deliverycode nvarchar(100),
+  driver nvarchar(100), carcode nvarchar(100), drivertel nvarchar(100), custname_new nvarchar(100),
+  city_new nvarchar(100), y_ordercode nvarchar(100), filename nvarchar(100), address nvarchar(500),
+  receiver nvarchar(100), phone nvarchar(100)
 );
 
 -- 出库订单明细(SAP 预处理)
@@ -518,9 +520,9 @@ create table so_order_b_pre (
 create table so_transowner_h (
   ID int identity(1,1) primary key,
   Ordercode nvarchar(100), Warehousecode nvarchar(100), Ownercode nvarchar(100), Erp_warehouseid nvarchar(100),
-  Ownercode_in nvarchar(100), Erp_warehouseid_in nvarchar(100), Orderdate nvarchar(100),
-  Ordertime nvarchar(100), Receiptdate nvarchar(100), Receipttime nvarchar(100), Status nvarchar(100),
-  sendflag nvarchar(100), plandate nvarchar(100), filename nvarchar(100), y_ordercode nvarchar(100)
+  Ownercode_in nvarchar(100), Erp_warehouseid_in nvarchar(100), Orderdate nvarchar(100), Ordertime nvarchar(100),
+  Receiptdate nvarchar(100), Receipttime nvarchar(100), Status nvarchar(100), sendflag nvarchar(100),
+  plandate nvarchar(100), filename nvarchar(100), y_ordercode nvarchar(100)
 );
 
 -- 货主转移单明细
@@ -552,17 +554,17 @@ create table bd_storageinfo (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100), storagecode nvarchar(100), storagename nvarchar(100), ownercode nvarchar(100),
   areacode nvarchar(100), storagetype nvarchar(100), storagetype_cc nvarchar(100), ispiece nvarchar(100),
-  bindtype nvarchar(100), bindcode nvarchar(100), freezestatus nvarchar(100), palletnum int,
-  goodsnum int, replenishstatus nvarchar(100), row_b nvarchar(100), col_b nvarchar(100),
-  floor_b nvarchar(100), storagesort nvarchar(100), isflag nvarchar(100), toolcode nvarchar(100), picktype nvarchar(100), outtype nvarchar(100), freezetype nvarchar(100)
+  bindtype nvarchar(100), bindcode nvarchar(100), freezestatus nvarchar(100), palletnum int, goodsnum int,
+  replenishstatus nvarchar(100), isflag nvarchar(100), toolcode nvarchar(100), picktype nvarchar(100),
+  outtype nvarchar(100), freezetype nvarchar(100)
 );
 
 -- 库位的库位类型
 create function dbo.getStorageTypeByStorageCode(@storagecode nvarchar(100)) returns nvarchar(100) as begin
   return (select top 1 storagetype from bd_storageinfo where storagecode = @storagecode) end;
--- 订单是否允许差异出库(单据类型的 iscyck)
+-- 订单是否允许差异出库(单据类型的 isfhcy)
 create function dbo.GetIsFHCY(@ordercode nvarchar(100)) returns nvarchar(10) as begin
-  return (select top 1 isnull(b.iscyck,'N') from so_order_h a, bd_billtype_b b where a.ordercode = @ordercode and b.billid = a.billtype and b.billtype in ('S','T')) end;
+  return (select top 1 isnull(b.isfhcy,'N') from so_order_h a, bd_billtype_b b where a.ordercode = @ordercode and b.billid = a.billtype and b.billtype in ('S','T')) end;
 -- 操作员
 create table Sys_UserInfo (
   ID int identity(1,1) primary key,
@@ -582,10 +584,10 @@ create table so_orderpool_b (
   ID int identity(1,1) primary key,
   hdcode nvarchar(100), orderbid nvarchar(100), invcode nvarchar(100), invname nvarchar(100),
   ordernum decimal(18,4), picknum decimal(18,4), storagecode nvarchar(100), producenum nvarchar(100),
-  erp_corp nvarchar(100), erp_warehouseid nvarchar(100), bproducedate nvarchar(100),
-  eproducedate nvarchar(100), clflag nvarchar(100), producedate nvarchar(100), expirydate nvarchar(100),
-  producenum_pre nvarchar(100), producenum_in nvarchar(100), producenum_Pro nvarchar(100),
-  producenum_supplier nvarchar(100), sjflag nvarchar(100), shortnum decimal(18,4)
+  erp_corp nvarchar(100), erp_warehouseid nvarchar(100), bproducedate nvarchar(100), eproducedate nvarchar(100),
+  clflag nvarchar(100), producedate nvarchar(100), expirydate nvarchar(100), producenum_pre nvarchar(100),
+  producenum_in nvarchar(100), producenum_Pro nvarchar(100), producenum_supplier nvarchar(100),
+  sjflag nvarchar(100), shortnum decimal(18,4)
 );
 
 -- 合单单号流水
@@ -598,14 +600,16 @@ create table so_orderpool_ordercode (
 create table so_orderpoolbz_h (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100), hdcode nvarchar(100), cdate nvarchar(100), ctime nvarchar(100),
-  ustatus nvarchar(100), outtype nvarchar(100), mtype nvarchar(100), gather_waveno nvarchar(100), hz_date nvarchar(100), hz_time nvarchar(100), bhstatus nvarchar(100), sjflag nvarchar(100)
+  ustatus nvarchar(100), outtype nvarchar(100), mtype nvarchar(100), gather_waveno nvarchar(100),
+  hz_date nvarchar(100), hz_time nvarchar(100), bhstatus nvarchar(100), sjflag nvarchar(100)
 );
 
 -- 播种合单明细
 create table so_orderpoolbz_b (
   ID int identity(1,1) primary key,
   hdcode nvarchar(100), invcode nvarchar(100), ordernum decimal(18,4), picknum decimal(18,4),
-  clflag nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100), sjflag nvarchar(100), shortnum decimal(18,4)
+  clflag nvarchar(100), erp_corp nvarchar(100), erp_warehouseid nvarchar(100), sjflag nvarchar(100),
+  shortnum decimal(18,4)
 );
 
 -- 播种合单单号流水
@@ -623,7 +627,7 @@ create table so_gather_waveno (
 -- 客户组(配送线路)
 create table bd_group (
   ID int identity(1,1) primary key,
-  warehousecode nvarchar(100), groupcode nvarchar(100), groupname nvarchar(100), platcode nvarchar(100)
+  warehousecode nvarchar(100), groupcode nvarchar(100), platcode nvarchar(100)
 );
 
 -- 客户组的客户
@@ -655,7 +659,9 @@ create table wh_pick (
   erp_warehouseid nvarchar(100), custcode nvarchar(100), custgroupcode nvarchar(100), shopid nvarchar(100),
   billtype nvarchar(100), isurgent nvarchar(100), mtype nvarchar(100), outtype nvarchar(100),
   clflag nvarchar(100), cktype nvarchar(100), sflag nvarchar(100), platcode nvarchar(100),
-  deliverycode nvarchar(100), gather_waveno nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100), start_waveno nvarchar(100), tstart_waveno nvarchar(100), startdate nvarchar(100), starttime nvarchar(100), startman nvarchar(100), groupno nvarchar(100), orderno nvarchar(100), dpsstatus nvarchar(100)
+  deliverycode nvarchar(100), gather_waveno nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100),
+  start_waveno nvarchar(100), tstart_waveno nvarchar(100), startdate nvarchar(100), starttime nvarchar(100),
+  startman nvarchar(100), groupno nvarchar(100), orderno nvarchar(100), dpsstatus nvarchar(100)
 );
 
 -- 拣货缺货
@@ -663,11 +669,11 @@ create table wh_pick_short (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100), ownercode nvarchar(100), pickcode nvarchar(100), invcode nvarchar(100),
   invname nvarchar(100), unitcode nvarchar(100), ordernum decimal(18,4), shortnum decimal(18,4),
-  producenum nvarchar(100), bproducedate nvarchar(100), eproducedate nvarchar(100),
-  producenum_in nvarchar(100), producenum_Pro nvarchar(100), producenum_supplier nvarchar(100),
-  erp_warehouseid nvarchar(100), custcode nvarchar(100), custgroupcode nvarchar(100), shopid nvarchar(100),
-  billtype nvarchar(100), mtype nvarchar(100), gather_waveno nvarchar(100), hzdate nvarchar(100),
-  hztime nvarchar(100), hzstatus nvarchar(100)
+  producenum nvarchar(100), bproducedate nvarchar(100), eproducedate nvarchar(100), producenum_in nvarchar(100),
+  producenum_Pro nvarchar(100), producenum_supplier nvarchar(100), erp_warehouseid nvarchar(100),
+  custcode nvarchar(100), custgroupcode nvarchar(100), shopid nvarchar(100), billtype nvarchar(100),
+  mtype nvarchar(100), gather_waveno nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100),
+  hzstatus nvarchar(100)
 );
 
 -- 待补货商品
@@ -675,9 +681,9 @@ create table wh_replenish_incode (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100), ownercode nvarchar(100), invcode nvarchar(100), storagecode nvarchar(100),
   leftnum decimal(18,4), rate decimal(18,4), status nvarchar(100), ctrtype nvarchar(100),
-  bproducedate nvarchar(100), eproducedate nvarchar(100), producenum nvarchar(100),
-  producenum_in nvarchar(100), producenum_Pro nvarchar(100), producenum_supplier nvarchar(100),
-  erp_warehouseid nvarchar(100), hztime datetime, areacode nvarchar(100)
+  bproducedate nvarchar(100), eproducedate nvarchar(100), producenum nvarchar(100), producenum_in nvarchar(100),
+  producenum_Pro nvarchar(100), producenum_supplier nvarchar(100), erp_warehouseid nvarchar(100),
+  hztime datetime, areacode nvarchar(100)
 );
 
 
@@ -686,36 +692,38 @@ create table wh_replenish_incode (
 -- 预订库存: flag 'Y' 有效, 至 enddate
 create table bd_bookstock (
   ID int identity(1,1) primary key,
-  warehousecode nvarchar(100), custcode nvarchar(100), invcode nvarchar(100), num decimal(18,4), flag nvarchar(10),
-  enddate datetime, ownercode nvarchar(100)
+  warehousecode nvarchar(100), custcode nvarchar(100), invcode nvarchar(100), num decimal(18,4),
+  flag nvarchar(10), enddate datetime, ownercode nvarchar(100)
 );
 
 -- 库区
 create table bd_areainfo (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100), areacode nvarchar(100), areaname nvarchar(100), areatype nvarchar(100),
-  ispick nvarchar(100), ownercode nvarchar(100), erp_warehouseid nvarchar(100), areatypecode nvarchar(100), downorder nvarchar(100), onepick nvarchar(100), pickroute nvarchar(100)
+  ownercode nvarchar(100), erp_warehouseid nvarchar(100), areatypecode nvarchar(100), downorder nvarchar(100),
+  onepick nvarchar(100), pickroute nvarchar(100)
 );
 
 
 -- 移库任务
 create table wh_task_movegoods (
   ID int identity(1,1) primary key,
-  warehousecode nvarchar(100), groupno nvarchar(100), invcode nvarchar(100), tasknum decimal(18,4), status nvarchar(100),
-  billtype nvarchar(100), n_erp_warehouseid nvarchar(100)
+  warehousecode nvarchar(100), groupno nvarchar(100), invcode nvarchar(100), tasknum decimal(18,4),
+  status nvarchar(100), billtype nvarchar(100), n_erp_warehouseid nvarchar(100)
 );
 
 -- 收货
 create table wh_receipt (
   ID int identity(1,1) primary key,
-  warehousecode nvarchar(100), invcode nvarchar(100), num decimal(18,4), erp_warehouseid nvarchar(100), warestatus nvarchar(100), ordertype nvarchar(100)
+  warehousecode nvarchar(100), invcode nvarchar(100), num decimal(18,4), erp_warehouseid nvarchar(100),
+  warestatus nvarchar(100), ordertype nvarchar(100)
 );
 
 -- 待上架
 create table wh_instock (
   ID int identity(1,1) primary key,
-  warehousecode nvarchar(100), invcode nvarchar(100), num decimal(18,4), erp_warehouseid nvarchar(100), status nvarchar(100),
-  ordertype nvarchar(100)
+  warehousecode nvarchar(100), invcode nvarchar(100), num decimal(18,4), erp_warehouseid nvarchar(100),
+  status nvarchar(100), ordertype nvarchar(100)
 );
 
 -- 单号中最后一个分隔符之后的序号(没有分隔符为 0)
@@ -753,13 +761,15 @@ create table sys_language (
 -- 定时任务汇总: TempletID 模板, ButtonFunc 执行的方法, ButtonParm 参数(storeNo: 仓库, owner: 各货主, 其余原样)
 create table Sys_HzConfig (
   ID int identity(1,1) primary key,
-  TempletID nvarchar(100), ButtonFunc nvarchar(100), ButtonParm nvarchar(500), ButtonText nvarchar(100), isshow nvarchar(10)
+  TempletID nvarchar(100), ButtonFunc nvarchar(100), ButtonParm nvarchar(500), ButtonText nvarchar(100),
+  isshow nvarchar(10)
 );
 -- 定时任务汇总日志
 create table wh_TimmingSummary_Log (
   ID int identity(1,1) primary key,
-  TempletID nvarchar(100), ButtonText nvarchar(100), LanguageID nvarchar(20), ErrorNo nvarchar(10), ErrorMsg nvarchar(max),
-  ErrDate nvarchar(10), ErrTime nvarchar(12), OwnerCode nvarchar(100), WarehouseCode nvarchar(100), LogTitle nvarchar(100)
+  TempletID nvarchar(100), ButtonText nvarchar(100), LanguageID nvarchar(20), ErrorNo nvarchar(10),
+  ErrorMsg nvarchar(max), ErrDate nvarchar(10), ErrTime nvarchar(12), OwnerCode nvarchar(100),
+  WarehouseCode nvarchar(100), LogTitle nvarchar(100)
 );
 -- 汇总按钮的文字
 create function dbo.GetSummaryButtonText_Language(@language nvarchar(20), @templetid nvarchar(100)) returns nvarchar(100) as begin
@@ -792,17 +802,18 @@ create table wh_pickbz_h (
   taskstatus nvarchar(100), toolcode nvarchar(100), inbatch nvarchar(100), producedate nvarchar(100),
   expirydate nvarchar(100), producenum nvarchar(100), producenum_Pro nvarchar(100),
   producenum_supplier nvarchar(100), erp_warehouseid nvarchar(100), clflag nvarchar(100), mtype nvarchar(100),
-  outtype nvarchar(100), gather_waveno nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100), producenum_in nvarchar(100)
+  outtype nvarchar(100), gather_waveno nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100),
+  producenum_in nvarchar(100)
 );
 
 -- 播种任务的订单明细
 create table wh_pickbz_b (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100), pickcode nvarchar(100), ordercode nvarchar(100), invcode nvarchar(100),
-  ordernum decimal(18,4), outnum decimal(18,4), shortnum decimal(18,4), fhnum decimal(18,4),
-  hdcodeb_id int, erp_corp nvarchar(100), erp_warehouseid nvarchar(100), price decimal(18,4),
-  orderbid nvarchar(100), picktype nvarchar(100), clflag nvarchar(100), mtype nvarchar(100),
-  outtype nvarchar(100), hzdate nvarchar(100), hztime nvarchar(100), orderstatus nvarchar(100)
+  ordernum decimal(18,4), outnum decimal(18,4), shortnum decimal(18,4), fhnum decimal(18,4), hdcodeb_id int,
+  erp_corp nvarchar(100), erp_warehouseid nvarchar(100), price decimal(18,4), orderbid nvarchar(100),
+  picktype nvarchar(100), clflag nvarchar(100), mtype nvarchar(100), outtype nvarchar(100), hzdate nvarchar(100),
+  hztime nvarchar(100), orderstatus nvarchar(100)
 );
 
 -- 播种拣货缺货
