@@ -53,6 +53,10 @@ namespace WMSService.Tests
             Assert.Equal(new[] { "1", "订单WR2-SO1中商品WR2I的ERP账套号WR2X与订单货主WR2O不一致@@" }, so);
             Assert.Equal(new[] { "0" }, Service.Sql("select count(*) from so_order_h where ordercode='WR2-SO1'"));
 
+            Service.Sql("insert into po_order_h_receive(warehousecode,ownercode,ordercode,custcode,billtype,orderstatus,erp_corp,erp_warehouseid) values ('WR2','WR2O','WR2-PR1','WR2C','WR2P','1','WR2X','E1')");
+            Assert.Equal(new[] { "1", "订单WR2-PR1的货主WR2O与ERP账套WR2X不一致@@" }, Service.Call("Po_Receive", "p_warehousecode", "WR2", "DBNo", "0", "Language", "zh_cn"));
+            Assert.Equal(new[] { "1", "仓库未维护接单时间阈值" }, Service.Call("So_Receive_New_Sap", "p_warehousecode", "WR2", "DBNo", "0", "Language", "zh_cn"));
+
             Service.Sql("insert into po_order_h(warehousecode,ordercode,orderstatus) values ('WR2','WR2-PO1','1');"
                 + "insert into po_order_h_sap(warehousecode,ownercode,ordercode,custcode,billtype,orderstatus,erp_corp,erp_warehouseid,factory,filename) values "
                 + "('WR2','WR2O','WR2-PO1','WR2C','WR2P','1','WR2O','E1','4120','a.txt'),('WR2','WR2O','WR2-PO2','WR2C','WR2P','1','WR2O','E1','4120','b.txt');"
