@@ -54,7 +54,8 @@ create table bd_inventoryinfo (
   vdef4 nvarchar(100),
   vdef5 nvarchar(100),
   qualitydaynum int,
-  barcode nvarchar(50)
+  barcode nvarchar(50),
+  drawingno nvarchar(100)
 );
 
 -- 商品物流属性(按仓库)
@@ -81,7 +82,9 @@ create table BD_INVENTORY_PROPERTY (
   minfloor int,
   maxfloor int,
   isexcess nvarchar(1),
-  excessnum decimal(18,4)
+  excessnum decimal(18,4),
+  isbig nvarchar(100),
+  safenum decimal(18,4)
 );
 
 -- 计量单位
@@ -103,7 +106,9 @@ create table bd_erpstoreinfo (
   erp_corp nvarchar(50),
   erp_warehouseid nvarchar(50),
   erp_warehousename nvarchar(100),
-  IsTH varchar(1)
+  IsTH varchar(1),
+  ID int identity(1,1),
+  iszlfl nvarchar(100)
 );
 
 -- 库位
@@ -140,7 +145,8 @@ create table bd_storageinfo (
   modifyman nvarchar(50),
   modifytime datetime,
   ID int identity(1,1),
-  shortname nvarchar(20)
+  shortname nvarchar(20),
+  isflag nvarchar(100)
 );
 
 -- 库存
@@ -169,7 +175,8 @@ create table wh_stock (
   package decimal(18,4),
   qualitydaynum int,
   custcode nvarchar(50),
-  ripeness nvarchar(50)
+  ripeness nvarchar(50),
+  month nvarchar(100)
 );
 
 -- 盘点明细 (importStock)
@@ -199,9 +206,10 @@ create table WH_STOCK_CHECKVOUCH (
 
 -- 组套(BOM)
 create table bd_bom (
-  BomCode nvarchar(50) primary key,
+  BomCode nvarchar(50),
   Invcode_f nvarchar(50),
-  ownercode nvarchar(50)
+  ownercode nvarchar(50),
+  ID int identity(1,1)
 );
 create table bd_BomChild (
   id int identity(1,1) primary key,
@@ -222,7 +230,9 @@ create table wh_receipt (
   status nvarchar(1),
   BomCode_receipt nvarchar(50),
   palletcode nvarchar(50),
-  warestatus nvarchar(1)
+  warestatus nvarchar(1),
+  erp_warehouseid nvarchar(100),
+  ordertype nvarchar(100)
 );
 create view v_Receipt_Status0 as select * from wh_receipt where status = '0';
 
@@ -244,7 +254,8 @@ begin return (select top 1 isnull(isgreenhouse, 'N') from BD_INVENTORY_PROPERTY 
 -- 仓库 (看板 flag 0)
 create table bd_warehouseinfo (
   warehousecode nvarchar(20),
-  warehousename nvarchar(100)
+  warehousename nvarchar(100),
+  ID int identity(1,1)
 );
 
 -- 看板 search_board.ashx: 今日数据(1) 库位利用率(2) 预警数据(3) 库存盘点(4A/4B) 动碰库存(5) 零级包装(6/7)
@@ -584,7 +595,9 @@ create table Sys_QueryDe_PrintInfo (
 -- 语言
 create table sys_language (
   lanauageID nvarchar(20),
-  lanauageName nvarchar(50)
+  lanauageName nvarchar(50),
+  ID int identity(1,1),
+  isflag nvarchar(10)
 );
 -- == 移库与转货主 (J20 stock moves, J21 owner transfer) ==
 -- 汇总控制锁 (lockcode 06: 移库补货任务汇总/启动)
@@ -607,9 +620,13 @@ create table sm_strategyinfo (
 
 -- 货主
 create table bd_ownerinfo (
-  ownercode nvarchar(50) primary key,
+  ownercode nvarchar(50),
   ownername nvarchar(100),
-  bd_status varchar(1)
+  bd_status varchar(1),
+  ID int identity(1,1),
+  ownerno nvarchar(100),
+  paperpickflag nvarchar(100),
+  bdstatus nvarchar(100)
 );
 
 -- 区域
@@ -621,7 +638,12 @@ create table BD_AREAINFO (
   uporder int,
   ID int identity(1,1),
   onepick nvarchar(1),
-  shortname nvarchar(20)
+  shortname nvarchar(20),
+  areatype nvarchar(100),
+  ownercode nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  areatypecode nvarchar(100),
+  downorder nvarchar(100)
 );
 
 -- 库位
@@ -631,7 +653,8 @@ create table BD_ERPSTORETOAREA (
   warehousecode nvarchar(50),
   areacode nvarchar(50),
   erp_corp nvarchar(50),
-  erp_warehouseid nvarchar(50)
+  erp_warehouseid nvarchar(50),
+  ID int identity(1,1)
 );
 
 -- ERP 仓库
@@ -661,12 +684,14 @@ create table bd_barcodeinfo (
 create table BD_LOGICLASS_CATEGORY (
   warehousecode nvarchar(50),
   categorycode nvarchar(50),
-  classcode nvarchar(50)
+  classcode nvarchar(50),
+  ID int identity(1,1)
 );
 create table bd_logiclass_invcode (
   warehousecode nvarchar(50),
   invcode nvarchar(50),
-  classcode nvarchar(50)
+  classcode nvarchar(50),
+  ID int identity(1,1)
 );
 
 -- 系统默认值(状态描述)
@@ -732,7 +757,8 @@ create table WH_INSTOCK (
   checkcyflag nvarchar(1),
   erp_corp nvarchar(20),
   erp_warehouseid nvarchar(20),
-  inbatch nvarchar(50)
+  inbatch nvarchar(50),
+  ordertype nvarchar(100)
 );
 
 -- 移库补货任务 (status: m 待启动, 0 已启动, 1 已领取, 2 已下架, 3 已完成, X 已取消)
@@ -882,7 +908,9 @@ create table bd_customerinfo (
   ID int identity(1,1) primary key,
   custcode nvarchar(50),
   custname nvarchar(200),
-  pym nvarchar(200)
+  pym nvarchar(200),
+  type nvarchar(100),
+  platcode nvarchar(100)
 );
 
 create table bd_billtype_b (
@@ -893,7 +921,13 @@ create table bd_billtype_b (
   fhflag nvarchar(1),
   isflag nvarchar(1),
   NoPoint_producenum nvarchar(1),
-  onereceipt nvarchar(1)
+  onereceipt nvarchar(1),
+  ordertype nvarchar(100),
+  auditflag nvarchar(100),
+  iszlfl nvarchar(100),
+  ISZZCX nvarchar(100),
+  isfhcy nvarchar(100),
+  ctrflag nvarchar(100)
 );
 
 create table so_order_h (
@@ -939,7 +973,41 @@ create table so_order_h (
   incarflag nvarchar(1),
   incarman nvarchar(50),
   incardate nvarchar(10),
-  incartime nvarchar(10)
+  incartime nvarchar(10),
+  prearrivaldate nvarchar(100),
+  receiptdate nvarchar(100),
+  receipttime nvarchar(100),
+  hzdate nvarchar(100),
+  hztime nvarchar(100),
+  ostatus nvarchar(100),
+  printstatus nvarchar(100),
+  iprintcount int,
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  erp_ordercode nvarchar(100),
+  erp_coopordercode nvarchar(100),
+  sendflag nvarchar(100),
+  shortstatus nvarchar(100),
+  outtype nvarchar(100),
+  pmt_order nvarchar(100),
+  deliveryname nvarchar(100),
+  driver nvarchar(100),
+  drivertel nvarchar(100),
+  y_ordercode nvarchar(100),
+  custname_new nvarchar(100),
+  city_new nvarchar(100),
+  Express nvarchar(100),
+  receiver nvarchar(100),
+  phone nvarchar(100),
+  address nvarchar(500),
+  province nvarchar(100),
+  city nvarchar(100),
+  area nvarchar(100),
+  dshdcode nvarchar(100),
+  IsReFlag nvarchar(100),
+  IsFromERP nvarchar(100),
+  hz_date nvarchar(100),
+  hz_time nvarchar(100)
 );
 
 create table so_order_b (
@@ -962,21 +1030,143 @@ create table so_order_b (
   FDiscountRate decimal(18,4),
   FTaxNetPrice decimal(18,4),
   projectid nvarchar(50),
-  requirdate nvarchar(10)
+  requirdate nvarchar(10),
+  nmoney decimal(18,4),
+  producenum nvarchar(100),
+  storagecode nvarchar(100),
+  shortnum decimal(18,4),
+  fhnum decimal(18,4),
+  p_shop_id nvarchar(100),
+  p_product_id nvarchar(100),
+  clflag nvarchar(100),
+  ini_ID nvarchar(100),
+  bproducedate nvarchar(100),
+  eproducedate nvarchar(100),
+  producedate nvarchar(100),
+  expirydate nvarchar(100),
+  orderbid_pre nvarchar(100),
+  producenum_pre nvarchar(100),
+  receiveid nvarchar(100),
+  bomcode_so nvarchar(100),
+  F_invcode nvarchar(100)
 );
 
 create table so_order_h_receive (
   ID int identity(1,1) primary key,
   ordercode nvarchar(50),
   warehousecode nvarchar(20),
-  ustatus nvarchar(1)
+  ustatus nvarchar(1),
+  custcode nvarchar(100),
+  billtype nvarchar(100),
+  orderdate nvarchar(100),
+  ordertime nvarchar(100),
+  prearrivaldate nvarchar(100),
+  receiptdate nvarchar(100),
+  receipttime nvarchar(100),
+  hzdate nvarchar(100),
+  hztime nvarchar(100),
+  isurgent nvarchar(100),
+  applicantcode nvarchar(100),
+  applicantname nvarchar(100),
+  auditorcode nvarchar(100),
+  auditorname nvarchar(100),
+  makercode nvarchar(100),
+  makername nvarchar(100),
+  hstatus nvarchar(100),
+  ostatus nvarchar(100),
+  printstatus nvarchar(100),
+  iprintcount int,
+  REMARK nvarchar(500),
+  ownercode nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  erp_ordercode nvarchar(100),
+  erp_coopordercode nvarchar(100),
+  shopid nvarchar(100),
+  sendflag nvarchar(100),
+  erp_orderID nvarchar(100),
+  hz_token nvarchar(100),
+  hz_date nvarchar(100),
+  hz_time nvarchar(100),
+  hz_man nvarchar(100),
+  gather_waveno nvarchar(100),
+  closeman nvarchar(100),
+  closedate nvarchar(100),
+  closetime nvarchar(100),
+  shortstatus nvarchar(100),
+  sflag nvarchar(100),
+  mtype nvarchar(100),
+  hdcode nvarchar(100),
+  outtype nvarchar(100),
+  platcode nvarchar(100),
+  ispay nvarchar(100),
+  isgetself nvarchar(100),
+  isFromDS nvarchar(100),
+  fqtime nvarchar(100),
+  sendname nvarchar(100),
+  pmt_order nvarchar(100),
+  fqman nvarchar(100),
+  audittime nvarchar(100),
+  fqcode nvarchar(100),
+  fqdate nvarchar(100),
+  deliverycode nvarchar(100),
+  deptno nvarchar(100),
+  type nvarchar(100),
+  Ownercode_in nvarchar(100),
+  erp_warehouseid_in nvarchar(100),
+  supplierCode nvarchar(100),
+  custname nvarchar(100),
+  remark_receive nvarchar(500),
+  BusinessType nvarchar(100),
+  province nvarchar(100),
+  city nvarchar(100),
+  area nvarchar(100),
+  street nvarchar(100),
+  address nvarchar(500),
+  receiver nvarchar(100),
+  phone nvarchar(100),
+  FBillTypeID nvarchar(100),
+  sendflag_cancel nvarchar(100),
+  sendtime_cancel nvarchar(100),
+  money decimal(18,4),
+  sendflag_in nvarchar(100),
+  FTransferBizType nvarchar(100),
+  senddate nvarchar(100),
+  sendtime nvarchar(100),
+  sender nvarchar(100),
+  senderphone nvarchar(100),
+  auditman nvarchar(100),
+  auditdate nvarchar(100),
+  auditman_fan nvarchar(100),
+  auditdate_fan nvarchar(100),
+  audittime_fan nvarchar(100),
+  printtype nvarchar(100),
+  carcode nvarchar(100),
+  driver nvarchar(100),
+  drivertel nvarchar(100),
+  hzstatus nvarchar(100),
+  y_erp_corp nvarchar(100),
+  ydDate nvarchar(100),
+  ydTime nvarchar(100),
+  ydMan nvarchar(100),
+  groupcode nvarchar(100),
+  y_billtype nvarchar(100),
+  y_ordercode nvarchar(100),
+  custname_new nvarchar(100),
+  city_new nvarchar(100),
+  Express nvarchar(100),
+  E_PalletForm nvarchar(100),
+  deliveryname nvarchar(100)
 );
 
 create table impl_so_order_cancle (
   ID int identity(1,1) primary key,
   ordercode nvarchar(50),
   flag nvarchar(1),
-  doman nvarchar(50)
+  doman nvarchar(50),
+  dodate nvarchar(100),
+  dotime nvarchar(100),
+  erp_corp nvarchar(100)
 );
 
 create table so_orderpool_h (
@@ -986,7 +1176,28 @@ create table so_orderpool_h (
   ownercode nvarchar(20),
   gather_waveno nvarchar(50),
   ustatus nvarchar(1),
-  CyFlag nvarchar(1)
+  CyFlag nvarchar(1),
+  mtype nvarchar(100),
+  outtype nvarchar(100),
+  custcode nvarchar(100),
+  billtype nvarchar(100),
+  isurgent nvarchar(100),
+  shopid nvarchar(100),
+  groupcode nvarchar(100),
+  platcode nvarchar(100),
+  deliverycode nvarchar(100),
+  carcode nvarchar(100),
+  driver nvarchar(100),
+  Express nvarchar(100),
+  E_PalletForm nvarchar(100),
+  tmswaveno nvarchar(100),
+  analyseflag nvarchar(100),
+  cdate nvarchar(100),
+  ctime nvarchar(100),
+  hz_date nvarchar(100),
+  hz_time nvarchar(100),
+  bhstatus nvarchar(100),
+  sjflag nvarchar(100)
 );
 
 create table so_orderpool_b (
@@ -997,7 +1208,21 @@ create table so_orderpool_b (
   ordernum decimal(18,4),
   picknum decimal(18,4),
   shortnum decimal(18,4),
-  sjflag nvarchar(10)
+  sjflag nvarchar(10),
+  invname nvarchar(100),
+  storagecode nvarchar(100),
+  producenum nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  bproducedate nvarchar(100),
+  eproducedate nvarchar(100),
+  clflag nvarchar(100),
+  producedate nvarchar(100),
+  expirydate nvarchar(100),
+  producenum_pre nvarchar(100),
+  producenum_in nvarchar(100),
+  producenum_Pro nvarchar(100),
+  producenum_supplier nvarchar(100)
 );
 
 -- 拣货任务 (任务汇总生成 taskstatus m; 启动 0; 拣货中 1/2; 已拣 3; 已复核 4; 已回写 5)
@@ -1085,7 +1310,8 @@ create table wh_pick_short (
   eproducedate nvarchar(10),
   producenum_in nvarchar(50),
   producenum_Pro nvarchar(50),
-  producenum_supplier nvarchar(50)
+  producenum_supplier nvarchar(50),
+  hzstatus nvarchar(100)
 );
 
 -- 播种任务
@@ -1270,7 +1496,9 @@ create table SO_FINAL_H (
   E_PalletForm nvarchar(50),
   isfromerp nvarchar(1),
   deptno nvarchar(50),
-  zrzxcode nvarchar(50)
+  zrzxcode nvarchar(50),
+  InCarFlag nvarchar(100),
+  sendflag nvarchar(100)
 );
 
 create table SO_FINAL_B (
@@ -1390,7 +1618,8 @@ insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_T
 create table Sys_UserInfo (
   ID int identity(1,1) primary key,
   operatorcode nvarchar(50),
-  operatorname nvarchar(50)
+  operatorname nvarchar(50),
+  flag nvarchar(10)
 );
 
 -- 拣选区域权限 (cl054)
@@ -1456,7 +1685,10 @@ create table wh_short_pick (
   billtype nvarchar(20),
   custcode nvarchar(50),
   DelStockPoint nvarchar(1),
-  StockID int
+  StockID int,
+  bomcode_so nvarchar(100),
+  f_invcode nvarchar(100),
+  ztnum decimal(18,4)
 );
 
 -- 单号记录 (GetFinalBillCode)
@@ -1518,3 +1750,984 @@ create function dbo.GetOrderCY(@ordercode nvarchar(50)) returns nvarchar(1) as b
 create function dbo.GetFinalBillCode(@type nvarchar(10), @warehousecode nvarchar(20)) returns nvarchar(50) as begin return (@type + @warehousecode + convert(varchar(8), getdate(), 112) + right('0000' + cast((select count(*) + 1 from wh_pool_orderCode where ordertype = @type and warehousecode = @warehousecode and orderdate = convert(varchar(10), getdate(), 120)) as varchar(10)), 4)) end;
 -- 货主条码解析: 返回 (flag, 条码@$@到期日yyyyMMdd@$@批号); 无货主解析规则时条码原样返回
 create function dbo.getOwner_analyzing(@ownercode nvarchar(50), @barcode nvarchar(200)) returns table as return (select '0' as flag, @barcode + '@$@@$@' as info);
+-- == 出库: 订单接收、订单取消 (J03, J04) ==
+-- 汇总控制锁 (SetLock/GetLock, lockcode '12' 订单接收, '14' 订单取消, ...)
+
+-- 仓库策略 (GetSm_StrategyInfo*): strategycode 策略编号, strategytype 策略值
+
+-- 出库订单接收(ERP下发原单)
+
+-- 出库订单接收明细
+create table so_order_b_receive (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100),
+  invcode nvarchar(100),
+  invname nvarchar(100),
+  unitcode nvarchar(100),
+  rprice decimal(18,4),
+  ordernum decimal(18,4),
+  nmoney decimal(18,4),
+  producenum nvarchar(100),
+  storagecode nvarchar(100),
+  erp_orderbid nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  hdcodeb_ID int,
+  p_shop_id nvarchar(100),
+  p_product_id nvarchar(100),
+  clflag nvarchar(100),
+  ini_ID nvarchar(100),
+  bproducedate nvarchar(100),
+  eproducedate nvarchar(100),
+  subordercode nvarchar(100),
+  pmt_order nvarchar(100),
+  cost_freight decimal(18,4),
+  nprice decimal(18,4),
+  taxrate decimal(18,4),
+  taxprice decimal(18,4),
+  yunitcode nvarchar(100),
+  yordernum decimal(18,4),
+  expirydate nvarchar(100),
+  invspec nvarchar(100),
+  barcode nvarchar(100),
+  erp_warehousename_in nvarchar(100),
+  erp_warehouseid_in nvarchar(100),
+  erp_corp_in nvarchar(100),
+  bomcode_so nvarchar(100),
+  F_invcode nvarchar(100),
+  pushnum decimal(18,4),
+  y_erp_corp nvarchar(100),
+  y_erp_warehouseid nvarchar(100),
+  y_producedate nvarchar(100),
+  y_expirydate nvarchar(100),
+  producedate nvarchar(100),
+  orderbid_pre nvarchar(100),
+  producenum_pre nvarchar(100),
+  outnum decimal(18,4),
+  shortnum decimal(18,4),
+  fhnum decimal(18,4),
+  producenum_in nvarchar(100),
+  producenum_Pro nvarchar(100),
+  producenum_supplier nvarchar(100),
+  FIsFree nvarchar(100),
+  IsReceipt nvarchar(100)
+);
+
+-- 出库订单(订单池)
+
+-- 出库订单明细
+
+-- 订单状态跟踪
+
+-- 订单操作记录 (GetOrderOpationSQL)
+
+-- 单据类型: billtype 'S'/'T' 出库类, billid 单据类型编号
+
+-- 客商
+
+-- 货主
+
+-- 仓库
+
+-- 商品主档
+
+-- 商品物流属性
+
+-- ERP账套、ERP库区与WMS库区对应
+
+-- ERP仓库
+
+-- T+1品类
+create table sm_category_t (
+  ID int identity(1,1) primary key,
+  categorycode nvarchar(100)
+);
+
+-- 客户规律性配送日
+create table bd_groupweek (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  custcode nvarchar(100),
+  daynum int,
+  groupcode nvarchar(100)
+);
+
+-- ERP订单取消请求 (flag 'N'/空 待处理, 'Y' 已处理)
+
+-- 合单(波次)
+
+-- 出库单
+
+-- 出库单明细
+
+-- 订单撤销记录
+create table so_order_cancelLog (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100),
+  CancelMan nvarchar(100),
+  CancelDate nvarchar(100),
+  CancelTime nvarchar(100),
+  sendflag nvarchar(100),
+  billtype nvarchar(100),
+  erp_orderid nvarchar(100)
+);
+
+-- 拣货任务
+
+-- 拣货任务明细
+create table wh_short_pick_detail (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100),
+  invcode nvarchar(100),
+  num decimal(18,4)
+);
+
+-- 拣货任务(临时)
+create table wh_short_pick_tmp (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100),
+  invcode nvarchar(100),
+  num decimal(18,4)
+);
+
+-- 拣货唯一码
+create table wh_short_pick_uniquecode (
+  ID int identity(1,1) primary key,
+  WarehouseCode nvarchar(100),
+  PickID nvarchar(100),
+  MergeCode nvarchar(100),
+  PalletCode nvarchar(100),
+  InvCode nvarchar(100),
+  UniqueCode nvarchar(100),
+  ProduceDate nvarchar(100),
+  ExpiryDate nvarchar(100),
+  PickMan nvarchar(100),
+  PickDate nvarchar(100),
+  PickTime nvarchar(100),
+  f_invcode nvarchar(100),
+  status nvarchar(100),
+  deliverycode nvarchar(100),
+  orderbid nvarchar(100),
+  binddate nvarchar(100),
+  bindtime nvarchar(100),
+  bindman nvarchar(100)
+);
+
+-- 撤销出库单退回的库存
+create table wh_instock_CancelFinal (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  ordercode nvarchar(100),
+  storagecode nvarchar(100),
+  storagetype nvarchar(100),
+  invcode nvarchar(100),
+  num decimal(18,4),
+  inbatch nvarchar(100),
+  Status nvarchar(100),
+  producenum nvarchar(100),
+  producedate nvarchar(100),
+  expirydate nvarchar(100),
+  ordertype nvarchar(100),
+  ownercode nvarchar(100),
+  Cydate nvarchar(100),
+  Cytime nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  BomCode_InStock nvarchar(100),
+  F_invcode_InStock nvarchar(100),
+  erp_orderbid nvarchar(100),
+  orderbid nvarchar(100),
+  custcode nvarchar(100),
+  ztnum decimal(18,4),
+  operatorcode nvarchar(100)
+);
+
+-- 撤销出库单退回的唯一码
+create table wh_instock_CancelFinal_UniqueCode (
+  ID int identity(1,1) primary key,
+  WarehouseCode nvarchar(100),
+  PickID nvarchar(100),
+  MergeCode nvarchar(100),
+  PalletCode nvarchar(100),
+  InvCode nvarchar(100),
+  UniqueCode nvarchar(100),
+  ProduceDate nvarchar(100),
+  ExpiryDate nvarchar(100),
+  PickMan nvarchar(100),
+  PickDate nvarchar(100),
+  PickTime nvarchar(100),
+  f_invcode nvarchar(100),
+  status nvarchar(100),
+  deliverycode nvarchar(100),
+  orderbid nvarchar(100),
+  binddate nvarchar(100),
+  bindtime nvarchar(100),
+  bindman nvarchar(100)
+);
+
+-- 出库装箱
+create table wh_InBox_So (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100),
+  invcode nvarchar(100),
+  num decimal(18,4)
+);
+
+-- 出库订单再次发货记录
+create table wh_SoOrder_PushLog (
+  ID int identity(1,1) primary key,
+  o_ordercode nvarchar(100),
+  y_ordercode nvarchar(100),
+  PushOrder nvarchar(100),
+  PushMan nvarchar(100),
+  PushDate nvarchar(100),
+  PushTime nvarchar(100)
+);
+
+-- 入库订单
+create table po_order_h (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  ownercode nvarchar(100),
+  ordercode nvarchar(100),
+  custcode nvarchar(100),
+  custname nvarchar(100),
+  billtype nvarchar(100),
+  orderdate nvarchar(100),
+  ordertime nvarchar(100),
+  prearrivaldate nvarchar(100),
+  orderstatus nvarchar(100),
+  makercode nvarchar(100),
+  makername nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  isback nvarchar(100),
+  ispay nvarchar(100),
+  orderType nvarchar(100),
+  tmsflag nvarchar(100),
+  deliverycode nvarchar(100),
+  erp_orderid nvarchar(100),
+  auditorcode nvarchar(100),
+  auditorname nvarchar(100),
+  erp_ordercode nvarchar(100),
+  printstatus nvarchar(100),
+  iprintcount int,
+  receiptcount decimal(18,4),
+  isFromDS nvarchar(100),
+  remark nvarchar(500),
+  qhstatus nvarchar(100),
+  fordercount decimal(18,4),
+  receivetdate nvarchar(100),
+  receivettime nvarchar(100),
+  filename nvarchar(100)
+);
+
+-- 入库订单明细
+create table po_order_b (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100),
+  invcode nvarchar(100),
+  invname nvarchar(100),
+  unitcode nvarchar(100),
+  invspec nvarchar(100),
+  inprice decimal(18,4),
+  ordernum decimal(18,4),
+  ordernum_r decimal(18,4),
+  nmoney decimal(18,4),
+  producenum nvarchar(100),
+  expirydate nvarchar(100),
+  producedate nvarchar(100),
+  producenum_in nvarchar(100),
+  producenum_Pro nvarchar(100),
+  producenum_supplier nvarchar(100),
+  erp_order_bid nvarchar(100),
+  receiveid nvarchar(100),
+  fproductno nvarchar(100),
+  minproducedate nvarchar(100),
+  samplestatus nvarchar(100),
+  taxprice decimal(18,4),
+  taxrate decimal(18,4),
+  filename nvarchar(100)
+);
+
+-- 商品名称、规格
+
+create function dbo.getinvspec(@invcode nvarchar(100)) returns nvarchar(100) as begin
+  return (select top 1 invspec from bd_inventoryinfo where invcode = @invcode) end;
+-- 客户的装车月台
+create function dbo.GetCust_loadordernew(@custcode nvarchar(100), @warehousecode nvarchar(100)) returns nvarchar(100) as begin
+  return (select top 1 platcode from bd_customerinfo where custcode = @custcode) end;
+-- 出库单据类型对应的订单类型
+create function dbo.getOrderType_SO(@billtype nvarchar(100)) returns nvarchar(100) as begin
+  return (select top 1 ordertype from bd_billtype_b where billid = @billtype and billtype in ('S','T')) end;
+-- 仓库名称
+create function dbo.getwarehousename_f(@warehousecode nvarchar(100)) returns nvarchar(100) as begin
+  return (select top 1 warehousename from bd_warehouseinfo where warehousecode = @warehousecode) end;
+-- 提示信息 (订单接收、出库任务汇总)
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_DDJS_NoLock','zh_cn','缺少订单接收的汇总控制状态sm_hzlock--12,请检查');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_RKDDJS_NoLock','zh_cn','缺少入库订单接收的汇总控制状态sm_hzlock,请检查');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_DDJS_QueryLockError','zh_cn','查询汇总控制状态出错,sql语句:{0} 原因:{1}');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_OrderAnalysis_NoLock','zh_cn','缺少订单分析的汇总控制状态sm_hzlock,请检查');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_BZTaskHZ_NoLock','zh_cn','缺少播种任务汇总的汇总控制状态sm_hzlock,请检查');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_OrderCodeNotEmpty','zh_cn','单号不能为空');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_NoData','zh_cn','没有需要汇总的数据');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_InvNotExist','zh_cn','商品{0}不存在');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_InvPropertyNotExist','zh_cn','商品{0}未维护物流属性');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_OwnerToAreaNotExist','zh_cn','货主{0}与ERP库区{1}未维护对应库区');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_AreaInfoNotAll','zh_cn','库区{0}信息不完整');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_CustFHKNotexist','zh_cn','客户{0}未维护发货口');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_CustPSLXNotexist','zh_cn','客户{0}未维护配送路线');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_OrderTypeIsCYCK','zh_cn','单据类型{0}不允许差异出库,库存不足不能汇总');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_OrderTypeIsDateNotExist','zh_cn','单据类型的出库日期控制未维护');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_NoBLArea','zh_cn','没有补零库区');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_NoBLStorage','zh_cn','没有补零库位');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_NoBZstorage','zh_cn','没有播种库位');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_BLStorageNotZero','zh_cn','补零库位不为空');
+
+-- BOM: 父件 invcode_f, 子件 invcode_c 与用量 num
+
+-- 每个父件最新的 BOM
+create view v_Bom_MaxID_InvcodeF as
+  select a.bomcode, a.invcode_f Invcode_F from bd_bom a where a.ID = (select max(ID) from bd_bom where invcode_f = a.invcode_f);
+
+-- 入库订单接收(ERP下发原单)
+create table po_order_h_receive (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  ownercode nvarchar(100),
+  ordercode nvarchar(100),
+  orderdate nvarchar(100),
+  ordertime nvarchar(100),
+  custcode nvarchar(100),
+  custname nvarchar(100),
+  billtype nvarchar(100),
+  orderstatus nvarchar(100),
+  makercode nvarchar(100),
+  makername nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  erp_orderID nvarchar(100),
+  printstatus nvarchar(100),
+  iprintcount int,
+  receiptcount decimal(18,4),
+  ordertype nvarchar(100),
+  fordercount decimal(18,4),
+  remark nvarchar(500),
+  deliverycode nvarchar(100),
+  hz_date nvarchar(100),
+  hz_time nvarchar(100),
+  remark_receive nvarchar(500)
+);
+
+-- 入库订单接收明细
+create table po_order_b_receive (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100),
+  invcode nvarchar(100),
+  invname nvarchar(100),
+  unitcode nvarchar(100),
+  invspec nvarchar(100),
+  inprice decimal(18,4),
+  ordernum decimal(18,4),
+  producenum nvarchar(100),
+  producedate nvarchar(100),
+  expirydate nvarchar(100),
+  samplestatus nvarchar(100),
+  erp_order_bid nvarchar(100),
+  minproducedate nvarchar(100),
+  taxprice decimal(18,4),
+  taxrate decimal(18,4),
+  fproductno nvarchar(100),
+  producenum_in nvarchar(100),
+  producenum_Pro nvarchar(100),
+  producenum_supplier nvarchar(100)
+);
+
+-- 入库订单接收(SAP文件下发, filename 为文件名)
+create table po_order_h_sap (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  ownercode nvarchar(100),
+  ordercode nvarchar(100),
+  orderdate nvarchar(100),
+  ordertime nvarchar(100),
+  custcode nvarchar(100),
+  custname nvarchar(100),
+  billtype nvarchar(100),
+  orderstatus nvarchar(100),
+  makercode nvarchar(100),
+  makername nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  erp_orderID nvarchar(100),
+  printstatus nvarchar(100),
+  iprintcount int,
+  receiptcount decimal(18,4),
+  ordertype nvarchar(100),
+  fordercount decimal(18,4),
+  remark nvarchar(500),
+  deliverycode nvarchar(100),
+  hz_date nvarchar(100),
+  hz_time nvarchar(100),
+  remark_receive nvarchar(500),
+  factory nvarchar(100),
+  filename nvarchar(100)
+);
+
+-- 入库订单接收明细(SAP)
+create table po_order_b_sap (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100),
+  invcode nvarchar(100),
+  invname nvarchar(100),
+  unitcode nvarchar(100),
+  invspec nvarchar(100),
+  inprice decimal(18,4),
+  ordernum decimal(18,4),
+  producenum nvarchar(100),
+  producedate nvarchar(100),
+  expirydate nvarchar(100),
+  samplestatus nvarchar(100),
+  erp_order_bid nvarchar(100),
+  minproducedate nvarchar(100),
+  taxprice decimal(18,4),
+  taxrate decimal(18,4),
+  fproductno nvarchar(100),
+  filename nvarchar(100)
+);
+
+-- 出库订单接收(SAP文件下发)
+create table so_order_h_sap (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  ordercode nvarchar(100),
+  custcode nvarchar(100),
+  billtype nvarchar(100),
+  orderdate nvarchar(100),
+  ordertime nvarchar(100),
+  prearrivaldate nvarchar(100),
+  receiptdate nvarchar(100),
+  receipttime nvarchar(100),
+  hzdate nvarchar(100),
+  hztime nvarchar(100),
+  isurgent nvarchar(100),
+  applicantcode nvarchar(100),
+  applicantname nvarchar(100),
+  auditorcode nvarchar(100),
+  auditorname nvarchar(100),
+  makercode nvarchar(100),
+  makername nvarchar(100),
+  hstatus nvarchar(100),
+  ostatus nvarchar(100),
+  printstatus nvarchar(100),
+  iprintcount int,
+  ustatus nvarchar(100),
+  REMARK nvarchar(500),
+  ownercode nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  erp_ordercode nvarchar(100),
+  erp_coopordercode nvarchar(100),
+  shopid nvarchar(100),
+  sendflag nvarchar(100),
+  erp_orderID nvarchar(100),
+  hz_token nvarchar(100),
+  hz_date nvarchar(100),
+  hz_time nvarchar(100),
+  hz_man nvarchar(100),
+  gather_waveno nvarchar(100),
+  closeman nvarchar(100),
+  closedate nvarchar(100),
+  closetime nvarchar(100),
+  shortstatus nvarchar(100),
+  sflag nvarchar(100),
+  mtype nvarchar(100),
+  hdcode nvarchar(100),
+  outtype nvarchar(100),
+  platcode nvarchar(100),
+  ispay nvarchar(100),
+  isgetself nvarchar(100),
+  isFromDS nvarchar(100),
+  fqtime nvarchar(100),
+  sendname nvarchar(100),
+  pmt_order nvarchar(100),
+  fqman nvarchar(100),
+  audittime nvarchar(100),
+  fqcode nvarchar(100),
+  fqdate nvarchar(100),
+  deliverycode nvarchar(100),
+  deptno nvarchar(100),
+  type nvarchar(100),
+  Ownercode_in nvarchar(100),
+  erp_warehouseid_in nvarchar(100),
+  supplierCode nvarchar(100),
+  custname nvarchar(100),
+  remark_receive nvarchar(500),
+  BusinessType nvarchar(100),
+  province nvarchar(100),
+  city nvarchar(100),
+  area nvarchar(100),
+  street nvarchar(100),
+  address nvarchar(500),
+  receiver nvarchar(100),
+  phone nvarchar(100),
+  FBillTypeID nvarchar(100),
+  sendflag_cancel nvarchar(100),
+  sendtime_cancel nvarchar(100),
+  money decimal(18,4),
+  sendflag_in nvarchar(100),
+  FTransferBizType nvarchar(100),
+  senddate nvarchar(100),
+  sendtime nvarchar(100),
+  sender nvarchar(100),
+  senderphone nvarchar(100),
+  auditman nvarchar(100),
+  auditdate nvarchar(100),
+  auditman_fan nvarchar(100),
+  auditdate_fan nvarchar(100),
+  audittime_fan nvarchar(100),
+  printtype nvarchar(100),
+  carcode nvarchar(100),
+  driver nvarchar(100),
+  drivertel nvarchar(100),
+  hzstatus nvarchar(100),
+  y_erp_corp nvarchar(100),
+  ydDate nvarchar(100),
+  ydTime nvarchar(100),
+  ydMan nvarchar(100),
+  groupcode nvarchar(100),
+  y_billtype nvarchar(100),
+  y_ordercode nvarchar(100),
+  custname_new nvarchar(100),
+  city_new nvarchar(100),
+  Express nvarchar(100),
+  E_PalletForm nvarchar(100),
+  filename nvarchar(100)
+);
+
+-- 出库订单接收明细(SAP)
+create table so_order_b_sap (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100),
+  invcode nvarchar(100),
+  invname nvarchar(100),
+  unitcode nvarchar(100),
+  rprice decimal(18,4),
+  ordernum decimal(18,4),
+  nmoney decimal(18,4),
+  producenum nvarchar(100),
+  storagecode nvarchar(100),
+  erp_orderbid nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  hdcodeb_ID int,
+  p_shop_id nvarchar(100),
+  p_product_id nvarchar(100),
+  clflag nvarchar(100),
+  ini_ID nvarchar(100),
+  bproducedate nvarchar(100),
+  eproducedate nvarchar(100),
+  subordercode nvarchar(100),
+  pmt_order nvarchar(100),
+  cost_freight decimal(18,4),
+  nprice decimal(18,4),
+  taxrate decimal(18,4),
+  taxprice decimal(18,4),
+  yunitcode nvarchar(100),
+  yordernum decimal(18,4),
+  expirydate nvarchar(100),
+  invspec nvarchar(100),
+  barcode nvarchar(100),
+  erp_warehousename_in nvarchar(100),
+  erp_warehouseid_in nvarchar(100),
+  erp_corp_in nvarchar(100),
+  bomcode_so nvarchar(100),
+  F_invcode nvarchar(100),
+  pushnum decimal(18,4),
+  y_erp_corp nvarchar(100),
+  y_erp_warehouseid nvarchar(100),
+  y_producedate nvarchar(100),
+  y_expirydate nvarchar(100),
+  producedate nvarchar(100),
+  orderbid_pre nvarchar(100),
+  producenum_pre nvarchar(100),
+  outnum decimal(18,4),
+  shortnum decimal(18,4),
+  fhnum decimal(18,4),
+  producenum_in nvarchar(100),
+  producenum_Pro nvarchar(100),
+  producenum_supplier nvarchar(100),
+  FIsFree nvarchar(100),
+  IsReceipt nvarchar(100),
+  filename nvarchar(100)
+);
+
+-- 出库订单(SAP 预处理)
+create table so_order_h_pre (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  ordercode nvarchar(100),
+  custcode nvarchar(100),
+  billtype nvarchar(100),
+  orderdate nvarchar(100),
+  ordertime nvarchar(100),
+  prearrivaldate nvarchar(100),
+  receiptdate nvarchar(100),
+  receipttime nvarchar(100),
+  hzdate nvarchar(100),
+  hztime nvarchar(100),
+  isurgent nvarchar(100),
+  applicantcode nvarchar(100),
+  applicantname nvarchar(100),
+  auditorcode nvarchar(100),
+  auditorname nvarchar(100),
+  makercode nvarchar(100),
+  makername nvarchar(100),
+  hstatus nvarchar(100),
+  ostatus nvarchar(100),
+  printstatus nvarchar(100),
+  iprintcount int,
+  ustatus nvarchar(100),
+  REMARK nvarchar(500),
+  ownercode nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  erp_ordercode nvarchar(100),
+  erp_coopordercode nvarchar(100),
+  shopid nvarchar(100),
+  erp_orderID nvarchar(100),
+  shortstatus nvarchar(100),
+  mtype nvarchar(100),
+  ispay nvarchar(100),
+  isgetself nvarchar(100),
+  isFromDS nvarchar(100),
+  outtype nvarchar(100),
+  platcode nvarchar(100),
+  pmt_order nvarchar(100),
+  deliverycode nvarchar(100),
+  driver nvarchar(100),
+  carcode nvarchar(100),
+  drivertel nvarchar(100),
+  custname_new nvarchar(100),
+  city_new nvarchar(100),
+  y_ordercode nvarchar(100),
+  filename nvarchar(100),
+  address nvarchar(500),
+  receiver nvarchar(100),
+  phone nvarchar(100)
+);
+
+-- 出库订单明细(SAP 预处理)
+create table so_order_b_pre (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(100),
+  invcode nvarchar(100),
+  invname nvarchar(100),
+  unitcode nvarchar(100),
+  rprice decimal(18,4),
+  ordernum decimal(18,4),
+  nmoney decimal(18,4),
+  storagecode nvarchar(100),
+  erp_orderbid nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  outnum decimal(18,4),
+  shortnum decimal(18,4),
+  fhnum decimal(18,4),
+  hdcodeb_ID int,
+  p_shop_id nvarchar(100),
+  p_product_id nvarchar(100),
+  clflag nvarchar(100),
+  ini_ID nvarchar(100),
+  bproducedate nvarchar(100),
+  eproducedate nvarchar(100),
+  BomCode_So nvarchar(100),
+  F_invcode nvarchar(100),
+  producenum nvarchar(100),
+  producedate nvarchar(100),
+  expirydate nvarchar(100)
+);
+
+-- 货主转移单
+
+-- 货主转移单明细
+
+-- 接单时间阈值
+create table sm_ordertime (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  ordertime nvarchar(100),
+  num int
+);
+
+-- 服务器日期('date')或时间('time')
+
+-- 商品的对应编码、计量单位
+create function dbo.GetInvcodeDy_New(@invcode nvarchar(100)) returns nvarchar(100) as begin
+  return (@invcode) end;
+create function dbo.GetUnitCode(@invcode nvarchar(100)) returns nvarchar(100) as begin
+  return (select top 1 unitcode from bd_inventoryinfo where invcode = @invcode) end;
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_JDQZNoExist','zh_cn','仓库未维护接单时间阈值');
+
+-- 库位
+
+-- 库位的库位类型
+create function dbo.getStorageTypeByStorageCode(@storagecode nvarchar(100)) returns nvarchar(100) as begin
+  return (select top 1 storagetype from bd_storageinfo where storagecode = @storagecode) end;
+-- 订单是否允许差异出库(单据类型的 isfhcy)
+create function dbo.GetIsFHCY(@ordercode nvarchar(100)) returns nvarchar(10) as begin
+  return (select top 1 isnull(b.isfhcy,'N') from so_order_h a, bd_billtype_b b where a.ordercode = @ordercode and b.billid = a.billtype and b.billtype in ('S','T')) end;
+-- 操作员
+
+-- 操作员姓名
+
+-- 再次发货的新单号: 原单号-序号
+create function dbo.getSO_PushOrderCode(@o_ordercode nvarchar(100)) returns nvarchar(100) as begin
+  return (@o_ordercode + '-' + cast((select count(*) from so_order_h where o_ordercode = @o_ordercode) as nvarchar(10))) end;
+
+-- == 出库: 订单分析、任务汇总 (J05) ==
+-- 合单明细
+
+-- 合单单号流水
+create table so_orderpool_ordercode (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  ordercode nvarchar(100),
+  orderdate nvarchar(100)
+);
+
+-- 播种合单
+create table so_orderpoolbz_h (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  hdcode nvarchar(100),
+  cdate nvarchar(100),
+  ctime nvarchar(100),
+  ustatus nvarchar(100),
+  outtype nvarchar(100),
+  mtype nvarchar(100),
+  gather_waveno nvarchar(100),
+  hz_date nvarchar(100),
+  hz_time nvarchar(100),
+  bhstatus nvarchar(100),
+  sjflag nvarchar(100)
+);
+
+-- 播种合单明细
+create table so_orderpoolbz_b (
+  ID int identity(1,1) primary key,
+  hdcode nvarchar(100),
+  invcode nvarchar(100),
+  ordernum decimal(18,4),
+  picknum decimal(18,4),
+  clflag nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  sjflag nvarchar(100),
+  shortnum decimal(18,4)
+);
+
+-- 播种合单单号流水
+create table so_orderpoolbz_ordercode (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  ordercode nvarchar(100),
+  orderdate nvarchar(100)
+);
+
+-- 波次号流水
+create table so_gather_waveno (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  wavecode nvarchar(100),
+  dodate nvarchar(100)
+);
+
+-- 客户组(配送线路)
+create table bd_group (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  groupcode nvarchar(100),
+  platcode nvarchar(100)
+);
+
+-- 客户组的客户
+create table bd_grouptocust (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  groupcode nvarchar(100),
+  custcode nvarchar(100)
+);
+
+-- 库存
+
+-- 拣货任务(摘果)
+
+-- 拣货缺货
+
+-- 待补货商品
+create table wh_replenish_incode (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  ownercode nvarchar(100),
+  invcode nvarchar(100),
+  storagecode nvarchar(100),
+  leftnum decimal(18,4),
+  rate decimal(18,4),
+  status nvarchar(100),
+  ctrtype nvarchar(100),
+  bproducedate nvarchar(100),
+  eproducedate nvarchar(100),
+  producenum nvarchar(100),
+  producenum_in nvarchar(100),
+  producenum_Pro nvarchar(100),
+  producenum_supplier nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  hztime datetime,
+  areacode nvarchar(100)
+);
+
+-- 预订库存: flag 'Y' 有效, 至 enddate
+create table bd_bookstock (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  custcode nvarchar(100),
+  invcode nvarchar(100),
+  num decimal(18,4),
+  flag nvarchar(10),
+  enddate datetime,
+  ownercode nvarchar(100)
+);
+
+-- 库区
+
+-- 移库任务
+
+-- 收货
+
+-- 待上架
+
+-- 单号中最后一个分隔符之后的序号(没有分隔符为 0)
+create function dbo.GetLastOrderCnt(@sep nvarchar(10), @code nvarchar(100)) returns int as begin
+  return (case when charindex(@sep, @code) = 0 then 0 else cast(right(@code, charindex(@sep, reverse(@code)) - 1) as int) end) end;
+-- 商品码盘规则: 每层箱数 Ti, 层数 Hi
+create table bd_inventoryinfo_zp (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  invcode nvarchar(100),
+  Ti decimal(18,4),
+  Hi decimal(18,4)
+);
+-- 商品一托的数量(码盘 Ti*Hi, 未维护为 0)
+create function dbo.getzpnum(@invcode nvarchar(100)) returns decimal(18,4) as begin
+  return (isnull((select top 1 Ti * Hi from bd_inventoryinfo_zp where invcode = @invcode), 0)) end;
+-- 物流分类: 按品类、按商品
+
+-- 货主名称、ERP库区名称、库区简称
+create function dbo.getownername(@ownercode nvarchar(100)) returns nvarchar(100) as begin
+  return (select top 1 ownername from bd_ownerinfo where ownercode = @ownercode) end;
+create function dbo.geterpstorename(@erp_warehouseid nvarchar(100)) returns nvarchar(100) as begin
+  return (select top 1 erp_warehousename from bd_erpstoreinfo where erp_warehouseid = @erp_warehouseid) end;
+
+-- 启用的语言
+
+-- 定时任务汇总: TempletID 模板, ButtonFunc 执行的方法, ButtonParm 参数(storeNo: 仓库, owner: 各货主, 其余原样)
+create table Sys_HzConfig (
+  ID int identity(1,1) primary key,
+  TempletID nvarchar(100),
+  ButtonFunc nvarchar(100),
+  ButtonParm nvarchar(500),
+  ButtonText nvarchar(100),
+  isshow nvarchar(10)
+);
+-- 定时任务汇总日志
+create table wh_TimmingSummary_Log (
+  ID int identity(1,1) primary key,
+  TempletID nvarchar(100),
+  ButtonText nvarchar(100),
+  LanguageID nvarchar(20),
+  ErrorNo nvarchar(10),
+  ErrorMsg nvarchar(max),
+  ErrDate nvarchar(10),
+  ErrTime nvarchar(12),
+  OwnerCode nvarchar(100),
+  WarehouseCode nvarchar(100),
+  LogTitle nvarchar(100)
+);
+-- 汇总按钮的文字
+create function dbo.GetSummaryButtonText_Language(@language nvarchar(20), @templetid nvarchar(100)) returns nvarchar(100) as begin
+  return (select top 1 ButtonText from Sys_HzConfig where TempletID = @templetid) end;
+-- 出库订单预处理明细(按商品汇总)
+create table so_order_preprocess (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  ownercode nvarchar(100),
+  ordercode nvarchar(100),
+  hzdate nvarchar(100),
+  hztime nvarchar(100),
+  prearrivaldate nvarchar(100),
+  custcode nvarchar(100),
+  invcode nvarchar(100),
+  invname nvarchar(100),
+  unitcode nvarchar(100),
+  ordernum decimal(18,4),
+  realnum decimal(18,4),
+  storagecode nvarchar(100),
+  producenum nvarchar(100),
+  billtype nvarchar(100),
+  hstatus nvarchar(100),
+  detailstatus nvarchar(100),
+  outorderstatus nvarchar(100),
+  remark nvarchar(500),
+  orderbid nvarchar(100),
+  erp_corp nvarchar(100),
+  erp_warehouseid nvarchar(100),
+  isurgent nvarchar(100),
+  shopid nvarchar(100),
+  rprice decimal(18,4),
+  nmoney decimal(18,4),
+  erp_orderbid nvarchar(100),
+  gather_waveno nvarchar(100),
+  pickcode nvarchar(100)
+);
+
+-- 待补货商品(临时)
+create table wh_replenish_incodetmp (
+  ID int identity(1,1) primary key,
+  invcode nvarchar(100)
+);
+
+-- 播种拣货任务
+
+-- 播种任务的订单明细
+
+-- 播种拣货缺货
+create table wh_pickbz_short (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  ownercode nvarchar(100),
+  pickcode nvarchar(100),
+  hdcodeb_id int,
+  invcode nvarchar(100),
+  unitcode nvarchar(100),
+  ordernum decimal(18,4),
+  shortnum decimal(18,4),
+  erp_warehouseid nvarchar(100),
+  clflag nvarchar(100),
+  mtype nvarchar(100),
+  outtype nvarchar(100),
+  hzdate nvarchar(100),
+  hztime nvarchar(100),
+  invname nvarchar(100),
+  hzstatus nvarchar(100)
+);
+
+-- 拣货单
+create table wh_pick_h (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(100),
+  pickcode nvarchar(100),
+  taskstatus nvarchar(100),
+  gather_waveno nvarchar(100)
+);
+

@@ -157,6 +157,8 @@ def r_tokens(ts):
         t = ts[i]
         if t.k == 'str' and t.t[0] in 'Nn':
             t.t = t.t[1:]
+        elif t.k == 'str' and out and out[-1].t in ('=', '<>', '!=') and t.t.endswith(" '"):
+            t.t = t.t[:-1].rstrip(' ') + "'"  # = 'x  ': T-SQL compares strings without trailing blanks
         elif t.k == 'qid' and t.t[0] == '[':
             t.t = '"' + t.t[1:-1].replace('"', '""').lower() + '"'
         elif t.l == 'as' and i + 1 < len(ts) and ts[i + 1].k == 'str' and ts[i + 1].t[-1] == "'":
@@ -296,7 +298,8 @@ def r_case_types(ts):
 
 
 def r_xmlpath(ts):
-    """(SELECT x + ',' FROM .. FOR XML PATH('')) -> (SELECT string_agg((x)::text, '') FROM ..)."""
+    """(SELECT x + ',' FROM .. FOR XML PATH('')) -> (SELECT string_agg((x)::text, '') FROM ..);
+    standing alone it returns no row when no row matches, as SQL Server does."""
     i = 0
     while i < len(ts):
         if [t.l for t in ts[i:i + 6]] == ['for', 'xml', 'path', '(', "''", ')']:
@@ -315,6 +318,8 @@ def r_xmlpath(ts):
             body = ts[s + 1 + len(dist):f] if f else ts[s + 1 + len(dist):end]
             agg = T('string_agg(') + dist + T('(') + body + T(')::text') + T(",''") + order + T(')')
             rest = ts[f:end] if f else []
+            if s == 0 or ts[s - 1].t != '(':  # a statement of its own: no rows in, no rows out
+                rest += T('HAVING count(*) > 0')
             ts[s:i + 6] = [ts[s]] + agg + rest
         i += 1
     return ts
@@ -607,6 +612,9 @@ def render_stmt(st, plpgsql=False):
     words = [t.l for t in st[:2]] + ['', '']
     if words[0] == 'set' and words[1] in DROP_SET:
         return ''
+    if words[0] == 'set' and words[1] == 'lock_timeout':  # SET LOCK_TIMEOUT ms (-1: wait for ever)
+        v = render(st[2:]).replace(' ', '')
+        return 'SET lock_timeout = %s' % ('0' if v == '-1' else v) + (';' if plpgsql else '')
     if words[0] in ('begin', 'commit', 'rollback') and words[1] in ('tran', 'transaction', 'work', '') and \
             (len(st) <= 2 or words[0] != 'begin'):  # BEGIN TRAN, COMMIT TRAN name
         sql = words[0].upper()
@@ -700,6 +708,8 @@ def recv_exact(sock, n):
 
 # psqlODBC itself replaces "@@IDENTITY" and the character after it with NULL or currval('seq'::regclass)
 ODBC_IDENTITY = re.compile(r"(?i)\bselect\s+(?:NULL|currval\('[^']*'::regclass\))(?=as\s|\s*(?:;|$))")
+# ... after looking up the table it last saw inserted into, quoted as the INSERT spelled it (case folded here)
+ODBC_TABLE = re.compile(r"""(?<=c\.oid=')"([^"']*)"(?='::regclass)""")
 
 
 def rewrite_query(sql, conn):
@@ -709,6 +719,7 @@ def rewrite_query(sql, conn):
         conn.names = query_case(ts)
         if any(t.l == 'table' for t in ts[:3]):
             learn_schema(sql)
+        sql = ODBC_TABLE.sub(lambda m: '"%s"' % m.group(1).lower(), sql)
         new = translate(ODBC_IDENTITY.sub('select lastval() ', sql))
     except Exception as e:  # a statement no rule understands goes to PostgreSQL as it came
         new = sql
