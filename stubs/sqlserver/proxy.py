@@ -444,9 +444,34 @@ def r_function(ts):
         T('LANGUAGE sql AS $tsqlfn$ SELECT') + body + T('$tsqlfn$')
 
 
+def r_case_int(ts):
+    """CASE whose branches mix CAST(.. AS int) and text: T-SQL gives int, so the text branches are cast too."""
+    i = 0
+    while i < len(ts):
+        if ts[i].l == 'case':
+            d, c, k, cuts = 0, 0, i + 1, []
+            while k < len(ts):
+                d += {'(': 1, ')': -1}.get(ts[k].t, 0)
+                c += {'case': 1, 'end': -1}.get(ts[k].l, 0) if ts[k].k == 'id' else 0
+                if d == 0 and c == 0 and ts[k].l in ('when', 'then', 'else'):
+                    cuts.append(k)
+                if c < 0 or d < 0:
+                    break
+                k += 1
+            res = [(a + 1, b) for a, b in zip(cuts, cuts[1:] + [k]) if ts[a].l in ('then', 'else')]
+            isint = [any(x.l == 'as' and y.l in ('int', 'integer', 'bigint') for x, y in zip(ts[a:b], ts[a + 1:b]))
+                     for a, b in res]
+            if any(isint) and not all(isint):
+                for (a, b), n in reversed(list(zip(res, isint))):
+                    if not n:
+                        ts[a:b] = T('CAST((') + ts[a:b] + T(') AS int)')
+        i += 1
+    return ts
+
+
 def rewrite_stmt(ts):
     """All statement-level rules, for one statement's tokens."""
-    for rule in (r_xmlpath, r_top, r_convert_cast, r_update_from, r_create_table):
+    for rule in (r_xmlpath, r_top, r_convert_cast, r_case_int, r_update_from, r_create_table):
         ts = rule(ts)
     return ts
 
