@@ -358,7 +358,16 @@ create table wh_stock_checkbak (
   expirydate nvarchar(10),
   producenum nvarchar(50),
   freezestatus nvarchar(2),
-  custcode nvarchar(50)
+  custcode nvarchar(50),
+  producenum_in nvarchar(50),
+  producenum_Pro nvarchar(50),
+  producenum_supplier nvarchar(50),
+  erp_warehouseid nvarchar(50),
+  month nvarchar(10),
+  backtype nvarchar(100),
+  backman nvarchar(20),
+  backdate nvarchar(10),
+  backtime nvarchar(10)
 );
 
 create table wh_stock_checkbill_h (
