@@ -651,8 +651,8 @@ create function dbo.getstoragetype_new(@storagecode nvarchar(50)) returns nvarch
 begin return ((select top 1 storagetype from bd_storageinfo where storagecode = @storagecode)) end;
 create function dbo.GetStockErpWarehouseID(@storagecode nvarchar(50)) returns nvarchar(50) as
 begin return ((select top 1 erp_warehouseid from wh_stock where storagecode = @storagecode)) end;
-create function dbo.getstorageowner(@storagecode nvarchar(50), @ordercode nvarchar(50)) returns nvarchar(50) as
-begin return ((select top 1 ownercode from wh_stock where storagecode = @storagecode)) end;
+create function dbo.getstorageowner(@storagecode nvarchar(50), @ordercode nvarchar(50)) returns nvarchar(100) as
+begin return (isnull((select top 1 b.storagetype + '|' + a.ownercode from wh_stock a, bd_storageinfo b where a.storagecode = b.storagecode and a.storagecode = @storagecode), '')) end;
 create function dbo.getstorageowner_CheckTask(@storagecode nvarchar(50), @ordercode nvarchar(50)) returns nvarchar(50) as
 begin return (isnull((select top 1 ownercode from wh_stock_checkvouch where storagecode = @storagecode and ordercode = @ordercode and status <> 'X'), (select top 1 ownercode from wh_stock where storagecode = @storagecode))) end;
 
