@@ -61,7 +61,8 @@ create table Sys_UserInfo (
 
 create table bd_ownerinfo (
   ownercode nvarchar(50),
-  ownername nvarchar(100)
+  ownername nvarchar(100),
+  bd_status nvarchar(2)
 );
 
 create table BD_TOOLINFO (
@@ -90,8 +91,12 @@ create table bd_storageinfo (
   areacode nvarchar(20),
   toolcode nvarchar(20),
   storagetype nvarchar(10),
+  storagetype_cc nvarchar(10),
   ownercode nvarchar(50),
+  bindtype nvarchar(10),
   bindcode nvarchar(50),
+  palletnum int,
+  goodsnum int,
   ispiece nvarchar(2),
   freezestatus nvarchar(2),
   freezetype nvarchar(2),
@@ -124,7 +129,23 @@ create table bd_barcodeinfo (
 create table bd_inventory_property (
   warehousecode nvarchar(20),
   invcode nvarchar(50),
-  ctrstatus nvarchar(2)
+  storagetype_cc nvarchar(10),
+  minfloor int,
+  maxfloor int,
+  ctrstatus nvarchar(2),
+  qualitydaynum int
+);
+
+create table BD_LOGICLASS_CATEGORY (
+  warehousecode nvarchar(20),
+  categorycode nvarchar(50),
+  classcode nvarchar(50)
+);
+
+create table bd_logiclass_invcode (
+  warehousecode nvarchar(20),
+  invcode nvarchar(50),
+  classcode nvarchar(50)
 );
 
 create table wh_stock (
@@ -182,7 +203,39 @@ create table wh_stock_changeinfo (
 create table wh_instock (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(20),
+  ownercode nvarchar(50),
   storagecode nvarchar(50),
+  invcode nvarchar(50),
+  producedate nvarchar(10),
+  expirydate nvarchar(10),
+  producenum nvarchar(50),
+  producenum_in nvarchar(50),
+  producenum_Pro nvarchar(50),
+  producenum_supplier nvarchar(50),
+  erp_warehouseid nvarchar(50),
+  num decimal(18,4),
+  status nvarchar(2)
+);
+
+create table wh_receipt (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(20),
+  storagecode nvarchar(50),
+  erp_warehouseid nvarchar(50),
+  iscross nvarchar(2),
+  status nvarchar(2)
+);
+
+create table WH_TASK_MOVEGOODS (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(20),
+  nStorageCode nvarchar(50),
+  invcode nvarchar(50),
+  produceNum nvarchar(50),
+  expiryDate nvarchar(10),
+  producenum_in nvarchar(50),
+  producenum_Pro nvarchar(50),
+  producenum_supplier nvarchar(50),
   status nvarchar(2)
 );
 

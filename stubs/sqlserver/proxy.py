@@ -193,6 +193,9 @@ def r_tokens(ts):
     return out
 
 
+SETOPS = {'union', 'except', 'intersect'}
+
+
 def r_top(ts):
     """SELECT [DISTINCT] TOP n / TOP (n) -> LIMIT n at the end of that SELECT (its subquery or statement)."""
     i = 0
@@ -210,11 +213,15 @@ def r_top(ts):
                     e += 1
                 del ts[j:e]
                 d, k = 0, i
-                while k < len(ts) and d >= 0:
+                while k < len(ts) and d >= 0 and not (d == 0 and ts[k].l in SETOPS):
                     d += {'(': 1, ')': -1}.get(ts[k].t, 0)
                     k += 1
                 k -= d < 0
+                setop = (k < len(ts) and ts[k].l in SETOPS) or (i and ts[i - 1].l in SETOPS | {'all'})
                 ts[k:k] = T('LIMIT') + T('(') + n + [Tok('op', ')', False)]
+                if setop:
+                    ts[k + len(n) + 3:k + len(n) + 3] = T(')')  # a UNION branch with its own TOP: (SELECT .. LIMIT n)
+                    ts[i:i] = T('(')
         i += 1
     return ts
 
