@@ -169,6 +169,14 @@ def r_tokens(ts):
             i += 1
             continue
         elif is_call(ts, i, 'isnull'):
+            e = close(ts, i + 1)
+            args = split_at(ts[i + 2:e], lambda x: x.t == ',')
+            if len(args) == 2 and [x.t for x in args[1]] == ["''"] and e + 2 < len(ts) and \
+                    ts[e + 1].t in ('=', '<>', '!=', '<', '>', '<=', '>=') and (ts[e + 2].k == 'num' or ts[e + 2].t == '-'):
+                # ISNULL(x, '') compared with a number: T-SQL turns '' into 0
+                ts[e + 2].sp = True  # `!=-1` would read as the operator `!=-`
+                ts[i:e + 1] = T("coalesce(nullif((") + args[0] + T(")::text, ''), '0')")
+                continue
             t.t = 'coalesce'
         elif (t.t == '(' or t.l == 'with') and i + 2 < len(ts) and \
                 (ts[i + 1].l in HINTS or (ts[i + 1].t == '(' and ts[i + 2].l in HINTS)):
