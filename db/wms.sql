@@ -540,6 +540,7 @@ create table wh_stock_checkvouch_bom (
   areacode nvarchar(20),
   storagecode nvarchar(50),
   palletcode nvarchar(50),
+  barcode nvarchar(50),
   invcode nvarchar(50),
   producedate nvarchar(10),
   expirydate nvarchar(10),
@@ -608,7 +609,7 @@ create table wh_stock_checkdifference_bom (
   producenum_Pro nvarchar(50),
   producenum_supplier nvarchar(50),
   stocknum decimal(18,4),
-  stockid int,
+  stockid nvarchar(50),
   N_num decimal(18,4),
   Cy_num decimal(18,4),
   doman nvarchar(50),
@@ -708,6 +709,14 @@ create function dbo.getstorageowner(@storagecode nvarchar(50), @ordercode nvarch
 begin return (isnull((select top 1 b.storagetype + '|' + a.ownercode from wh_stock a, bd_storageinfo b where a.storagecode = b.storagecode and a.storagecode = @storagecode), '')) end;
 create function dbo.getstorageowner_CheckTask(@storagecode nvarchar(50), @ordercode nvarchar(50)) returns nvarchar(50) as
 begin return (isnull((select top 1 ownercode from wh_stock_checkvouch where storagecode = @storagecode and ordercode = @ordercode and status <> 'X'), (select top 1 ownercode from wh_stock where storagecode = @storagecode))) end;
+
+-- 盘点差异: 每个成品(invcode_f)的组件盘点数与库存数之差的最小值 (CheckDifference_SH 检测齐套)
+create function dbo.getPDCY(@ordercode nvarchar(50)) returns @t table (invcode_f nvarchar(50), mincynum decimal(18,4)) as
+begin
+  insert into @t select a.invcode_f, min(a.num - isnull(b.num, 0)) from wh_stock_checkvouch_bom_bom a left join wh_stock b on a.stockid = b.id
+  where a.ordercode = @ordercode and isnull(a.invcode_f, '') <> '' group by a.invcode_f
+  return
+end;
 
 insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Public_WarehouseNoCL', 'zh_cn', '仓库{0}没有设定策略');
 insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Sys_CheckTask_NoLock', 'zh_cn', '未找到盘点任务汇总锁');

@@ -283,6 +283,8 @@ def r_xmlpath(ts):
             body = ts[s + 1 + len(dist):f] if f else ts[s + 1 + len(dist):end]
             agg = T('string_agg(') + dist + T('(') + body + T(')::text') + T(",''") + order + T(')')
             rest = ts[f:end] if f else []
+            if not any(t.l in ('group', 'having') for t in rest):
+                rest = rest + T('HAVING count(*) > 0')  # no rows in, no row out (NULL as a subquery)
             ts[s:i + 6] = [ts[s]] + agg + rest
         i += 1
     return ts
@@ -445,6 +447,18 @@ def r_function(ts):
     pos = {x[0].l: '$%d' % (n + 1) for n, x in enumerate(params)}
     ptypes = [map_type(x[1 + (x[1].l == 'as'):type_span(x, 1 + (x[1].l == 'as'))]) for x in params]
     r = find0(ts, {'returns'}, e + 1)
+    if ts[r + 1].k == 'var' and ts[r + 2].l == 'table':  # RETURNS @t TABLE (cols) .. INSERT INTO @t <select> RETURN
+        ce = close(ts, r + 3)
+        cols = []
+        for n, c in enumerate(split_at(ts[r + 4:ce], lambda t: t.t == ',')):
+            cols += (T(',') if n else []) + col_def(c)
+        i0 = next(i for i in range(ce, len(ts)) if ts[i].k == 'var' and ts[i].l == ts[r + 1].l) + 1
+        body = [Tok('id', pos[t.l], t.sp) if t.k == 'var' and t.l in pos else t for t in ts[i0:find0(ts, {'return'}, i0)]]
+        sig = []
+        for n, pt in enumerate(ptypes):
+            sig += (T(',') if n else []) + pt
+        return T('CREATE OR REPLACE FUNCTION') + name + T('(') + sig + T(') RETURNS TABLE (') + cols + \
+            T(') LANGUAGE sql AS $tsqlfn$') + rewrite_stmt(body) + T('$tsqlfn$')
     rt_end = type_span(ts, r + 1)
     rtype = map_type(ts[r + 1:rt_end])
     k = find0(ts, {'return'}, rt_end)
