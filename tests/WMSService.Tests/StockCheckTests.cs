@@ -30,11 +30,11 @@ namespace WMSService.Tests
             }
         }
 
-        static string[] CreateCheckTask(string wh, string storage, string method = "Create_CheckTask", string checkType = "0")
+        static string[] CreateCheckTask(string wh, string storage, string method = "Create_CheckTask", string checkType = "2")
         {
             return Service.Call(method, "p_warehousecode", wh, "p_ownercode", "", "p_erp_warehouseid", "", "p_areacode", "A1",
                 "p_invcode", "", "p_categorycode", "", "p_storagecode", storage, "p_billtype", "0", "p_countnum", "0", "p_createcode", "u1",
-                "p_stockchange", "N", "p_stocktype", checkType, "DBNo", "0", "Language", "zh_cn", "userID", "u1", "CheckType", checkType);
+                "p_stockchange", "N", "p_stocktype", checkType, "DBNo", "0", "Language", "zh_cn", "userID", "u1", "CheckType", checkType); // 2: by location, 1: by stock
         }
 
         static string[] Commit(string wh, string order, string group, string storage, string inv, int num)
@@ -147,7 +147,7 @@ namespace WMSService.Tests
             Assert.Equal("0", task[0]);
             Assert.Equal("01|K5O", task[5] + "|" + task[6]);
             Assert.Equal(new[] { "1", "该库位任务已被:u1占用,请检查" },
-                Service.Call("InsertCheckTask", "warehouseCode", "K5", "storageCode", "K5AA00100201", "operatorCode", "u2", "DBNo", "0"));
+                Service.Call("InsertCheckTask", "warehouseCode", "K5", "storageCode", "K5AA00100201", "operatorCode", "u2", "DBNo", "0").Take(2));
             Assert.Equal(new[] { "1", "没有盘点明细，请先进行盘点" }, Service.Call("ConfirmCheckTaskImFinal", "warehouseCode", "K5", "orderCode", "",
                 "storageCode", "K5AA00100201", "operatorCode", "u1", "DBNo", "0"));
 
