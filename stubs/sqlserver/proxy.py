@@ -491,7 +491,8 @@ def r_case_int(ts):
             res = [(a + 1, b) for a, b in zip(cuts, cuts[1:] + [k]) if ts[a].l in ('then', 'else')]
             isint = [any(x.l == 'as' and y.l in ('int', 'integer', 'bigint') for x, y in zip(ts[a:b], ts[a + 1:b]))
                      for a, b in res]
-            if any(isint) and not all(isint):
+            chars = any(x.l == 'as' and y.l in CHAR_TYPES | {'text'} for x, y in zip(ts[i:k], ts[i + 1:k]))
+            if any(isint) and not all(isint) and not chars:
                 for (a, b), n in reversed(list(zip(res, isint))):
                     if not n:
                         ts[a:b] = T('CAST((') + ts[a:b] + T(') AS int)')

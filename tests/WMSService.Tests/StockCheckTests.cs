@@ -73,7 +73,7 @@ namespace WMSService.Tests
             Assert.Equal("0", Service.Call("ConfirmCheckTaskFinal", "warehouseCode", "K1", "groupCode", group, "DBNo", "0")[0]);
             Assert.Equal("0", Bill("Create_CheckedDifference_Standard", "K1", order)[0]);
             Assert.Equal("0", Bill("Create_PreCheckDock", "K1", order)[0]);
-            Assert.Equal("0", Bill("Create_CheckStock_Standard", "K1", order)[0]);
+            Assert.Equal("0", Bill("Create_CheckStock", "K1", order)[0]);
             Assert.Equal("0", Bill("Create_CheckDock", "K1", order)[0]);
 
             Assert.Equal(new[] { "K1AA00100201 8.0000 0" },
@@ -96,7 +96,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J22_ARecountRestoresTheStockQuantitiesAndDropsAddedLines()
+        public void J22_ARecountRestoresTheStockQuantitiesThenTheRecountSettles()
         {
             Seed("K3", ("K3AA00100201", 4));
             Assert.Equal("0", CreateCheckTask("K3", "K3AA00100201", "Create_CheckTask_Open", "1")[0]);
@@ -119,6 +119,16 @@ namespace WMSService.Tests
                 "Language", "zh_cn", "userID", "u1")[0]);
             Assert.Equal(new[] { "4.0000 0" }, Service.Sql("select cast(num as varchar(20))+' '+status from wh_stock_checkvouch where ordercode='" + order + "'"));
             Assert.Equal("0", One("select status from wh_stock_checktask where ordercode='" + order + "'"));
+
+            Service.Sql("update wh_stock_checktask set status='1', operatorcode='u1' where ordercode='" + order + "'");
+            Assert.Equal("0", Service.Call("UpdateVouch_Open", "warehouseCode", "K3", "orderCode", order, "ID", id, "num", "3", "produceDate", "2026-01-01",
+                "expiryDate", "2027-01-01", "produceNum", "P1", "producenum_in", "", "producenum_Pro", "", "producenum_supplier", "", "groupCode", group,
+                "operatorCode", "u1", "DBNo", "0", "erp_warehouseid", "E1")[0]);
+            Assert.Equal("0", Service.Call("ConfirmCheckTaskFinal", "warehouseCode", "K3", "groupCode", group, "DBNo", "0")[0]);
+            Assert.Equal("0", Bill("Create_CheckedDifference_Standard", "K3", order)[0]);
+            Assert.Equal("0", Bill("Create_PreCheckDock", "K3", order)[0]);
+            Assert.Equal("0", Bill("Create_CheckStock_Standard", "K3", order)[0]);
+            Assert.Equal("3.0000", One("select num from wh_stock where warehousecode='K3'"));
         }
 
         [Fact]

@@ -868,7 +868,7 @@ namespace WMSService.HZ.盘点.盘点单汇总
                                 _conn.ExecuteScalar();
                                 //更新作废的任务
                                 _conn.commandText = " update wh_stock_checktask set status='X' where ordercode='" + p_ordercode + "' and warehousecode = '" + p_warehousecode + "' " +
-                                    " and storagecode not in(select storagecode from wh_stock_checkvouch_bom where ordercode = '" + p_ordercode + "')";
+                                    " and storagecode not in(select storagecode from wh_stock_checkvouch where ordercode = '" + p_ordercode + "')";
                                 _conn.ExecuteScalar();
                                 _conn.Commit();
                             }
