@@ -76,8 +76,8 @@ namespace WMSService.Tests
             Assert.Equal("0", Bill("Create_CheckStock", "K1", order)[0]);
             Assert.Equal("0", Bill("Create_CheckDock", "K1", order)[0]);
 
-            Assert.Equal(new[] { "K1AA00100201 8.0000 0" },
-                Service.Sql("select storagecode+' '+cast(num as varchar(20))+' '+freezestatus from wh_stock where warehousecode='K1'"));
+            Assert.Equal(new[] { "K1AA00100201 8.0000 0", "K1AA00100301 0.0000 0" },
+                Service.Sql("select storagecode+' '+cast(num as varchar(20))+' '+freezestatus from wh_stock where warehousecode='K1' order by storagecode"));
             Assert.Equal("-7.0000", One("select cynum from wh_stock_checkdock_b where billcode in (select billcode from wh_stock_checkdock_h where ordercode='" + order + "')"));
             Assert.Equal(new[] { "3" }, Service.Sql("select distinct status from wh_stock_checktask where ordercode='" + order + "'"));
             // a settled check cannot be cancelled
