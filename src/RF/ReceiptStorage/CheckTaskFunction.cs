@@ -944,7 +944,7 @@ namespace RF.ReceiptStorage
                     return result;
                 }
             }
-            else if (data[0, 1] == "-1")
+            else if (data[0, 0] == "-1")
             {
                 result[0] = "-1";
                 result[1] = "获取占用单号信息出错,请重试!";
