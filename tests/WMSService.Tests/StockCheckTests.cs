@@ -147,6 +147,14 @@ namespace WMSService.Tests
             Assert.Equal("5.0000", One("select num from wh_stock where id=" + stockId));
             Assert.Equal("2.0000", One("select cynum from wh_stock_checkdock_b_bom where billcode='K4B1'"));
             Assert.Equal(new[] { "1", "该盘点任务单已全部生成库存，无需确认差异" }, Service.Call("Confirm_CY", "warehousecode", "K4", "ordercode", "K4B1", "userID", "u1", "DBNo", "0"));
+
+            // a kit (invcode_f) whose parts were not counted alike is not confirmed
+            Service.Sql("insert into bd_inventoryinfo (invcode,invname,package) values ('K4KIT','套装',1);"
+                + "insert into wh_stock_checktask_bom_bom (warehousecode,ordercode,storagecode,status) values ('K4','K4B2','K4AA00100201','2');"
+                + "insert into wh_stock_checkvouch_bom_bom (warehousecode,ownercode,ordercode,storagecode,invcode,num,stockid,bomcode,invcode_f,status)"
+                + " values ('K4','K4O','K4B2','K4AA00100201','K4I',6," + stockId + ",'K4BOM','K4KIT','2')");
+            Assert.Equal(new[] { "1", "盘点单K4B2中以下产品不齐套：套装" }, Service.Call("CheckDifference_SH", "p_warehousecode", "K4", "p_ordercode", "K4B2",
+                "p_makercode", "u1", "remark", "r", "DBNo", "0", "Language", "zh_cn"));
         }
 
         [Fact]
