@@ -171,6 +171,14 @@ def r_tokens(ts):
             i += 1
             continue
         elif is_call(ts, i, 'isnull'):
+            e = close(ts, i + 1)
+            args = split_at(ts[i + 2:e], lambda x: x.t == ',')
+            if len(args) == 2 and [x.t for x in args[1]] == ["''"] and e + 2 < len(ts) and \
+                    ts[e + 1].t in ('=', '<>', '!=', '<', '>', '<=', '>=') and (ts[e + 2].k == 'num' or ts[e + 2].t == '-'):
+                # ISNULL(x, '') compared with a number: T-SQL turns '' into 0
+                ts[e + 2].sp = True  # `!=-1` would read as the operator `!=-`
+                ts[i:e + 1] = T("coalesce(nullif((") + args[0] + T(")::text, ''), '0')")
+                continue
             t.t = 'coalesce'
             alt = split_at(ts[i + 2:close(ts, i + 1)], lambda x: x.t == ',')[-1]
             if len(alt) == 1 and alt[0].k == 'num':  # ISNULL takes x's type: a number literal goes in quoted
@@ -318,8 +326,8 @@ def r_xmlpath(ts):
             body = ts[s + 1 + len(dist):f] if f else ts[s + 1 + len(dist):end]
             agg = T('string_agg(') + dist + T('(') + body + T(')::text') + T(",''") + order + T(')')
             rest = ts[f:end] if f else []
-            if s == 0 or ts[s - 1].t != '(':  # a statement of its own: no rows in, no rows out
-                rest += T('HAVING count(*) > 0')
+            if not any(t.l in ('group', 'having') for t in rest):
+                rest = rest + T('HAVING count(*) > 0')  # no rows in, no row out (NULL as a subquery)
             ts[s:i + 6] = [ts[s]] + agg + rest
         i += 1
     return ts
@@ -458,6 +466,7 @@ def col_def(d):
     d = [t for t in d if t.l not in ('clustered', 'nonclustered', 'rowguidcol')]
     if not d or d[0].l in ('constraint', 'primary', 'unique', 'foreign', 'check', 'index'):
         return [t for t in d if t.l not in ('asc', 'desc')]
+    d[0].sp = True
     e = type_span(d, 1)
     out, i = d[:1] + map_type(d[1:e]), e
     while i < len(d):
@@ -489,6 +498,18 @@ def r_function(ts):
         sig = sum([(T(',') if n else []) + pt for n, pt in enumerate(ptypes)], [])
         return T('CREATE OR REPLACE FUNCTION') + name + T('(') + sig + T(') RETURNS SETOF') + tbl + \
             T('LANGUAGE sql AS $tsqlfn$') + rewrite_stmt(body) + T('$tsqlfn$')
+    if ts[r + 1].k == 'var' and ts[r + 2].l == 'table':  # RETURNS @t TABLE (cols) .. INSERT INTO @t <select> RETURN
+        ce = close(ts, r + 3)
+        cols = []
+        for n, c in enumerate(split_at(ts[r + 4:ce], lambda t: t.t == ',')):
+            cols += (T(',') if n else []) + col_def(c)
+        i0 = next(i for i in range(ce, len(ts)) if ts[i].k == 'var' and ts[i].l == ts[r + 1].l) + 1
+        body = [Tok('id', pos[t.l], t.sp) if t.k == 'var' and t.l in pos else t for t in ts[i0:find0(ts, {'return'}, i0)]]
+        sig = []
+        for n, pt in enumerate(ptypes):
+            sig += (T(',') if n else []) + pt
+        return T('CREATE OR REPLACE FUNCTION') + name + T('(') + sig + T(') RETURNS TABLE (') + cols + \
+            T(') LANGUAGE sql AS $tsqlfn$') + rewrite_stmt(body) + T('$tsqlfn$')
     rt_end = type_span(ts, r + 1)
     rtype = map_type(ts[r + 1:rt_end])
     k = find0(ts, {'return'}, rt_end)
