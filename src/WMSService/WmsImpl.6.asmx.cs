@@ -180,7 +180,7 @@ namespace WMSService
                 }
                 if (areacode != string.Empty)
                 {
-                    sqlwhere = sqlwhere + " and nareacode='" + QuoteSqlText(areacode) + "'";
+                    sqlstr = sqlstr + " and nareacode='" + QuoteSqlText(areacode) + "'";
                 }
                 str = _QueryData(sqlstr, DBNo);
                 if (str[0, 0] == "0"/*查询成功*/)//有商品存在未完成任务
@@ -224,7 +224,7 @@ namespace WMSService
                 }
                 if (areacode != string.Empty)
                 {
-                    sqlwhere = sqlwhere + " and storagecode  in (select storagecode from bd_storageinfo where areacode ='" + QuoteSqlText(areacode) + "'";
+                    sqlstr = sqlstr + " and storagecode  in (select storagecode from bd_storageinfo where areacode ='" + QuoteSqlText(areacode) + "')";
                 }
                 str = _QueryData(sqlstr, DBNo);
                 if (str[0, 0] == "0"/*查询成功*/)//有商品存在未完成上架任务

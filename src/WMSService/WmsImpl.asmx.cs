@@ -172,6 +172,13 @@ namespace WMSService
 
         }
 
+        [WebMethod]
+        public string[] hz_jixiao(string p_warehousecode, string p_yr, string p_mth, string p_flag, string operatorcode, string doman, string DBNo, string Language)
+        {
+            var Hz = new HZ.绩效.hz_jixiao();
+            return Hz.DoHZ(p_warehousecode, p_yr, p_mth, p_flag, operatorcode, doman, DBNo, Language);
+        }
+
         /// <summary>
         /// 生成移库任务
         /// </summary>

@@ -166,3 +166,7 @@ BEGIN
     END LOOP;
   END LOOP;
 END $$;
+
+-- dbo.split(list, separator): the table function the code selects from (one column a per item)
+CREATE OR REPLACE FUNCTION dbo.split(text, text) RETURNS TABLE(a text) LANGUAGE sql IMMUTABLE
+  AS $$ SELECT string_to_table($1, $2) $$;

@@ -170,6 +170,10 @@ def r_tokens(ts):
             continue
         elif is_call(ts, i, 'isnull'):
             t.t = 'coalesce'
+        elif is_call(ts, i, 'getdatetime') and ts[i + 2].l == "'datetime'" and ts[i + 3].t == ')':
+            out += ts[i:i + 4] + T('::timestamp')  # its varchar goes into datetime columns, as SQL Server converts it
+            i += 4
+            continue
         elif (t.t == '(' or t.l == 'with') and i + 2 < len(ts) and \
                 (ts[i + 1].l in HINTS or (ts[i + 1].t == '(' and ts[i + 2].l in HINTS)):
             j = i + (t.t != '(')

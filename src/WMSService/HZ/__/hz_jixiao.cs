@@ -101,7 +101,7 @@ namespace WMSService.HZ.绩效
                 }
 
                 //-----加锁　开始执行
-                string[] resExe = SetLock(p_warehousecode, false, DBNo);
+                string[] resExe = SetLock(p_warehousecode, true, DBNo);
                 // Any result other than "0" from taking the lock is passed straight back to the
                 // caller, and no summary work is done.
                 if (resExe[0] != "0")
