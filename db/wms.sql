@@ -145,7 +145,12 @@ create table wh_stock (
   producenum_in nvarchar(50),
   producenum_Pro nvarchar(50),
   producenum_supplier nvarchar(50),
-  inbatch nvarchar(50)
+  inbatch nvarchar(50),
+  qualitydaynum int,
+  custcode nvarchar(20),
+  containertype nvarchar(20),
+  containercnt decimal(18,4),
+  ripeness nvarchar(20)
 );
 
 -- 补货需求: status 0 待生成 / P 生成中 / 1 已生成
@@ -211,8 +216,43 @@ create table wh_task_movegoods (
   up_date varchar(10)
 );
 create table wh_task_movegoods_backup (
-  ID int, warehousecode nvarchar(20), invcode nvarchar(50), realnum decimal(18,4), uprealnum decimal(18,4),
-  billtype nvarchar(2), downman nvarchar(50), downdate varchar(10), upman nvarchar(50), up_date varchar(10)
+  ID int,
+  warehousecode nvarchar(20),
+  ownercode nvarchar(20),
+  taskdate varchar(10),
+  tasktime varchar(10),
+  yareacode nvarchar(20),
+  nareacode nvarchar(20),
+  invcode nvarchar(50),
+  ystoragecode nvarchar(30),
+  ypalletcode nvarchar(30),
+  nstoragecode nvarchar(30),
+  npalletcode nvarchar(30),
+  tasknum decimal(18,4),
+  realnum decimal(18,4),
+  uprealnum decimal(18,4),
+  billtype nvarchar(2),
+  status nvarchar(1),
+  producedate varchar(10),
+  expirydate varchar(10),
+  producenum nvarchar(50),
+  makercode nvarchar(50),
+  stockID nvarchar(20),
+  ytoolcode nvarchar(20),
+  ntoolcode nvarchar(20),
+  y_erp_corp nvarchar(20),
+  y_erp_warehouseid nvarchar(20),
+  n_erp_corp nvarchar(20),
+  n_erp_warehouseid nvarchar(20),
+  udockstatus nvarchar(1),
+  producenum_in nvarchar(50),
+  producenum_pro nvarchar(50),
+  producenum_supplier nvarchar(50),
+  bhtype nvarchar(1),
+  downman nvarchar(50),
+  downdate varchar(10),
+  upman nvarchar(50),
+  up_date varchar(10)
 );
 
 -- 上架: status 0 未完成; receipttype 0 下架通知 / 1 上架
@@ -227,7 +267,17 @@ create table wh_instock (
   receipttype nvarchar(1),
   dodate varchar(10)
 );
-create table wh_instock_backup (ID int, receipttype nvarchar(1), dodate varchar(10));
+create table wh_instock_backup (
+  ID int,
+  warehousecode nvarchar(20),
+  ownercode nvarchar(20),
+  erp_warehouseid nvarchar(20),
+  invcode nvarchar(50),
+  storagecode nvarchar(30),
+  status nvarchar(1),
+  receipttype nvarchar(1),
+  dodate varchar(10)
+);
 create table wh_instock_detail (id int, operatorcode nvarchar(50));
 
 create function dbo.getinvname(@invcode nvarchar(50)) returns nvarchar(200) as
@@ -432,8 +482,8 @@ create table wh_pickbz_detail (id int identity(1,1) primary key, bzman nvarchar(
 create table wh_rechecktask (id int identity(1,1) primary key, fhman nvarchar(50), fhdate varchar(10));
 create table wh_rechecktask_backup (id int, fhman nvarchar(50), fhdate varchar(10));
 create table wh_short_pick (id int identity(1,1) primary key, doman nvarchar(50), dodate varchar(10));
-create table wh_stock_checkvouch (id int identity(1,1) primary key, doman nvarchar(50), dodate varchar(10));
-create table wh_stock_checkvouch_backup (id int, doman nvarchar(50), dodate varchar(10));
+create table wh_stock_checkvouch (id int identity(1,1) primary key, ordercode nvarchar(50), stockid int, status nvarchar(1), doman nvarchar(50), dodate varchar(10));
+create table wh_stock_checkvouch_backup (id int, ordercode nvarchar(50), stockid int, status nvarchar(1), doman nvarchar(50), dodate varchar(10));
 -- 计费重量/体积 (每件)
 create function dbo.GetWeight_chargetype(@invcode nvarchar(50)) returns decimal(18,4) as
 begin return (select top 1 isnull(weight, 0) from bd_inventoryinfo where invcode = @invcode) end;
@@ -462,3 +512,218 @@ insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Public
 insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Public_WarehouseCodeNotEmpty', 'zh_cn', '仓库号不能为空');
 insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Sys_WorkHZ_NoLock', 'zh_cn', '缺少汇总控制状态sm_hzlock,请检查');
 insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Sys_IsRunning', 'zh_cn', '后台正在汇总,请稍后再试');
+
+-- == 备份 / 表复制 / 质检 (J27 J28) ==
+-- 每日库存快照: wh_stock 的列加汇总日期
+create table wh_stock_everyday (
+  ID int,
+  warehousecode nvarchar(20),
+  ownercode nvarchar(20),
+  erp_warehouseid nvarchar(20),
+  areacode nvarchar(20),
+  storagecode nvarchar(30),
+  palletcode nvarchar(30),
+  invcode nvarchar(50),
+  num decimal(18,4),
+  tasknum decimal(18,4),
+  package decimal(18,4),
+  freezestatus nvarchar(1),
+  storagetype nvarchar(10),
+  producedate varchar(10),
+  expirydate varchar(10),
+  producenum nvarchar(50),
+  producenum_in nvarchar(50),
+  producenum_Pro nvarchar(50),
+  producenum_supplier nvarchar(50),
+  inbatch nvarchar(50),
+  qualitydaynum int,
+  custcode nvarchar(20),
+  containertype nvarchar(20),
+  containercnt decimal(18,4),
+  ripeness nvarchar(20),
+  hzdate varchar(20)
+);
+
+-- 库存变动流水 (PrivateFunc.GetStockChangeSQL)
+create table wh_stock_changeinfo (
+  ID int identity(1,1) primary key,
+  stockID int,
+  ownercode nvarchar(20),
+  warehousecode nvarchar(20),
+  storagecode nvarchar(30),
+  palletcode nvarchar(30),
+  storagetype nvarchar(10),
+  inbatch nvarchar(50),
+  invcode nvarchar(50),
+  ynum decimal(18,4),
+  cnum decimal(18,4),
+  producedate varchar(10),
+  expirydate varchar(10),
+  producenum nvarchar(50),
+  custcode nvarchar(20),
+  ordercode nvarchar(50),
+  type nvarchar(10),
+  DODATE varchar(10),
+  dotime varchar(10),
+  ytasknum decimal(18,4),
+  producenum_in nvarchar(50),
+  producenum_pro nvarchar(50),
+  producenum_supplier nvarchar(50),
+  ContainerType nvarchar(20),
+  ContainerCnt decimal(18,4),
+  ripeness nvarchar(20)
+);
+
+-- 数据字典: defaultid 下 DefaultValue 的描述
+create table sys_default (
+  defaultid nvarchar(20),
+  DefaultValue nvarchar(50),
+  Defaultdesc nvarchar(100)
+);
+create function dbo.getdefaultdesc(@value nvarchar(50), @defaultid nvarchar(20), @language nvarchar(20)) returns nvarchar(100) as
+begin return (select top 1 Defaultdesc from sys_default where defaultid = @defaultid and DefaultValue = @value) end;
+
+-- 数据备份设置 (DataBackUp, GetBackSql): 每行把 MainTable 超过 SaveDay 天的数据备份到 Childtable
+create table sys_DataConfig (
+  id int identity(1,1) primary key,
+  operationtype nvarchar(20),
+  GroupOrder int,
+  OperationOrder int,
+  status nvarchar(1),
+  MainTable nvarchar(100),
+  Childtable nvarchar(100),
+  SaveDay nvarchar(10),
+  DateColumn nvarchar(50),
+  IsDelete nvarchar(1),
+  MainTable_Sql nvarchar(1000),
+  MainTable_Link nvarchar(100),
+  MainTable_LinkColumn nvarchar(50),
+  LinkTable_Column nvarchar(50),
+  LinkTable_DateColumn nvarchar(50),
+  remark nvarchar(200),
+  LinkTable_Sql nvarchar(1000)
+);
+
+-- 单号池 (GetFinalBillCode): 类型 + 仓库 + yyyymmdd + 当天序号4位
+create table wh_pool_orderCode (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(50),
+  ordertype nvarchar(10),
+  orderdate varchar(10),
+  warehousecode nvarchar(20),
+  ordertime varchar(10)
+);
+create function dbo.GetFinalBillCode(@type nvarchar(10), @warehousecode nvarchar(20)) returns nvarchar(50) as
+begin return (@type + @warehousecode + convert(varchar(8), getdate(), 112) + right('0000' + cast((select count(*) + 1 from wh_pool_orderCode where ordertype = @type and warehousecode = @warehousecode and orderdate = convert(varchar(10), getdate(), 120)) as varchar(10)), 4)) end;
+
+-- 货主调整单 (GetCopyStr 'D')
+create table so_transowner_h (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(20),
+  ordercode nvarchar(50),
+  Status nvarchar(1),
+  orderdate varchar(10),
+  ordertime varchar(10),
+  receiptcount int,
+  sendflag nvarchar(1),
+  sendtime varchar(20),
+  doman nvarchar(50),
+  confirmdate varchar(10),
+  confirmtime varchar(10)
+);
+create table so_transowner_b (
+  ID int identity(1,1) primary key,
+  ordercode nvarchar(50),
+  invcode nvarchar(50),
+  num decimal(18,4),
+  realnum decimal(18,4)
+);
+
+-- 质检: billtype 0 等级检验(待检申请) / 1 成品检验; status 0 待检 / 1 完成
+create table QC_order_h (
+  id int identity(1,1) primary key,
+  warehousecode nvarchar(20),
+  ordercode nvarchar(50),
+  orderdate varchar(10),
+  ordertime varchar(10),
+  makercode nvarchar(50),
+  status nvarchar(1),
+  billtype nvarchar(1),
+  erp_corp nvarchar(20),
+  erp_warehouseid nvarchar(20),
+  storagecode nvarchar(30),
+  StockID int,
+  invcode nvarchar(50),
+  producenum nvarchar(50),
+  num decimal(18,4),
+  remark nvarchar(500),
+  QCremark nvarchar(500),
+  QCMan nvarchar(50),
+  QCDate varchar(10),
+  QCTime varchar(10),
+  zrzxcode nvarchar(20),
+  deptno nvarchar(20)
+);
+create table QC_order_b (
+  id int identity(1,1) primary key,
+  ordercode nvarchar(50),
+  producenum nvarchar(50),
+  Y_invcode nvarchar(50),
+  A_invcode nvarchar(50),
+  N_invcode nvarchar(50),
+  num decimal(18,4),
+  containertype nvarchar(20),
+  containercnt decimal(18,4),
+  erp_corp nvarchar(20),
+  erp_warehouseid nvarchar(20),
+  StockID int
+);
+-- 上传的图片: 访问地址 (PDAUpLoadUrl + img_o/ 或 img_m/) 与服务器上的文件
+create table sys_UpLoadFile (
+  id int identity(1,1) primary key,
+  warehousecode nvarchar(20),
+  ordercode nvarchar(50),
+  FilePath_O nvarchar(500),
+  FilePath_M nvarchar(500),
+  FilePath_Real_O nvarchar(500),
+  FilePath_Real_M nvarchar(500),
+  FileNames nvarchar(200),
+  UpLoadMan nvarchar(50),
+  UpLoadDate varchar(10),
+  UpLoadTime varchar(10),
+  UpWaveNo nvarchar(10)
+);
+-- 等级/成熟度转换记录
+create table wh_invinfochangelog (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(20),
+  producenum nvarchar(50),
+  Y_invcode nvarchar(50),
+  N_invcode nvarchar(50),
+  Y_ripeness nvarchar(20),
+  N_ripeness nvarchar(20),
+  billtype nvarchar(1),
+  status nvarchar(1),
+  num decimal(18,4),
+  containertype nvarchar(20),
+  containercnt decimal(18,4),
+  doman nvarchar(50),
+  dodate varchar(10),
+  dotime varchar(10),
+  createman nvarchar(50),
+  createdate varchar(10),
+  createtime varchar(10)
+);
+-- 等级分组: 同组商品为同一货品的不同等级
+create table bd_inventorygroup_dy (
+  groupcode nvarchar(20),
+  invcode nvarchar(50)
+);
+alter table bd_inventory_property add isgreenhouse nvarchar(1);
+create function dbo.getisgreenhouse(@invcode nvarchar(50), @warehousecode nvarchar(20)) returns nvarchar(1) as
+begin return (isnull((select top 1 isgreenhouse from bd_inventory_property where invcode = @invcode and warehousecode = @warehousecode), 'N')) end;
+create function dbo.FormatStorageCode_Full(@storagecode nvarchar(30)) returns nvarchar(30) as
+begin return (@storagecode) end;
+create function dbo.getMainUnit(@invcode nvarchar(50), @warehousecode nvarchar(20)) returns nvarchar(20) as
+begin return (select top 1 unitcode from bd_inventoryinfo where invcode = @invcode) end;
+insert into Sys_SysPoints (PointTitle, PointLanguage, pointinfo) values ('Public_clNotFound', 'zh_cn', '策略{0}未设定,请检查');

@@ -179,6 +179,13 @@ namespace WMSService
             return Hz.DoHZ(p_warehousecode, p_yr, p_mth, p_flag, operatorcode, doman, DBNo, Language);
         }
 
+        [WebMethod]
+        public string[] backup_info(string p_warehousecode, string DBNo)
+        {
+            var Hz = new HZ.备份.backup_info();
+            return Hz.DoHZ(p_warehousecode, DBNo);
+        }
+
         /// <summary>
         /// 生成移库任务
         /// </summary>

@@ -170,3 +170,24 @@ END $$;
 -- dbo.split(list, separator): the table function the code selects from (one column a per item)
 CREATE OR REPLACE FUNCTION dbo.split(text, text) RETURNS TABLE(a text) LANGUAGE sql IMMUTABLE
   AS $$ SELECT string_to_table($1, $2) $$;
+
+-- SQL Server's old catalog views (sysobjects, syscolumns, systypes) over the dbo schema, as DBTools reads
+-- them; names compare case-insensitively (citext) as under SQL Server's default collation; colstat 1: identity
+CREATE EXTENSION IF NOT EXISTS citext SCHEMA public;
+CREATE OR REPLACE VIEW public.sysobjects AS
+  SELECT c.oid::int AS id, c.relname::citext AS name, (CASE c.relkind WHEN 'v' THEN 'V' ELSE 'U' END)::varchar AS xtype
+  FROM pg_class c JOIN pg_namespace n ON n.oid = c.relnamespace WHERE n.nspname = 'dbo' AND c.relkind IN ('r', 'v');
+CREATE OR REPLACE VIEW public.syscolumns AS
+  SELECT a.attrelid::int AS id, a.attname::citext AS name, a.attnum::int AS colid, a.atttypid::int AS xusertype,
+    (CASE WHEN a.atttypid = 'numeric'::regtype THEN ((a.atttypmod - 4) >> 16) & 65535
+          WHEN a.atttypmod > 4 THEN a.atttypmod - 4 WHEN a.atttypid = 'int4'::regtype THEN 10
+          WHEN a.atttypid = 'float8'::regtype THEN 53 ELSE -1 END)::int AS prec,
+    (CASE WHEN a.atttypid = 'numeric'::regtype THEN (a.atttypmod - 4) & 65535 ELSE 0 END)::int AS scale,
+    (CASE WHEN a.attidentity <> '' OR pg_get_expr(d.adbin, d.adrelid) LIKE 'nextval%' THEN 1 ELSE 0 END)::int AS colstat
+  FROM pg_attribute a LEFT JOIN pg_attrdef d ON d.adrelid = a.attrelid AND d.adnum = a.attnum
+  WHERE a.attnum > 0 AND NOT a.attisdropped;
+CREATE OR REPLACE VIEW public.systypes AS
+  SELECT t.oid::int AS xusertype, (CASE t.typname WHEN 'int4' THEN 'int' WHEN 'int2' THEN 'smallint' WHEN 'int8' THEN 'bigint'
+    WHEN 'numeric' THEN 'decimal' WHEN 'timestamp' THEN 'datetime' WHEN 'bpchar' THEN 'char' WHEN 'float8' THEN 'float'
+    WHEN 'text' THEN 'varchar' ELSE t.typname END)::varchar AS name
+  FROM pg_type t;

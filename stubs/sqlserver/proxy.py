@@ -410,6 +410,7 @@ def col_def(d):
     d = [t for t in d if t.l not in ('clustered', 'nonclustered', 'rowguidcol')]
     if not d or d[0].l in ('constraint', 'primary', 'unique', 'foreign', 'check', 'index'):
         return [t for t in d if t.l not in ('asc', 'desc')]
+    d[0].sp = True
     e = type_span(d, 1)
     out, i = d[:1] + map_type(d[1:e]), e
     while i < len(d):
