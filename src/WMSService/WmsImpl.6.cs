@@ -243,8 +243,8 @@ namespace WMSService
                                     string fileName = file_guid + data_name[j];//保存文件名
                                     Image img_o = GetImageFromBase64(CutImage(fileData, 800, 800));
                                     string fileName_o = "M" + file_guid + data_name[j];//保存文件名
-                                    string bcldjwjm = "~\\upload\\img_o\\";
-                                    string bcldjwjm_o = "~\\upload\\img_m\\";
+                                    string bcldjwjm = "~/upload/img_o/";
+                                    string bcldjwjm_o = "~/upload/img_m/";
                                     string hzrq_pic = hzrq + "img_o/" + fileName;
                                     string hzrq_pic_o = hzrq + "img_m/" + fileName_o;
                                     string scldjwjm = bcldjwjm + fileName;
@@ -558,8 +558,8 @@ namespace WMSService
                                     string fileName = file_guid + data_name[j];//保存文件名
                                     Image img_o = GetImageFromBase64(CutImage(fileData, 800, 800));
                                     string fileName_o = "M" + file_guid + data_name[j];//保存文件名
-                                    string bcldjwjm = "~\\upload\\img_o\\";
-                                    string bcldjwjm_o = "~\\upload\\img_m\\";
+                                    string bcldjwjm = "~/upload/img_o/";
+                                    string bcldjwjm_o = "~/upload/img_m/";
                                     string hzrq_pic = hzrq + "img_o/" + fileName;
                                     string hzrq_pic_o = hzrq + "img_m/" + fileName_o;
                                     string scldjwjm = bcldjwjm + fileName;

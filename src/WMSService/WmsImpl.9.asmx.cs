@@ -119,8 +119,8 @@ namespace WMSService
                                     string fileName_m = "M" + fileName_O;
 
                                     //存储在PDA服务器磁盘上的路径
-                                    string FilePath_O = "~\\upload\\img_o\\"; //原图路径
-                                    string FilePath_M = "~\\upload\\img_m\\"; //中图路径
+                                    string FilePath_O = "~/upload/img_o/"; //原图路径
+                                    string FilePath_M = "~/upload/img_m/"; //中图路径
                                     //录入的网络路径
                                     string NetPath_O_IN = rootPath_N + "img_o/" + fileName_M;
                                     string NetPath_M_IN = rootPath_N + "img_m/" + fileName_m;
@@ -385,8 +385,8 @@ namespace WMSService
                                     string fileName_m = "M" + fileName_O;
 
                                     //存储在PDA服务器磁盘上的路径
-                                    string FilePath_O = "~\\upload\\img_o\\"; //原图路径
-                                    string FilePath_M = "~\\upload\\img_m\\"; //中图路径
+                                    string FilePath_O = "~/upload/img_o/"; //原图路径
+                                    string FilePath_M = "~/upload/img_m/"; //中图路径
                                     //录入的网络路径
                                     string NetPath_O_IN = rootPath_N + "img_o/" + fileName_M;
                                     string NetPath_M_IN = rootPath_N + "img_m/" + fileName_m;
@@ -732,8 +732,8 @@ namespace WMSService
                                     string fileName_m = "M" + fileName_O;
 
                                     //存储在PDA服务器磁盘上的路径
-                                    string FilePath_O = "~\\upload\\img_o\\"; //原图路径
-                                    string FilePath_M = "~\\upload\\img_m\\"; //中图路径
+                                    string FilePath_O = "~/upload/img_o/"; //原图路径
+                                    string FilePath_M = "~/upload/img_m/"; //中图路径
                                     //录入的网络路径
                                     string NetPath_O_IN = rootPath_N + "img_o/" + fileName_M;
                                     string NetPath_M_IN = rootPath_N + "img_m/" + fileName_m;

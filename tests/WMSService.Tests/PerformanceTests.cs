@@ -34,21 +34,21 @@ namespace WMSService.Tests
         [Fact]
         public void Jixiao_AMonthWithNoMovementLeavesNoFiguresAndALockRowIsNeeded()
         {
-            Service.Sql("insert into sm_hzlock(lockcode,lockname,status,warehousecode) values ('21','绩效','N','W2J')");
-            Assert.Equal("0", Jixiao("W2J", "1999", "2")[0]);
+            Service.Sql("insert into sm_hzlock(lockcode,lockname,status,warehousecode) values ('21','绩效','N','W6J')");
+            Assert.Equal("0", Jixiao("W6J", "1999", "2")[0]);
             Assert.Empty(Service.Sql("select id from sm_performance where yr=1999"));
-            Assert.Equal(new[] { "1", "缺少汇总控制状态sm_hzlock,请检查" }, Jixiao("W2X", "2026", "11"));
-            Service.Sql("update sm_hzlock set status='Y' where warehousecode='W2J'");
-            Assert.Equal(new[] { "2", "后台正在汇总,请稍后再试" }, Jixiao("W2J", "2026", "11"));
+            Assert.Equal(new[] { "1", "缺少汇总控制状态sm_hzlock,请检查" }, Jixiao("W6X", "2026", "11"));
+            Service.Sql("update sm_hzlock set status='Y' where warehousecode='W6J'");
+            Assert.Equal(new[] { "2", "后台正在汇总,请稍后再试" }, Jixiao("W6J", "2026", "11"));
         }
 
         [Fact]
         public void Zzl_NeedsAnOwnerAndALockRow()
         {
-            Service.Sql("insert into sm_hzlock(lockcode,lockname,status,warehousecode) values ('22','周转率','N','W2Z')");
-            Assert.Equal(new[] { "1", "货主号不能为空" }, Service.Call("hz_zzl", "warehouseCode", "W2Z", "ownerCode", "", "yr", "2026", "mth_b", "1", "mth_e", "11", "DBNo", "0"));
-            Assert.Equal("N", Service.Sql("select status from sm_hzlock where warehousecode='W2Z'")[0]);
-            Assert.Equal(new[] { "1", "缺少周转率的汇总控制状态sm_hzlock--22,请检查" }, Service.Call("hz_zzl", "warehouseCode", "W2Q", "ownerCode", "O", "yr", "2026", "mth_b", "1", "mth_e", "11", "DBNo", "0"));
+            Service.Sql("insert into sm_hzlock(lockcode,lockname,status,warehousecode) values ('22','周转率','N','W6Z')");
+            Assert.Equal(new[] { "1", "货主号不能为空" }, Service.Call("hz_zzl", "warehouseCode", "W6Z", "ownerCode", "", "yr", "2026", "mth_b", "1", "mth_e", "11", "DBNo", "0"));
+            Assert.Equal("N", Service.Sql("select status from sm_hzlock where warehousecode='W6Z'")[0]);
+            Assert.Equal(new[] { "1", "缺少周转率的汇总控制状态sm_hzlock--22,请检查" }, Service.Call("hz_zzl", "warehouseCode", "W6Q", "ownerCode", "O", "yr", "2026", "mth_b", "1", "mth_e", "11", "DBNo", "0"));
         }
     }
 }
