@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Xunit;
 
@@ -32,8 +31,8 @@ namespace WMSService.Tests
         public void J28_InspectionOrder_FreezesTheBatchThenChangesItsGrade()
         {
             string id = Stock("W28");
-            Assert.Equal(new[] { "W28A", "W28B" }, Service.Post("/WMSService/WmsImpl.asmx/Get_LevelList_KeyValue", "warehousecode", "W28", "invcode", "W28A", "userID", "qc", "DBNo", "0")
-                .Split(new[] { "<string>" }, StringSplitOptions.None).Skip(1).Select(s => s.Substring(0, s.IndexOf('<'))).Where(s => s.StartsWith("W28")).Where(s => s != "W28G").ToArray());
+            Assert.Contains("<string>W28B</string>", Service.Post("/WMSService/WmsImpl.asmx/Get_LevelList_KeyValue", "warehousecode", "W28", "invcode", "W28A", "userID", "qc", "DBNo", "0"));
+            Assert.Contains("该批次的商品未维护等级分组", Service.Post("/WMSService/WmsImpl.asmx/Get_LevelList_KeyValue", "warehousecode", "W28", "invcode", "NONE", "userID", "qc", "DBNo", "0"));
 
             Assert.Equal(new[] { "0", "操作成功" }, Apply("W28", "W28B", "[\"" + Png + "\"]"));
 

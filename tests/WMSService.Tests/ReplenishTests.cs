@@ -78,6 +78,20 @@ namespace WMSService.Tests
         }
 
         [Fact]
+        public void CreateBHTask_ForAnAreaIsNotBlockedByATaskIntoAnotherArea()
+        {
+            Warehouse("W2D", "E2D");
+            Service.Sql("update wh_stock set areacode='P' where storagecode='W2D-R1';" +
+                "insert into wh_task_movegoods(warehousecode,ownercode,invcode,nareacode,nstoragecode,n_erp_warehouseid,tasknum,status) values ('W2D','W2DO','W2DI','Q','W2D-Q1','E2D',1,'0')");
+
+            string[] r = Service.Call("Create_BHTask", "warehousecode", "W2D", "ownercode", "W2DO", "erp_warehouseid", "E2D", "areacode", "P",
+                "invcode", "W2DI", "groupcnt", "1", "ctrtype", "0", "rate", "0", "IsStart", "N", "userID", "u24", "DBNo", "0");
+
+            Assert.Equal(new[] { "0", "操作成功" }, r);
+            Assert.Equal("W2D-P1", Service.Sql("select nstoragecode from wh_task_movegoods where warehousecode='W2D' and nareacode='P'")[0]);
+        }
+
+        [Fact]
         public void CreateBHTask_WithoutStockSaysSo()
         {
             string[] r = Service.Call("Create_BHTask", "warehousecode", "W2B", "ownercode", "W2BO", "erp_warehouseid", "", "areacode", "",
