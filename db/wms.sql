@@ -298,9 +298,9 @@ begin return (ltrim(rtrim(@s))) end;
 -- 'date' yyyy-mm-dd, 'time' hh:mi:ss, 'datetime' yyyy-mm-dd hh:mi:ss
 create function dbo.getdatetime(@type nvarchar(10)) returns varchar(19) as
 begin return (case @type when 'date' then convert(varchar(10), getdate(), 120) when 'time' then convert(varchar(8), getdate(), 108) else convert(varchar(19), getdate(), 120) end) end;
--- 库位上库存的货主名称 (盘点刷新)
-create function dbo.getstorageowner(@storagecode nvarchar(30), @ordercode nvarchar(50)) returns nvarchar(100) as
-begin return (select top 1 dbo.getownername(ownercode) from wh_stock where storagecode = @storagecode) end;
+-- 库位的 库位类型|货主 (盘点刷新; 调用方按 '|' 拆开)
+create function dbo.getstorageowner(@storagecode nvarchar(50), @ordercode nvarchar(50)) returns nvarchar(100) as
+begin return (isnull((select top 1 b.storagetype + '|' + a.ownercode from wh_stock a, bd_storageinfo b where a.storagecode = b.storagecode and a.storagecode = @storagecode), '')) end;
 
 -- 计费合同
 create table bd_owner_contract_h (

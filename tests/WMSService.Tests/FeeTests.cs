@@ -65,11 +65,11 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void Getstorageowner_NamesTheOwnerOfTheLocationsStock()
+        public void Getstorageowner_GivesTheLocationsTypeAndOwner()
         {
-            Service.Sql("insert into bd_ownerinfo(ownercode,ownername) values ('Q6O','货主Q6');" +
+            Service.Sql("insert into bd_storageinfo(warehousecode,storagecode,storagetype) values ('Q6','Q6-01','01');" +
                 "insert into wh_stock(warehousecode,ownercode,storagecode,invcode,num,tasknum) values ('Q6','Q6O','Q6-01','I26',5,0)");
-            Assert.Equal(new[] { "0", "货主Q6" }, Service.Call("getstorageowner", "warehouseCode", "Q6", "ordercode", "PD1", "storagecode", "Q6-01", "userID", "u", "DBNo", "0"));
+            Assert.Equal(new[] { "0", "01|Q6O" }, Service.Call("getstorageowner", "warehouseCode", "Q6", "ordercode", "PD1", "storagecode", "Q6-01", "userID", "u", "DBNo", "0"));
         }
     }
 }
