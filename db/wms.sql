@@ -55,7 +55,8 @@ create table bd_inventoryinfo (
   vdef5 nvarchar(100),
   qualitydaynum int,
   barcode nvarchar(50),
-  drawingno nvarchar(100)
+  drawingno nvarchar(100),
+  volume decimal(18,4)
 );
 
 -- 商品物流属性(按仓库)
@@ -84,7 +85,10 @@ create table BD_INVENTORY_PROPERTY (
   isexcess nvarchar(1),
   excessnum decimal(18,4),
   isbig nvarchar(100),
-  safenum decimal(18,4)
+  safenum decimal(18,4),
+  ownercode nvarchar(20),
+  minnum decimal(18,4),
+  maxnum decimal(18,4)
 );
 
 -- 计量单位
@@ -146,7 +150,8 @@ create table bd_storageinfo (
   modifytime datetime,
   ID int identity(1,1),
   shortname nvarchar(20),
-  isflag nvarchar(100)
+  isflag nvarchar(100),
+  areatypecode nvarchar(1)
 );
 
 -- 库存
@@ -169,7 +174,7 @@ create table wh_stock (
   Containertype nvarchar(50),
   ContainerCnt nvarchar(50),
   erp_warehouseid nvarchar(50),
-  freezestatus nvarchar(1),
+  freezestatus nvarchar(1) default '0',
   storagetype varchar(2),
   inbatch nvarchar(50),
   package decimal(18,4),
@@ -246,7 +251,9 @@ create table wh_receipt (
   erp_warehouseid nvarchar(100),
   ordertype nvarchar(100),
   storagecode nvarchar(50),
-  iscross nvarchar(2)
+  iscross nvarchar(2),
+  operatorcode nvarchar(50),
+  dodate varchar(10)
 );
 create view v_Receipt_Status0 as select * from wh_receipt where status = '0';
 
@@ -668,7 +675,9 @@ create table BD_ERPSTORETOAREA (
   areacode nvarchar(50),
   erp_corp nvarchar(50),
   erp_warehouseid nvarchar(50),
-  ID int identity(1,1)
+  ID int identity(1,1),
+  erp_warehousename nvarchar(100),
+  areaname nvarchar(100)
 );
 
 -- ERP 仓库
@@ -826,7 +835,8 @@ create table WH_TASK_MOVEGOODS (
   n_erp_corp nvarchar(50),
   n_erp_warehouseid nvarchar(50),
   ddockstatus varchar(1),
-  udockstatus varchar(1)
+  udockstatus varchar(1),
+  bhtype nvarchar(1)
 );
 
 -- 转货主单
@@ -846,7 +856,12 @@ create table so_transowner_h (
   sendflag varchar(1),
   plandate varchar(10),
   filename nvarchar(200),
-  y_ordercode nvarchar(50)
+  y_ordercode nvarchar(50),
+  receiptcount int,
+  sendtime varchar(20),
+  doman nvarchar(50),
+  confirmdate varchar(10),
+  confirmtime varchar(10)
 );
 create table so_transowner_b (
   ID int identity(1,1) primary key,
@@ -863,7 +878,8 @@ create table so_transowner_b (
   erp_warehousename_in nvarchar(100),
   producenum nvarchar(50),
   producedate varchar(10),
-  expirydate varchar(10)
+  expirydate varchar(10),
+  num decimal(18,4)
 );
 -- 转货主已扫未确认明细 (id 为 so_transowner_b.ID)
 create table wh_transowner_detail (
@@ -920,7 +936,7 @@ create function dbo.getdatetime(@type varchar(10)) returns varchar(10) as begin 
 -- 业务策略 (strategycode -> strategytype)
 
 create table bd_customerinfo (
-  ID int identity(1,1) primary key,
+  ID int identity(1,1),
   custcode nvarchar(50),
   custname nvarchar(200),
   pym nvarchar(200),
@@ -1374,7 +1390,8 @@ create table wh_pickbz_h (
   confirmtime nvarchar(20),
   producenum_in nvarchar(50),
   producenum_Pro nvarchar(50),
-  producenum_supplier nvarchar(50)
+  producenum_supplier nvarchar(50),
+  bzdate varchar(10)
 );
 
 create table wh_pickbz_b (
@@ -1406,7 +1423,10 @@ create table wh_pickbz_b (
   cyflag nvarchar(1),
   producenum_in nvarchar(50),
   producenum_Pro nvarchar(50),
-  producenum_supplier nvarchar(50)
+  producenum_supplier nvarchar(50),
+  fhman nvarchar(50),
+  fhdate varchar(10),
+  bzdate varchar(10)
 );
 
 create table bd_bzwareinfo (
@@ -2750,7 +2770,26 @@ create table wh_pick_h (
 create table QC_order_h (
   ID int identity(1,1) primary key,
   StockID int,
-  status nvarchar(2)
+  status nvarchar(2),
+  warehousecode nvarchar(20),
+  ordercode nvarchar(50),
+  orderdate varchar(10),
+  ordertime varchar(10),
+  makercode nvarchar(50),
+  billtype nvarchar(1),
+  erp_corp nvarchar(20),
+  erp_warehouseid nvarchar(20),
+  storagecode nvarchar(30),
+  invcode nvarchar(50),
+  producenum nvarchar(50),
+  num decimal(18,4),
+  remark nvarchar(500),
+  QCremark nvarchar(500),
+  QCMan nvarchar(50),
+  QCDate varchar(10),
+  QCTime varchar(10),
+  zrzxcode nvarchar(20),
+  deptno nvarchar(20)
 );
 
 create table wh_stockcheck_ordercode (
@@ -3199,4 +3238,481 @@ insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_P
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_YStockNumLessThanZero','zh_cn','库位{0}商品{1}(生产日期{2},有效期{3},批号{4})调整后库存小于0');
 
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_YOwnerDifferentNOwner','zh_cn','库位货主{0}与盘点货主{1}不一致');
+
+-- == 补货 / 计费 / 绩效 (J24 J25 J26) ==
+-- 汇总控制锁 (HzTemplet.SetLock/GetLock): 每仓库每个 lockcode 一行, status Y 正在汇总 / N 空闲
+
+-- 仓库策略 (ownercode 空为仓库默认)
+
+-- 商品物流属性 (每仓库)
+
+-- 库位: replenishstatus 1 存储位 / 2 拣货(补货)位
+
+-- ERP 仓库(货主)对应的库区
+
+-- 补货需求: status 0 待生成 / P 生成中 / 1 已生成
+
+-- 移库/补货任务: status 3 完成 / X 取消
+
+create table wh_task_movegoods_backup (
+  ID int,
+  warehousecode nvarchar(20),
+  ownercode nvarchar(20),
+  taskdate varchar(10),
+  tasktime varchar(10),
+  yareacode nvarchar(20),
+  nareacode nvarchar(20),
+  invcode nvarchar(50),
+  ystoragecode nvarchar(30),
+  ypalletcode nvarchar(30),
+  nstoragecode nvarchar(30),
+  npalletcode nvarchar(30),
+  tasknum decimal(18,4),
+  realnum decimal(18,4),
+  uprealnum decimal(18,4),
+  billtype nvarchar(2),
+  status nvarchar(1),
+  producedate varchar(10),
+  expirydate varchar(10),
+  producenum nvarchar(50),
+  makercode nvarchar(50),
+  stockID nvarchar(20),
+  ytoolcode nvarchar(20),
+  ntoolcode nvarchar(20),
+  y_erp_corp nvarchar(20),
+  y_erp_warehouseid nvarchar(20),
+  n_erp_corp nvarchar(20),
+  n_erp_warehouseid nvarchar(20),
+  udockstatus nvarchar(1),
+  producenum_in nvarchar(50),
+  producenum_pro nvarchar(50),
+  producenum_supplier nvarchar(50),
+  bhtype nvarchar(1),
+  downman nvarchar(50),
+  downdate varchar(10),
+  upman nvarchar(50),
+  up_date varchar(10)
+);
+
+-- 上架: status 0 未完成; receipttype 0 下架通知 / 1 上架
+
+create table wh_instock_backup (
+  ID int,
+  warehousecode nvarchar(20),
+  ownercode nvarchar(20),
+  erp_warehouseid nvarchar(20),
+  invcode nvarchar(50),
+  storagecode nvarchar(30),
+  status nvarchar(1),
+  receipttype nvarchar(1),
+  dodate varchar(10)
+);
+create table wh_instock_detail (
+  id int,
+  operatorcode nvarchar(50)
+);
+
+-- 整件包装数, 未维护按 1
+
+-- 'date' yyyy-mm-dd, 'time' hh:mi:ss, 'datetime' yyyy-mm-dd hh:mi:ss
+
+-- 库位的 库位类型|货主 (盘点刷新; 调用方按 '|' 拆开)
+
+-- 计费合同
+create table bd_owner_contract_h (
+  Contractcode nvarchar(30),
+  ownercode nvarchar(20),
+  flag nvarchar(1)
+);
+-- 计费规则: IsLevel 1 阶梯 (level..Upper)
+create table bd_owner_contract_b (
+  id int identity(1,1) primary key,
+  Contractcode nvarchar(30),
+  expensecode nvarchar(10),
+  basiscode nvarchar(10),
+  itemcode nvarchar(10),
+  categoryCode nvarchar(20),
+  deliveryarea nvarchar(20),
+  rate decimal(18,4),
+  fixednum decimal(18,4),
+  feetype nvarchar(10),
+  IsLevel nvarchar(1),
+  level decimal(18,4),
+  Upper decimal(18,4),
+  LevelType nvarchar(1)
+);
+-- 计费项目 -> 计费字段 (数量 num 的乘数: 1 件数, weight 重量, volume 体积 ...)
+create table bd_FeeBasis (
+  basiscode nvarchar(10),
+  basisname nvarchar(50),
+  FeeColumn nvarchar(50)
+);
+create function dbo.getFeeColumn(@basiscode nvarchar(10)) returns nvarchar(50) as
+begin return (select top 1 FeeColumn from bd_FeeBasis where basiscode = @basiscode) end;
+-- 计费取数语句: IsStock 0 订单业务 / 1 存储; sqlstr 为 select, 其列对应 bd_FeeInfo_Detail 的插入列
+create table bd_GetOperationSql (
+  id int identity(1,1) primary key,
+  sqlstr nvarchar(max),
+  IsStock nvarchar(1),
+  isflag nvarchar(1)
+);
+create table bd_OrderTypeToFeeItem (
+  ordertype nvarchar(10),
+  billtype nvarchar(10),
+  billname nvarchar(50),
+  ExpenseCode nvarchar(10),
+  FeeItem nvarchar(10)
+);
+create function dbo.GetbillName(@billtype nvarchar(10), @ordertype nvarchar(10)) returns nvarchar(50) as
+begin return (select top 1 billname from bd_OrderTypeToFeeItem where billtype = @billtype and ordertype = @ordertype) end;
+
+create function dbo.getcustomername(@custcode nvarchar(20)) returns nvarchar(100) as
+begin return (select top 1 custname from bd_customerinfo where custcode = @custcode) end;
+create table bd_FeeInfo_Detail (
+  id int identity(1,1) primary key,
+  JSOrderCode nvarchar(30),
+  warehousecode nvarchar(20),
+  ownercode nvarchar(20),
+  ordercode nvarchar(50),
+  billcode nvarchar(50),
+  billdate varchar(10),
+  ordertype nvarchar(10),
+  billtype nvarchar(10),
+  Catolorycode_Fee nvarchar(20),
+  invcode nvarchar(50),
+  expirydate varchar(10),
+  producedate varchar(10),
+  producenum nvarchar(50),
+  producenum_in nvarchar(50),
+  producenum_pro nvarchar(50),
+  producenum_supplier nvarchar(50),
+  num decimal(18,4),
+  packnum decimal(18,4),
+  weight decimal(18,4),
+  volume decimal(18,4),
+  final_bid nvarchar(50),
+  deliveryarea nvarchar(20),
+  IsDelivery nvarchar(1),
+  custcode nvarchar(20)
+);
+create table bd_owner_perdaytotal (
+  id int identity(1,1) primary key,
+  hdate varchar(10),
+  warehousecode nvarchar(20),
+  ownercode nvarchar(20),
+  Contractcode nvarchar(30),
+  Expensecode nvarchar(10),
+  itemcode nvarchar(10),
+  basiscode nvarchar(10),
+  num decimal(18,4),
+  yr int,
+  mth int,
+  dt varchar(10),
+  Catolorycode nvarchar(20),
+  ordercode nvarchar(50),
+  billcode nvarchar(50),
+  invcode nvarchar(50),
+  producenum nvarchar(50),
+  expirydate varchar(10),
+  producedate varchar(10),
+  producenum_in nvarchar(50),
+  producenum_pro nvarchar(50),
+  producenum_supplier nvarchar(50),
+  feetype nvarchar(10),
+  fixednum decimal(18,4),
+  rate decimal(18,4),
+  money decimal(18,4),
+  billbid nvarchar(50),
+  deliveryarea nvarchar(20),
+  JSOrderCode nvarchar(30),
+  billname nvarchar(50),
+  IsLevel nvarchar(1),
+  Level decimal(18,4),
+  Upper decimal(18,4),
+  LevelType nvarchar(1)
+);
+create table bd_owner_extotal (
+  id int identity(1,1) primary key,
+  Hdate varchar(10),
+  feecode nvarchar(30),
+  Warehousecode nvarchar(20),
+  Ownercode nvarchar(20),
+  Contractcode nvarchar(30),
+  Catolorycode nvarchar(20),
+  yr int,
+  mth int,
+  ExpenseCode nvarchar(10),
+  Itemcode nvarchar(10),
+  basisCode nvarchar(10),
+  totalamt decimal(18,4),
+  totalcount decimal(18,4),
+  rate decimal(18,4),
+  checkflag nvarchar(1),
+  dt varchar(10),
+  deliveryarea nvarchar(20)
+);
+create table bd_owner_extotal_h (
+  id int identity(1,1) primary key,
+  Hdate varchar(10),
+  feecode nvarchar(30),
+  Warehousecode nvarchar(20),
+  Ownercode nvarchar(20),
+  Contractcode nvarchar(30),
+  yr int,
+  mth int,
+  totalamt decimal(18,4),
+  checkflag nvarchar(1),
+  htime varchar(8),
+  hman nvarchar(50)
+);
+-- 结算单号
+create table fee_code (
+  warehousecode nvarchar(20),
+  ordercode nvarchar(30),
+  orderdate varchar(10)
+);
+
+-- 绩效 (hz_jixiao): 各作业表及其 _backup, 按操作员汇总到 sm_performance
+
+create table wh_receipt_backup (
+  id int,
+  operatorcode nvarchar(50),
+  dodate varchar(10)
+);
+
+create table wh_pick_backup (
+  id int,
+  invcode nvarchar(50),
+  picknum decimal(18,4),
+  pickman nvarchar(50),
+  pickdate varchar(10),
+  clflag nvarchar(1)
+);
+
+create table wh_pickbz_h_backup (
+  id int,
+  invcode nvarchar(50),
+  picknum decimal(18,4),
+  pickman nvarchar(50),
+  pickdate varchar(10),
+  bzman nvarchar(50),
+  bzdate varchar(10),
+  clflag nvarchar(1)
+);
+
+create table wh_pickbz_b_backup (
+  id int,
+  fhman nvarchar(50),
+  fhdate varchar(10),
+  bzman nvarchar(50),
+  bzdate varchar(10),
+  clflag nvarchar(1)
+);
+
+create table wh_rechecktask_backup (
+  id int,
+  fhman nvarchar(50),
+  fhdate varchar(10)
+);
+
+create table wh_stock_checkvouch_backup (
+  id int,
+  ordercode nvarchar(50),
+  stockid int,
+  status nvarchar(1),
+  doman nvarchar(50),
+  dodate varchar(10)
+);
+-- 计费重量/体积 (每件)
+create function dbo.GetWeight_chargetype(@invcode nvarchar(50)) returns decimal(18,4) as
+begin return (select top 1 isnull(weight, 0) from bd_inventoryinfo where invcode = @invcode) end;
+create function dbo.GetVolume_chargetype(@invcode nvarchar(50)) returns decimal(18,4) as
+begin return (select top 1 isnull(volume, 0) from bd_inventoryinfo where invcode = @invcode) end;
+create table sm_performance_tmp (
+  warehousecode nvarchar(20),
+  yr int,
+  mth int,
+  pno nvarchar(50),
+  d_sample float,
+  d_receipt float,
+  d_instock float,
+  d_backreceipt float,
+  d_backinstock float,
+  d_packpick float,
+  d_bulkpick float,
+  d_packfh float,
+  d_bulkfh float,
+  d_shortpick float,
+  d_bz float,
+  d_secpick float,
+  d_packcheck float,
+  d_bulkcheck float,
+  d_movestockdown float,
+  d_movestockup float,
+  d_packpickweight float,
+  d_packpickvolume float,
+  d_secpickweight float,
+  d_movestockdownweight float,
+  d_movestockdownvolume float,
+  d_movestockupweight float,
+  d_movestockupvolume float
+);
+create table sm_performance (
+  id int identity(1,1) primary key,
+  warehousecode nvarchar(20),
+  yr int,
+  mth int,
+  pno nvarchar(50),
+  d_sample float,
+  d_receipt float,
+  d_instock float,
+  d_backreceipt float,
+  d_backinstock float,
+  d_packpick float,
+  d_bulkpick float,
+  d_packfh float,
+  d_bulkfh float,
+  d_shortpick float,
+  d_bz float,
+  d_secpick float,
+  d_packcheck float,
+  d_bulkcheck float,
+  d_movestockdown float,
+  d_movestockup float,
+  d_packpickweight float,
+  d_packpickvolume float,
+  d_secpickweight float,
+  d_movestockdownweight float,
+  d_movestockdownvolume float,
+  d_movestockupweight float,
+  d_movestockupvolume float,
+  hzdate varchar(10),
+  hztime varchar(10),
+  doman nvarchar(50)
+);
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_WorkHZ_NoLock','zh_cn','缺少汇总控制状态sm_hzlock,请检查');
+
+-- == 备份 / 表复制 / 质检 (J27 J28) ==
+-- 每日库存快照: wh_stock 的列加汇总日期
+create table wh_stock_everyday (
+  ID int,
+  warehousecode nvarchar(20),
+  ownercode nvarchar(20),
+  erp_warehouseid nvarchar(20),
+  areacode nvarchar(20),
+  storagecode nvarchar(30),
+  palletcode nvarchar(30),
+  invcode nvarchar(50),
+  num decimal(18,4),
+  tasknum decimal(18,4),
+  package decimal(18,4),
+  freezestatus nvarchar(1),
+  storagetype nvarchar(10),
+  producedate varchar(10),
+  expirydate varchar(10),
+  producenum nvarchar(50),
+  producenum_in nvarchar(50),
+  producenum_Pro nvarchar(50),
+  producenum_supplier nvarchar(50),
+  inbatch nvarchar(50),
+  qualitydaynum int,
+  custcode nvarchar(20),
+  containertype nvarchar(20),
+  ContainerCnt nvarchar(50),
+  ripeness nvarchar(20),
+  hzdate varchar(20)
+);
+
+-- 库存变动流水 (PrivateFunc.GetStockChangeSQL)
+
+-- 数据字典: defaultid 下 DefaultValue 的描述
+
+-- 数据备份设置 (DataBackUp, GetBackSql): 每行把 MainTable 超过 SaveDay 天的数据备份到 Childtable
+create table sys_DataConfig (
+  id int identity(1,1) primary key,
+  operationtype nvarchar(20),
+  GroupOrder int,
+  OperationOrder int,
+  status nvarchar(1),
+  MainTable nvarchar(100),
+  Childtable nvarchar(100),
+  SaveDay nvarchar(10),
+  DateColumn nvarchar(50),
+  IsDelete nvarchar(1),
+  MainTable_Sql nvarchar(1000),
+  MainTable_Link nvarchar(100),
+  MainTable_LinkColumn nvarchar(50),
+  LinkTable_Column nvarchar(50),
+  LinkTable_DateColumn nvarchar(50),
+  remark nvarchar(200),
+  LinkTable_Sql nvarchar(1000)
+);
+
+-- 单号池 (GetFinalBillCode): 类型 + 仓库 + yyyymmdd + 当天序号4位
+
+-- 货主调整单 (GetCopyStr 'D')
+
+-- 质检: billtype 0 等级检验(待检申请) / 1 成品检验; status 0 待检 / 1 完成
+
+create table QC_order_b (
+  id int identity(1,1) primary key,
+  ordercode nvarchar(50),
+  producenum nvarchar(50),
+  Y_invcode nvarchar(50),
+  A_invcode nvarchar(50),
+  N_invcode nvarchar(50),
+  num decimal(18,4),
+  containertype nvarchar(20),
+  ContainerCnt nvarchar(50),
+  erp_corp nvarchar(20),
+  erp_warehouseid nvarchar(20),
+  StockID int
+);
+-- 上传的图片: 访问地址 (PDAUpLoadUrl + img_o/ 或 img_m/) 与服务器上的文件
+create table sys_UpLoadFile (
+  id int identity(1,1) primary key,
+  warehousecode nvarchar(20),
+  ordercode nvarchar(50),
+  FilePath_O nvarchar(500),
+  FilePath_M nvarchar(500),
+  FilePath_Real_O nvarchar(500),
+  FilePath_Real_M nvarchar(500),
+  FileNames nvarchar(200),
+  UpLoadMan nvarchar(50),
+  UpLoadDate varchar(10),
+  UpLoadTime varchar(10),
+  UpWaveNo nvarchar(10)
+);
+-- 等级/成熟度转换记录
+create table wh_invinfochangelog (
+  ID int identity(1,1) primary key,
+  warehousecode nvarchar(20),
+  producenum nvarchar(50),
+  Y_invcode nvarchar(50),
+  N_invcode nvarchar(50),
+  Y_ripeness nvarchar(20),
+  N_ripeness nvarchar(20),
+  billtype nvarchar(1),
+  status nvarchar(1),
+  num decimal(18,4),
+  containertype nvarchar(20),
+  ContainerCnt nvarchar(50),
+  doman nvarchar(50),
+  dodate varchar(10),
+  dotime varchar(10),
+  createman nvarchar(50),
+  createdate varchar(10),
+  createtime varchar(10)
+);
+-- 等级分组: 同组商品为同一货品的不同等级
+create table bd_inventorygroup_dy (
+  groupcode nvarchar(20),
+  invcode nvarchar(50)
+);
+
+create function dbo.FormatStorageCode_Full(@storagecode nvarchar(30)) returns nvarchar(30) as
+begin return (@storagecode) end;
+create function dbo.getMainUnit(@invcode nvarchar(50), @warehousecode nvarchar(20)) returns nvarchar(20) as
+begin return (select top 1 unitcode from bd_inventoryinfo where invcode = @invcode) end;
 

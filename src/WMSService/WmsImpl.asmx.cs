@@ -183,6 +183,20 @@ namespace WMSService
 
         }
 
+        [WebMethod]
+        public string[] hz_jixiao(string p_warehousecode, string p_yr, string p_mth, string p_flag, string operatorcode, string doman, string DBNo, string Language)
+        {
+            var Hz = new HZ.绩效.hz_jixiao();
+            return Hz.DoHZ(p_warehousecode, p_yr, p_mth, p_flag, operatorcode, doman, DBNo, Language);
+        }
+
+        [WebMethod]
+        public string[] backup_info(string p_warehousecode, string DBNo)
+        {
+            var Hz = new HZ.备份.backup_info();
+            return Hz.DoHZ(p_warehousecode, DBNo);
+        }
+
         /// <summary>
         /// 生成移库任务
         /// </summary>
