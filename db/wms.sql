@@ -661,7 +661,6 @@ create table BD_AREAINFO (
   onepick nvarchar(1),
   shortname nvarchar(20),
   areatype nvarchar(100),
-  ownercode nvarchar(100),
   erp_warehouseid nvarchar(100),
   areatypecode nvarchar(100),
   downorder nvarchar(100)
@@ -905,11 +904,11 @@ create function dbo.GetERPStoreName_f(@erp_corp nvarchar(50), @erp_warehouseid n
 insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000074','0','未开始');
 insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000074','1','扫描中');
 insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000074','2','已确认');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_WarehouseCodeNotEmpty','zh_cn','仓库编码不能为空');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_WarehouseCodeNotEmpty','zh_cn','仓库号不能为空');
 
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_OrderTypeIsNotEmpty','zh_cn','单据类型不能为空');
 
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_clNotFound','zh_cn','未找到策略{0},请检查');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_clNotFound','zh_cn','未设定策略{0},请检查');
 
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_WarehouseNoCL','zh_cn','仓库{0}未设定策略,请检查');
 
@@ -3166,12 +3165,6 @@ create table wh_stock_checkdock_b_bom (
   pdnum decimal(18,4)
 );
 
-create table v_BomInfo (
-  BomCode nvarchar(50),
-  Invcode_f nvarchar(50),
-  Invcode_c nvarchar(50),
-  Num decimal(18,4)
-);
 
 create table v_stock_invsum (
   warehousecode nvarchar(20),

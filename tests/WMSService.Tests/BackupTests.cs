@@ -78,7 +78,7 @@ namespace WMSService.Tests
             Assert.Equal(new[] { "1", "今日已有备份库存，无需多次备份" }, Service.Call("DataBackUp_StockEveryDay", "userID", "bk", "DBNo", "0"));
             Assert.Equal("5.0000", Service.Sql("select cast(num as varchar) from wh_stock_everyday where storagecode='W27-01' and hzdate=convert(varchar(10),getdate(),120)")[0]);
 
-            Assert.Equal(new[] { "1", "策略079未设定,请检查" }, Service.Call("CheckStockEveryDay", "warehousecode", "W27", "userID", "bk", "DBNo", "0"));
+            Assert.Equal(new[] { "1", "未设定策略079,请检查" }, Service.Call("CheckStockEveryDay", "warehousecode", "W27", "userID", "bk", "DBNo", "0"));
             Service.Sql("insert into sm_strategyinfo(warehousecode,ownercode,strategycode,strategytype) values ('W27','','079','0')");
             string yesterday = DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd");
             Assert.Equal(new[] { "-1", yesterday + "的库存尚未备份，请联系管理员" }, Service.Call("CheckStockEveryDay", "warehousecode", "W27", "userID", "bk", "DBNo", "0"));

@@ -84,6 +84,7 @@ namespace WMSService.Tests
             Assert.Equal(new[] { "2", "后台正在汇总,请稍后再试" }, StartPickTask("Start_PickTask", "J7B", "P7B1"));
             Assert.Equal(new[] { "1", "仓库J7Z未设定策略,请检查" }, StartPickTask("Start_PickTask", "J7Z", "P7B1"));
             Assert.Equal("m", Service.Sql("select taskstatus from wh_pick where pickcode='P7B1'").Single());
+            Sql("update SM_HZLOCK set status='N' where warehousecode='J7B'");
         }
 
         [Fact]
@@ -189,7 +190,7 @@ namespace WMSService.Tests
                 "insert into wh_pickbz_b(pickcode,ordercode,warehousecode,invcode,ordernum,outnum,clflag,orderstatus,outtype,hdcodeb_id) values('B7H','SO7H','J7H','I1',5,0,'N','0','2',79)");
             string[] call = { "p_warehousecode", "J7H", "DBNo", "0", "Language", "zh_cn" };
 
-            Assert.Equal(new[] { "1", "未设定策略(055),请检查" }, Service.Call("HZ_CollectPickTask_BZ", call));
+            Assert.Equal(new[] { "1", "未设定策略055,请检查" }, Service.Call("HZ_CollectPickTask_BZ", call));
             Assert.Equal("N", Service.Sql("select status from SM_HZLOCK where warehousecode='J7H'").Single());
 
             Sql("insert into sm_strategyinfo(warehousecode,ownercode,strategycode,strategytype) values('J7H','','055','0')");
