@@ -158,6 +158,8 @@ def r_tokens(ts):
         t = ts[i]
         if t.k == 'str' and t.t[0] in 'Nn':
             t.t = t.t[1:]
+        elif t.k == 'str' and out and out[-1].t in ('=', '<>', '!=') and t.t.endswith(" '"):
+            t.t = t.t[:-1].rstrip(' ') + "'"  # = 'x  ': T-SQL compares strings without trailing blanks
         elif t.k == 'qid' and t.t[0] == '[':
             t.t = '"' + t.t[1:-1].replace('"', '""').lower() + '"'
         elif t.l == 'as' and i + 1 < len(ts) and ts[i + 1].k == 'str' and ts[i + 1].t[-1] == "'":
@@ -170,7 +172,22 @@ def r_tokens(ts):
             i += 1
             continue
         elif is_call(ts, i, 'isnull'):
+            e = close(ts, i + 1)
+            args = split_at(ts[i + 2:e], lambda x: x.t == ',')
+            if len(args) == 2 and [x.t for x in args[1]] == ["''"] and e + 2 < len(ts) and \
+                    ts[e + 1].t in ('=', '<>', '!=', '<', '>', '<=', '>=') and (ts[e + 2].k == 'num' or ts[e + 2].t == '-'):
+                # ISNULL(x, '') compared with a number: T-SQL turns '' into 0
+                ts[e + 2].sp = True  # `!=-1` would read as the operator `!=-`
+                ts[i:e + 1] = T("coalesce(nullif((") + args[0] + T(")::text, ''), '0')")
+                continue
             t.t = 'coalesce'
+            alt = split_at(ts[i + 2:close(ts, i + 1)], lambda x: x.t == ',')[-1]
+            if len(alt) == 1 and alt[0].k == 'num':  # ISNULL takes x's type: a number literal goes in quoted
+                alt[0].k, alt[0].t = 'str', "'%s'" % alt[0].t
+        elif is_call(ts, i, 'getdatetime') and ts[i + 2].l == "'datetime'" and ts[i + 3].t == ')':
+            out += ts[i:i + 4] + T('::timestamp')  # its varchar goes into datetime columns, as SQL Server converts it
+            i += 4
+            continue
         elif (t.t == '(' or t.l == 'with') and i + 2 < len(ts) and \
                 (ts[i + 1].l in HINTS or (ts[i + 1].t == '(' and ts[i + 2].l in HINTS)):
             j = i + (t.t != '(')
@@ -257,8 +274,45 @@ def r_convert_cast(ts):
     return ts
 
 
+TEXT_CALLS = {'substring', 'left', 'right', 'ltrim', 'rtrim', 'upper', 'lower', 'replace'}
+
+
+def r_case_types(ts):
+    """CASE whose results mix text calls (substring(..)) and numbers: T-SQL turns the text into the number."""
+    i = 0
+    while i < len(ts):
+        if ts[i].l == 'case':
+            spans, start, d, c = [], None, 0, 0
+            for j in range(i + 1, len(ts)):
+                d += {'(': 1, ')': -1}.get(ts[j].t, 0)
+                w = ts[j].l if d == 0 and ts[j].k == 'id' else None
+                if w == 'case' or (w == 'end' and c):
+                    c += 1 if w == 'case' else -1
+                elif c == 0 and w in ('when', 'then', 'else', 'end'):
+                    if start is not None:
+                        spans.append((start, j))
+                    start = j + 1 if w in ('then', 'else') else None
+                    if w == 'end':
+                        break
+            kinds = []
+            for a, b in spans:
+                while b - a > 1 and ts[a].t == '(' and close(ts, a) == b - 1:
+                    a, b = a + 1, b - 1
+                x = ts[a:b]
+                text = len(x) > 1 and x[0].l in TEXT_CALLS and x[1].t == '(' and close(x, 1) == len(x) - 1
+                num = len(split_at(x, lambda t: t.t in ('*', '/', '%'))) > 1 or (len(x) == 1 and x[0].k == 'num')
+                kinds.append('text' if text else 'num' if num else '')
+            if 'text' in kinds and 'num' in kinds:
+                for (a, b), k in reversed(list(zip(spans, kinds))):
+                    if k == 'text':
+                        ts[a:b] = T('cast(') + ts[a:b] + T('as numeric)')
+        i += 1
+    return ts
+
+
 def r_xmlpath(ts):
-    """(SELECT x + ',' FROM .. FOR XML PATH('')) -> (SELECT string_agg((x)::text, '') FROM ..)."""
+    """(SELECT x + ',' FROM .. FOR XML PATH('')) -> (SELECT string_agg((x)::text, '') FROM ..);
+    standing alone it returns no row when no row matches, as SQL Server does."""
     i = 0
     while i < len(ts):
         if [t.l for t in ts[i:i + 6]] == ['for', 'xml', 'path', '(', "''", ')']:
@@ -277,6 +331,8 @@ def r_xmlpath(ts):
             body = ts[s + 1 + len(dist):f] if f else ts[s + 1 + len(dist):end]
             agg = T('string_agg(') + dist + T('(') + body + T(')::text') + T(",''") + order + T(')')
             rest = ts[f:end] if f else []
+            if not any(t.l in ('group', 'having') for t in rest):
+                rest = rest + T('HAVING count(*) > 0')  # no rows in, no row out (NULL as a subquery)
             ts[s:i + 6] = [ts[s]] + agg + rest
         i += 1
     return ts
@@ -419,6 +475,7 @@ def col_def(d):
     d = [t for t in d if t.l not in ('clustered', 'nonclustered', 'rowguidcol')]
     if not d or d[0].l in ('constraint', 'primary', 'unique', 'foreign', 'check', 'index'):
         return [t for t in d if t.l not in ('asc', 'desc')]
+    d[0].sp = True
     e = type_span(d, 1)
     out, i = d[:1] + map_type(d[1:e]), e
     while i < len(d):
@@ -442,6 +499,26 @@ def r_function(ts):
     pos = {x[0].l: '$%d' % (n + 1) for n, x in enumerate(params)}
     ptypes = [map_type(x[1 + (x[1].l == 'as'):type_span(x, 1 + (x[1].l == 'as'))]) for x in params]
     r = find0(ts, {'returns'}, e + 1)
+    k = find0(ts, {'return'}, r + 2) if ts[r + 1].l == 'table' else None
+    if k is not None and ts[(find0(ts, {'from'}, k + 2) or 1) - 1].t == '*':  # inline table function RETURNS TABLE AS RETURN (SELECT * FROM t ..) -> SETOF t
+        body = [Tok('id', pos[t.l], t.sp) if t.k == 'var' and t.l in pos else t for t in ts[k + 2:close(ts, k + 1)]]
+        f = find0(body, {'from'}) + 1
+        tbl = body[f:f + 3] if body[f + 1].t == '.' else body[f:f + 1]
+        sig = sum([(T(',') if n else []) + pt for n, pt in enumerate(ptypes)], [])
+        return T('CREATE OR REPLACE FUNCTION') + name + T('(') + sig + T(') RETURNS SETOF') + tbl + \
+            T('LANGUAGE sql AS $tsqlfn$') + rewrite_stmt(body) + T('$tsqlfn$')
+    if ts[r + 1].k == 'var' and ts[r + 2].l == 'table':  # RETURNS @t TABLE (cols) .. INSERT INTO @t <select> RETURN
+        ce = close(ts, r + 3)
+        cols = []
+        for n, c in enumerate(split_at(ts[r + 4:ce], lambda t: t.t == ',')):
+            cols += (T(',') if n else []) + col_def(c)
+        i0 = next(i for i in range(ce, len(ts)) if ts[i].k == 'var' and ts[i].l == ts[r + 1].l) + 1
+        body = [Tok('id', pos[t.l], t.sp) if t.k == 'var' and t.l in pos else t for t in ts[i0:find0(ts, {'return'}, i0)]]
+        sig = []
+        for n, pt in enumerate(ptypes):
+            sig += (T(',') if n else []) + pt
+        return T('CREATE OR REPLACE FUNCTION') + name + T('(') + sig + T(') RETURNS TABLE (') + cols + \
+            T(') LANGUAGE sql AS $tsqlfn$') + rewrite_stmt(body) + T('$tsqlfn$')
     rt_end = type_span(ts, r + 1)
     rtype = map_type(ts[r + 1:rt_end])
     k = find0(ts, {'return'}, rt_end)
@@ -450,11 +527,29 @@ def r_function(ts):
         body = body[:-1]
     body = [Tok('id', pos[t.l], t.sp) if t.k == 'var' and t.l in pos else t for t in body]
     body = rewrite_stmt(body)
+    head = 'LANGUAGE sql AS $tsqlfn$ SELECT'
+    if ts[r + 1].l == 'table':  # inline table function: RETURNS TABLE AS RETURN (SELECT x AS a, ..)
+        body = body[1:-1] if body[0].t == '(' else body
+        items = split_at(body[1:find0(body, {'from'}, 1) or len(body)], lambda t: t.t == ',')
+        rtype, head = T('TABLE(%s)' % ', '.join('%s text' % it[-1].t for it in items)), 'LANGUAGE sql AS $tsqlfn$'
     sig = []
     for n, pt in enumerate(ptypes):
         sig += (T(',') if n else []) + pt
     return T('CREATE OR REPLACE FUNCTION') + name + T('(') + sig + T(') RETURNS') + rtype + \
-        T('LANGUAGE sql AS $tsqlfn$ SELECT') + body + T('$tsqlfn$')
+        T(head) + body + T('$tsqlfn$')
+
+
+def r_insert_cols(ts):
+    """INSERT INTO t (a.col, ..): T-SQL ignores a prefix on a name in the column list."""
+    if [t.l for t in ts[:2]] == ['insert', 'into']:
+        i = 2
+        while i + 2 < len(ts) and ts[i + 1].t == '.':
+            i += 2
+        if i + 1 < len(ts) and ts[i + 1].t == '(':
+            e = close(ts, i + 1)
+            cols = [t for k, t in enumerate(ts[i + 2:e]) if t.t != '.' and ts[i + 3 + k].t != '.']
+            ts[i + 2:e] = cols
+    return ts
 
 
 def r_exec(ts):
@@ -493,7 +588,7 @@ def r_procedure(ts):
 
 def rewrite_stmt(ts):
     """All statement-level rules, for one statement's tokens."""
-    for rule in (r_xmlpath, r_top, r_convert_cast, r_update_from, r_create_table):
+    for rule in (r_xmlpath, r_top, r_convert_cast, r_case_types, r_insert_cols, r_update_from, r_create_table):
         ts = rule(ts)
     return ts
 
@@ -581,6 +676,9 @@ def render_stmt(st, plpgsql=False):
     words = [t.l for t in st[:2]] + ['', '']
     if words[0] == 'set' and words[1] in DROP_SET:
         return ''
+    if words[0] == 'set' and words[1] == 'lock_timeout':  # SET LOCK_TIMEOUT ms (-1: wait for ever)
+        v = render(st[2:]).replace(' ', '')
+        return 'SET lock_timeout = %s' % ('0' if v == '-1' else v) + (';' if plpgsql else '')
     if words[0] in ('begin', 'commit', 'rollback') and words[1] in ('tran', 'transaction', 'work', '') and \
             (len(st) <= 2 or words[0] != 'begin'):  # BEGIN TRAN, COMMIT TRAN name
         sql = words[0].upper()
@@ -676,6 +774,8 @@ def recv_exact(sock, n):
 
 # psqlODBC itself replaces "@@IDENTITY" and the character after it with NULL or currval('seq'::regclass)
 ODBC_IDENTITY = re.compile(r"(?i)\bselect\s+(?:NULL|currval\('[^']*'::regclass\))(?=as\s|\s*(?:;|$))")
+# ... after looking up the table it last saw inserted into, quoted as the INSERT spelled it (case folded here)
+ODBC_TABLE = re.compile(r"""(?<=c\.oid=')"([^"']*)"(?='::regclass)""")
 
 
 # psqlODBC's own look-up of the table of an INSERT before "@@IDENTITY" quotes the name as the INSERT spelled it
@@ -690,6 +790,7 @@ def rewrite_query(sql, conn):
         conn.names = query_case(ts)
         if any(t.l == 'table' for t in ts[:3]):
             learn_schema(sql)
+        sql = ODBC_TABLE.sub(lambda m: '"%s"' % m.group(1).lower(), sql)
         new = translate(ODBC_IDENTITY.sub('select lastval() ', sql))
     except Exception as e:  # a statement no rule understands goes to PostgreSQL as it came
         new = sql
