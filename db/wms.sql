@@ -3710,8 +3710,6 @@ create function dbo.getMainUnit(@invcode nvarchar(50), @warehousecode nvarchar(2
 begin return (select top 1 unitcode from bd_inventoryinfo where invcode = @invcode) end;
 
 -- == 收货、入库单、上架、箱码扫描 (J15-J19) ==
-
-
 -- 入库订单
 alter table po_order_h add tmswaveno nvarchar(100);
 alter table po_order_b add storenum decimal(18,4);
@@ -3812,8 +3810,6 @@ create table bd_receivingdifference (
   warehousecode nvarchar(100),
   remark nvarchar(500)
 );
-
-
 -- 托盘
 alter table BD_PALLETINFO add releaseman nvarchar(100);
 alter table BD_PALLETINFO add releasetime nvarchar(100);
@@ -3842,25 +3838,18 @@ alter table wh_instock_detail add num decimal(18,4);
 alter table wh_instock_detail add dodate nvarchar(100);
 alter table wh_instock_detail add dotime nvarchar(100);
 alter table wh_stock add default '' for palletcode;
-
 -- 库区
 alter table BD_AREAINFO add areashortname nvarchar(100);
 -- 分步式收货(@filetype Y)与快速收货能否同用: @istodo 1 通用; 否则单号已有快速收货记录(直接写成状态1)时为 N
 create function dbo.CheckReceiptType(@mergecode nvarchar(100), @filetype nvarchar(10), @istodo nvarchar(10)) returns nvarchar(1) as begin return (case when @istodo = '1' or not exists (select 1 from wh_receipt where mergecode = @mergecode and status = '1' and isnull(confirmman, '') = '') then 'Y' else 'N' end) end;
-
-
 -- 移库补货任务 (上架校检读)
 alter table WH_TASK_MOVEGOODS add default '' for tpalletcode;
-
-
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_RealNumBiggerThanOrderNum','zh_cn','实收数量大于订单数量,请检查');
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_OrderIsNotExistInv','zh_cn','订单中不存在该商品,请检查');
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_StorageERPNotSameToOrder','zh_cn','库位所属ERP仓库与订单不一致,请检查');
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_MergeCodeNotExists','zh_cn','合单号:{0}在系统中找不到,请检查');
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_SubmitSuccess','zh_cn','提交成功');
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Public_UnqualifiedReasonNotExist','zh_cn','仓库{0}未维护不合格原因,请检查');
-
-
 -- 单据类型
 alter table bd_billtype_b add isproducenum nvarchar(100);
 alter table bd_billtype_b add autoloadnum nvarchar(100);
@@ -3992,7 +3981,6 @@ create table po_final_b (
   ylbz nvarchar(100),
   ylpc nvarchar(100)
 );
-
 -- 入库单是否按批次分单: 单据类型的 isproducenum
 create function dbo.GetFinal_IsProduceNum(@ordertype nvarchar(100), @billtype nvarchar(100)) returns nvarchar(1) as begin return (select isnull(max(isproducenum), 'N') from bd_billtype_b where billtype = @ordertype and billid = @billtype) end;
 -- 订单是否收完: 每行入库数量不小于订单数量时为 1
@@ -4116,10 +4104,8 @@ create table po_final_b_backup (
   producedate nvarchar(100),
   num decimal(18,4)
 );
-
 -- 出库订单 (复核读写)
 alter table so_order_h add orderstatus nvarchar(100);
-
 -- 客户物流属性
 create table bd_customer_property (
   ID int identity(1,1) primary key,
@@ -4140,7 +4126,6 @@ create table wh_producenuminfo_2096 (
   addtime nvarchar(100)
 );
 create function dbo.getCustIssample(@custcode nvarchar(100), @warehousecode nvarchar(100)) returns nvarchar(10) as begin return (select isnull(max(issample), '0') from bd_customer_property where custcode = @custcode and warehousecode = @warehousecode) end;
-
 -- 差异回库上架明细
 create table wh_pickbz_b_detail (
   id int,
@@ -4248,9 +4233,7 @@ create table bd_zrzx (
   code nvarchar(100),
   name nvarchar(100)
 );
-
 create function dbo.Getqualityday(@invcode nvarchar(100)) returns decimal(18,4) as begin return (select max(qualitydaynum) from bd_inventoryinfo where invcode = @invcode) end;
-
 -- 温室组盘状态
 insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000115','0','待称重');
 insert into sys_default(defaultid,DefaultValue,Defaultdesc) values('00000115','1','已称重');
@@ -4267,10 +4250,6 @@ create table wh_palletunion_b (
 );
 create function dbo.getinvoverchargenum(@invcode nvarchar(100), @warehousecode nvarchar(100)) returns decimal(18,4) as begin return (select isnull(max(overchargenum), 0) from bd_inventory_property where invcode = @invcode and warehousecode = @warehousecode) end;
 create function dbo.getstoragearea(@storagecode nvarchar(100)) returns nvarchar(100) as begin return (select max(areacode) from bd_storageinfo where storagecode = @storagecode) end;
-
-
-
-
 alter table SO_FINAL_B add inventorygroup nvarchar(50);
 alter table SO_FINAL_B add yinvcode nvarchar(50);
 -- 无单领料
