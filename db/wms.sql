@@ -260,7 +260,7 @@ create view v_Receipt_Status0 as select * from wh_receipt where status = '0';
 create function dbo.getinvname(@invcode nvarchar(50)) returns nvarchar(200) as
 begin return (select top 1 invname from bd_inventoryinfo where invcode = @invcode) end;
 create function dbo.getpackage(@invcode nvarchar(50)) returns decimal(18,4) as
-begin return (select top 1 package from bd_inventoryinfo where invcode = @invcode) end;
+begin return (isnull((select top 1 package from bd_inventoryinfo where invcode = @invcode), 1)) end;
 create function dbo.GetInvZpNum(@invcode nvarchar(50)) returns decimal(18,4) as
 begin return (select top 1 zpnum from bd_inventoryinfo where invcode = @invcode) end;
 create function dbo.getunitname(@unitcode nvarchar(20)) returns nvarchar(50) as
@@ -928,7 +928,7 @@ insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_MoveTa
 
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_IsRunning','zh_cn','后台正在汇总,请稍后再试');
 
-create function dbo.getdatetime(@type varchar(10)) returns varchar(10) as begin return (case when @type = 'date' then convert(varchar(10),getdate(),120) else convert(varchar(8),getdate(),108) end) end;
+create function dbo.getdatetime(@type varchar(10)) returns varchar(19) as begin return (case @type when 'date' then convert(varchar(10),getdate(),120) when 'time' then convert(varchar(8),getdate(),108) else convert(varchar(19),getdate(),120) end) end;
 -- == 出库: 任务启动/回滚/回收/出库单/差异 (J06-J10) ==
 -- 汇总控制锁: lockcode 01 任务启动, 02 出库回收, 03 生成出库单, 07 播种启动, 08 播种回收, 09 差异, 11 播种出库单, 13 任务回滚
 
