@@ -11,7 +11,7 @@ namespace WMSService.Tests
     {
         static readonly string[] Lang = { "DBNo", "0", "Language", "zh_cn" };
 
-        /// <summary>Warehouse wh with area A1, one location per code and stock of item wh+"I" in each.</summary>
+        /// <summary>Warehouse wh with area A1, one location per code (its short name, which the RF task lists show, the code too) and stock of item wh+"I" in each.</summary>
         static void Seed(string wh, params (string storage, int num)[] stock)
         {
             Service.Sql("insert into sm_hzlock (lockcode,lockname,status,warehousecode) values ('05','盘点任务汇总','N','" + wh + "');"
@@ -23,8 +23,8 @@ namespace WMSService.Tests
                 + "insert into bd_ownerinfo (ownercode,ownername,bd_status) values ('" + wh + "O','货主','N')");
             foreach (var s in stock)
             {
-                Service.Sql("insert into bd_storageinfo (warehousecode,storagecode,areacode,toolcode,storagetype,ownercode,freezestatus,freezetype) values ('"
-                    + wh + "','" + s.storage + "','A1','T1','01','" + wh + "O','0','');"
+                Service.Sql("insert into bd_storageinfo (warehousecode,storagecode,shortname,areacode,toolcode,storagetype,ownercode,freezestatus,freezetype) values ('"
+                    + wh + "','" + s.storage + "','" + s.storage + "','A1','T1','01','" + wh + "O','0','');"
                     + "insert into wh_stock (ownercode,warehousecode,areacode,storagecode,palletcode,storagetype,invcode,num,tasknum,package,producedate,expirydate,producenum,freezestatus,erp_warehouseid) values ('"
                     + wh + "O','" + wh + "','A1','" + s.storage + "','','01','" + wh + "I'," + s.num + ",0," + s.num + ",'2026-01-01','2027-01-01','P1','0','E1')");
             }
