@@ -56,7 +56,8 @@ create table bd_inventoryinfo (
   qualitydaynum int,
   barcode nvarchar(50),
   drawingno nvarchar(100),
-  volume decimal(18,4)
+  volume decimal(18,4),
+  inventorygroup nvarchar(100)
 );
 
 -- 商品物流属性(按仓库)
@@ -88,7 +89,12 @@ create table BD_INVENTORY_PROPERTY (
   safenum decimal(18,4),
   ownercode nvarchar(20),
   minnum decimal(18,4),
-  maxnum decimal(18,4)
+  maxnum decimal(18,4),
+  issample nvarchar(100),
+  samplenum decimal(18,4),
+  unqualifiedrate decimal(18,4),
+  isovercharge nvarchar(100),
+  overchargenum decimal(18,4)
 );
 
 -- 计量单位
@@ -239,7 +245,7 @@ create view v_BomInfo as
 
 -- 组盘(收货)
 create table wh_receipt (
-  id int identity(1,1) primary key,
+  id int identity(1,1),
   warehousecode nvarchar(50),
   mergecode nvarchar(50),
   invcode nvarchar(50),
@@ -253,7 +259,47 @@ create table wh_receipt (
   storagecode nvarchar(50),
   iscross nvarchar(2),
   operatorcode nvarchar(50),
-  dodate varchar(10)
+  dodate varchar(10),
+  barcode nvarchar(100),
+  ordernum decimal(18,4),
+  expirydate nvarchar(100),
+  producedate nvarchar(100),
+  producenum nvarchar(100),
+  ownercode nvarchar(100),
+  erp_corp nvarchar(100),
+  receipttype nvarchar(100),
+  dotime nvarchar(100),
+  inbatch nvarchar(100),
+  billtype nvarchar(100),
+  orderbid decimal(18,4),
+  producenum_in nvarchar(100),
+  producenum_pro nvarchar(100),
+  producenum_supplier nvarchar(100),
+  confirmman nvarchar(100),
+  confirmdate nvarchar(100),
+  confirmtime nvarchar(100),
+  instockman nvarchar(100),
+  instockdate nvarchar(100),
+  instocktime nvarchar(100),
+  tmppalletcode nvarchar(100),
+  ordercode nvarchar(100),
+  deptno nvarchar(100),
+  zrzxcode nvarchar(100),
+  custcode_out nvarchar(100),
+  isgreenhouse nvarchar(100),
+  boxrule decimal(18,4),
+  boxcnt decimal(18,4),
+  erpreceipttype nvarchar(100),
+  ylly nvarchar(100),
+  ylbz nvarchar(100),
+  ylpc nvarchar(100),
+  zjflag nvarchar(100),
+  containertype nvarchar(100),
+  containercnt decimal(18,4),
+  ripeness nvarchar(100),
+  yinvcode nvarchar(100),
+  inventorygroup nvarchar(100),
+  unionflag nvarchar(100)
 );
 create view v_Receipt_Status0 as select * from wh_receipt where status = '0';
 
@@ -663,11 +709,11 @@ create table BD_AREAINFO (
   areatype nvarchar(100),
   erp_warehouseid nvarchar(100),
   areatypecode nvarchar(100),
-  downorder nvarchar(100)
+  downorder nvarchar(100),
+  areashortname nvarchar(100)
 );
 
 -- 库位
-
 -- ERP 账套仓库与 WMS 区域的对应
 create table BD_ERPSTORETOAREA (
   warehousecode nvarchar(50),
@@ -680,28 +726,27 @@ create table BD_ERPSTORETOAREA (
 );
 
 -- ERP 仓库
-
 -- 托盘
 create table BD_PALLETINFO (
   palletcode nvarchar(50),
   usestatus varchar(1),
   ID int identity(1,1),
-  warehousecode nvarchar(20)
+  warehousecode nvarchar(20),
+  releaseman nvarchar(100),
+  releasetime nvarchar(100)
 );
 
 -- 计量单位
-
 -- 商品
-
 -- 条码
 create table bd_barcodeinfo (
   barcode nvarchar(100),
   invcode nvarchar(50),
-  ID int identity(1,1)
+  ID int identity(1,1),
+  isyl nvarchar(100)
 );
 
 -- 商品在仓库的物流属性
-
 -- 物流分类
 create table BD_LOGICLASS_CATEGORY (
   warehousecode nvarchar(50),
@@ -724,7 +769,6 @@ create table sys_default (
 );
 
 -- 库存
-
 -- 库存变化
 create table wh_stock_changeinfo (
   ID int identity(1,1) primary key,
@@ -758,7 +802,7 @@ create table wh_stock_changeinfo (
 
 -- 待上架 (上架校验读)
 create table WH_INSTOCK (
-  ID int identity(1,1) primary key,
+  ID int identity(1,1),
   warehousecode nvarchar(50),
   ownercode nvarchar(50),
   storagecode nvarchar(50),
@@ -781,7 +825,17 @@ create table WH_INSTOCK (
   erp_corp nvarchar(20),
   erp_warehouseid nvarchar(20),
   inbatch nvarchar(50),
-  ordertype nvarchar(100)
+  ordertype nvarchar(100),
+  receiptid decimal(18,4),
+  mergecode nvarchar(100),
+  realnum decimal(18,4),
+  operatorcode nvarchar(100),
+  bdotime nvarchar(100),
+  edotime nvarchar(100),
+  realstoragecode nvarchar(100),
+  tmppalletcode nvarchar(100),
+  receiptdate nvarchar(100),
+  receipttime nvarchar(100)
 );
 
 -- 移库补货任务 (status: m 待启动, 0 已启动, 1 已领取, 2 已下架, 3 已完成, X 已取消)
@@ -931,16 +985,16 @@ insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_IsRunn
 create function dbo.getdatetime(@type varchar(10)) returns varchar(19) as begin return (case @type when 'date' then convert(varchar(10),getdate(),120) when 'time' then convert(varchar(8),getdate(),108) else convert(varchar(19),getdate(),120) end) end;
 -- == 出库: 任务启动/回滚/回收/出库单/差异 (J06-J10) ==
 -- 汇总控制锁: lockcode 01 任务启动, 02 出库回收, 03 生成出库单, 07 播种启动, 08 播种回收, 09 差异, 11 播种出库单, 13 任务回滚
-
 -- 业务策略 (strategycode -> strategytype)
-
 create table bd_customerinfo (
   ID int identity(1,1),
   custcode nvarchar(50),
   custname nvarchar(200),
   pym nvarchar(200),
   type nvarchar(100),
-  platcode nvarchar(100)
+  platcode nvarchar(100),
+  ownercode nvarchar(100),
+  fdeptproperty nvarchar(100)
 );
 
 create table bd_billtype_b (
@@ -957,7 +1011,12 @@ create table bd_billtype_b (
   iszlfl nvarchar(100),
   ISZZCX nvarchar(100),
   isfhcy nvarchar(100),
-  ctrflag nvarchar(100)
+  ctrflag nvarchar(100),
+  isproducenum nvarchar(100),
+  autoloadnum nvarchar(100),
+  isbased nvarchar(100),
+  ischeckproducenumrule nvarchar(100),
+  isonereceipt nvarchar(100)
 );
 
 create table so_order_h (
@@ -1037,7 +1096,8 @@ create table so_order_h (
   IsReFlag nvarchar(100),
   IsFromERP nvarchar(100),
   hz_date nvarchar(100),
-  hz_time nvarchar(100)
+  hz_time nvarchar(100),
+  orderstatus nvarchar(100)
 );
 
 create table so_order_b (
@@ -1425,7 +1485,11 @@ create table wh_pickbz_b (
   producenum_supplier nvarchar(50),
   fhman nvarchar(50),
   fhdate varchar(10),
-  bzdate varchar(10)
+  bzdate varchar(10),
+  upnum decimal(18,4),
+  producedate nvarchar(100),
+  expirydate nvarchar(100),
+  producenum nvarchar(100)
 );
 
 create table bd_bzwareinfo (
@@ -1466,7 +1530,6 @@ create table WH_RECHECKTASK (
 );
 
 -- 上架任务
-
 -- 出库预处理明细 (回收回写) 与出库单
 create table so_order_preprocess_b (
   ID int identity(1,1) primary key,
@@ -1560,7 +1623,9 @@ create table SO_FINAL_B (
   FDiscountRate decimal(18,4),
   FTaxNetPrice decimal(18,4),
   projectid nvarchar(50),
-  requirdate nvarchar(10)
+  requirdate nvarchar(10),
+  inventorygroup nvarchar(50),
+  yinvcode nvarchar(50)
 );
 
 create table so_final_ordercode (
@@ -1634,7 +1699,6 @@ create function dbo.trim(@s nvarchar(4000)) returns nvarchar(4000) as begin retu
 
 -- 拼音码: 平台无拼音表时取原文
 create function dbo.fn_GetPy(@s nvarchar(4000)) returns nvarchar(4000) as begin return (@s) end;
-
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_ZGRWHZ_NoLock','zh_cn','缺少出库任务启动的汇总控制状态sm_hzlock--01,请检查');
 
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_BZTaskStart_NoLock','zh_cn','缺少播种任务启动的汇总控制状态sm_hzlock--07,请检查');
@@ -1648,7 +1712,6 @@ insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_H
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_TaskStatusNotRight','zh_cn','任务状态不合理,请刷新页面,重新操作');
 
 -- == RF 拣选/播种/按单拣选/复核集货 (J11-J14) ==
-
 create table Sys_UserInfo (
   ID int identity(1,1),
   operatorcode nvarchar(50),
@@ -1667,9 +1730,7 @@ create table sm_pickarea (
 );
 
 -- 商品物流属性
-
 -- 库存变动记录 (GetStockChangeSQL)
-
 -- 复核任务占用
 create table WH_RECHECKTASK_OCCUPY (
   ID int identity(1,1) primary key,
@@ -1786,11 +1847,8 @@ create function dbo.GetFinalBillCode(@type nvarchar(10), @warehousecode nvarchar
 create function dbo.getOwner_analyzing(@ownercode nvarchar(50), @barcode nvarchar(200)) returns table as return (select '0' as flag, @barcode + '@$@@$@' as info);
 -- == 出库: 订单接收、订单取消 (J03, J04) ==
 -- 汇总控制锁 (SetLock/GetLock, lockcode '12' 订单接收, '14' 订单取消, ...)
-
 -- 仓库策略 (GetSm_StrategyInfo*): strategycode 策略编号, strategytype 策略值
-
 -- 出库订单接收(ERP下发原单)
-
 -- 出库订单接收明细
 create table so_order_b_receive (
   ID int identity(1,1) primary key,
@@ -1848,29 +1906,17 @@ create table so_order_b_receive (
 );
 
 -- 出库订单(订单池)
-
 -- 出库订单明细
-
 -- 订单状态跟踪
-
 -- 订单操作记录 (GetOrderOpationSQL)
-
 -- 单据类型: billtype 'S'/'T' 出库类, billid 单据类型编号
-
 -- 客商
-
 -- 货主
-
 -- 仓库
-
 -- 商品主档
-
 -- 商品物流属性
-
 -- ERP账套、ERP库区与WMS库区对应
-
 -- ERP仓库
-
 -- T+1品类
 create table sm_category_t (
   ID int identity(1,1) primary key,
@@ -1887,13 +1933,9 @@ create table bd_groupweek (
 );
 
 -- ERP订单取消请求 (flag 'N'/空 待处理, 'Y' 已处理)
-
 -- 合单(波次)
-
 -- 出库单
-
 -- 出库单明细
-
 -- 订单撤销记录
 create table so_order_cancelLog (
   ID int identity(1,1) primary key,
@@ -1907,7 +1949,6 @@ create table so_order_cancelLog (
 );
 
 -- 拣货任务
-
 -- 拣货任务明细
 create table wh_short_pick_detail (
   ID int identity(1,1) primary key,
@@ -2020,7 +2061,7 @@ create table wh_SoOrder_PushLog (
 
 -- 入库订单
 create table po_order_h (
-  ID int identity(1,1) primary key,
+  ID int identity(1,1),
   warehousecode nvarchar(100),
   ownercode nvarchar(100),
   ordercode nvarchar(100),
@@ -2053,12 +2094,13 @@ create table po_order_h (
   fordercount decimal(18,4),
   receivetdate nvarchar(100),
   receivettime nvarchar(100),
-  filename nvarchar(100)
+  filename nvarchar(100),
+  tmswaveno nvarchar(100)
 );
 
 -- 入库订单明细
 create table po_order_b (
-  ID int identity(1,1) primary key,
+  ID int identity(1,1),
   ordercode nvarchar(100),
   invcode nvarchar(100),
   invname nvarchar(100),
@@ -2081,7 +2123,11 @@ create table po_order_b (
   samplestatus nvarchar(100),
   taxprice decimal(18,4),
   taxrate decimal(18,4),
-  filename nvarchar(100)
+  filename nvarchar(100),
+  storenum decimal(18,4),
+  def nvarchar(100),
+  invshortname nvarchar(100),
+  bomcode_b nvarchar(100)
 );
 
 -- 商品名称、规格
@@ -2099,23 +2145,41 @@ create function dbo.getwarehousename_f(@warehousecode nvarchar(100)) returns nva
   return (select top 1 warehousename from bd_warehouseinfo where warehousecode = @warehousecode) end;
 -- 提示信息 (订单接收、出库任务汇总)
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_DDJS_NoLock','zh_cn','缺少订单接收的汇总控制状态sm_hzlock--12,请检查');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_RKDDJS_NoLock','zh_cn','缺少入库订单接收的汇总控制状态sm_hzlock,请检查');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_DDJS_QueryLockError','zh_cn','查询汇总控制状态出错,sql语句:{0} 原因:{1}');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_OrderAnalysis_NoLock','zh_cn','缺少订单分析的汇总控制状态sm_hzlock,请检查');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_BZTaskHZ_NoLock','zh_cn','缺少播种任务汇总的汇总控制状态sm_hzlock,请检查');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_OrderCodeNotEmpty','zh_cn','单号不能为空');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_NoData','zh_cn','没有需要汇总的数据');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_InvNotExist','zh_cn','商品{0}不存在');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_InvPropertyNotExist','zh_cn','商品{0}未维护物流属性');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_OwnerToAreaNotExist','zh_cn','货主{0}与ERP库区{1}未维护对应库区');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_AreaInfoNotAll','zh_cn','库区{0}信息不完整');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_CustFHKNotexist','zh_cn','客户{0}未维护发货口');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_CustPSLXNotexist','zh_cn','客户{0}未维护配送路线');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_OrderTypeIsCYCK','zh_cn','单据类型{0}不允许差异出库,库存不足不能汇总');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_OrderTypeIsDateNotExist','zh_cn','单据类型的出库日期控制未维护');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_NoBLArea','zh_cn','没有补零库区');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_NoBLStorage','zh_cn','没有补零库位');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_NoBZstorage','zh_cn','没有播种库位');
+
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_BLStorageNotZero','zh_cn','补零库位不为空');
 
 -- BOM: 父件 invcode_f, 子件 invcode_c 与用量 num
@@ -2483,9 +2547,7 @@ create table so_order_b_pre (
 );
 
 -- 货主转移单
-
 -- 货主转移单明细
-
 -- 接单时间阈值
 create table sm_ordertime (
   ID int identity(1,1) primary key,
@@ -2521,7 +2583,6 @@ create function dbo.getSO_PushOrderCode(@o_ordercode nvarchar(100)) returns nvar
 
 -- == 出库: 订单分析、任务汇总 (J05) ==
 -- 合单明细
-
 -- 合单单号流水
 create table so_orderpool_ordercode (
   ID int identity(1,1) primary key,
@@ -2594,11 +2655,8 @@ create table bd_grouptocust (
 );
 
 -- 库存
-
 -- 拣货任务(摘果)
-
 -- 拣货缺货
-
 -- 待补货商品
 create table wh_replenish_incode (
   ID int identity(1,1) primary key,
@@ -2664,7 +2722,6 @@ create function dbo.geterpstorename(@erp_warehouseid nvarchar(100)) returns nvar
   return (select top 1 erp_warehousename from bd_erpstoreinfo where erp_warehouseid = @erp_warehouseid) end;
 
 -- 启用的语言
-
 -- 定时任务汇总: TempletID 模板, ButtonFunc 执行的方法, ButtonParm 参数(storeNo: 仓库, owner: 各货主, 其余原样)
 create table Sys_HzConfig (
   ID int identity(1,1) primary key,
@@ -2732,9 +2789,7 @@ create table wh_replenish_incodetmp (
 );
 
 -- 播种拣货任务
-
 -- 播种任务的订单明细
-
 -- 播种拣货缺货
 create table wh_pickbz_short (
   ID int identity(1,1) primary key,
@@ -2765,7 +2820,6 @@ create table wh_pick_h (
   gather_waveno nvarchar(100)
 );
 -- == 盘点 (J22 stock-check tasks and settlement, J23 RF counting) ==
-
 create table QC_order_h (
   ID int identity(1,1) primary key,
   StockID int,
@@ -3165,7 +3219,6 @@ create table wh_stock_checkdock_b_bom (
   pdnum decimal(18,4)
 );
 
-
 create table v_stock_invsum (
   warehousecode nvarchar(20),
   ownercode nvarchar(50),
@@ -3209,7 +3262,6 @@ begin
   where a.ordercode = @ordercode and isnull(a.invcode_f, '') <> '' group by a.invcode_f
   return
 end;
-
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_CheckTask_NoLock','zh_cn','未找到盘点任务汇总锁');
 
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_CheckTaskIsDone','zh_cn','盘点任务已完成,不能取消');
@@ -3234,19 +3286,12 @@ insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_Y
 
 -- == 补货 / 计费 / 绩效 (J24 J25 J26) ==
 -- 汇总控制锁 (HzTemplet.SetLock/GetLock): 每仓库每个 lockcode 一行, status Y 正在汇总 / N 空闲
-
 -- 仓库策略 (ownercode 空为仓库默认)
-
 -- 商品物流属性 (每仓库)
-
 -- 库位: replenishstatus 1 存储位 / 2 拣货(补货)位
-
 -- ERP 仓库(货主)对应的库区
-
 -- 补货需求: status 0 待生成 / P 生成中 / 1 已生成
-
 -- 移库/补货任务: status 3 完成 / X 取消
-
 create table wh_task_movegoods_backup (
   ID int,
   warehousecode nvarchar(20),
@@ -3288,7 +3333,6 @@ create table wh_task_movegoods_backup (
 );
 
 -- 上架: status 0 未完成; receipttype 0 下架通知 / 1 上架
-
 create table wh_instock_backup (
   ID int,
   warehousecode nvarchar(20),
@@ -3302,15 +3346,17 @@ create table wh_instock_backup (
 );
 create table wh_instock_detail (
   id int,
-  operatorcode nvarchar(50)
+  operatorcode nvarchar(50),
+  storagecode nvarchar(100),
+  invcode nvarchar(100),
+  num decimal(18,4),
+  dodate nvarchar(100),
+  dotime nvarchar(100)
 );
 
 -- 整件包装数, 未维护按 1
-
 -- 'date' yyyy-mm-dd, 'time' hh:mi:ss, 'datetime' yyyy-mm-dd hh:mi:ss
-
 -- 库位的 库位类型|货主 (盘点刷新; 调用方按 '|' 拆开)
-
 -- 计费合同
 create table bd_owner_contract_h (
   Contractcode nvarchar(30),
@@ -3466,11 +3512,15 @@ create table fee_code (
 );
 
 -- 绩效 (hz_jixiao): 各作业表及其 _backup, 按操作员汇总到 sm_performance
-
 create table wh_receipt_backup (
   id int,
   operatorcode nvarchar(50),
-  dodate varchar(10)
+  dodate varchar(10),
+  warehousecode nvarchar(100),
+  mergecode nvarchar(100),
+  invcode nvarchar(100),
+  num decimal(18,4),
+  orderbid decimal(18,4)
 );
 
 create table wh_pick_backup (
@@ -3583,7 +3633,6 @@ create table sm_performance (
   hztime varchar(10),
   doman nvarchar(50)
 );
-
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_WorkHZ_NoLock','zh_cn','缺少汇总控制状态sm_hzlock,请检查');
 
 -- == 备份 / 表复制 / 质检 (J27 J28) ==
@@ -3618,9 +3667,7 @@ create table wh_stock_everyday (
 );
 
 -- 库存变动流水 (PrivateFunc.GetStockChangeSQL)
-
 -- 数据字典: defaultid 下 DefaultValue 的描述
-
 -- 数据备份设置 (DataBackUp, GetBackSql): 每行把 MainTable 超过 SaveDay 天的数据备份到 Childtable
 create table sys_DataConfig (
   id int identity(1,1) primary key,
@@ -3643,11 +3690,8 @@ create table sys_DataConfig (
 );
 
 -- 单号池 (GetFinalBillCode): 类型 + 仓库 + yyyymmdd + 当天序号4位
-
 -- 货主调整单 (GetCopyStr 'D')
-
 -- 质检: billtype 0 等级检验(待检申请) / 1 成品检验; status 0 待检 / 1 完成
-
 create table QC_order_b (
   id int identity(1,1) primary key,
   ordercode nvarchar(50),
@@ -3664,7 +3708,7 @@ create table QC_order_b (
 );
 -- 上传的图片: 访问地址 (PDAUpLoadUrl + img_o/ 或 img_m/) 与服务器上的文件
 create table sys_UpLoadFile (
-  id int identity(1,1) primary key,
+  id int identity(1,1),
   warehousecode nvarchar(20),
   ordercode nvarchar(50),
   FilePath_O nvarchar(500),
@@ -3675,7 +3719,10 @@ create table sys_UpLoadFile (
   UpLoadMan nvarchar(50),
   UpLoadDate varchar(10),
   UpLoadTime varchar(10),
-  UpWaveNo nvarchar(10)
+  UpWaveNo nvarchar(10),
+  producenum nvarchar(100),
+  receiptid decimal(18,4),
+  invcode nvarchar(100)
 );
 -- 等级/成熟度转换记录
 create table wh_invinfochangelog (
@@ -3711,11 +3758,7 @@ begin return (select top 1 unitcode from bd_inventoryinfo where invcode = @invco
 
 -- == 收货、入库单、上架、箱码扫描 (J15-J19) ==
 -- 入库订单
-alter table po_order_h add tmswaveno nvarchar(100);
-alter table po_order_b add storenum decimal(18,4);
-alter table po_order_b add def nvarchar(100);
-alter table po_order_b add invshortname nvarchar(100);
-alter table po_order_b add bomcode_b nvarchar(100);
+
 -- 汇总单与订单
 create table wh_mergebill (
   ID int identity(1,1) primary key,
@@ -3727,51 +3770,7 @@ create table wh_mergebill (
 );
 -- 收货组盘
 alter table wh_receipt add default '' for palletcode;
-alter table wh_receipt add barcode nvarchar(100);
-alter table wh_receipt add ordernum decimal(18,4);
-alter table wh_receipt add expirydate nvarchar(100);
-alter table wh_receipt add producedate nvarchar(100);
-alter table wh_receipt add producenum nvarchar(100);
-alter table wh_receipt add ownercode nvarchar(100);
-alter table wh_receipt add erp_corp nvarchar(100);
-alter table wh_receipt add receipttype nvarchar(100);
-alter table wh_receipt add dotime nvarchar(100);
-alter table wh_receipt add inbatch nvarchar(100);
-alter table wh_receipt add billtype nvarchar(100);
-alter table wh_receipt add orderbid decimal(18,4);
-alter table wh_receipt add producenum_in nvarchar(100);
-alter table wh_receipt add producenum_pro nvarchar(100);
-alter table wh_receipt add producenum_supplier nvarchar(100);
-alter table wh_receipt add confirmman nvarchar(100);
-alter table wh_receipt add confirmdate nvarchar(100);
-alter table wh_receipt add confirmtime nvarchar(100);
-alter table wh_receipt add instockman nvarchar(100);
-alter table wh_receipt add instockdate nvarchar(100);
-alter table wh_receipt add instocktime nvarchar(100);
-alter table wh_receipt add tmppalletcode nvarchar(100);
-alter table wh_receipt add ordercode nvarchar(100);
-alter table wh_receipt add deptno nvarchar(100);
-alter table wh_receipt add zrzxcode nvarchar(100);
-alter table wh_receipt add custcode_out nvarchar(100);
-alter table wh_receipt add isgreenhouse nvarchar(100);
-alter table wh_receipt add boxrule decimal(18,4);
-alter table wh_receipt add boxcnt decimal(18,4);
-alter table wh_receipt add erpreceipttype nvarchar(100);
-alter table wh_receipt add ylly nvarchar(100);
-alter table wh_receipt add ylbz nvarchar(100);
-alter table wh_receipt add ylpc nvarchar(100);
-alter table wh_receipt add zjflag nvarchar(100);
-alter table wh_receipt add containertype nvarchar(100);
-alter table wh_receipt add containercnt decimal(18,4);
-alter table wh_receipt add ripeness nvarchar(100);
-alter table wh_receipt add yinvcode nvarchar(100);
-alter table wh_receipt add inventorygroup nvarchar(100);
-alter table wh_receipt add unionflag nvarchar(100);
-alter table wh_receipt_backup add warehousecode nvarchar(100);
-alter table wh_receipt_backup add mergecode nvarchar(100);
-alter table wh_receipt_backup add invcode nvarchar(100);
-alter table wh_receipt_backup add num decimal(18,4);
-alter table wh_receipt_backup add orderbid decimal(18,4);
+
 create table wh_receipt_uniquecode (
   ID int identity(1,1) primary key,
   warehousecode nvarchar(100),
@@ -3801,9 +3800,7 @@ create table wh_inbox (
   scandate nvarchar(100),
   scantime nvarchar(100)
 );
-alter table sys_UpLoadFile add producenum nvarchar(100);
-alter table sys_UpLoadFile add receiptid decimal(18,4);
-alter table sys_UpLoadFile add invcode nvarchar(100);
+
 -- 收货差异原因
 create table bd_receivingdifference (
   ID int identity(1,1) primary key,
@@ -3811,51 +3808,34 @@ create table bd_receivingdifference (
   remark nvarchar(500)
 );
 -- 托盘
-alter table BD_PALLETINFO add releaseman nvarchar(100);
-alter table BD_PALLETINFO add releasetime nvarchar(100);
+
 -- 商品
-alter table bd_inventoryinfo add inventorygroup nvarchar(100);
-alter table BD_INVENTORY_PROPERTY add issample nvarchar(100);
-alter table BD_INVENTORY_PROPERTY add samplenum decimal(18,4);
-alter table BD_INVENTORY_PROPERTY add unqualifiedrate decimal(18,4);
-alter table BD_INVENTORY_PROPERTY add isovercharge nvarchar(100);
-alter table BD_INVENTORY_PROPERTY add overchargenum decimal(18,4);
+
 -- 待上架与库存
-alter table WH_INSTOCK add receiptid decimal(18,4);
-alter table WH_INSTOCK add mergecode nvarchar(100);
+
 alter table WH_INSTOCK add default '' for palletcode;
-alter table WH_INSTOCK add realnum decimal(18,4);
-alter table WH_INSTOCK add operatorcode nvarchar(100);
-alter table WH_INSTOCK add bdotime nvarchar(100);
-alter table WH_INSTOCK add edotime nvarchar(100);
-alter table WH_INSTOCK add realstoragecode nvarchar(100);
-alter table WH_INSTOCK add tmppalletcode nvarchar(100);
-alter table WH_INSTOCK add receiptdate nvarchar(100);
-alter table WH_INSTOCK add receipttime nvarchar(100);
-alter table wh_instock_detail add storagecode nvarchar(100);
-alter table wh_instock_detail add invcode nvarchar(100);
-alter table wh_instock_detail add num decimal(18,4);
-alter table wh_instock_detail add dodate nvarchar(100);
-alter table wh_instock_detail add dotime nvarchar(100);
+
 alter table wh_stock add default '' for palletcode;
 -- 库区
-alter table BD_AREAINFO add areashortname nvarchar(100);
+
 -- 分步式收货(@filetype Y)与快速收货能否同用: @istodo 1 通用; 否则单号已有快速收货记录(直接写成状态1)时为 N
 create function dbo.CheckReceiptType(@mergecode nvarchar(100), @filetype nvarchar(10), @istodo nvarchar(10)) returns nvarchar(1) as begin return (case when @istodo = '1' or not exists (select 1 from wh_receipt where mergecode = @mergecode and status = '1' and isnull(confirmman, '') = '') then 'Y' else 'N' end) end;
 -- 移库补货任务 (上架校检读)
 alter table WH_TASK_MOVEGOODS add default '' for tpalletcode;
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_RealNumBiggerThanOrderNum','zh_cn','实收数量大于订单数量,请检查');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_OrderIsNotExistInv','zh_cn','订单中不存在该商品,请检查');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_StorageERPNotSameToOrder','zh_cn','库位所属ERP仓库与订单不一致,请检查');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_MergeCodeNotExists','zh_cn','合单号:{0}在系统中找不到,请检查');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_SubmitSuccess','zh_cn','提交成功');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Public_UnqualifiedReasonNotExist','zh_cn','仓库{0}未维护不合格原因,请检查');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_RealNumBiggerThanOrderNum','zh_cn','实收数量大于订单数量,请检查');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_OrderIsNotExistInv','zh_cn','订单中不存在该商品,请检查');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_StorageERPNotSameToOrder','zh_cn','库位所属ERP仓库与订单不一致,请检查');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_MergeCodeNotExists','zh_cn','合单号:{0}在系统中找不到,请检查');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_SubmitSuccess','zh_cn','提交成功');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Public_UnqualifiedReasonNotExist','zh_cn','仓库{0}未维护不合格原因,请检查');
+
 -- 单据类型
-alter table bd_billtype_b add isproducenum nvarchar(100);
-alter table bd_billtype_b add autoloadnum nvarchar(100);
-alter table bd_billtype_b add isbased nvarchar(100);
-alter table bd_billtype_b add ischeckproducenumrule nvarchar(100);
-alter table bd_billtype_b add isonereceipt nvarchar(100);
+
 -- 收货分组、入库单及其临时表 (generation_po_final)
 create table wh_receipt_group (
   ID int identity(1,1) primary key,
@@ -4058,10 +4038,7 @@ alter table wh_pick add default '' for tpalletcode;
 alter table WH_RECHECKTASK add default '' for palletcode;
 alter table wh_pickbz_h add default '' for tpalletcode;
 alter table wh_pickbz_b add default '' for palletcode;
-alter table wh_pickbz_b add upnum decimal(18,4);
-alter table wh_pickbz_b add producedate nvarchar(100);
-alter table wh_pickbz_b add expirydate nvarchar(100);
-alter table wh_pickbz_b add producenum nvarchar(100);
+
 -- 抽检
 create table wh_sample (
   ID int identity(1,1) primary key,
@@ -4085,8 +4062,7 @@ create table bd_sampleremark (
   remark nvarchar(500)
 );
 -- 客户/供应商
-alter table bd_customerinfo add ownercode nvarchar(100);
-alter table bd_customerinfo add fdeptproperty nvarchar(100);
+
 -- 组装拆卸入库: 单据类型的 iszzcx
 create function dbo.getIsZZCX(@ordertype nvarchar(100), @billtype nvarchar(100)) returns nvarchar(1) as begin return (select isnull(max(iszzcx), 'N') from bd_billtype_b where billtype = @ordertype and billid = @billtype) end;
 -- 收货是否校验批号规则: 单据类型的 ischeckproducenumrule
@@ -4105,7 +4081,7 @@ create table po_final_b_backup (
   num decimal(18,4)
 );
 -- 出库订单 (复核读写)
-alter table so_order_h add orderstatus nvarchar(100);
+
 -- 客户物流属性
 create table bd_customer_property (
   ID int identity(1,1) primary key,
@@ -4167,40 +4143,71 @@ create table wh_pool_uniquecode (
   isline nvarchar(100)
 );
 -- 商品条码
-alter table bd_barcodeinfo add isyl nvarchar(100);
+
 -- 唯一码的生产日期
 create function dbo.getSNproducedate(@sn nvarchar(100)) returns nvarchar(100) as begin return (select max(producedate) from wh_pool_UniqueCode where uniquecode = @sn) end;
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_MergeCodeNotEmpty','zh_cn','合单号不能为空');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_InvCodeNotEmpty','zh_cn','商品编码不能为空');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_ScannerNotEmpty','zh_cn','扫描人不能为空');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_PalletCodeNotEmpty','zh_cn','托盘号不能为空');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueCodeScanError','zh_cn','唯一码扫描错误,请检查');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_ScanInv','zh_cn','请扫描商品唯一码');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_ScanInvNotRight','zh_cn','扫描的商品与当前商品不符');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueCodeNotInBox','zh_cn','该唯一码未装箱');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueStatusIsNotInStock','zh_cn','唯一码状态为【{0}】,不能收货');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueCodeIsInStock','zh_cn','该唯一码已入库');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_ScanRepeated','zh_cn','重复扫描');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UinqueCodeIsUsed','zh_cn','该唯一码已被使用');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueCodeisScanToOtherPeople','zh_cn','该唯一码已被其他人扫描');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UinqueCodeToInvCodeNotBaseInfo','zh_cn','唯一码对应的商品{0}没有主档信息');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UinqueCodeToInvPropertyNotBaseInfo','zh_cn','唯一码对应的商品{0}没有物流属性');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UinqueCodeToBarcodeNotBaseInfo','zh_cn','唯一码对应的商品{0}没有条码信息');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_BoxNoIsMulProduceDate','zh_cn','箱码{0}中的商品生产日期不一致');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_BoxNoNoInv','zh_cn','箱码{0}中没有商品');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_BoxNoNoExist','zh_cn','箱码不存在{0}');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_BoxNoNotAgreementToInv','zh_cn','箱码{0}中的数量{1}与商品包装{2}不符');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_InvIsNotExist','zh_cn','商品不存在{0}');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_GetUniqueCodeProduceDate','zh_cn','获取唯一码{0}的生产日期失败');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_GetUniqueCodeExprity','zh_cn','获取唯一码{0}的失效日期失败');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_ScanNumLessThan0','zh_cn','扫描数量必须大于0');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_ProduceDateNotLess','zh_cn','生产日期不能早于{0}');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueRuleNotEmpty','zh_cn','未维护唯一码解析规则');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueLengthEx','zh_cn','唯一码长度不符合解析规则');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueNotExist','zh_cn','唯一码{0}不存在');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_BoxNoIsUsed','zh_cn','该箱号已被使用');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_OtherPeopleScan','zh_cn','该唯一码正被其他人扫描');
-insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values ('Business_PDA_UniqueCodeInOtherBox','zh_cn','该唯一码已装入其他包装箱');
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_MergeCodeNotEmpty','zh_cn','合单号不能为空');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_InvCodeNotEmpty','zh_cn','商品编码不能为空');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_ScannerNotEmpty','zh_cn','扫描人不能为空');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_PalletCodeNotEmpty','zh_cn','托盘号不能为空');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_UniqueCodeScanError','zh_cn','唯一码扫描错误,请检查');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_ScanInv','zh_cn','请扫描商品唯一码');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_ScanInvNotRight','zh_cn','扫描的商品与当前商品不符');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_UniqueCodeNotInBox','zh_cn','该唯一码未装箱');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_UniqueStatusIsNotInStock','zh_cn','唯一码状态为【{0}】,不能收货');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_UniqueCodeIsInStock','zh_cn','该唯一码已入库');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_ScanRepeated','zh_cn','重复扫描');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_UinqueCodeIsUsed','zh_cn','该唯一码已被使用');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_UniqueCodeisScanToOtherPeople','zh_cn','该唯一码已被其他人扫描');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_UinqueCodeToInvCodeNotBaseInfo','zh_cn','唯一码对应的商品{0}没有主档信息');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_UinqueCodeToInvPropertyNotBaseInfo','zh_cn','唯一码对应的商品{0}没有物流属性');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_UinqueCodeToBarcodeNotBaseInfo','zh_cn','唯一码对应的商品{0}没有条码信息');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_BoxNoIsMulProduceDate','zh_cn','箱码{0}中的商品生产日期不一致');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_BoxNoNoInv','zh_cn','箱码{0}中没有商品');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_BoxNoNoExist','zh_cn','箱码不存在{0}');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_BoxNoNotAgreementToInv','zh_cn','箱码{0}中的数量{1}与商品包装{2}不符');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_InvIsNotExist','zh_cn','商品不存在{0}');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_GetUniqueCodeProduceDate','zh_cn','获取唯一码{0}的生产日期失败');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_GetUniqueCodeExprity','zh_cn','获取唯一码{0}的失效日期失败');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_ScanNumLessThan0','zh_cn','扫描数量必须大于0');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_ProduceDateNotLess','zh_cn','生产日期不能早于{0}');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_UniqueRuleNotEmpty','zh_cn','未维护唯一码解析规则');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_UniqueLengthEx','zh_cn','唯一码长度不符合解析规则');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_UniqueNotExist','zh_cn','唯一码{0}不存在');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_BoxNoIsUsed','zh_cn','该箱号已被使用');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_OtherPeopleScan','zh_cn','该唯一码正被其他人扫描');
+
+insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_PDA_UniqueCodeInOtherBox','zh_cn','该唯一码已装入其他包装箱');
+
 -- 商品ABC定义 (Apply_Property)
 create table abc_byhand (
   ID int identity(1,1) primary key,
@@ -4250,8 +4257,7 @@ create table wh_palletunion_b (
 );
 create function dbo.getinvoverchargenum(@invcode nvarchar(100), @warehousecode nvarchar(100)) returns decimal(18,4) as begin return (select isnull(max(overchargenum), 0) from bd_inventory_property where invcode = @invcode and warehousecode = @warehousecode) end;
 create function dbo.getstoragearea(@storagecode nvarchar(100)) returns nvarchar(100) as begin return (select max(areacode) from bd_storageinfo where storagecode = @storagecode) end;
-alter table SO_FINAL_B add inventorygroup nvarchar(50);
-alter table SO_FINAL_B add yinvcode nvarchar(50);
+
 -- 无单领料
 create table wh_pick_noorder (
   ID int identity(1,1) primary key,
