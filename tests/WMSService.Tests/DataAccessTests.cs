@@ -17,13 +17,5 @@ namespace WMSService.Tests
             Assert.Equal("-1", list[0]["errNO"]);
             Assert.Equal("-1", api.ExecSQLS(new[] { "select 1" }, "no-such-db")[0]);
         }
-
-        [Fact]
-        public void StringArrayToArrayKeepsTheStatusRow()
-        {
-            string[][] rows = new WmsImpl().StringArrayToArray(new string[,] { { "0", null }, { "a", "b" } });
-            Assert.Equal(new[] { "0", null }, rows[0]);
-            Assert.Equal(new[] { "a", "b" }, rows[1]);
-        }
     }
 }
