@@ -774,10 +774,6 @@ def recv_exact(sock, n):
 
 # psqlODBC itself replaces "@@IDENTITY" and the character after it with NULL or currval('seq'::regclass)
 ODBC_IDENTITY = re.compile(r"(?i)\bselect\s+(?:NULL|currval\('[^']*'::regclass\))(?=as\s|\s*(?:;|$))")
-# ... after looking up the table it last saw inserted into, quoted as the INSERT spelled it (case folded here)
-ODBC_TABLE = re.compile(r"""(?<=c\.oid=')"([^"']*)"(?='::regclass)""")
-
-
 # psqlODBC's own look-up of the table of an INSERT before "@@IDENTITY" quotes the name as the INSERT spelled it
 ODBC_REGCLASS = re.compile(r"""(?<=')"([^"']+)"(?='::regclass)""")
 
@@ -790,7 +786,6 @@ def rewrite_query(sql, conn):
         conn.names = query_case(ts)
         if any(t.l == 'table' for t in ts[:3]):
             learn_schema(sql)
-        sql = ODBC_TABLE.sub(lambda m: '"%s"' % m.group(1).lower(), sql)
         new = translate(ODBC_IDENTITY.sub('select lastval() ', sql))
     except Exception as e:  # a statement no rule understands goes to PostgreSQL as it came
         new = sql
