@@ -184,10 +184,6 @@ def r_tokens(ts):
             alt = split_at(ts[i + 2:close(ts, i + 1)], lambda x: x.t == ',')[-1]
             if len(alt) == 1 and alt[0].k == 'num':  # ISNULL takes x's type: a number literal goes in quoted
                 alt[0].k, alt[0].t = 'str', "'%s'" % alt[0].t
-        elif is_call(ts, i, 'getdatetime') and ts[i + 2].l == "'datetime'" and ts[i + 3].t == ')':
-            out += ts[i:i + 4] + T('::timestamp')  # its varchar goes into datetime columns, as SQL Server converts it
-            i += 4
-            continue
         elif (t.t == '(' or t.l == 'with') and i + 2 < len(ts) and \
                 (ts[i + 1].l in HINTS or (ts[i + 1].t == '(' and ts[i + 2].l in HINTS)):
             j = i + (t.t != '(')
