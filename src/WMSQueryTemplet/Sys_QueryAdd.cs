@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Collections.Generic;
 namespace WMSQueryTemplet
 {
     public class Sys_QueryAdd : Sys_Query_Templet
@@ -20,22 +19,6 @@ namespace WMSQueryTemplet
             base.primaryKey = this.primaryKey;
             base.endString = " ";
         }
-
-        /// <summary>
-        /// 获取默认数据
-        /// </summary>
-        /// <returns></returns>
-        public override Dictionary<string, object> GetDefaultValue()
-        {
-            Dictionary<string, object> dic = new Dictionary<string, object>()
-            {
-                {"MenuID",string.Empty},
-                {"ColName",string.Empty},
-                {"ColRemark",string.Empty},
-                {"DisplayOrders",0}
-            };
-            return dic;
-        }
     }
     public class Sys_QueryAdd_Detail : Sys_Query_Templet
     {
@@ -54,22 +37,6 @@ namespace WMSQueryTemplet
             this.excludeList = new ArrayList() { "colCount", "excludeList", "primaryKey", "endString", "transField" };
             base.primaryKey = this.primaryKey;
             base.endString = "_Detail";
-        }
-
-        /// <summary>
-        /// 获取默认数据
-        /// </summary>
-        /// <returns></returns>
-        public override Dictionary<string, object> GetDefaultValue()
-        {
-            Dictionary<string, object> dic = new Dictionary<string, object>()
-            {
-                {"MenuID",string.Empty},
-                {"ColName",string.Empty},
-                {"ColRemark",string.Empty},
-                {"DisplayOrders",0}
-            };
-            return dic;
         }
     }
     public class Sys_QueryDe_Button : Sys_Query_Templet
@@ -90,20 +57,6 @@ namespace WMSQueryTemplet
             base.primaryKey = this.primaryKey;
             base.endString = " ";
         }
-
-        /// <summary>
-        /// 获取默认数据
-        /// </summary>
-        /// <returns></returns>
-        public override Dictionary<string, object> GetDefaultValue()
-        {
-            Dictionary<string, object> dic = new Dictionary<string, object>()
-            {
-                {"MenuID",string.Empty},
-                {"ButtonParm",string.Empty}
-            };
-            return dic;
-        }
     }
     public class Sys_QueryDe_PrintInfo : Sys_Query_Templet
     {
@@ -119,20 +72,6 @@ namespace WMSQueryTemplet
             this.excludeList = new ArrayList() { "colCount", "excludeList", "primaryKey", "endString", "transField" };
             base.primaryKey = this.primaryKey;
             base.endString = " ";
-        }
-
-        /// <summary>
-        /// 获取默认数据
-        /// </summary>
-        /// <returns></returns>
-        public override Dictionary<string, object> GetDefaultValue()
-        {
-            Dictionary<string, object> dic = new Dictionary<string, object>()
-            {
-                {"TempletID",string.Empty},
-                {"MenuID",string.Empty}
-            };
-            return dic;
         }
     }
     public class Sys_QueryDe_DelCheck : Sys_Query_Templet
@@ -150,20 +89,6 @@ namespace WMSQueryTemplet
             this.excludeList = new ArrayList() { "colCount", "excludeList", "primaryKey", "endString", "transField" };
             base.primaryKey = this.primaryKey;
             base.endString = " ";
-        }
-
-        /// <summary>
-        /// 获取默认数据
-        /// </summary>
-        /// <returns></returns>
-        public override Dictionary<string, object> GetDefaultValue()
-        {
-            Dictionary<string, object> dic = new Dictionary<string, object>()
-            {
-                {"MenuID",string.Empty},
-                {"CheckSQL",string.Empty}
-            };
-            return dic;
         }
     }
 }
