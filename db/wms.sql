@@ -54,7 +54,6 @@ create table bd_inventoryinfo (
   vdef4 nvarchar(100),
   vdef5 nvarchar(100),
   qualitydaynum int,
-  barcode nvarchar(50),
   drawingno nvarchar(100),
   volume decimal(18,4),
   inventorygroup nvarchar(100)
@@ -3042,7 +3041,8 @@ create table wh_stock_checkdock_h (
   status nvarchar(2),
   doman nvarchar(50),
   dockstatus nvarchar(2),
-  dockstatus_red nvarchar(2)
+  dockstatus_red nvarchar(2),
+  DsSendflag nvarchar(1)
 );
 
 create table wh_stock_checkdock_b (
@@ -3292,58 +3292,8 @@ insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_Y
 -- ERP 仓库(货主)对应的库区
 -- 补货需求: status 0 待生成 / P 生成中 / 1 已生成
 -- 移库/补货任务: status 3 完成 / X 取消
-create table wh_task_movegoods_backup (
-  ID int,
-  warehousecode nvarchar(20),
-  ownercode nvarchar(20),
-  taskdate varchar(10),
-  tasktime varchar(10),
-  yareacode nvarchar(20),
-  nareacode nvarchar(20),
-  invcode nvarchar(50),
-  ystoragecode nvarchar(30),
-  ypalletcode nvarchar(30),
-  nstoragecode nvarchar(30),
-  npalletcode nvarchar(30),
-  tasknum decimal(18,4),
-  realnum decimal(18,4),
-  uprealnum decimal(18,4),
-  billtype nvarchar(2),
-  status nvarchar(1),
-  producedate varchar(10),
-  expirydate varchar(10),
-  producenum nvarchar(50),
-  makercode nvarchar(50),
-  stockID nvarchar(20),
-  ytoolcode nvarchar(20),
-  ntoolcode nvarchar(20),
-  y_erp_corp nvarchar(20),
-  y_erp_warehouseid nvarchar(20),
-  n_erp_corp nvarchar(20),
-  n_erp_warehouseid nvarchar(20),
-  udockstatus nvarchar(1),
-  producenum_in nvarchar(50),
-  producenum_pro nvarchar(50),
-  producenum_supplier nvarchar(50),
-  bhtype nvarchar(1),
-  downman nvarchar(50),
-  downdate varchar(10),
-  upman nvarchar(50),
-  up_date varchar(10)
-);
 
 -- 上架: status 0 未完成; receipttype 0 下架通知 / 1 上架
-create table wh_instock_backup (
-  ID int,
-  warehousecode nvarchar(20),
-  ownercode nvarchar(20),
-  erp_warehouseid nvarchar(20),
-  invcode nvarchar(50),
-  storagecode nvarchar(30),
-  status nvarchar(1),
-  receipttype nvarchar(1),
-  dodate varchar(10)
-);
 create table wh_instock_detail (
   id int,
   operatorcode nvarchar(50),
@@ -3512,45 +3462,9 @@ create table fee_code (
 );
 
 -- 绩效 (hz_jixiao): 各作业表及其 _backup, 按操作员汇总到 sm_performance
-create table wh_receipt_backup (
-  id int,
-  operatorcode nvarchar(50),
-  dodate varchar(10),
-  warehousecode nvarchar(100),
-  mergecode nvarchar(100),
-  invcode nvarchar(100),
-  num decimal(18,4),
-  orderbid decimal(18,4)
-);
 
-create table wh_pick_backup (
-  id int,
-  invcode nvarchar(50),
-  picknum decimal(18,4),
-  pickman nvarchar(50),
-  pickdate varchar(10),
-  clflag nvarchar(1)
-);
 
-create table wh_pickbz_h_backup (
-  id int,
-  invcode nvarchar(50),
-  picknum decimal(18,4),
-  pickman nvarchar(50),
-  pickdate varchar(10),
-  bzman nvarchar(50),
-  bzdate varchar(10),
-  clflag nvarchar(1)
-);
 
-create table wh_pickbz_b_backup (
-  id int,
-  fhman nvarchar(50),
-  fhdate varchar(10),
-  bzman nvarchar(50),
-  bzdate varchar(10),
-  clflag nvarchar(1)
-);
 
 create table wh_rechecktask_backup (
   id int,
@@ -3558,14 +3472,6 @@ create table wh_rechecktask_backup (
   fhdate varchar(10)
 );
 
-create table wh_stock_checkvouch_backup (
-  id int,
-  ordercode nvarchar(50),
-  stockid int,
-  status nvarchar(1),
-  doman nvarchar(50),
-  dodate varchar(10)
-);
 -- 计费重量/体积 (每件)
 create function dbo.GetWeight_chargetype(@invcode nvarchar(50)) returns decimal(18,4) as
 begin return (select top 1 isnull(weight, 0) from bd_inventoryinfo where invcode = @invcode) end;
@@ -4285,3 +4191,39 @@ create table wh_pick_noorder (
   yinvcode nvarchar(100)
 );
 create function dbo.getInvGroup(@invcode nvarchar(100)) returns nvarchar(100) as begin return (select max(inventorygroup) from bd_inventoryinfo where invcode = @invcode) end;
+
+-- 播种位数量 (create_orderpool, 播种订单)
+create table bd_bzwarenum (
+  warehousecode nvarchar(20),
+  num int
+);
+-- 订单配送 (backup_info 按订单归档)
+create table so_order_delivery (
+  ordercode nvarchar(50)
+);
+-- 夜间归档 (backup_info): 各 _backup 表与其在用表同列同序 (insert .. select *); union all 使 SQL Server 不带过 identity
+select * into wh_pick_backup from wh_pick where 1=0 union all select * from wh_pick where 1=0;
+select * into wh_pick_short_backup from wh_pick_short where 1=0 union all select * from wh_pick_short where 1=0;
+select * into so_orderpool_b_backup from so_orderpool_b where 1=0 union all select * from so_orderpool_b where 1=0;
+select * into so_orderpool_h_backup from so_orderpool_h where 1=0 union all select * from so_orderpool_h where 1=0;
+select * into wh_pickbz_b_backup from wh_pickbz_b where 1=0 union all select * from wh_pickbz_b where 1=0;
+select * into wh_pickbz_h_backup from wh_pickbz_h where 1=0 union all select * from wh_pickbz_h where 1=0;
+select * into wh_pickbz_short_backup from wh_pickbz_short where 1=0 union all select * from wh_pickbz_short where 1=0;
+select * into so_orderpoolbz_b_backup from so_orderpoolbz_b where 1=0 union all select * from so_orderpoolbz_b where 1=0;
+select * into so_orderpoolbz_h_backup from so_orderpoolbz_h where 1=0 union all select * from so_orderpoolbz_h where 1=0;
+select * into so_order_preprocess_b_backup from so_order_preprocess_b where 1=0 union all select * from so_order_preprocess_b where 1=0;
+select * into so_order_delivery_backup from so_order_delivery where 1=0 union all select * from so_order_delivery where 1=0;
+select * into so_order_b_backup from so_order_b where 1=0 union all select * from so_order_b where 1=0;
+select * into so_order_h_backup from so_order_h where 1=0 union all select * from so_order_h where 1=0;
+select * into so_final_b_backup from so_final_b where 1=0 union all select * from so_final_b where 1=0;
+select * into so_final_h_backup from so_final_h where 1=0 union all select * from so_final_h where 1=0;
+select * into wh_task_movegoods_backup from wh_task_movegoods where 1=0 union all select * from wh_task_movegoods where 1=0;
+select * into wh_stock_checkvouch_backup from wh_stock_checkvouch where 1=0 union all select * from wh_stock_checkvouch where 1=0;
+select * into wh_stock_checkdifference_backup from wh_stock_checkdifference where 1=0 union all select * from wh_stock_checkdifference where 1=0;
+select * into wh_stock_checkbill_b_backup from wh_stock_checkbill_b where 1=0 union all select * from wh_stock_checkbill_b where 1=0;
+select * into wh_stock_checkbill_h_backup from wh_stock_checkbill_h where 1=0 union all select * from wh_stock_checkbill_h where 1=0;
+select * into wh_stock_checkdock_b_backup from wh_stock_checkdock_b where 1=0 union all select * from wh_stock_checkdock_b where 1=0;
+select * into wh_stock_checkdock_h_backup from wh_stock_checkdock_h where 1=0 union all select * from wh_stock_checkdock_h where 1=0;
+select * into wh_stock_checktask_backup from wh_stock_checktask where 1=0 union all select * from wh_stock_checktask where 1=0;
+select * into wh_instock_backup from wh_instock where 1=0 union all select * from wh_instock where 1=0;
+select * into wh_receipt_backup from wh_receipt where 1=0 union all select * from wh_receipt where 1=0;

@@ -97,6 +97,21 @@ namespace WMSService.Tests
         }
 
         [Fact]
+        public void SeedingOrdersAnalysedIntoOnePoolUpToTheSowingPlaces()
+        {
+            Warehouse("6F", 3);
+            Order("6F", "6F-SO1", "N");
+            Order("6F", "6F-SO2", "N");
+            Service.Sql("update so_order_h set outtype='2' where warehousecode='6F'");
+            Assert.Equal(new[] { "1", "没有补零库位" }, Service.Call("Hz_Analysis", "warehouseCode", "6F", "operatorCode", "U1", "DBNo", "0"));
+
+            Service.Sql("insert into bd_bzwarenum(warehousecode,num) values ('6F',1)");
+            Assert.Equal("0", Service.Call("Hz_Analysis", "warehouseCode", "6F", "operatorCode", "U1", "DBNo", "0")[0]);
+            Assert.Equal(new[] { "0|2|25.0000" }, Service.Sql("select a.ustatus+'|'+a.outtype+'|'+cast(b.ordernum as nvarchar(20)) from so_orderpoolbz_h a, so_orderpoolbz_b b where a.hdcode=b.hdcode and a.warehousecode='6F'"));
+            Assert.Equal(new[] { "-", "H" }, Service.Sql("select ustatus from so_order_h where warehousecode='6F' order by ustatus"));
+        }
+
+        [Fact]
         public void SeedingSummaryAndItsShortageRerun()
         {
             Warehouse("6D", 3);

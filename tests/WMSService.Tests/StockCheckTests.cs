@@ -176,6 +176,15 @@ namespace WMSService.Tests
         }
 
         [Fact]
+        public void J23_ABarcodeScannedForAnOwnerFindsThatOwnersItem()
+        {
+            Seed("K7");
+            Service.Sql("insert into bd_barcodeinfo (barcode,invcode) values ('690K7','K7I')");
+            Assert.Equal(new[] { "0", "K7I" }, Service.Call("GetCheckTaskInvcodeInfo", "warehouseCode", "K7", "ownerCode", "K7O", "barCode", "690K7", "DBNo", "0"));
+            Assert.Equal("1", Service.Call("GetCheckTaskInvcodeInfo", "warehouseCode", "K7", "ownerCode", "K6O", "barCode", "690K7", "DBNo", "0")[0]);
+        }
+
+        [Fact]
         public void J23_ReleasingAClaimedGroupVoidsItsCountLines()
         {
             Seed("K6", ("K6AA00100201", 4));
