@@ -185,7 +185,7 @@ namespace WMSService
         }
 
         /// <summary>
-        /// 查询为字典列表: 第0项为 errNO/errMsg(键不分大小写), 数据从第1项起
+        /// 查询为字典列表: 第0项为 errNO/errMsg(键不分大小写), 数据从第1项起, NULL 为 ""
         /// </summary>
         public List<Dictionary<string, object>> QueryDataList(string sql, string DBNo, params object[] values)
         {
@@ -214,7 +214,7 @@ namespace WMSService
                                 Dictionary<string, object> row = new Dictionary<string, object>();
                                 for (int j = 0; j < reader.FieldCount; j++)
                                 {
-                                    row[reader.GetName(j)] = reader.GetValue(j);
+                                    row[reader.GetName(j)] = reader.IsDBNull(j) ? "" : reader.GetValue(j);
                                 }
                                 list.Add(row);
                             }

@@ -117,6 +117,15 @@ namespace WMSService.Tests
             Assert.Equal("I27|5.0000|0.0000", Service.Sql("select invcode+'|'+cast(num as varchar)+'|'+cast(realnum as varchar) from so_transowner_b where ordercode='" + code + "'")[0]);
             Assert.Equal(new[] { "1", "单据类型不存在" }, Service.Call("GetCopyStr", "warehousecode", "W27", "Type", "X", "Key", "D27", "userID", "bk", "DBNo", "0"));
 
+            // a NULL number goes into the script as null
+            Service.Sql("insert into t27i(code,qty) values ('N',null)");
+            r = Service.Call("GetInStr", "TableName", "t27i", "SqlWhere", " where code='N'", "userID", "bk", "DBNo", "0");
+            Assert.EndsWith("('N',null)", r[1].Trim());
+            Assert.Equal(new[] { "0", "写入成功" }, Service.Call("CopyTable", "TableName", "t27i", "Params", "[{\"ColName\":\"code\",\"ColType\":\"varchar\",\"ColText\":\"M\"}]",
+                "sqlwhere", "[{\"ColName\":\"code\",\"ColType\":\"varchar\",\"ColText\":\"N\"}]", "userID", "bk", "DBNo", "0"));
+            Service.Sql(r[1]);
+            Assert.Equal(new[] { "M|-", "N|-", "N|-" }, Service.Sql("select code+'|'+coalesce(cast(qty as varchar),'-') from t27i where qty is null order by code").ToArray());
+
             // the nightly archive only works between 23:00:01 and 23:10
             Assert.Equal(new[] { "0", "汇总成功" }, Service.Call("backup_info", "p_warehousecode", "W27", "DBNo", "0"));
         }
