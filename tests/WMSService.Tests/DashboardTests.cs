@@ -59,7 +59,8 @@ namespace WMSService.Tests
             Assert.Contains(Board("0")["lists"], w => (string)w["warehousecode"] == "01");
             var today = Board("1");
             Assert.Equal(new[] { "4", "5", "7", "15" }, new[] { today["info1"], today["info2"], today["info3"], today["info4"] }.Select(v => (string)v));
-            Assert.Single(Board("3&num=1")["lists"]);
+            var warning = Board("3&num=1")["lists"];
+            Assert.Equal("2.00|10.00", (string)warning.Single()["min"] + "|" + (string)warning.Single()["max"]);
             Assert.Equal(2, Board("3&num=5")["lists"].Count());
             Assert.Equal("80", (string)Board("4A&year=2026&month=4")["lists"][0]["dayrate"]);
             Assert.Equal("90", (string)Board("4B&year=2026&jd=2")["lists"][0]["dayrate"]);
@@ -80,7 +81,8 @@ namespace WMSService.Tests
             Assert.Contains(Board("0", h)["lists"], w => (string)w["warehousename"] == "一号仓");
             Assert.Equal("4", (string)Board("1", h)["info2"]);
             Assert.Contains(Board("2", h)["datas"], d => (string)d["title"] == "T1" && (string)d["minhumi"] == "20");
-            Assert.Equal("B区", (string)Board("3&num=5", h)["lists"][1]["areaname"]);
+            var warning = Board("3&num=5", h)["lists"][1];
+            Assert.Equal("B区|2.00|10.00", (string)warning["areaname"] + "|" + (string)warning["min"] + "|" + (string)warning["max"]);
             Assert.Equal("300", (string)Board("4", h)["lists"][0]["monthrate"]);  // monthall 0 counts as 1
         }
 

@@ -430,8 +430,8 @@ namespace FineUIPro.Examples.autocomplete
                             aW.warehousename = ss[i, 0];
                             aW.areaname = ss[i, 1];
                             aW.value = ss[i, 2];
-                            aW.min = ss[i, 3];
-                            aW.max = ss[i, 4];
+                            aW.min = ss[i, 4];
+                            aW.max = ss[i, 3];
                             aW.addtime = ss[i, 5];
                             lW.lists.Add(aW);
                         }

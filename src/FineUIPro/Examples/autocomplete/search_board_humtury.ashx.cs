@@ -131,8 +131,8 @@ namespace FineUIPro.Examples.autocomplete
                             hu.warehousename = results[i, 0];
                             hu.areaname = results[i, 1];
                             hu.value = results[i, 2];
-                            hu.min = results[i, 3];
-                            hu.max = results[i, 4];
+                            hu.min = results[i, 4];
+                            hu.max = results[i, 3];
                             hu.addtime = results[i, 5];
                             humitures.lists.Add(hu);
                         }
