@@ -3119,7 +3119,12 @@ create table wh_stock_checkvouch_bom (
   doman nvarchar(50),
   dodate nvarchar(10),
   dotime nvarchar(12),
-  status nvarchar(2)
+  status nvarchar(2),
+  checktype nvarchar(10),
+  deptcode nvarchar(50),
+  toolcode nvarchar(20),
+  bomcode nvarchar(50),
+  invcode_f nvarchar(50)
 );
 
 create table wh_stock_checktask_bom_bom (
@@ -3628,7 +3633,8 @@ create table sys_UpLoadFile (
   UpWaveNo nvarchar(10),
   producenum nvarchar(100),
   receiptid decimal(18,4),
-  invcode nvarchar(100)
+  invcode nvarchar(100),
+  FileName_New nvarchar(200)
 );
 -- 等级/成熟度转换记录
 create table wh_invinfochangelog (
@@ -3649,7 +3655,10 @@ create table wh_invinfochangelog (
   dotime varchar(10),
   createman nvarchar(50),
   createdate varchar(10),
-  createtime varchar(10)
+  createtime varchar(10),
+  N_ContainerType nvarchar(20),
+  N_ContainerCnt nvarchar(50),
+  remark nvarchar(500)
 );
 -- 等级分组: 同组商品为同一货品的不同等级
 create table bd_inventorygroup_dy (
@@ -4191,6 +4200,114 @@ create table wh_pick_noorder (
   yinvcode nvarchar(100)
 );
 create function dbo.getInvGroup(@invcode nvarchar(100)) returns nvarchar(100) as begin return (select max(inventorygroup) from bd_inventoryinfo where invcode = @invcode) end;
+
+-- == 标签补打、PDA 下拉列表 (J35, J36) ==
+-- 成品类别 (GetCategory_CP): 类别编码与名称
+create table bd_category_CP (
+  categorycode nvarchar(50),
+  categoryname nvarchar(100)
+);
+create function dbo.getcategoryname(@categorycode nvarchar(50)) returns nvarchar(100) as begin return (select top 1 categoryname from bd_category_CP where categorycode = @categorycode) end;
+-- ERP入库业务类型 (GetErpReceiptType_2096)
+create table bd_ReceiptType_ERP (
+  TypeCode nvarchar(50),
+  TypeName nvarchar(100)
+);
+-- 原料来源 (GetErpYLLY_2096)
+create table bd_YLLY (
+  Code nvarchar(50),
+  Name nvarchar(100)
+);
+-- 原料标准 (GetErpYLBZ_2096)
+create table bd_YLBZ (
+  Code nvarchar(50),
+  Name nvarchar(100)
+);
+-- 商品包装 (GetInvPack): 主单位(数量1, 主包装 Y) 与整件(件, 数量为商品的包装数, 包装数大于1时); 包装按商品维护, 不分仓库
+create function dbo.getInvPackList(@invcode nvarchar(50), @warehousecode nvarchar(50)) returns @t table (unitname nvarchar(50), num float, IsMain nvarchar(1)) as
+begin
+  insert into @t select dbo.getunitname(unitcode), 1, 'Y' from bd_inventoryinfo where invcode = @invcode
+  union all select '件', cast(package as float), 'N' from bd_inventoryinfo where invcode = @invcode and package > 1
+  return
+end;
+-- 商品包装, 不分仓库 (GetInvPack_NoStore)
+create function dbo.getInvPackList_NoStore(@invcode nvarchar(50)) returns @t table (unitname nvarchar(50), num float, IsMain nvarchar(1)) as
+begin
+  insert into @t select dbo.getunitname(unitcode), 1, 'Y' from bd_inventoryinfo where invcode = @invcode
+  union all select '件', cast(package as float), 'N' from bd_inventoryinfo where invcode = @invcode and package > 1
+  return
+end;
+-- 扫描模式 (GetScanType)
+create table bd_ScanType (
+  TypeCode nvarchar(10),
+  TypeName nvarchar(50),
+  remark nvarchar(200)
+);
+-- 各业务可用的扫描模式: operation 0 收货 1 发货 2 客订退货 3 盘点 (0~4); IsDefault Y 为默认
+create table bd_ScanType_Config (
+  operation nvarchar(10),
+  ScanType nvarchar(10),
+  IsDefault nvarchar(1)
+);
+-- 成熟度 (Get_ripeness_KeyValue)
+create table bd_ripeness (
+  ripenesscode nvarchar(50),
+  ripenessname nvarchar(100)
+);
+-- 原料标签的打印指令(CPCL) (GetPrintString_YL)
+create function dbo.GetCPCL_YL(@warehousecode nvarchar(50), @ordercode nvarchar(50), @invcode nvarchar(50), @invname nvarchar(200), @custname nvarchar(200), @producenum nvarchar(50), @invspec nvarchar(200), @unitname nvarchar(50), @num nvarchar(50), @number nvarchar(50), @id nvarchar(50), @userID nvarchar(50)) returns nvarchar(max) as begin return ('! 0 200 200 400 1
+TEXT 55 0 20 20 品名:' + @invname + '
+TEXT 55 0 20 50 编码:' + @invcode + '
+TEXT 55 0 20 80 规格:' + @invspec + '
+TEXT 55 0 20 110 供应商:' + @custname + '
+TEXT 55 0 20 140 单号:' + @ordercode + '
+TEXT 55 0 20 170 数量:' + @num + @unitname + ' 件数:' + @number + '
+TEXT 55 0 20 200 批次:' + @producenum + '
+BARCODE 128 1 1 60 20 240 ' + @producenum + '
+PRINT
+') end;
+-- 成品(包装生产)标签的打印指令(CPCL) (GetPrintString_CP)
+create function dbo.GetCPCL_CP(@warehousecode nvarchar(50), @invcode nvarchar(50), @invname nvarchar(200), @custname nvarchar(200), @producenum nvarchar(50), @invspec nvarchar(200), @unitname nvarchar(50), @num nvarchar(50), @userID nvarchar(50)) returns nvarchar(max) as begin return ('! 0 200 200 340 1
+TEXT 55 0 20 20 品名:' + @invname + '
+TEXT 55 0 20 50 编码:' + @invcode + '
+TEXT 55 0 20 80 规格:' + @invspec + '
+TEXT 55 0 20 110 客户:' + @custname + '
+TEXT 55 0 20 140 数量:' + @num + @unitname + '
+TEXT 55 0 20 170 批次:' + @producenum + '
+BARCODE 128 1 1 60 20 210 ' + @producenum + '
+PRINT
+') end;
+-- == 移库与组套/按库存盘点 (J20, J23) ==
+-- 周转工具名称 (wh_stock.containertype 存工具编码; 同 gettransfertool)
+create function dbo.getTransferToolName(@toolcode nvarchar(50)) returns nvarchar(100) as
+begin return (select top 1 toolname from BD_TOOLINFO where toolcode = @toolcode) end;
+-- 商品(按仓库)的保质期天数、效期管控(ctrdate)与三种批号管控标志 (GetCheckVouchInvcodeInfo, GetVouchDetail_Bom)
+create function dbo.GetQualityDayNum(@warehousecode nvarchar(50), @invcode nvarchar(50)) returns int as
+begin return (select top 1 qualitydaynum from bd_inventory_property where warehousecode = @warehousecode and invcode = @invcode) end;
+create function dbo.GetInvCtrDate(@warehousecode nvarchar(50), @invcode nvarchar(50)) returns nvarchar(10) as
+begin return (isnull((select top 1 ctrdate from bd_inventory_property where warehousecode = @warehousecode and invcode = @invcode), 'N')) end;
+create function dbo.GetIsproducenum_in_property(@warehousecode nvarchar(50), @invcode nvarchar(50)) returns nvarchar(1) as
+begin return (isnull((select top 1 IsProducenum_In from bd_inventory_property where warehousecode = @warehousecode and invcode = @invcode), 'N')) end;
+create function dbo.GetIsproducenum_Pro_property(@warehousecode nvarchar(50), @invcode nvarchar(50)) returns nvarchar(1) as
+begin return (isnull((select top 1 Isproducenum_Pro from bd_inventory_property where warehousecode = @warehousecode and invcode = @invcode), 'N')) end;
+create function dbo.GetIsproducenum_supplier_property(@warehousecode nvarchar(50), @invcode nvarchar(50)) returns nvarchar(1) as
+begin return (isnull((select top 1 Isproducenum_supplier from bd_inventory_property where warehousecode = @warehousecode and invcode = @invcode), 'N')) end;
+-- 开放盘点卡片显示的日期/批号: 商品管控该项('Y')时原值, 否则空 (日期随 ctrstatus, 批号随 ctrdate, 其余随各自标志; 见 GetVouchDetail_Open 的列序)
+create function dbo.getIsDate(@warehousecode nvarchar(50), @invcode nvarchar(50), @date nvarchar(10)) returns nvarchar(10) as
+begin return (case when dbo.GetInvCtrstatus(@warehousecode, @invcode) = 'Y' then @date else '' end) end;
+create function dbo.getIsProducenum(@warehousecode nvarchar(50), @invcode nvarchar(50), @producenum nvarchar(50)) returns nvarchar(50) as
+begin return (case when dbo.GetInvCtrDate(@warehousecode, @invcode) = 'Y' then @producenum else '' end) end;
+create function dbo.getIsProducenum_in(@warehousecode nvarchar(50), @invcode nvarchar(50), @producenum nvarchar(50)) returns nvarchar(50) as
+begin return (case when dbo.GetIsproducenum_in_property(@warehousecode, @invcode) = 'Y' then @producenum else '' end) end;
+create function dbo.getIsProducenum_Pro(@warehousecode nvarchar(50), @invcode nvarchar(50), @producenum nvarchar(50)) returns nvarchar(50) as
+begin return (case when dbo.GetIsproducenum_Pro_property(@warehousecode, @invcode) = 'Y' then @producenum else '' end) end;
+create function dbo.getIsProducenum_supplier(@warehousecode nvarchar(50), @invcode nvarchar(50), @producenum nvarchar(50)) returns nvarchar(50) as
+begin return (case when dbo.GetIsproducenum_supplier_property(@warehousecode, @invcode) = 'Y' then @producenum else '' end) end;
+-- 组套成品的组件编码 (GetCheckVouchInvcodeInfo: 扫码只认该套装的组件)
+create function dbo.GetInvcodeChild(@invcode nvarchar(50))
+returns table as return (
+  select Invcode_c as invcode from v_BomInfo where Invcode_f = @invcode
+);
 
 -- 播种位数量 (create_orderpool, 播种订单)
 create table bd_bzwarenum (

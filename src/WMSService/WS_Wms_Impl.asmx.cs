@@ -178,8 +178,8 @@ namespace WMSService
                                             Image imgM = GetImageFromBase64(CutImage(imgbyte, 800, 800));//压缩图片son
                                             string img_m_name = ("M" + FileLongName + Path.GetFileName(image_names[i]));
                                             /*第二步 生成用于查看大图的路径*/
-                                            string img_o_path = "~\\upload\\img_o\\";
-                                            string img_m_path = "~\\upload\\img_m\\";
+                                            string img_o_path = "~/upload/img_o/";
+                                            string img_m_path = "~/upload/img_m/";
                                             string img_o_path2 = PDAFileRalyPath + "img_o/" + img_name;//文件 真实路径
                                             string img_m_path2 = PDAFileRalyPath + "img_m/" + img_m_name;//文件 真实路径
                                             string img_o_path3 = img_o_path + img_name;//文件相对路径 
@@ -376,8 +376,8 @@ namespace WMSService
                                     Image imgM = GetImageFromBase64(CutImage(imgbyte, 800, 800));//压缩图片son
                                     string img_m_name = ("M" + FileLongName + Path.GetFileName(image_names[i]));
                                     /*第二步 生成用于查看大图的路径*/
-                                    string img_o_path = "~\\upload\\img_o\\";
-                                    string img_m_path = "~\\upload\\img_m\\";
+                                    string img_o_path = "~/upload/img_o/";
+                                    string img_m_path = "~/upload/img_m/";
                                     string img_o_path2 = PDAFileRalyPath + "img_o/" + img_name;//文件 真实路径
                                     string img_m_path2 = PDAFileRalyPath + "img_m/" + img_m_name;//文件 真实路径
                                     string img_o_path3 = img_o_path + img_name;//文件相对路径 
@@ -499,8 +499,8 @@ namespace WMSService
                                     Image imgM = GetImageFromBase64(CutImage(imgbyte, 800, 800));//压缩图片son
                                     string img_m_name = ("M" + FileLongName + Path.GetFileName(image_names[i]));
                                     /*第二步 生成用于查看大图的路径*/
-                                    string img_o_path = "~\\upload\\img_o\\";
-                                    string img_m_path = "~\\upload\\img_m\\";
+                                    string img_o_path = "~/upload/img_o/";
+                                    string img_m_path = "~/upload/img_m/";
                                     string img_o_path2 = PDAFileRalyPath + "img_o/" + img_name;//文件 真实路径
                                     string img_m_path2 = PDAFileRalyPath + "img_m/" + img_m_name;//文件 真实路径
                                     string img_o_path3 = img_o_path + img_name;//文件相对路径 

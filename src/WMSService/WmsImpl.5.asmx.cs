@@ -35,11 +35,11 @@ namespace WMSService
                 result[1] = "拣选人信息查询出错,请重试";
                 return result;
             }
-            // A match here means the task is in a status other than 'K'. Only a task that is still
-            // waiting for binding may go on.
+            // A match here is a line in a status other than 'K', and the task is refused. Only a task
+            // whose lines all wait for binding may go on.
             sql = "select pickcode from wh_pick where pickcode = '" + EscapeSqlLiteral(orderCode) + "' and taskstatus <>'K'";
             str = _QueryData(sql, DBNo);
-            if (str[0, 0] == "1")
+            if (str[0, 0] == "0")
             {
                 result[0] = "1";
                 result[1] = "该任务状态不是待绑定状态，请检查";

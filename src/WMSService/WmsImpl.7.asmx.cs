@@ -508,8 +508,8 @@ namespace WMSService
                                 sql = "update so_orderpool_h set ustatus='3' where hdcode='" + pickcode + "'";
                                 accessDB.commandText = sql;
                                 accessDB.ExecuteScalar();
-                                accessDB.Commit();
                             }
+                            accessDB.Commit();
                         }
                         catch (Exception ex)
                         {

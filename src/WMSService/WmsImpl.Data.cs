@@ -112,7 +112,7 @@ namespace WMSService
                     }
                     rows.Add(row);
                 }
-                string[,] result = new string[rows.Count + 1, Math.Max(reader.FieldCount, 2)];
+                string[,] result = new string[rows.Count + 1, rows.Count > 0 ? reader.FieldCount : Math.Max(reader.FieldCount, 2)];
                 result[0, 0] = rows.Count > 0 ? "0" : "1";
                 for (int i = 0; i < rows.Count; i++)
                 {

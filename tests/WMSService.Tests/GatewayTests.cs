@@ -1,3 +1,4 @@
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -56,6 +57,18 @@ namespace WMSService.Tests
             Assert.Equal("0", (string)done["code"]);
             Assert.Equal("0", (string)done["detail"][0]["0"]);
             Assert.Contains("J30", Service.Sql("select OperationType from wh_OperationLog where OperatorCode='W30'"));
+        }
+
+        [Fact]
+        public void J36_AOneColumnListComesBackWholeAndAnItemsPacksFromItsMasterData()
+        {
+            Service.Sql("delete from bd_category_CP; insert into bd_category_CP(categorycode,categoryname) values ('C1','鲜果'),('C2','干果');" +
+                "insert into bd_unitinfo(unitcode,unitname) values ('J36U','瓶'); insert into bd_inventoryinfo(invcode,invname,unitcode,package) values ('J36I','饮料','J36U',24)");
+            var categories = Post("RequestService.aspx", "method", "GetCategory_CP", "userID", "u", "DBNo", "0");
+            Assert.Equal("C1-鲜果|C2-干果", (string)categories["detail"][1]["1"] + "|" + (string)categories["detail"][1]["2"]);
+            var packs = Post("RequestService.aspx", "method", "GetInvPack", "warehousecode", "W30", "userID", "u", "DBNo", "0", "invcode", "J36I", "receipttype", "1");
+            Assert.Equal("瓶|1|Y,件|24|N", string.Join(",", new[] { packs["detail"][1], packs["detail"][2] }.Select(p => p["0"] + "|" + p["1"] + "|" + p["2"])));
+            Assert.Equal("-1", (string)Post("RequestService.aspx", "method", "GetInvPack", "warehousecode", "W30", "userID", "u", "DBNo", "0", "invcode", "NONE", "receipttype", "1")["code"]);
         }
 
         [Fact]

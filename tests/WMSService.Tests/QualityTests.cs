@@ -90,6 +90,27 @@ namespace WMSService.Tests
         }
 
         [Fact]
+        public void ContainerChange_SavesItsPhotoUnderTheWebRootAndThePalletRuleHandsItBack()
+        {
+            string id = Stock("Q8K");
+            var r = Newtonsoft.Json.Linq.JObject.Parse(Service.Post("/WMSService/HttpRequest/RequestService.aspx", "method", "Commit_ContainerTypeChange", "warehousecode", "Q8K",
+                "producenum", "Q8KP", "data", "[\"" + Png + "\"]", "data_names", "[\"k.png\"]", "N_ContainerType", "T2", "N_ContainerCnt", "3", "remark", "r", "userID", "qc", "DBNo", "0"));
+
+            Assert.Equal("操作成功", (string)r["detail"][1]["1"]);
+            Assert.Equal("T2|3", Service.Sql("select containertype+'|'+cast(cast(containercnt as int) as varchar) from wh_stock where id=" + id)[0]);
+            Assert.Equal("T2|3|r", Service.Sql("select N_ContainerType+'|'+N_ContainerCnt+'|'+remark from wh_invinfochangelog where warehousecode='Q8K'")[0]);
+            string[] file = Service.Sql("select FilePath_Real_O from sys_UpLoadFile where warehousecode='Q8K' union all select FilePath_O from sys_UpLoadFile where warehousecode='Q8K'").ToArray();
+            Assert.Contains("/src/upload/img_o/", file[0]);
+            Assert.Equal(new System.IO.FileInfo(file[0]).Length, new System.Net.WebClient().DownloadData(file[1]).Length);
+
+            Service.Sql("insert into bd_inventoryinfo_zp(warehousecode,invcode,Ti,Hi) values ('Q8K','Q8KA',6,4);" +
+                "insert into sys_UpLoadFile(warehousecode,ordercode,FilePath_Real_O,FileName_New) values ('Q8K','Q8KA','" + file[0] + "','mp.png')");
+            var pictures = Newtonsoft.Json.Linq.JObject.Parse(Service.Post("/WMSService/HttpRequest/RequestService.aspx", "method", "DownPicture_MP", "warehouseCode", "Q8K",
+                "IDs", "", "invcode", "Q8KA", "userID", "qc", "DBNo", "0"));
+            Assert.EndsWith("@$@mp.png", (string)pictures["detail"][1]["1"]);
+        }
+
+        [Fact]
         public void Ripeness_IsLoggedAndChanged()
         {
             string id = Stock("Q8R");

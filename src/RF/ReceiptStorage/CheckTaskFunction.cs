@@ -1362,7 +1362,7 @@ namespace RF.ReceiptStorage
         public string[] ReleaseCheckTask_Open(string warehouseCode, string groupCode, string DBNo)
         {
             List<string> execList = new List<string>();
-            string sqlStr = "update WH_STOCK_CHECKTASK_bom set status = '0' where warehousecode = '" + SqlText(warehouseCode) + "' and groupcode='" + SqlText(groupCode) + "' and status = '1'";
+            string sqlStr = "update WH_STOCK_CHECKTASK set status = '0' where warehousecode = '" + SqlText(warehouseCode) + "' and groupcode='" + SqlText(groupCode) + "' and status = '1'";
             execList.Add(sqlStr);
             string[] execResult = api.ExecSQLS(execList.ToArray(), DBNo);
             return execResult;

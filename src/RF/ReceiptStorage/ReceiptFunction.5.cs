@@ -403,8 +403,8 @@ namespace RF.ReceiptStorage
                                     string img_o = file_name_ano + list_names[n];
                                     Image img_m = api.GetImageFromBase64(api.CutImage(bytes, 800, 800));           //裁剪的小图
                                     string img_o_m = "M" + file_name_ano + list_names[n];
-                                    string folder_img_o = "~\\upload\\img_o\\";
-                                    string folder_img_m = "~\\upload\\img_m\\";
+                                    string folder_img_o = "~/upload/img_o/";
+                                    string folder_img_m = "~/upload/img_m/";
                                     string path_img_o = filepath + "img_o/" + img_o;      //访问原图地址
                                     string path_img_m = filepath + "img_m/" + img_o_m;      //访问小图地址
                                     string real_path_img_o = folder_img_o + img_o;             //原图存储地址！

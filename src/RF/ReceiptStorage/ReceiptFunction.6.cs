@@ -302,9 +302,9 @@ namespace RF.ReceiptStorage
                                          string imgname_medium_300x300 = "M" + guid + list_name[i];
 
                                          //虚拟大图目录
-                                         string dir = "~\\upload\\img_o\\";
+                                         string dir = "~/upload/img_o/";
                                          //虚拟小图目录
-                                         string dir_m = "~\\upload\\img_m\\";
+                                         string dir_m = "~/upload/img_m/";
 
 
                                          //保存对应的图片到的PDA
