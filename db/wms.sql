@@ -1096,7 +1096,9 @@ create table so_order_h (
   IsFromERP nvarchar(100),
   hz_date nvarchar(100),
   hz_time nvarchar(100),
-  orderstatus nvarchar(100)
+  orderstatus nvarchar(100),
+  hzstatus nvarchar(1),
+  hzman nvarchar(50)
 );
 
 create table so_order_b (
@@ -1372,7 +1374,8 @@ create table wh_pick (
   pickman nvarchar(50),
   pickdate nvarchar(10),
   picktime nvarchar(10),
-  confirmtime nvarchar(20)
+  confirmtime nvarchar(20),
+  erp_corp nvarchar(20)
 );
 
 create table wh_pick_short (
@@ -2094,7 +2097,9 @@ create table po_order_h (
   receivetdate nvarchar(100),
   receivettime nvarchar(100),
   filename nvarchar(100),
-  tmswaveno nvarchar(100)
+  tmswaveno nvarchar(100),
+  carcode nvarchar(50),
+  driver nvarchar(50)
 );
 
 -- 入库订单明细
@@ -4307,6 +4312,48 @@ begin return (case when dbo.GetIsproducenum_supplier_property(@warehousecode, @i
 create function dbo.GetInvcodeChild(@invcode nvarchar(50))
 returns table as return (
   select Invcode_c as invcode from v_BomInfo where Invcode_f = @invcode
+);
+
+-- == 合单退货收货 (J15) ==
+-- 商品的物流分类 (GetOrderInvInfo_TH_Union)
+create function dbo.Getlogiclass(@invcode nvarchar(50)) returns nvarchar(50) as begin return (select top 1 classcode from bd_logiclass_invcode where invcode = @invcode) end;
+-- 商品的收货比例 (GetOrderInvInfo_TH_Union)
+create function dbo.GetInvReceipt(@invcode nvarchar(50)) returns decimal(18,4) as begin return (select top 1 receiptrate from BD_INVENTORY_PROPERTY where invcode = @invcode) end;
+-- 合单退货某商品尚未收货的数量: 订单未入库数 - 未汇总的收货数 (ConfirmReceiptTask_THUnion)
+create function dbo.getPoOrderSchedule_invcode_TH(@warehousecode nvarchar(50), @mergecode nvarchar(50), @invcode nvarchar(50)) returns decimal(18,4) as begin return ((select isnull(sum(b.ordernum - isnull(b.storenum,0)),0) from po_order_h a, po_order_b b where a.ordercode = b.ordercode and a.warehousecode = @warehousecode and b.invcode = @invcode and a.ordercode in (select ordercode from wh_mergebill where mergecode = @mergecode)) - (select isnull(sum(num),0) from wh_receipt where warehousecode = @warehousecode and mergecode = @mergecode and invcode = @invcode and status <> '2')) end;
+-- ERP仓库是否退货仓 (CheckStorageCode_TH)
+create function dbo.getIsTH(@erp_corp nvarchar(50), @erp_warehouseid nvarchar(50)) returns nvarchar(1) as begin return (select isnull(max(IsTH), 'N') from bd_erpstoreinfo where erp_corp = @erp_corp and erp_warehouseid = @erp_warehouseid) end;
+
+-- == B2C 复核、发货 (J14) ==
+-- 电子面单类型 (GetFHInfo_B2C)
+create table bd_epalletform (
+  palletformcode nvarchar(50),
+  palletformname nvarchar(100)
+);
+-- 快递公司 (GetFHInfo_B2C)
+create table bd_express (
+  expresscode nvarchar(50),
+  expressname nvarchar(100)
+);
+-- 电子面单类型名称
+create function dbo.getEPalletName(@palletform nvarchar(50)) returns nvarchar(100) as begin return (select top 1 palletformname from bd_epalletform where palletformcode = @palletform) end;
+-- 快递公司名称
+create function dbo.getdeliveryname(@express nvarchar(50)) returns nvarchar(100) as begin return (select top 1 expressname from bd_express where expresscode = @express) end;
+-- 快递单号对应的出库订单 (CommitReCheck_B2C)
+create table wh_deliveryExpress (
+  warehousecode nvarchar(20),
+  ordercode nvarchar(50),
+  LogisticCode nvarchar(50)
+);
+-- B2C已复核(或拦截 X)的订单 (CommitReCheck_B2C, B2C_FHCY)
+create table WH_RECHECKTASK_B2C_Order (
+  id int identity(1,1),
+  pickcode nvarchar(50),
+  ordercode nvarchar(50),
+  status nvarchar(1),
+  dodate nvarchar(10),
+  dotime nvarchar(10),
+  doman nvarchar(50)
 );
 
 -- 播种位数量 (create_orderpool, 播种订单)
