@@ -4238,8 +4238,7 @@ end;
 -- 商品包装, 不分仓库 (GetInvPack_NoStore)
 create function dbo.getInvPackList_NoStore(@invcode nvarchar(50)) returns @t table (unitname nvarchar(50), num float, IsMain nvarchar(1)) as
 begin
-  insert into @t select dbo.getunitname(unitcode), 1, 'Y' from bd_inventoryinfo where invcode = @invcode
-  union all select '件', cast(package as float), 'N' from bd_inventoryinfo where invcode = @invcode and package > 1
+  insert into @t select unitname, num, IsMain from dbo.getInvPackList(@invcode, '')
   return
 end;
 -- 扫描模式 (GetScanType)
@@ -4285,7 +4284,7 @@ PRINT
 -- == 移库与组套/按库存盘点 (J20, J23) ==
 -- 周转工具名称 (wh_stock.containertype 存工具编码; 同 gettransfertool)
 create function dbo.getTransferToolName(@toolcode nvarchar(50)) returns nvarchar(100) as
-begin return (select top 1 toolname from BD_TOOLINFO where toolcode = @toolcode) end;
+begin return (dbo.gettransfertool(@toolcode)) end;
 -- 商品(按仓库)的保质期天数、效期管控(ctrdate)与三种批号管控标志 (GetCheckVouchInvcodeInfo, GetVouchDetail_Bom)
 create function dbo.GetQualityDayNum(@warehousecode nvarchar(50), @invcode nvarchar(50)) returns int as
 begin return (select top 1 qualitydaynum from bd_inventory_property where warehousecode = @warehousecode and invcode = @invcode) end;
