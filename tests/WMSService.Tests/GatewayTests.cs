@@ -76,7 +76,8 @@ namespace WMSService.Tests
         {
             Service.Sql("insert into Sys_UserInfo(operatorcode,operatorname,flag) values ('G24','拣货员','Y');" +
                 "insert into wh_pick(warehousecode,pickcode,invcode,taskstatus,outtype,tasknum) values ('W30','G24A','I','K','0',5),('W30','G24B','I','K','0',5),('W30','G24B','I','1','0',3);" +
-                "insert into wh_stock_checktask(warehousecode,ordercode,groupcode,storagecode,areacode,status,billtype,checktype,operatorcode) values ('W30','G24Z','G24G','G24S','A1','1','0','1','G24');" +
+                // check groups are eight digits: Create_CheckTask counts on from the highest of all warehouses
+                "insert into wh_stock_checktask(warehousecode,ordercode,groupcode,storagecode,areacode,status,billtype,checktype,operatorcode) values ('W30','G24Z','99999024','G24S','A1','1','0','1','G24');" +
                 "insert into wh_stock_checktask_bom(warehousecode,groupcode,status) values ('W30','G24K','1');" +
                 "insert into so_order_h(warehousecode,ordercode,hdcode,ustatus) values ('W30','G24O1','G24P','3'),('W30','G24O2','G24P','3')");
             string[] bind = { "method", "BindPick", "warehouseCode", "W30", "orderCode", "G24A", "doman", "G24", "operatorCode", "G24", "DBNo", "0" };
@@ -85,8 +86,8 @@ namespace WMSService.Tests
             bind[5] = "G24B";
             Assert.Equal("该任务状态不是待绑定状态，请检查", (string)Post("RequestService.aspx", bind)["msg"]);
 
-            Assert.Equal("0", (string)Post("RequestService.aspx", "method", "ReleaseCheckTask_Open", "warehouseCode", "W30", "groupCode", "G24G", "DBNo", "0")["code"]);
-            Assert.Equal(new[] { "0", "1" }, Service.Sql("select status from wh_stock_checktask where groupcode='G24G' union all select status from wh_stock_checktask_bom where groupcode='G24K'"));
+            Assert.Equal("0", (string)Post("RequestService.aspx", "method", "ReleaseCheckTask_Open", "warehouseCode", "W30", "groupCode", "99999024", "DBNo", "0")["code"]);
+            Assert.Equal(new[] { "0", "1" }, Service.Sql("select status from wh_stock_checktask where groupcode='99999024' union all select status from wh_stock_checktask_bom where groupcode='G24K'"));
 
             Assert.Equal("0", (string)Post("RequestService.aspx", "method", "B2C_FHCY", "warehouseCode", "W30", "pickcode", "G24P", "ordercode", "G24O1",
                 "deliverycode", "", "IsRe", "0", "userID", "G24", "DBNo", "0")["code"]);
