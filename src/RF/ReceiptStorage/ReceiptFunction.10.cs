@@ -33,6 +33,9 @@ namespace RF.ReceiptStorage
             {
                 return returnValue;
             }
+            string rawWarehouseCode = warehouseCode;
+            warehouseCode = EscapeSqlText_THUnion(warehouseCode);
+            mergeCode = EscapeSqlText_THUnion(mergeCode);
             string sql = " select invname,invcode,dbo.getjian(cast(cast(num as decimal(15,2)) as float),dbo.GetPackage(invcode)) as package,cast(isnull(num,0) as float) as num from ( "
                        + " select invcode,invname,dbo.getPoOrderSchedule_invcode_TH('" + warehouseCode + "','" + mergeCode + "',invcode) as num from  po_order_h a,po_order_b b where a.ordercode=b.ordercode and  "
                        + " exists (select ordercode from  wh_mergebill where mergecode='" + mergeCode + "' and ordercode=b.ordercode) and a.warehousecode='" + warehouseCode + "' group by invcode,invname) aaa "
@@ -97,7 +100,7 @@ namespace RF.ReceiptStorage
                     {
                         try
                         {
-                            sql = "update WH_RECEIPT set status = '-',ConfirmMan='" + operatorCode + "',ConfirmDate=convert(varchar(10),getdate(),120),ConfirmTime=convert(varchar(10),getdate(),114) "
+                            sql = "update WH_RECEIPT set status = '-',ConfirmMan='" + EscapeSqlText_THUnion(operatorCode) + "',ConfirmDate=convert(varchar(10),getdate(),120),ConfirmTime=convert(varchar(10),getdate(),114) "
                                 + " Where warehousecode = '" + warehouseCode + "' and mergecode = '" + mergeCode + "' and status = '0'";
 
                             com.commandText = sql;
@@ -157,7 +160,7 @@ namespace RF.ReceiptStorage
                                 #endregion
 
                                 //判断入库批次//
-                                returnValue = CheckInStock_SH(warehouseCode, erp_corp, erpwarehousecode, storagecode, string.Empty, DBNo, com);
+                                returnValue = CheckInStock_SH(rawWarehouseCode, erp_corp, erpwarehousecode, storagecode, string.Empty, DBNo, com);
                                 if (returnValue[0] != "0")
                                 {
                                     return returnValue;
@@ -225,7 +228,7 @@ namespace RF.ReceiptStorage
                             }
 
                             #region 收货单状态，更新为完成
-                            sql = "update WH_RECEIPT set status = '2',ConfirmMan='" + operatorCode + "',ConfirmDate=convert(varchar(10),getdate(),120),ConfirmTime=convert(varchar(10),getdate(),114) "
+                            sql = "update WH_RECEIPT set status = '2',ConfirmMan='" + EscapeSqlText_THUnion(operatorCode) + "',ConfirmDate=convert(varchar(10),getdate(),120),ConfirmTime=convert(varchar(10),getdate(),114) "
                                 + " Where warehousecode = '" + warehouseCode + "' and mergecode = '" + mergeCode + "' and status = '-'";
 
 							com.commandText = sql;
@@ -272,12 +275,12 @@ namespace RF.ReceiptStorage
 
 
                             sql = ht.GetOrderOpationSQL_Where("po_order_h", "ordercode", " and ordercode in (select ordercode from wh_mergebill where  warehouseCode = '" + warehouseCode + "' and mergecode='" + mergeCode + "') "
-                                  + " and warehouseCode='" + warehouseCode + "' and ownerCode='" + Corp + "' and dbo.CheckPoOrderDone(ordercode)='1'", "入库订单", "生成入库单", "", warehouseCode);
+                                  + " and warehouseCode='" + warehouseCode + "' and ownerCode='" + Corp + "' and dbo.CheckPoOrderDone(ordercode)='1'", "入库订单", "生成入库单", "", rawWarehouseCode);
                             com.commandText = sql;
                             com.ExecuteScalar();
                             //关闭操作//
                             sql = ht.GetOrderOpationSQL_Where("po_order_h", "ordercode", " and ordercode in (select ordercode from wh_mergebill where  warehouseCode = '" + warehouseCode + "' and mergecode='" + mergeCode + "') "
-                                  + "and warehouseCode='" + warehouseCode + "' and ownerCode='" + Corp + "' and dbo.CheckPoOrderDone(ordercode)='0' ", "入库订单", "自动关闭", "", warehouseCode);
+                                  + "and warehouseCode='" + warehouseCode + "' and ownerCode='" + Corp + "' and dbo.CheckPoOrderDone(ordercode)='0' ", "入库订单", "自动关闭", "", rawWarehouseCode);
                             com.commandText = sql;
                             com.ExecuteScalar();
                             //入库订单状态修改//
@@ -322,6 +325,11 @@ namespace RF.ReceiptStorage
             }
             return returnValue;
 
+        }
+
+        private static string EscapeSqlText_THUnion(string value)
+        {
+            return value == null ? null : value.Replace("'", "''");
         }
         #endregion
 
