@@ -395,7 +395,7 @@ namespace RF.ReceiptStorage
             strSQL = @" select orderstatus,c.invname,c.invspec,(select unitname from bd_unitinfo where unitcode = c.unitcode) unitname,
 		                        b.ordernum, isnull((select sum(samplenum) from wh_sample where orderCode = a.orderCode and invcode = b.invcode),0) samplenum
                               , isnull((select issample from BD_inventory_PROPERTY Where warehousecode = a.warehousecode and invcode = b.invcode),'N') issample
-                              , (select case when issample = '0' then '0' when issample = '1' then cast(b.ordernum * samplenum / 100 as decimal(15,0)) when issample = '1' then samplenum end  samplenum from bd_inventory_property where invcode=b.invcode and warehousecode='" + EscapeSql(warehouseCode) + @"') minsamplenum 
+                              , (select case when issample = '0' then '0' when issample = '1' then cast(b.ordernum * samplenum / 100 as decimal(15,0)) when issample = '2' then samplenum end  samplenum from bd_inventory_property where invcode=b.invcode and warehousecode='" + EscapeSql(warehouseCode) + @"') minsamplenum 
 								
                             from PO_ORDER_H a, PO_ORDER_B b, BD_INVENTORYINFO c Where a.orderCode = b.orderCode and b.invcode = c.invcode and warehouseCode = '" + EscapeSql(warehouseCode) + "' " +
                       " and a.orderCode = '" + EscapeSql(orderCode) + "' and b.invcode = '" + EscapeSql(invcode) + "' and ordertype = '" + EscapeSql(orderType) + "'";
