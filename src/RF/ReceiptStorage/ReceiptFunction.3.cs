@@ -19,7 +19,7 @@ namespace RF.ReceiptStorage
             if (orderCodes != string.Empty && orderCodes != orderCode)
             {
             }
-            string sql = "select id from po_order_b where ordercode='"+ orderCode + "' and ordernum-isnull(storenum,0)>0 ";
+            string sql = "select id from po_order_b where ordercode='"+ EscapeSql(orderCode) + "' and ordernum-isnull(storenum,0)>0 ";
             string[,] isfinishdata = api._QueryData(sql,DBNo);
             if (isfinishdata[0,0] == "1")
             {
@@ -37,7 +37,7 @@ namespace RF.ReceiptStorage
             }
             else
             {
-                sql = "select erp_corp,orderstatus,custCode,(select cast(sum(ordernum-isnull(storenum,0)) as float) from PO_ORDER_B Where ordercode = a.ordercode) ordersum,erp_warehouseid,ordertype,(select sum(cast( (round((ordernum-isnull(storenum,0))/dbo.getpackage(invcode),2)) as float)) AS orderpack from PO_ORDER_B Where ordercode = a.ordercode) packnum,billtype,(select isnull(isbased,'N') FROM bd_billtype_b where billtype=a.ordertype and billid=a.billtype) as isbased,dbo.GetbillName(billtype,ordertype) as billname,dbo.getcustomername_f(custcode),dbo.getProducenumCheckRule(a.ordertype,a.billtype) as ischeckproducenumrule  from PO_ORDER_H a Where a.warehouseCode = '" + warehouseCode + "' and a.orderCode = '" + orderCode + "'";
+                sql = "select erp_corp,orderstatus,custCode,(select cast(sum(ordernum-isnull(storenum,0)) as float) from PO_ORDER_B Where ordercode = a.ordercode) ordersum,erp_warehouseid,ordertype,(select sum(cast( (round((ordernum-isnull(storenum,0))/dbo.getpackage(invcode),2)) as float)) AS orderpack from PO_ORDER_B Where ordercode = a.ordercode) packnum,billtype,(select isnull(isbased,'N') FROM bd_billtype_b where billtype=a.ordertype and billid=a.billtype) as isbased,dbo.GetbillName(billtype,ordertype) as billname,dbo.getcustomername_f(custcode),dbo.getProducenumCheckRule(a.ordertype,a.billtype) as ischeckproducenumrule  from PO_ORDER_H a Where a.warehouseCode = '" + EscapeSql(warehouseCode) + "' and a.orderCode = '" + EscapeSql(orderCode) + "'";
                 string[,] dt = api._QueryData(sql,DBNo);
                 if (dt[0, 0] == "0")
                 {
@@ -49,8 +49,8 @@ namespace RF.ReceiptStorage
                         return res;
                     }
                     isbased_first = dt[1, 8];
-                    billname = dt[1, 10];
-                    vcustvendorname = dt[1, 11];
+                    billname = dt[1, 9];
+                    vcustvendorname = dt[1, 10];
                     res[0] = "0";
                     res[1] = ordersum;
                     res[2] = packnum;
@@ -80,7 +80,7 @@ namespace RF.ReceiptStorage
                             return res;
                         }
 
-                        sql = "select erp_corp,orderstatus,custCode,(select sum(ordernum) from PO_ORDER_B Where ordercode = a.ordercode) ordersum,erp_warehouseid,billtype,ordertype,(select isnull(isbased,'N') FROM bd_billtype_b where billtype=a.ordertype and billid=a.billtype) as isbased from PO_ORDER_H a Where a.warehouseCode = '" + warehouseCode + "' and a.orderCode = '" + orderCode_first + "'";
+                        sql = "select erp_corp,orderstatus,custCode,(select sum(ordernum) from PO_ORDER_B Where ordercode = a.ordercode) ordersum,erp_warehouseid,billtype,ordertype,(select isnull(isbased,'N') FROM bd_billtype_b where billtype=a.ordertype and billid=a.billtype) as isbased from PO_ORDER_H a Where a.warehouseCode = '" + EscapeSql(warehouseCode) + "' and a.orderCode = '" + EscapeSql(orderCode_first) + "'";
                         string[,] dt_first = api._QueryData(sql,DBNo);
                         if (dt_first[0, 0] == "0")
                         {
@@ -186,7 +186,7 @@ namespace RF.ReceiptStorage
             if (orderCodes != string.Empty && orderCodes != orderCode)
             {
             }
-            string sql = "select erp_corp,orderstatus,custCode,(select cast(sum(ordernum-isnull(storenum,0)) as float) from PO_ORDER_B Where ordercode = a.ordercode) ordersum,erp_warehouseid,ordertype,(select sum(cast( (round((ordernum-isnull(storenum,0))/dbo.getpackage(invcode),2)) as float)) AS orderpack from PO_ORDER_B Where ordercode = a.ordercode) packnum,billtype,(select isnull(isbased,'N') FROM bd_billtype_b where billtype=a.ordertype and billid=a.billtype) as isbased,dbo.GetbillName(billtype,ordertype) as billname,(select isnull(isOneReceipt,'N') FROM bd_billtype_b where billtype=a.ordertype and billid=a.billtype) as isonereceipt from PO_ORDER_H a Where a.warehouseCode = '" + warehouseCode + "' and a.orderCode = '" + orderCode + "'";
+            string sql = "select erp_corp,orderstatus,custCode,(select cast(sum(ordernum-isnull(storenum,0)) as float) from PO_ORDER_B Where ordercode = a.ordercode) ordersum,erp_warehouseid,ordertype,(select sum(cast( (round((ordernum-isnull(storenum,0))/dbo.getpackage(invcode),2)) as float)) AS orderpack from PO_ORDER_B Where ordercode = a.ordercode) packnum,billtype,(select isnull(isbased,'N') FROM bd_billtype_b where billtype=a.ordertype and billid=a.billtype) as isbased,dbo.GetbillName(billtype,ordertype) as billname,(select isnull(isOneReceipt,'N') FROM bd_billtype_b where billtype=a.ordertype and billid=a.billtype) as isonereceipt from PO_ORDER_H a Where a.warehouseCode = '" + EscapeSql(warehouseCode) + "' and a.orderCode = '" + EscapeSql(orderCode) + "'";
             string[,] dt = api._QueryData(sql,DBNo);
             if (dt[0, 0] == "0")
             {
@@ -282,7 +282,7 @@ namespace RF.ReceiptStorage
                     }
                     else
                     {
-                        sql = " select b.invcode,isnull(b.ordernum,0) ordernum,isnull((select issample from bd_inventory_property where invcode = b.invcode and warehousecode =a.warehousecode),0) issample, isnull((select sum(samplenum) from wh_sample where warehousecode = a.warehousecode and ordercode = a.ordercode and invcode = b.invcode),0) samplenum, isnull((select case when issample = '0' then '0' when issample = '1' then cast(b.ordernum * samplenum / 100 as decimal(15,2))  when issample = '1' then samplenum end samplenum from bd_inventory_property where warehousecode =a.warehousecode and invcode=b.invcode),0) minsamplenum   from PO_ORDER_H a, PO_ORDER_B b  Where a.ordercode = b.ordercode and a.warehousecode = '" + warehouseCode + "' and a.ordercode = '" + orderCode + "'";
+                        sql = " select b.invcode,isnull(b.ordernum,0) ordernum,isnull((select issample from bd_inventory_property where invcode = b.invcode and warehousecode =a.warehousecode),0) issample, isnull((select sum(samplenum) from wh_sample where warehousecode = a.warehousecode and ordercode = a.ordercode and invcode = b.invcode),0) samplenum, isnull((select case when issample = '0' then '0' when issample = '1' then cast(b.ordernum * samplenum / 100 as decimal(15,2))  when issample = '2' then samplenum end samplenum from bd_inventory_property where warehousecode =a.warehousecode and invcode=b.invcode),0) minsamplenum   from PO_ORDER_H a, PO_ORDER_B b  Where a.ordercode = b.ordercode and a.warehousecode = '" + warehouseCode + "' and a.ordercode = '" + orderCode + "'";
                         List<Dictionary<string, object>> list = api.QueryDataList(sql,DBNo);
                         if (list.Count == 1) { res[0] = pf.GetDictionaryValue(list[0], "errNO"); res[1] = pf.GetDictionaryValue(list[0], "errMsg"); return res; }
                         for (int i = 1; i < list.Count; i++)
@@ -305,11 +305,13 @@ namespace RF.ReceiptStorage
                 {
                     res[0] = "1";
                     res[1] = customerType + "未维护抽样标志,请检查";
+                    return res;
                 }
                 else if (iserr[0, 0] == "-1")
                 {
                     res[0] = "1";
                     res[1] = customerType + "校检抽样标志出错,请重试";
+                    return res;
                 }
             }
             res[0] = "0";
@@ -341,10 +343,10 @@ namespace RF.ReceiptStorage
             if (ckzzcx[0] != "0")
             { return ckzzcx; }
             mergeCode = orderCode;
-            orderCode = "'" + orderCode.Replace(",", "','") + "'";
+            orderCode = "'" + orderCode.Replace("'", "''").Replace(",", "','") + "'";
             List<string> local_sqllist = new List<string>();
             sql = " insert into WH_MERGEBILL(mergecode,ordercode,warehousecode,ordertype,operatorcode) "
-                + " select ordercode,ordercode,'" + warehouseCode + "','"+orderType+"','"+operatorcode+"' from PO_ORDER_H a where ordercode in ("+orderCode+") " 
+                + " select ordercode,ordercode,'" + warehouseCode + "','"+EscapeSql(orderType)+"','"+operatorcode+"' from PO_ORDER_H a where ordercode in ("+orderCode+") " 
                 + " and not exists (select ordercode from WH_MERGEBILL where ordercode = a.ordercode)";
             local_sqllist.Add(sql);
             sql = "update po_order_h set orderstatus='1' where ordercode in (" + orderCode + ") "
@@ -364,7 +366,7 @@ namespace RF.ReceiptStorage
             string[] dt_strategy = api.GetSm_StrategyInfoNew_Only(warehouseCode, "073",DBNo, "zh_cn");
             if (dt_strategy[0] == "-1") { res[0] = "-1"; res[1] = "获取收货策略失败,请重试"; api.InLog("获取收货策略073失败", dt_strategy[1], operatorcode, DBNo); return res; }
             res[2] = dt_strategy[1] == string.Empty ? "0" : dt_strategy[1];
-            sql = "select isnull(autoloadnum,'N') from bd_billtype_b where billtype='"+ orderType + "' and billid = (select billtype from po_order_h where ordercode = '" + mergeCode + "')";
+            sql = "select isnull(autoloadnum,'N') from bd_billtype_b where billtype='"+ EscapeSql(orderType) + "' and billid = (select billtype from po_order_h where ordercode = '" + EscapeSql(mergeCode) + "')";
             string[,] dt_autoloadnum = api._QueryData(sql, DBNo);
             if (dt_autoloadnum[0,0] == "0")
             {
@@ -570,7 +572,7 @@ namespace RF.ReceiptStorage
             sqlArr[0] += "convert(varchar(10),getdate(),23),";
             sqlArr[0] += "convert(varchar(10),getdate(),108),";
             sqlArr[0] += "'" + operatorCode + "',";
-            sqlArr[0] += "'" + remark + "'";
+            sqlArr[0] += "'" + EscapeSql(remark) + "'";
             sqlArr[0] += ")";
             api.addLog(sqlArr[0]);
             sqlArr[1] = "update PO_ORDER_B set samplestatus = 'Y' Where orderCode = '" + orderCode + "' and invcode = '" + invcode + "'";
@@ -594,7 +596,7 @@ namespace RF.ReceiptStorage
                 " and b.invcode = d.invcode and a.warehousecode = d.warehousecode and b.invcode = '" + invCode + "' and a.warehousecode = '" + warehouseCode + "' and a.ordercode in (select ordercode from WH_MERGEBILL Where mergecode = '" + mergeCode + "')";
             if (ID != string.Empty)
             {
-                sql += " and b.id = " + ID;
+                sql += " and b.id = '" + ID.Replace("'", "''") + "'";
             }
             sql += " group by a.warehousecode,b.invcode,c.unitcode,b.invspec,producenum,b.expirydate,b.producedate,receiptrate,d.qualitydaynum,d.overchargenum,d.isovercharge,d.ctrstatus,d.ispiece,d.isreceiptrate,isnull(minproducedate,''),isbackrate,backrate,samplestatus,isnull(d.isUniqueCode,'N'),isnull(d.invtype,'0'),isnull(b.BomCode_B,''),b.id,d.ctrdate,d.IsProducenum_In,d.Isproducenum_Pro,d.Isproducenum_supplier,b.producenum_in,b.producenum_pro,b.producenum_supplier,a.erp_warehouseid,a.ownercode";
 
