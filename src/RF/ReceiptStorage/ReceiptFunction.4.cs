@@ -138,10 +138,10 @@ namespace RF.ReceiptStorage
                 strSQL = "insert into wh_instock_delbak(ID,receiptid,warehousecode,palletcode,storagecode,realstoragecode,storagetype,invcode,num,realnum,mergecode,inbatch,dodate,bdotime,edotime,operatorcode,Status,producenum,producedate,expirydate,qualitydaynum,ordertype,ownercode,tmppalletcode,checkcyflag,receiptdate,receipttime,wh_check_diff_flwid,receipttype,erp_corp,erp_warehouseid,delman,deldate,deltime)\r\n                             select ID,receiptid,warehousecode,palletcode,storagecode,realstoragecode,storagetype,invcode,num,realnum,mergecode,inbatch,dodate,bdotime,edotime,operatorcode,Status,producenum,producedate,expirydate,qualitydaynum,ordertype,ownercode,tmppalletcode,checkcyflag,receiptdate,receipttime,wh_check_diff_flwid,receipttype,erp_corp,erp_warehouseid,'" + SqlText(operatorCode) + "',convert(varchar(10),getdate(),120),convert(varchar(8),getdate(),108) from  wh_instock  Where warehousecode = '" + SqlText(warehouseCode) + "' and mergecode = '" + SqlText(mergeCode) + "' and receiptid  in ('"+tmpid+"') and operatorcode = '" + SqlText(operatorCode) + "'";
                 listSQL.Add(strSQL);
 
-                strSQL = "delete from  wh_instock Where warehousecode = '" + SqlText(warehouseCode) + "' and mergecode = '" + SqlText(mergeCode) + "' and receiptid = '" + SqlText(id) + "' and operatorcode = '" + SqlText(operatorCode) + "'";
+                strSQL = "delete from  wh_instock Where warehousecode = '" + SqlText(warehouseCode) + "' and mergecode = '" + SqlText(mergeCode) + "' and receiptid  in ('" + tmpid + "') and operatorcode = '" + SqlText(operatorCode) + "'";
                 listSQL.Add(strSQL);
                 //删除组盘信息的时候同时删除扫描序列号
-                strSQL = "delete from  wh_receipt_UniqueCode where warehousecode = '" + SqlText(warehouseCode) + "' and mergecode = '" + SqlText(mergeCode) + "' and Receiptid  ='" + SqlText(id) + "' and scanman = '" + SqlText(operatorCode) + "'";
+                strSQL = "delete from  wh_receipt_UniqueCode where warehousecode = '" + SqlText(warehouseCode) + "' and mergecode = '" + SqlText(mergeCode) + "' and Receiptid  in ('" + tmpid + "') and scanman = '" + SqlText(operatorCode) + "'";
                 listSQL.Add(strSQL);
                 string[] returnStr = api.ExecSQLS(listSQL.ToArray(), DBNo);
                 if (returnStr[0] == "0")
@@ -152,6 +152,10 @@ namespace RF.ReceiptStorage
                     {
                         return returnstr;
                     }
+                }
+                else
+                {
+                    return returnStr;
                 }
                 arr[0]="0";
             }
@@ -238,6 +242,10 @@ namespace RF.ReceiptStorage
                     {
                         return returnstr;
                     }
+                }
+                else
+                {
+                    return returnStr;
                 }
                 arr[0] = "0";
             }
