@@ -175,8 +175,8 @@ namespace RF.ReceiptStorage
             //库位系统仓判断库位是否可用,和订单的erp对应库位是否一致
             //系统仓判断使系统库位所对应的erp库位是否一致，真实库位所对应的erp库位可以不一致，然后真实库位自动更改为订单所对应的erp对应库位
             sql = "select top 1 storagecode,a.areacode,erp_warehouseid,storagetype from bd_storageinfo a,bd_erpstoretoarea b where a.warehousecode = b.warehousecode" +
-                " and a.areacode = b.areacode and storagecode ='" + storageCode + "' and b.erp_corp='" + erp_Corp +
-                "' and b.erp_warehouseid='" + erp_warehouseId + "' and a.warehousecode ='" + warehouseCode + "'";
+                " and a.areacode = b.areacode and storagecode ='" + SqlText(storageCode) + "' and b.erp_corp='" + SqlText(erp_Corp) +
+                "' and b.erp_warehouseid='" + SqlText(erp_warehouseId) + "' and a.warehousecode ='" + SqlText(warehouseCode) + "'";
             result = api._QueryData(sql, DBNo);
             if (result[0, 0] == "1")
             {
@@ -220,7 +220,7 @@ namespace RF.ReceiptStorage
                   " EXEC	[dbo].[CreateUnCode_RK_2096] @invcode = NULL,@custcode=N'" + customerCode + "',@ordercode=N'" + mergeCode + "', @operatorcode = N'" + operatorCode + "',@dhdate=N'" + dhdate + "'" +
                   ", @result_errno = @result_errno OUTPUT, @result = @result OUTPUT " +
                   "SELECT	@result_errno as N'@result_errno', @result as N'@result' ";
-                    result = api._QueryData(sql, warehouseCode);
+                    result = api._QueryData(sql, DBNo);
                     if (result[0, 0] == "0")
                     {
                         if (result[1, 0] == "0")
@@ -239,7 +239,7 @@ namespace RF.ReceiptStorage
                         {
                             res[0] = "-1";
                             res[1] = "提交失败";
-                            api.InLog("获取原材料入库批次失败", "错误信息：\r\n" + result[1, 1] + "\r\nsql语句:" + sql, operatorCode, warehouseCode);
+                            api.InLog("获取原材料入库批次失败", "错误信息：\r\n" + result[1, 1] + "\r\nsql语句:" + sql, operatorCode, DBNo);
                             return res;
                         }
                     }
@@ -247,7 +247,7 @@ namespace RF.ReceiptStorage
                     {
                         res[0] = "-1";
                         res[1] = "提交失败";
-                        api.InLog("获取入库批次失败", "错误信息：\r\n" + result[0, 1] + "\r\nsql语句:" + sql, operatorCode, warehouseCode);
+                        api.InLog("获取入库批次失败", "错误信息：\r\n" + result[0, 1] + "\r\nsql语句:" + sql, operatorCode, DBNo);
                         return res;
                     }
                 }
@@ -267,7 +267,7 @@ namespace RF.ReceiptStorage
                 }
                 res[0] = "-1";
                 res[1] = "提交失败";
-                api.InLog("判断订单是否指定了批次失败", "错误信息：\r\n" + result[0, 1] + "\r\nsql语句:" + sql, operatorCode, warehouseCode);
+                api.InLog("判断订单是否指定了批次失败", "错误信息：\r\n" + result[0, 1] + "\r\nsql语句:" + sql, operatorCode, DBNo);
                 return res;
             }
             if (IsProducenum == "Y")
@@ -326,7 +326,7 @@ namespace RF.ReceiptStorage
                                  "and erp_warehouseid='" + erp_warehouseId + "' and isnull(producenum_in,'')='" + producenum_in + "'" +
                                 " and isnull(producenum_pro,'')='" + producenum_pro + "'" +
                                 " and isnull(producenum_supplier,'')='" + producenum_sp + "'" +
-                                " and status in('0','1') and warestatus ='2' and orderbid = " + ID + "";
+                                " and status in('0','1') and warestatus ='2' and " + (ID == string.Empty ? "orderbid is null" : "orderbid = " + SqlNumberValue(ID));
                             string[,] getReceiptID = api._QueryData(sql, ODBCExConn);
                           
                             if (getReceiptID[0, 0] == "0")
@@ -366,7 +366,7 @@ namespace RF.ReceiptStorage
                                     num + "," + orderNum + ",'" + expiryDate + "','" + produceDate + "','" + produceNum + "','" + operatorCode + "','0','" +
                                     orderType + "','" + erp_Corp + "','2','" + erp_warehouseId + "','" + erp_Corp + "'," +
                                     "'1',convert(varchar(10),getdate(),23),convert(varchar(10),getdate(),108),convert(varchar(10),getdate(),120),'" +
-                                    storageCode + "','Y','" + sysCustomerCode + "'," + ID + ",'" + producenum_in + "','" + producenum_pro + "','" + producenum_sp + "')";
+                                    storageCode + "','Y','" + sysCustomerCode + "'," + SqlNumberValue(ID) + ",'" + producenum_in + "','" + producenum_pro + "','" + producenum_sp + "')";
                                 ODBCExConn.commandText = sql;
                                 ODBCExConn.ExecuteScalar();
                                 
@@ -400,9 +400,9 @@ namespace RF.ReceiptStorage
                                     Image img = api.GetImageFromBase64(list[n]);    //接收PDA照片 
                                     //生成原图文件名
                                     string file_name_ano = Guid.NewGuid().ToString("N");
-                                    string img_o = file_name_ano + list_names[n];
+                                    string img_o = file_name_ano + Path.GetFileName(list_names[n]);
                                     Image img_m = api.GetImageFromBase64(api.CutImage(bytes, 800, 800));           //裁剪的小图
-                                    string img_o_m = "M" + file_name_ano + list_names[n];
+                                    string img_o_m = "M" + file_name_ano + Path.GetFileName(list_names[n]);
                                     string folder_img_o = "~/upload/img_o/";
                                     string folder_img_m = "~/upload/img_m/";
                                     string path_img_o = filepath + "img_o/" + img_o;      //访问原图地址
