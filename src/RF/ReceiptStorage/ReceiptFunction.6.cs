@@ -243,7 +243,7 @@ namespace RF.ReceiptStorage
                                                   + "' and invcode = '" + EscapeSqlValue(invCode) + "'  and operatorcode='" + EscapeSqlValue(operatorCode) + "' and isnull(producedate,'') = '" + EscapeSqlValue(produceDate)
                                                   + "'and isnull(expirydate,'') = '" + EscapeSqlValue(expiryDate) + "' and isnull(producenum,'') = '" + EscapeSqlValue(produceNum) + "' and ordertype = '" + EscapeSqlValue(orderType)+ "' and erp_warehouseid='" + EscapeSqlValue(erp_warehouseId)
                                                   +"' and isnull(producenum_in,'')='"+EscapeSqlValue(producenum_in)+"' and isnull(producenum_pro,'')='"+EscapeSqlValue(producenum_pro)+"' and isnull(producenum_supplier,'')='"+EscapeSqlValue(producenum_sp)
-                                                  +"' and status in('0','1') and warestatus ='2' and orderbid = " + SqlNumberValue(ID);
+                                                  +"' and status in('0','1') and warestatus ='2' and " + (ID == string.Empty ? "orderbid is null" : "orderbid = " + SqlNumberValue(ID));
                                          string[,] dt_receipt = api._QueryData(backLog, oConn);
                                          if (dt_receipt[0, 0] == "0")
                                          {
@@ -297,9 +297,9 @@ namespace RF.ReceiptStorage
                                          
                                          //22784 hand held control the picture not show,the guid will not Repetitive,16-07-22
                                          string guid = Guid.NewGuid().ToString("N");
-                                         string fileName = guid + list_name[i];//用于保存图片名称
+                                         string fileName = guid + Path.GetFileName(list_name[i]);//用于保存图片名称
                                          Bitmap b1 = api.GetImageFromBase64(api.CutImage(imag, 800, 800));
-                                         string imgname_medium_300x300 = "M" + guid + list_name[i];
+                                         string imgname_medium_300x300 = "M" + guid + Path.GetFileName(list_name[i]);
 
                                          //虚拟大图目录
                                          string dir = "~/upload/img_o/";
@@ -584,7 +584,7 @@ namespace RF.ReceiptStorage
                             {
                                 string str_inbatch = string.Empty;
                                 sql = "DECLARE @result_errno int, @result varchar(4096) EXEC\t[dbo].[CreateUnCode_RK] @invcode = NULL, @operatorcode = N'" + EscapeSqlValue(operatorCode) + "', @result_errno = @result_errno OUTPUT, @result = @result OUTPUT SELECT\t@result_errno as N'@result_errno', @result as N'@result' ";
-                                dt = api._QueryData(sql, warehouseCode);
+                                dt = api._QueryData(sql, DBNo);
 
                                 if (dt[0, 0] == "0")
                                 {
@@ -598,7 +598,7 @@ namespace RF.ReceiptStorage
                                         oConn.Rollback();
                                         ret[0] = "-1";
                                         ret[1] = "提交失败";
-                                        api.InLog("获取入库批次失败", "错误信息：\r\n" + dt[1, 1] + "\r\nsql语句:" + sql, operatorCode, warehouseCode);
+                                        api.InLog("获取入库批次失败", "错误信息：\r\n" + dt[1, 1] + "\r\nsql语句:" + sql, operatorCode, DBNo);
 
                                         return ret;
                                     }
@@ -608,7 +608,7 @@ namespace RF.ReceiptStorage
                                     oConn.Rollback();
                                     ret[0] = "-1";
                                     ret[1] = "提交失败";
-                                    api.InLog("获取入库批次失败", "错误信息：\r\n" + dt[0, 1] + "\r\nsql语句:" + sql, operatorCode, warehouseCode);
+                                    api.InLog("获取入库批次失败", "错误信息：\r\n" + dt[0, 1] + "\r\nsql语句:" + sql, operatorCode, DBNo);
 
                                     return ret;
                                 }
@@ -676,7 +676,7 @@ namespace RF.ReceiptStorage
         {
             if (string.IsNullOrEmpty(value))
             {
-                return value;
+                return "NULL";
             }
             decimal parsed;
             if (decimal.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out parsed))
