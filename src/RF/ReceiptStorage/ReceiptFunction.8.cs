@@ -27,7 +27,7 @@ public string[] CommitReceiptOne(string warehouseCode, string palletCode, string
             string Houtai_storageCode = "";//后台库区
             string outid = "";
             string storageType = "";
-            string SQLStr = "select top 1 storagecode,a.areacode,erp_warehouseid,storagetype from bd_storageinfo a,bd_erpstoretoarea b where a.warehousecode = b.warehousecode and a.areacode = b.areacode and storagecode ='" + storageCode + "' and b.erp_corp='" + erp_Corp + "' and b.erp_warehouseid='" + erp_warehouseId + "' and a.warehousecode ='" + warehouseCode + "'";
+            string SQLStr = "select top 1 storagecode,a.areacode,erp_warehouseid,storagetype from bd_storageinfo a,bd_erpstoretoarea b where a.warehousecode = b.warehousecode and a.areacode = b.areacode and storagecode ='" + SqlText(storageCode) + "' and b.erp_corp='" + SqlText(erp_Corp) + "' and b.erp_warehouseid='" + SqlText(erp_warehouseId) + "' and a.warehousecode ='" + SqlText(warehouseCode) + "'";
             string[,] SQLResult = api._QueryData(SQLStr, DBNo);
             if (SQLResult[0, 0] == "1")
             {
@@ -60,7 +60,7 @@ public string[] CommitReceiptOne(string warehouseCode, string palletCode, string
                 return result;
             }
             string stockID = "";
-            SQLStr = "select id from wh_stock where warehousecode  = '" + warehouseCode + "'  and storagecode  = '" + erpstorageCode + "' and invcode= '" + invCode + "' and producedate ='" + produceDate + "' and expirydate = '" + expiryDate + "' and producenum ='" + produceNum + "'";
+            SQLStr = "select id from wh_stock where warehousecode  = '" + SqlText(warehouseCode) + "'  and storagecode  = '" + SqlText(erpstorageCode) + "' and invcode= '" + SqlText(invCode) + "' and producedate ='" + SqlText(produceDate) + "' and expirydate = '" + SqlText(expiryDate) + "' and producenum ='" + SqlText(produceNum) + "'";
             SQLResult = api._QueryData(SQLStr, DBNo);
             if (SQLResult[0, 0] == "-1")
             {
@@ -75,7 +75,7 @@ public string[] CommitReceiptOne(string warehouseCode, string palletCode, string
             }
             string billtype = string.Empty;
             string ordertypeCHeck = string.Empty;
-            SQLStr = "select billtype,ordertype from  po_order_h where ordercode =(select ordercode from wh_mergebill where mergecode='" + mergeCode + "')";
+            SQLStr = "select billtype,ordertype from  po_order_h where ordercode =(select ordercode from wh_mergebill where mergecode='" + SqlText(mergeCode) + "')";
             string[,] checkResult = api._QueryData(SQLStr, DBNo);
             if (checkResult[0, 0] == "0")
             {
@@ -109,13 +109,13 @@ public string[] CommitReceiptOne(string warehouseCode, string palletCode, string
                             {
 
                                 string receiveID = "";
-                                cmd.commandText = " insert into WH_RECEIPT(warehousecode,mergecode,palletcode,barcode,invcode,num,ordernum,expirydate,producedate,producenum,operatorcode,status, ordertype,ownercode,warestatus,erp_warehouseid,erp_corp,receipttype,dodate,dotime,inbatch,storagecode,iscross,billtype) values ('" + warehouseCode + "','" + mergeCode + "','','" + barCode + "','" + invCode + "'," + num + "," + orderNum + ",'" + expiryDate + "','" + produceDate + "','" + produceNum + "','" + operatorCode + "','1','" + orderType + "','" + erp_Corp + "','2','" + erp_warehouseId + "','" + erp_Corp + "','1',convert(varchar(10),getdate(),23),convert(varchar(10),getdate(),108),convert(varchar(10),getdate(),120),'" + erpstorageCode + "','Y','" + billtype + "')";
+                                cmd.commandText = " insert into WH_RECEIPT(warehousecode,mergecode,palletcode,barcode,invcode,num,ordernum,expirydate,producedate,producenum,operatorcode,status, ordertype,ownercode,warestatus,erp_warehouseid,erp_corp,receipttype,dodate,dotime,inbatch,storagecode,iscross,billtype) values ('" + SqlText(warehouseCode) + "','" + SqlText(mergeCode) + "','','" + SqlText(barCode) + "','" + SqlText(invCode) + "'," + num + "," + orderNum + ",'" + SqlText(expiryDate) + "','" + SqlText(produceDate) + "','" + SqlText(produceNum) + "','" + SqlText(operatorCode) + "','1','" + SqlText(orderType) + "','" + SqlText(erp_Corp) + "','2','" + SqlText(erp_warehouseId) + "','" + SqlText(erp_Corp) + "','1',convert(varchar(10),getdate(),23),convert(varchar(10),getdate(),108),convert(varchar(10),getdate(),120),'" + SqlText(erpstorageCode) + "','Y','" + SqlText(billtype) + "')";
                                 cmd.ExecuteScalar();
                                 cmd.commandText = "select @@identity";
                                 receiveID = cmd.GetFirstValue();
                                 if (stockID == "")
                                 {
-                                    cmd.commandText = "insert into WH_STOCK(ownercode,warehousecode,storagecode,palletcode,storagetype,inbatch,invcode,num,tasknum,package,qualitydaynum,producedate,expirydate,producenum,freezestatus,areacode)values( '" + erp_Corp + "','" + warehouseCode + "','" + erpstorageCode + "','','" + storageType + "',convert(varchar(10),getdate(),120),'" + invCode.Trim() + "'," + num + ",0," + package + "," + qualityDayNum + ",'" + produceDate + "','" + expiryDate + "','" + produceNum + "','0','" + Houtai_storageCode + "') ";
+                                    cmd.commandText = "insert into WH_STOCK(ownercode,warehousecode,storagecode,palletcode,storagetype,inbatch,invcode,num,tasknum,package,qualitydaynum,producedate,expirydate,producenum,freezestatus,areacode)values( '" + SqlText(erp_Corp) + "','" + SqlText(warehouseCode) + "','" + SqlText(erpstorageCode) + "','','" + SqlText(storageType) + "',convert(varchar(10),getdate(),120),'" + SqlText(invCode.Trim()) + "'," + num + ",0," + package + "," + qualityDayNum + ",'" + SqlText(produceDate) + "','" + SqlText(expiryDate) + "','" + SqlText(produceNum) + "','0','" + SqlText(Houtai_storageCode) + "') ";
                                     cmd.ExecuteScalar();
                                     cmd.commandText = "select @@identity";
                                     outid = cmd.GetFirstValue();
@@ -205,7 +205,7 @@ public string[] CommitReceiptOne(string warehouseCode, string palletCode, string
             }
 
             //更新订单的状态
-            string ConfirmRes = " update PO_ORDER_H set orderstatus = '" + WmsTools.OrderStatus.ClsStatus.PoOrderStatus.Receipted + "',receiptcount = isnull(receiptcount,0) + 1 from PO_ORDER_H a Where exists (select ordercode from WH_MERGEBILL where warehousecode = a.warehousecode  and mergecode = '" + mergeCode + "' and ordercode = a.ordercode) and orderstatus = '" + WmsTools.OrderStatus.ClsStatus.PoOrderStatus.Confirmed + "'";
+            string ConfirmRes = " update PO_ORDER_H set orderstatus = '" + WmsTools.OrderStatus.ClsStatus.PoOrderStatus.Receipted + "',receiptcount = isnull(receiptcount,0) + 1 from PO_ORDER_H a Where exists (select ordercode from WH_MERGEBILL where warehousecode = a.warehousecode  and mergecode = '" + SqlText(mergeCode) + "' and ordercode = a.ordercode) and orderstatus = '" + WmsTools.OrderStatus.ClsStatus.PoOrderStatus.Confirmed + "'";
             result = api.ExecSQL(ConfirmRes, DBNo);
             return result;
         }
@@ -221,7 +221,7 @@ public string[] CommitReceiptOne(string warehouseCode, string palletCode, string
             {
                 foreach (Dictionary<string, string> map in paraMap)
                 {
-                    string sql = "update PO_ORDER_B set def = '" + map["remark"] + "' Where invcode = '" + map["invCode"] + "' and ordercode in  (select ordercode from WH_MERGEBILL where warehousecode = '" + warehouseCode + "' and mergecode = '" + mergeCode + "')";
+                    string sql = "update PO_ORDER_B set def = '" + SqlText(map["remark"]) + "' Where invcode = '" + SqlText(map["invCode"]) + "' and ordercode in  (select ordercode from WH_MERGEBILL where warehousecode = '" + SqlText(warehouseCode) + "' and mergecode = '" + SqlText(mergeCode) + "')";
                     sqlList.Add(sql);
                 }
                 result = api.ExecSQLS(sqlList.ToArray(), DBNo);
@@ -249,7 +249,7 @@ public string[] CommitReceiptOne(string warehouseCode, string palletCode, string
             string[] result = new string[2];
             string orderCode = string.Empty;
             string custCode = string.Empty;
-            string getOrderSql = "select orderCode,(select custcode from po_order_h where warehousecode = a.warehousecode and ordercode = a.ordercode) from wh_mergebill a where warehousecode = '" + warehouseCode + "' and mergecode = '" + mergeCode + "'";
+            string getOrderSql = "select orderCode,(select custcode from po_order_h where warehousecode = a.warehousecode and ordercode = a.ordercode) from wh_mergebill a where warehousecode = '" + SqlText(warehouseCode) + "' and mergecode = '" + SqlText(mergeCode) + "'";
             string[,] getOrdernRes = api._QueryData(getOrderSql, DBNo);
             if (getOrdernRes[0, 0] == "0")
             {
@@ -270,7 +270,7 @@ public string[] CommitReceiptOne(string warehouseCode, string palletCode, string
                 return result;
             }
 
-            string getSqlCheckPoFinalRes = "select invcode from wh_receipt where warehousecode = '" + warehouseCode + "' and mergecode = '" + mergeCode + "' and status in ('1','-')";
+            string getSqlCheckPoFinalRes = "select invcode from wh_receipt where warehousecode = '" + SqlText(warehouseCode) + "' and mergecode = '" + SqlText(mergeCode) + "' and status in ('1','-')";
             string[,] poFinalRes = api._QueryData(getSqlCheckPoFinalRes, DBNo);
             if (poFinalRes[0, 0] == "1")
             {
@@ -297,11 +297,11 @@ public string[] CommitReceiptOne(string warehouseCode, string palletCode, string
 
                             cmd.BeginTraction();
 
-                            cmd.commandText = "update wh_receipt set status='-' where warehouseCode='" + warehouseCode + "' and status='1' and  mergecode ='" + mergeCode + "'    ";
+                            cmd.commandText = "update wh_receipt set status='-' where warehouseCode='" + SqlText(warehouseCode) + "' and status='1' and  mergecode ='" + SqlText(mergeCode) + "'    ";
                             cmd.ExecuteScalar();
 
 
-                            string getSupplierSql = "select distinct erp_corp,erp_warehouseid from  wh_receipt where warehousecode = '" + warehouseCode + "' and mergecode = '" + mergeCode + "' and status='-'";
+                            string getSupplierSql = "select distinct erp_corp,erp_warehouseid from  wh_receipt where warehousecode = '" + SqlText(warehouseCode) + "' and mergecode = '" + SqlText(mergeCode) + "' and status='-'";
                             List<Hashtable> getSupplierInfoList = cmd.QueryData(getSupplierSql);
                             if (getSupplierInfoList == null)
                             {
@@ -329,7 +329,7 @@ public string[] CommitReceiptOne(string warehouseCode, string palletCode, string
                                 string erp_corp = pf.IfNull(getSupplierInfoHas["erp_corp"]);
                                 string erp_warehouseid = pf.IfNull(getSupplierInfoHas["erp_warehouseid"]);
 
-                                string getInvInfoSql = "select distinct invcode,erp_corp,erp_warehouseid,producedate,expirydate,producenum,sum(num) AS num from wh_receipt where warehousecode = '" + warehouseCode + "' and mergeCode = '" + mergeCode + "' and status='-' and erp_corp = '" + erp_corp + "' and erp_warehouseid = '" + erp_warehouseid + "' group by invcode,expirydate,producenum,erp_corp,erp_warehouseid,producedate";
+                                string getInvInfoSql = "select distinct invcode,erp_corp,erp_warehouseid,producedate,expirydate,producenum,sum(num) AS num from wh_receipt where warehousecode = '" + SqlText(warehouseCode) + "' and mergeCode = '" + SqlText(mergeCode) + "' and status='-' and erp_corp = '" + SqlText(erp_corp) + "' and erp_warehouseid = '" + SqlText(erp_warehouseid) + "' group by invcode,expirydate,producenum,erp_corp,erp_warehouseid,producedate";
                                 List<Hashtable> getInvInfoSqlRes = cmd.QueryData(getInvInfoSql);
                                 if (getInvInfoSqlRes == null)
                                 {
@@ -391,11 +391,11 @@ public string[] CommitReceiptOne(string warehouseCode, string palletCode, string
 
 
 
-                            cmd.commandText = "update wh_receipt set status='2' where warehousecode = '" + warehouseCode + "' and mergecode = '" + mergeCode + "' and status='-' ";
+                            cmd.commandText = "update wh_receipt set status='2' where warehousecode = '" + SqlText(warehouseCode) + "' and mergecode = '" + SqlText(mergeCode) + "' and status='-' ";
                             cmd.ExecuteScalar();
 
                             //更新订单的状态
-                            cmd.commandText = " update PO_ORDER_H set orderstatus = '" + WmsTools.OrderStatus.ClsStatus.PoOrderStatus.Finish + "',receiptcount = isnull(receiptcount,0) + 1 from PO_ORDER_H a Where exists (select ordercode from WH_MERGEBILL where warehousecode = a.warehousecode  and mergecode = '" + mergeCode + "' and ordercode = a.ordercode) and orderstatus = '" + WmsTools.OrderStatus.ClsStatus.PoOrderStatus.Confirmed + "'";
+                            cmd.commandText = " update PO_ORDER_H set orderstatus = '" + WmsTools.OrderStatus.ClsStatus.PoOrderStatus.Finish + "',receiptcount = isnull(receiptcount,0) + 1 from PO_ORDER_H a Where exists (select ordercode from WH_MERGEBILL where warehousecode = a.warehousecode  and mergecode = '" + SqlText(mergeCode) + "' and ordercode = a.ordercode) and orderstatus = '" + WmsTools.OrderStatus.ClsStatus.PoOrderStatus.Confirmed + "'";
                             cmd.ExecuteScalar();
                             cmd.Commit();
                             result[0] = "0";
@@ -438,7 +438,7 @@ public string[] CommitReceiptOne(string warehouseCode, string palletCode, string
             sql = "select  a.Invcode_f,min(floor(isnull(b.num,0)/isnull(a.Num,0))) from "
                 + "   v_BomInfo a "
                 + "  left join  "
-                + "   (select  bomcode_receipt,invcode,sum(isnull(num,0)) as num from  v_Receipt_Status0 where mergecode='" + mergecode + "' group by invcode,bomcode_receipt) b "
+                + "   (select  bomcode_receipt,invcode,sum(isnull(num,0)) as num from  v_Receipt_Status0 where mergecode='" + SqlText(mergecode) + "' group by invcode,bomcode_receipt) b "
                 + "  on  b.BomCode_receipt=a.BomCode and a.Invcode_c=b.invcode "
                 + "  group by a.Invcode_f";
             string[,] sqlQuery = api._QueryData(sql, DBNo);
@@ -478,8 +478,9 @@ public string[] CommitReceiptOne(string warehouseCode, string palletCode, string
                   + " from "
                   + "   v_BomInfo a "
                   + "left join  "
-                  + " (select  bomcode_receipt,invcode,sum(isnull(num,0)) as num from  v_Receipt_Status0 where mergecode='" + mergecode + "' group by invcode,bomcode_receipt) b "
-                  + "on  b.BomCode_receipt=a.BomCode and a.Invcode_c=b.invcode ";
+                  + " (select  bomcode_receipt,invcode,sum(isnull(num,0)) as num from  v_Receipt_Status0 where mergecode='" + SqlText(mergecode) + "' group by invcode,bomcode_receipt) b "
+                  + "on  b.BomCode_receipt=a.BomCode and a.Invcode_c=b.invcode "
+                  + "order by a.Invcode_f, a.Invcode_c";
             string[,] queryRes = api._QueryData(sql, DBNo);
             if (queryRes[0, 0] == "0")
             {
