@@ -224,7 +224,7 @@ namespace RF.ReceiptStorage
             sql = " select id from WH_RECEIPT Where warehousecode = '" + SqlText(warehouseCode) + "' and mergecode = '" + SqlText(mergeCode) + "' and palletcode = '" + SqlText(palletCode) + "' "
                 + "and invcode = '" + SqlText(invCode) + "' and operatorcode='" + SqlText(operatorCode) + "' and isnull(producedate,'') = '" + SqlText(produceDate) + "'"
                 + "and isnull(expirydate,'') = '" + SqlText(expiryDate) + "' and isnull(producenum,'') = '" + SqlText(produceNum) + "' and ordertype = '" + SqlText(orderType) + "' and erp_warehouseid='" + SqlText(erp_warehouseId) + "'"
-                    + " and status in('0','1') and warestatus ='1' and orderbid = " + SqlNumber(ID);
+                    + " and status in('0','1') and warestatus ='1' and " + (ID == string.Empty ? "orderbid is null" : "orderbid = " + SqlNumber(ID));
             string[,] chk2 = api._QueryData(sql, DBNo);
             if (chk2[0, 0] == "0")
             {
@@ -246,7 +246,7 @@ namespace RF.ReceiptStorage
                 string AllocateStatus = WmsTools.OrderStatus.ClsStatus.AllocateStatus.unAllocated;// 未分配
                 sql = " insert into WH_RECEIPT(warehousecode,mergecode,palletcode,barcode,invcode,num,ordernum,expirydate,producedate,producenum,operatorcode,status, ordertype,ownercode,warestatus,erp_warehouseid,erp_corp,receipttype,dodate,dotime,inbatch,billtype,BomCode_receipt,orderbid,producenum_in,producenum_pro,producenum_supplier) values"
                 + " ('" + SqlText(warehouseCode) + "','" + SqlText(mergeCode) + "','" + SqlText(palletCode) + "','" + SqlText(barCode) + "','" + SqlText(invCode) + "'," + SqlNumber(num) + "," + SqlNumber(orderNum) + ",'" + SqlText(expiryDate) + "','" + SqlText(produceDate) + "','" + SqlText(produceNum) + "','" + SqlText(operatorCode) + "',"
-                + "'" + Status + "','" + SqlText(orderType) + "','" + SqlText(erp_Corp) + "','" + AllocateStatus + "','" + SqlText(erp_warehouseId) + "','" + SqlText(erp_Corp) + "','" + SqlText(receiptType) + "',convert(varchar(10),getdate(),23),convert(varchar(10),getdate(),108),convert(varchar(10),getdate(),120),'" + SqlText(backUpMergeCode) + "','" + SqlText(BomCode) + "'," + SqlNumber(ID) + ",'" + SqlText(producenum_in) + "','" + SqlText(producenum_pro) + "','" + SqlText(producenum_sp) + "')";
+                + "'" + Status + "','" + SqlText(orderType) + "','" + SqlText(erp_Corp) + "','" + AllocateStatus + "','" + SqlText(erp_warehouseId) + "','" + SqlText(erp_Corp) + "','" + SqlText(receiptType) + "',convert(varchar(10),getdate(),23),convert(varchar(10),getdate(),108),convert(varchar(10),getdate(),120),'" + SqlText(backUpMergeCode) + "','" + SqlText(BomCode) + "'," + (ID == string.Empty ? "NULL" : SqlNumber(ID)) + ",'" + SqlText(producenum_in) + "','" + SqlText(producenum_pro) + "','" + SqlText(producenum_sp) + "')";
                 _Sqls.Add(sql);
 
                 if (SNType != "")
@@ -263,7 +263,7 @@ namespace RF.ReceiptStorage
                     // ExecSQLS batch. The join requires WH_RECEIPT.status '0', so it links only
                     // while the new row still has status '0'.
                     sql = "update wh_receipt_UniqueCode set ReceiptID=WH_RECEIPT.ID from WH_RECEIPT where wh_receipt_UniqueCode.mergecode=WH_RECEIPT.mergecode and wh_receipt_UniqueCode.invcode=WH_RECEIPT.invcode "
-                    +"and  WH_RECEIPT.operatorcode=wh_receipt_UniqueCode.scanman and  WH_RECEIPT.warehousecode=wh_receipt_UniqueCode.warehousecode and  WH_RECEIPT.producedate=wh_receipt_UniqueCode.producedate "
+                    +"and  WH_RECEIPT.operatorcode=wh_receipt_UniqueCode.scanman and  WH_RECEIPT.warehousecode=wh_receipt_UniqueCode.warehousecode and  WH_RECEIPT.producedate=wh_receipt_UniqueCode.producedate and WH_RECEIPT.palletcode=wh_receipt_UniqueCode.palletcode "
                     +"and WH_RECEIPT.status='0' and wh_receipt_UniqueCode.mergecode='" + SqlText(mergeCode) + "' and wh_receipt_UniqueCode.invcode='" + SqlText(invCode) + "' and wh_receipt_UniqueCode.scanman='"+SqlText(operatorCode)+"' and wh_receipt_UniqueCode.palletcode='"+SqlText(palletCode)+"' and wh_receipt_UniqueCode.producedate='"+SqlText(produceDate)+"' and  wh_receipt_UniqueCode.warehousecode='"+SqlText(warehouseCode)+"'";
                     _Sqls.Add(sql);
                 }
