@@ -545,25 +545,25 @@ namespace WMSQueryTemplet
                     }
 
                     //排序
-                    Dictionary<int, Sys_QueryDe> Sys_QueryDe1 = new Dictionary<int, Sys_QueryDe>();
+                    List<KeyValuePair<int, Sys_QueryDe>> Sys_QueryDe1 = new List<KeyValuePair<int, Sys_QueryDe>>();
                     List<Sys_QueryDe> Sys_QueryDe2 = new List<Sys_QueryDe>();
                     foreach (Sys_QueryDe item in sys_QueryDe)
                     {
                          Sys_QueryDe tempItem = item as Sys_QueryDe;
                         if (tempItem.ColName != null)
                         {
-                            Sys_QueryDe1.Add(Convert.ToInt32(tempItem.DisplayOrders), tempItem); 
+                            Sys_QueryDe1.Add(new KeyValuePair<int, Sys_QueryDe>(Convert.ToInt32(tempItem.DisplayOrders), tempItem)); 
                         }
                         else
                         {
-                            Sys_QueryDe1.Add(-1, tempItem);
+                            Sys_QueryDe1.Add(new KeyValuePair<int, Sys_QueryDe>(-1, tempItem));
                         }
                     }
                     var items = from pair in Sys_QueryDe1 orderby pair.Key ascending select pair;//按键升序
-                    Dictionary<int, Sys_QueryDe> dictOrdered = items.ToDictionary(p => p.Key, o => o.Value);
+                    List<Sys_QueryDe> dictOrdered = items.Select(p => p.Value).ToList();
 
                     //可以foreach遍历，查看排序后的结果
-                    foreach (Sys_QueryDe pair in dictOrdered.Values)
+                    foreach (Sys_QueryDe pair in dictOrdered)
                     {
                         Sys_QueryDe tempItem = pair as Sys_QueryDe;
                         Sys_QueryDe2.Add(tempItem);                        
@@ -594,25 +594,25 @@ namespace WMSQueryTemplet
                         sys_QueryDetail[i].SetValue(tempRet, tempCol, i);
                     }
                     //排序
-                    Dictionary<int, Sys_QueryDetail> Sys_QueryDe1 = new Dictionary<int, Sys_QueryDetail>();
+                    List<KeyValuePair<int, Sys_QueryDetail>> Sys_QueryDe1 = new List<KeyValuePair<int, Sys_QueryDetail>>();
                     List<Sys_QueryDetail> Sys_QueryDe2 = new List<Sys_QueryDetail>();
                     foreach (Sys_QueryDetail item in sys_QueryDetail)
                     {
                         Sys_QueryDetail tempItem = item as Sys_QueryDetail;
                         if (tempItem.ColName != null)
                         {
-                            Sys_QueryDe1.Add(Convert.ToInt32(tempItem.DisplayOrders), tempItem);
+                            Sys_QueryDe1.Add(new KeyValuePair<int, Sys_QueryDetail>(Convert.ToInt32(tempItem.DisplayOrders), tempItem));
                         }
                         else
                         {
-                            Sys_QueryDe1.Add(-1, tempItem);
+                            Sys_QueryDe1.Add(new KeyValuePair<int, Sys_QueryDetail>(-1, tempItem));
                         }
                     }
                     var items = from pair in Sys_QueryDe1 orderby pair.Key ascending select pair;//按键升序
-                    Dictionary<int, Sys_QueryDetail> dictOrdered = items.ToDictionary(p => p.Key, o => o.Value);
+                    List<Sys_QueryDetail> dictOrdered = items.Select(p => p.Value).ToList();
 
                     //可以foreach遍历，查看排序后的结果
-                    foreach (Sys_QueryDetail pair in dictOrdered.Values)
+                    foreach (Sys_QueryDetail pair in dictOrdered)
                     {
                         Sys_QueryDetail tempItem = pair as Sys_QueryDetail;
                         Sys_QueryDe2.Add(tempItem);
