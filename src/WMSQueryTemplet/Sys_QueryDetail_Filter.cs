@@ -186,6 +186,12 @@ namespace WMSQueryTemplet
             base.endString = " ";
         }
 
+        private static string EscapeScriptString(string s)
+        {
+            if (s == null) return string.Empty;
+            return s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\u2028", "\\u2028").Replace("\u2029", "\\u2029");
+        }
+
 
         /// <summary>
         /// 获取默认数据
@@ -231,11 +237,11 @@ namespace WMSQueryTemplet
 
                     if (this.IsNumber1 == "0")
                     {
-                        sql1 = "'" + value + "'" + this.Condition1 + "'" + this.Value1 + "'";
+                        sql1 = "'" + EscapeScriptString(value) + "'" + this.Condition1 + "'" + this.Value1 + "'";
                     }
                     else
                     {
-                        sql1 = "'" + value + "'" + this.Condition1 + " " + this.Value1 + " ";
+                        sql1 = "'" + EscapeScriptString(value) + "'" + this.Condition1 + " " + this.Value1 + " ";
                     }
                 }
             }
@@ -243,7 +249,7 @@ namespace WMSQueryTemplet
             //--第二个条件
             if (this.LinkCondition != string.Empty && this.Condition2 != string.Empty)
             {
-                if (this.Condition2 == "like")
+                if (this.Condition2 == "Like")
                 {
                     sql2 = jsc.IsLike(value, this.Value2);
                 }
@@ -251,11 +257,11 @@ namespace WMSQueryTemplet
                 {
                     if (this.IsNumber2 == "0")
                     {
-                        sql2 = "'" + value + "'" + this.Condition2 + "'" + this.Value2 + "'";
+                        sql2 = "'" + EscapeScriptString(value) + "'" + this.Condition2 + "'" + this.Value2 + "'";
                     }
                     else
                     {
-                        sql2 = "'" + value + "'" + this.Condition2 + " " + this.Value2 + " ";
+                        sql2 = "'" + EscapeScriptString(value) + "'" + this.Condition2 + " " + this.Value2 + " ";
                     }
                 }
             }
@@ -310,6 +316,12 @@ namespace WMSQueryTemplet
             base.endString = "_Detail";
         }
 
+        private static string EscapeScriptString(string s)
+        {
+            if (s == null) return string.Empty;
+            return s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\u2028", "\\u2028").Replace("\u2029", "\\u2029");
+        }
+
 
         /// <summary>
         /// 获取默认数据
@@ -355,11 +367,11 @@ namespace WMSQueryTemplet
                
                      if(this.IsNumber1 == "0")
                      {
-                         sql1 = "'" + value + "'" + this.Condition1 + "'" + this.Value1 + "'";
+                         sql1 = "'" + EscapeScriptString(value) + "'" + this.Condition1 + "'" + this.Value1 + "'";
                      }
                      else
                      {
-                         sql1 = "'" + value + "'" + this.Condition1 + " " + this.Value1 + " ";
+                         sql1 = "'" + EscapeScriptString(value) + "'" + this.Condition1 + " " + this.Value1 + " ";
                      }
                 }
             }
@@ -367,7 +379,7 @@ namespace WMSQueryTemplet
             //--第二个条件
             if (this.LinkCondition != string.Empty && this.Condition2 != string.Empty)
             {
-                if(this.Condition2 == "like")
+                if(this.Condition2 == "Like")
                 {
                     sql2 = jsc.IsLike(value, this.Value2);
                 }
@@ -375,11 +387,11 @@ namespace WMSQueryTemplet
                 {
                     if (this.IsNumber2 == "0")
                     {
-                        sql2 = "'" + value + "'" + this.Condition2 + "'" + this.Value2 + "'";
+                        sql2 = "'" + EscapeScriptString(value) + "'" + this.Condition2 + "'" + this.Value2 + "'";
                     }
                     else
                     {
-                        sql2 = "'" + value + "'" + this.Condition2 + " " + this.Value2 + " ";
+                        sql2 = "'" + EscapeScriptString(value) + "'" + this.Condition2 + " " + this.Value2 + " ";
                     }
                 }
             }
