@@ -133,16 +133,23 @@ namespace WMSQueryTemplet
         public void SetValue(string[,] result, int index)
         {
             FieldInfo[] field = this.GetType().GetFields();
-            for (int j = 0; j < result.GetLength(1); j++)
+            int col = 0;
+            for (int j = 0; j < field.Length && col < result.GetLength(1); j++)
             {
+                bool skip = false;
                 for (int i = 0; i < excludeList.Count; i++)
                 {
                     if (excludeList[i].ToString() == field[j].Name)
                     {
-                        continue;
+                        skip = true;
+                        break;
                     }
                 }
-                field[j].SetValue(this, result[index, j]);
+                if (skip)
+                {
+                    continue;
+                }
+                field[j].SetValue(this, result[index, col++]);
             }
         }
         //从数据给对象赋值
@@ -191,6 +198,7 @@ namespace WMSQueryTemplet
                 excludeList.Add("primaryKey");
                 excludeList.Add("colCount");
                 excludeList.Add("endString");
+                excludeList.Add("transField");
                 excludeList.Add("excludeList"); 
             }
             if (name == "primaryKey")
@@ -227,7 +235,7 @@ namespace WMSQueryTemplet
             FieldInfo [] field = this.GetType().GetFields();
             for(int i = 0 ; i < field.Length; i++)
             {
-                if (field[i].Name.ToUpper() == name.Replace(endString, string.Empty).ToUpper())
+                if (field[i].Name.ToUpper() == (endString != string.Empty ? name.Replace(endString, string.Empty) : name).ToUpper())
                 {
                     if (field[i].FieldType.FullName == typeof(string[]).FullName)
                     {
@@ -251,7 +259,7 @@ namespace WMSQueryTemplet
         {
             WMSService.PrivateFunc func = new WMSService.PrivateFunc();
             //需要排除的字段
-            string sql = " insert into " + tabName + "(" + this.GetSQL(excludeList) + ") values(";
+            string sql = " insert into " + tabName + "(" + string.Join(",", this.GetSQL(excludeList).Split(',').Where(c => c != "serial").ToArray()) + ") values(";
             //所有字段
             FieldInfo[] field = this.GetType().GetFields();
 
@@ -297,6 +305,21 @@ namespace WMSQueryTemplet
             WMSService.PrivateFunc func = new WMSService.PrivateFunc();
             //需要排除的字段
             string sql = " update " + tabName + " set ";
+            string set = string.Empty;
+            FieldInfo[] field = this.GetType().GetFields();
+            for (int i = 0; i < field.Length; i++)
+            {
+                if (field[i].FieldType == typeof(string[]) || primaryKey.Contains(field[i].Name) || excludeList.IndexOf(field[i].Name) != -1)
+                {
+                    continue;
+                }
+                if (field[i].Name == "serial") // 自增编号不能修改
+                {
+                    continue;
+                }
+                string value = field[i].GetValue(this) != null ? field[i].GetValue(this).ToString().Trim() : string.Empty;
+                set = set + field[i].Name + " = '" + value.Replace("'", "''") + "',";
+            }
             string where = string.Empty;
           
             for(int i = 0 ; i< primaryKey.Length  ; i ++)
@@ -312,12 +335,11 @@ namespace WMSQueryTemplet
                     continue;
                 }
 
-                where = where + primaryKey[i] + " = '" + value.Replace("'", "''") +  "',";
+                where = where + " and " + primaryKey[i] + " = '" + value.Replace("'", "''") + "'";
             }
-            if (where != string.Empty)
+            if (where != string.Empty && set != string.Empty)
             {
-                where = where.Remove(0, where.Length - 1);
-                sql = sql + " " + where;
+                sql = sql + " " + set.Remove(set.Length - 1) + " where 1=1 " + where;
             }
             else
             {
@@ -418,7 +440,7 @@ namespace WMSQueryTemplet
                         value = (value as string).Replace("'","\"");
                     }
                 }
-                SetValue(name.Replace(endString, string.Empty), value);
+                SetValue(endString != string.Empty ? name.Replace(endString, string.Empty) : name, value);
             }
         }
         #endregion
