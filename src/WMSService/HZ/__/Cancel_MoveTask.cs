@@ -60,9 +60,10 @@ namespace WMSService.HZ.移库
                     decimal tasknum = decimal.Parse(_sqlexcuteQuery[1, 1]);
                     List<string> cmdsList = new List<string>();  //创建SQL数组
                     //冲减预下架和取消移库任务
-                    sql = "update wh_stock set tasknum = tasknum - " + tasknum + " where ID = " + wh_stockid;
+                    sql = "update wh_stock set tasknum = tasknum - " + tasknum + " where ID = " + wh_stockid
+                        + " and exists (select 1 from wh_task_movegoods where id ='" + p_ID.Replace("'", "''") + "' and status in('M','m','0','1'))";
                     cmdsList.Add(sql);
-                    sql = "update wh_task_movegoods set status ='X',cancleman = '" + p_operatorcode.Replace("'", "''") + "',cancletime = getdate() where id ='" + p_ID.Replace("'", "''") + "'";
+                    sql = "update wh_task_movegoods set status ='X',cancleman = '" + p_operatorcode.Replace("'", "''") + "',cancletime = getdate() where id ='" + p_ID.Replace("'", "''") + "' and status in('M','m','0','1')";
                     cmdsList.Add(sql);
                     string[] cmds = _WMSService.ExecSQLS(cmdsList.ToArray(),DBNo);
                     // Any ExecSQLS result other than "0" returns "-1" with the returned error text
