@@ -133,12 +133,13 @@ namespace WMSService.HZ.报表
                         {
                             try
                             {
-                                Sql = "select invcode from bd_inventoryinfo where ";
+                                Sql = "select invcode from bd_inventoryinfo where ownercode ='" + EscapeSql(p_ownercode) + "' ";
                                 List<Hashtable> _list = _connEx.QueryData(Sql);
-                                // A null list means the query failed; this return skips the final
-                                // SetLock call, so the lock stays set.
+                                // A null list means the query failed; the lock is released before
+                                // this return.
                                 if (_list == null)
                                 {
+                                    SetLock(p_warehousecode, false, DBNo);
                                     conn.Close();
                                     strReturn[0] = "1";
                                     strReturn[1] = "处理订单取消出错";
@@ -192,15 +193,15 @@ namespace WMSService.HZ.报表
                                     }
                                     catch (Exception ex)
                                     {
-                                        // After a failed order the lock is released and the
-                                        // connection closed, but the loop carries on with the next
-                                        // order without returning.
+                                        // After a failed order the lock is released, the
+                                        // connection closed, and the failure is returned.
                                         _connEx.Rollback();
                                         SetLock(p_warehousecode, false, DBNo);
                                         conn.Close();
                                         strReturn[0] = "1";
                                         strReturn[1] = "汇总失败";
                                         InLog("汇总失败", getErrorRowNow(ex.StackTrace, FileName) + "\r\n 错误信息:" + ex.Message, "", DBNo);
+                                        return strReturn;
                                     }
                                 }
                             }
@@ -225,8 +226,7 @@ namespace WMSService.HZ.报表
                 InLog("汇总失败", getErrorRowNow(ex.StackTrace, FileName) + "\r\n 错误信息:" + ex.Message, "", DBNo);
                 return strReturn;
             }
-            // Every path that reaches here, including the one after a failed order, clears the
-            // lock and reports code "0".
+            // Every path that reaches here clears the lock and reports code "0".
             SetLock(p_warehousecode, false, DBNo);
             strReturn[0] = "0";
             strReturn[1] = "汇总成功";
