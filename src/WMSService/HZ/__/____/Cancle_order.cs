@@ -47,6 +47,7 @@ namespace WMSService.HZ.出库.订单取消
             this.p_ownercode = (p_ownercode.Trim());
             this.p_ordercode = (p_ordercode.Trim());
             this._DBNo = DBNo;
+            bool lockSet = false;
             try
             {
                 lockNum = "14";
@@ -94,6 +95,7 @@ namespace WMSService.HZ.出库.订单取消
                 {
                     return SetLock_Return_Str;
                 };
+                lockSet = true;
 
                 OdbcConnection connection = _WMSService.OpenConnection(_DBNo);//创建一个Connection对象
                 try
@@ -379,6 +381,10 @@ namespace WMSService.HZ.出库.订单取消
                                                     // so_order_h was found ("0").
                                                     oce.Commit();
                                                 }
+                                                else if (soRtn[0, 0].Equals("1"))
+                                                {
+                                                    oce.Rollback();
+                                                }
                                                 else if (soRtn[0, 0].Equals("-1"))
                                                 {
                                                     oce.Rollback();
@@ -445,6 +451,7 @@ namespace WMSService.HZ.出库.订单取消
                 //记录错误信息
                 str_return_O[0] = "-1";
                 str_return_O[1] = "取消失败,抛出异常";
+                if (lockSet) SetLock(p_warehousecode, false, DBNo);
                 InLog("汇总失败,抛出异常", getErrorRowNow(e.StackTrace, FileName) + "\r\n 错误信息:" + e.Message, p_operatorcode, DBNo);
                 return str_return_O;
             }
