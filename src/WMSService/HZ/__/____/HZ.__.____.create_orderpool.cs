@@ -163,43 +163,44 @@ namespace WMSService.HZ.出库.任务汇总
 
                 #region 订单查询条件
 
-                whereClause = " and so_order_h.warehouseCode ='" + p_warehousecode + "' ";
+                whereClause = " and so_order_h.warehouseCode ='" + p_warehousecode.Replace("'", "''") + "' ";
                 //非必填  仓库 货主 客户 客户组 订单号 日期 预计到货日期 订单类型  是否加急
                 if (p_ownercode.Trim().Length > 0)
                 {
-                    whereClause += " and so_order_b.erp_corp ='" + p_ownercode + "' ";
+                    whereClause += " and so_order_b.erp_corp ='" + p_ownercode.Replace("'", "''") + "' ";
                 }
                 if (p_custcode.Trim().Length > 0)
                 {
-                    whereClause += " and so_order_h.custCode = '" + p_custcode + "' ";
+                    whereClause += " and so_order_h.custCode = '" + p_custcode.Replace("'", "''") + "' ";
                 }
                 if (p_groupcode.Trim().Length > 0)
                 {
-                    whereClause += " and so_order_h.custCode in(select custCode from bd_grouptocust where groupcode ='" + p_groupcode + "') ";
+                    whereClause += " and so_order_h.custCode in(select custCode from bd_grouptocust where groupcode ='" + p_groupcode.Replace("'", "''") + "') ";
                 }
                 if (p_ordercode.Trim().Length > 0)
                 {
-                    whereClause += " and so_order_h.ordercode = '" + p_ordercode + "' ";
+                    whereClause += " and so_order_h.ordercode = '" + p_ordercode.Replace("'", "''") + "' ";
                 }
                 if (p_orderdate.Trim().Length > 0)
                 {
-                    whereClause += " and so_order_h.orderdate = '" + p_orderdate + "' ";
+                    whereClause += " and so_order_h.orderdate = '" + p_orderdate.Replace("'", "''") + "' ";
                 }
                 if (p_prearrivaldate.Trim().Length > 0)
                 {
-                    whereClause += " and so_order_h.prearrivaldate = '" + p_prearrivaldate + "' ";
+                    whereClause += " and so_order_h.prearrivaldate = '" + p_prearrivaldate.Replace("'", "''") + "' ";
                 }
                 if (p_billtype.Trim().Length > 0)
                 {
-                    whereClause += " and so_order_h.billtype = '" + p_billtype + "' ";
+                    whereClause += " and so_order_h.billtype = '" + p_billtype.Replace("'", "''") + "' ";
                 }
                 if (p_isurgent.Trim().Length > 0)
                 {
-                    whereClause += " and so_order_h.isurgent = '" + p_isurgent + "' ";
+                    whereClause += " and so_order_h.isurgent = '" + p_isurgent.Replace("'", "''") + "' ";
                 }
                 #endregion
 
                 #region 数据筛选
+                string strinfo = string.Join("','", Array.ConvertAll((p_strinfo ?? "").Split(new[] { "','" }, StringSplitOptions.None), s => s.Replace("'", "''")));
 
                 if (p_strtype.Trim().Length == 0)
                 {
@@ -208,25 +209,25 @@ namespace WMSService.HZ.出库.任务汇总
 
                 if (p_strtype.Trim() == "1")
                 {
-                    whereClause += " and so_order_h.custCode in ('" + p_strinfo + "')";
+                    whereClause += " and so_order_h.custCode in ('" + strinfo + "')";
                 }
                 if (p_strtype.Trim() == "2" && p_strinfo != string.Empty)
                 {
-                    whereClause += " and so_order_h.ordercode in ('" + p_strinfo + "')";
+                    whereClause += " and so_order_h.ordercode in ('" + strinfo + "')";
 
                 }
                 if (p_strtype.Trim() == "3")
                 {
-                    whereClause += " and so_order_h.custCode in ( select custCode from bd_grouptocust where warehouseCode = '" + p_warehousecode + "' and  group in('" + p_strinfo + "'))";
+                    whereClause += " and so_order_h.custCode in ( select custCode from bd_grouptocust where warehouseCode = '" + p_warehousecode.Replace("'", "''") + "' and  groupcode in('" + strinfo + "'))";
                 }
                 if (p_strtype.Trim() == "4")
                 {
-                    whereClause += " and so_order_h.shopid in ('" + p_strinfo + "')";
+                    whereClause += " and so_order_h.shopid in ('" + strinfo + "')";
                 }
 
                 if (p_strtype.Trim() == "5")
                 {
-                    whereClause += " and so_order_h.tmswaveno in ('" + p_strinfo + "')";
+                    whereClause += " and so_order_h.tmswaveno in ('" + strinfo + "')";
                     whereClause += " and so_order_h.deliverycode ='00'";
                 }
                 whereClause += p_sqlwhere.Trim();
