@@ -172,39 +172,39 @@ namespace WMSService.HZ.出库.任务汇总
 
 
                 //对本次操作的条件进行预处理
-                string strWhere = " and a.warehouseCode ='" + p_warehousecode + "' and a.ownerCode ='" + p_ownercode + "' ";
+                string strWhere = " and a.warehouseCode ='" + Q(p_warehousecode) + "' and a.ownerCode ='" + Q(p_ownercode) + "' ";
 
                 if (p_custcode.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.custCode = '" + p_custcode + "' ";
+                    strWhere = strWhere + " and a.custCode = '" + Q(p_custcode) + "' ";
                 }
                 if (p_groupcode.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.custCode in(select custCode from bd_grouptocust where groupcode ='" + p_groupcode + "') ";
+                    strWhere = strWhere + " and a.custCode in(select custCode from bd_grouptocust where groupcode ='" + Q(p_groupcode) + "') ";
                 }
                 if (p_ordercode.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.ordercode = '" + p_ordercode + "' ";
+                    strWhere = strWhere + " and a.ordercode = '" + Q(p_ordercode) + "' ";
                 }
                 if (p_orderdate.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.orderdate = '" + p_orderdate + "' ";
+                    strWhere = strWhere + " and a.orderdate = '" + Q(p_orderdate) + "' ";
                 }
                 if (p_weekday.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.custCode in(select custCode from bd_grouptocust aa,bd_groupweek bb where aa.groupcode = bb.groupcode and  daynum ='" + p_weekday + "' )";
+                    strWhere = strWhere + " and a.custCode in(select custCode from bd_grouptocust aa,bd_groupweek bb where aa.groupcode = bb.groupcode and  daynum ='" + Q(p_weekday) + "' )";
                 }
                 if (p_prearrivaldate.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.prearrivaldate = '" + p_prearrivaldate + "' ";
+                    strWhere = strWhere + " and a.prearrivaldate = '" + Q(p_prearrivaldate) + "' ";
                 }
                 if (p_billtype.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.billtype = '" + p_billtype + "' ";
+                    strWhere = strWhere + " and a.billtype = '" + Q(p_billtype) + "' ";
                 }
                 if (p_isurgent.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.isurgent = '" + p_isurgent + "' ";
+                    strWhere = strWhere + " and a.isurgent = '" + Q(p_isurgent) + "' ";
                 }
 
                 if (p_strtype.Trim().Length == 0)
@@ -214,21 +214,21 @@ namespace WMSService.HZ.出库.任务汇总
 
                 if (p_strtype.Trim() == "1")
                 {
-                    strWhere = strWhere + " and a.custCode in ('" + p_strinfo + "')";
+                    strWhere = strWhere + " and a.custCode in ('" + QList(p_strinfo) + "')";
                 }
 
                 if (p_strtype.Trim() == "2")
                 {
-                    strWhere = strWhere + " and a.ordercode in ('" + p_strinfo + "')";
+                    strWhere = strWhere + " and a.ordercode in ('" + QList(p_strinfo) + "')";
                 }
 
                 if (p_strtype.Trim() == "3")
                 {
-                    strWhere = strWhere + " and a.custCode in ( select custCode from bd_grouptocust where warehouseCode = '" + p_warehousecode + "' and  groupcode in('" + p_strinfo + "'))";
+                    strWhere = strWhere + " and a.custCode in ( select custCode from bd_grouptocust where warehouseCode = '" + Q(p_warehousecode) + "' and  groupcode in('" + QList(p_strinfo) + "'))";
                 }
                 if (p_strtype.Trim() == "4")
                 {
-                    strWhere = strWhere + " and a.shopid in ('" + p_strinfo + "')";
+                    strWhere = strWhere + " and a.shopid in ('" + QList(p_strinfo) + "')";
                 }
                 strWhere += p_sqlwhere.Trim();
                 if (p_rehztype.Trim().Length == 0)
@@ -389,6 +389,8 @@ namespace WMSService.HZ.出库.任务汇总
                                 InLog("汇总失败", getErrorRowNow(ex1.StackTrace, FileName) + "\r\n 错误信息:" + ex1.Message, "", DBNo);
 
                                 res_gather.Close();
+                                SetLock(p_warehousecode, false, DBNo);
+                                return res;
                             }
                         }
                     }
@@ -401,6 +403,7 @@ namespace WMSService.HZ.出库.任务汇总
                 string[] get_waveres = GetGather_Waveno(DBNo);
                 if (get_waveres[0] != "0")
                 {
+                    SetLock(p_warehousecode, false, DBNo);
                     return get_waveres;
                 }
                 gather_waveno = get_waveres[1];
@@ -479,12 +482,14 @@ namespace WMSService.HZ.出库.任务汇总
                                     string[] invinfo_res = GetInventoryInfo(p_warehousecode, invCode, DBNo,Language);
                                     if (invinfo_res[0] != "0")
                                     {
+                                        SetLock(p_warehousecode, false, DBNo);
                                         return invinfo_res;
                                     }
                                     //商品的物流属性
                                     string[] inv_property_res = GetInventoryProperty(p_warehousecode, invCode, DBNo,Language);
                                     if (inv_property_res[0] != "0")
                                     {
+                                        SetLock(p_warehousecode, false, DBNo);
                                         return inv_property_res;
                                     }
 
@@ -575,7 +580,7 @@ namespace WMSService.HZ.出库.任务汇总
                                         if (freezenum_res[0, 0] == "0")
                                         {
                                             string freezenum_str = freezenum_res[1, 0];
-                                            decimal freezenum_tem = decimal.Parse(freezenum_str);
+                                            decimal freezenum_tem = _pf.IsNumber(freezenum_str) ? decimal.Parse(freezenum_str) : decimal.Parse("0");
                                             if (needpack > freezenum_tem - freezenum)
                                             {
                                                 needpack = freezenum_tem - freezenum;
@@ -785,6 +790,8 @@ namespace WMSService.HZ.出库.任务汇总
                                 res[0] = "1";
                                 res[1] = "汇总失败";
                                 InLog("汇总失败", getErrorRowNow(Ex.StackTrace, FileName) + "\r\n 错误信息:" + Ex.Message, "", DBNo);
+                                SetLock(p_warehousecode, false, DBNo);
+                                return res;
 
                             }
                         }
@@ -814,6 +821,16 @@ namespace WMSService.HZ.出库.任务汇总
             return res;
         }
 
+
+        private string Q(string v)
+        {
+            return v == null ? v : v.Replace("'", "''");
+        }
+
+        private string QList(string v)
+        {
+            return v == null ? v : string.Join("','", v.Split(new string[] { "','" }, StringSplitOptions.None).Select(Q).ToArray());
+        }
 
         //拣选波波次号为波次号插入系统日期
         public string[] GetGather_Waveno(string DBNo)
@@ -1088,7 +1105,7 @@ namespace WMSService.HZ.出库.任务汇总
                 string ID = _pf.IfNull(hash["id"]);  //库存表ID
                 string storagecode = _pf.IfNull(hash["storagecode"]);
                 string palletcode = _pf.IfNull(hash["palletcode"]);
-                decimal producenum = decimal.Parse(hash["producenum"].ToString());
+                string producenum = _pf.IfNull(hash["producenum"]);
                 string producedate = _pf.IfNull(hash["producedate"]);
                 string expirydate = _pf.IfNull(hash["expirydate"]);
                 string realnum = _pf.IfNull(hash["realnum"]);
