@@ -87,6 +87,7 @@ namespace WMSService.HZ.出库.任务汇总
             List<ErrorMessage> rtnList = new List<ErrorMessage>();
             ErrorMessage rtnMsg = null;
 
+            p_warehousecode = SqlValue(p_warehousecode);
             this.p_warehousecode = p_warehousecode;
             this.p_ownercode = p_ownercode;
             this.p_custcode = p_custcode;
@@ -217,7 +218,7 @@ namespace WMSService.HZ.出库.任务汇总
 
                 if (p_ownercode.Trim().Length > 0)
                 {
-                    p_sqlwhere_header = p_sqlwhere_header + " and so_orderpool_b.erp_corp ='" + SqlValue(p_ownercode) + "' ";
+                    p_sqlwhere_header = p_sqlwhere_header + " and exists (select ob.hdcode from so_orderpool_b ob where ob.hdcode = so_orderpool_h.hdcode and ob.erp_corp ='" + SqlValue(p_ownercode) + "') ";
                 }
                 #region 组合where条件
                 if (p_custcode.Trim().Length > 0)
@@ -254,20 +255,20 @@ namespace WMSService.HZ.出库.任务汇总
 
                 if (p_strtype.Trim() == "1")
                 {
-                    p_sqlwhere_header = p_sqlwhere_header + " and so_orderpool_h.custCode in ('" + p_strinfo + "')";
+                    p_sqlwhere_header = p_sqlwhere_header + " and so_orderpool_h.custCode in ('" + SqlList(p_strinfo) + "')";
                 }
                 if (p_strtype.Trim() == "2" && p_strinfo != string.Empty)
                 {
-                    p_sqlwhere_header = p_sqlwhere_header + " and so_orderpool_h.hdcode in ('" + p_strinfo + "')";
+                    p_sqlwhere_header = p_sqlwhere_header + " and so_orderpool_h.hdcode in ('" + SqlList(p_strinfo) + "')";
                 }
                 if (p_strtype.Trim() == "3")
                 {
-                    p_sqlwhere_header = p_sqlwhere_header + " and so_orderpool_h.custCode in ( select custCode from bd_grouptocust where warehouseCode = '" + p_warehousecode + "' and  group in('" + p_strinfo + "'))";
+                    p_sqlwhere_header = p_sqlwhere_header + " and so_orderpool_h.custCode in ( select custCode from bd_grouptocust where warehouseCode = '" + p_warehousecode + "' and  groupcode in('" + SqlList(p_strinfo) + "'))";
                 }
 
                 if (p_strtype.Trim() == "4")
                 {
-                    p_sqlwhere_header = p_sqlwhere_header + " and so_orderpool_h.shopid in ('" + p_strinfo + "')";
+                    p_sqlwhere_header = p_sqlwhere_header + " and so_orderpool_h.shopid in ('" + SqlList(p_strinfo) + "')";
                 }
                 p_sqlwhere_header += p_sqlwhere.Trim();
                 #endregion
@@ -364,6 +365,7 @@ namespace WMSService.HZ.出库.任务汇总
                                     rtn[1] = "汇总成功,无可汇总数据";
                                     return rtn;
                                 }
+                                string isForceBatch = IsForce;
                                 foreach (Hashtable soorderdr in soorder)
                                 {
                                     ishasTask = 0;
@@ -387,6 +389,7 @@ namespace WMSService.HZ.出库.任务汇总
                                     string outtype = _pf.IfNull(soorderdr["outtype"]);
                                     string isfhcy = _pf.IfNull(soorderdr["isfhcy"]);
                                     string analyseflag = _pf.IfNull(soorderdr["analyseflag"]);
+                                    IsForce = isForceBatch;
                                     if (analyseflag != "0")
                                     {
                                         isfhcy = "Y";
@@ -545,6 +548,10 @@ namespace WMSService.HZ.出库.任务汇总
                                             }
 
                                             s095 = _pf.GetDictionaryValue(sm_StrategyInfo, "095");
+                                            if (s095.Trim().Length == 0)
+                                            {
+                                                s095 = "0";
+                                            }
                                             if (s095 == "1" || s095 == "2")
                                             {
                                                 if (decimal.Parse(zpnum) <= 0)
@@ -841,7 +848,7 @@ namespace WMSService.HZ.出库.任务汇总
                                             if (s095 != "0")
                                             {
                                                 string sqlwhere_stock = string.Empty;
-                                                packnum = Math.Floor(palletpack / package2);
+                                                packnum = Math.Floor(p_num / package2);
                                                 realpackagenum = packnum * package2;
 
                                                 if (s095 == "1")
@@ -1509,6 +1516,23 @@ namespace WMSService.HZ.出库.任务汇总
         private static string SqlValue(string value)
         {
             return value == null ? value : value.Replace("'", "''");
+        }
+
+        /// <summary>
+        /// 转义以','分隔的SQL列表中的单引号
+        /// </summary>
+        private static string SqlList(string value)
+        {
+            if (value == null)
+            {
+                return value;
+            }
+            string[] parts = value.Split(new string[] { "','" }, StringSplitOptions.None);
+            for (int i = 0; i < parts.Length; i++)
+            {
+                parts[i] = SqlValue(parts[i]);
+            }
+            return string.Join("','", parts);
         }
 
         #region 获取下一阶段单号
