@@ -116,6 +116,7 @@ namespace WMSService.HZ.出库.任务汇总
                 string[] Arrays = GetSm_StrategyInfoNew_Only(p_warehousecode, "002", _DBNo, Language);
                 if (Arrays[0] != "0")
                 {
+                    SetLock(p_warehousecode, false, _DBNo);
                     returns[0] = "-1";
                     returns[1] = string.Format(GetPointInfo("Public_clNotFound", Language, _DBNo), "002");
                     return returns;
@@ -125,11 +126,20 @@ namespace WMSService.HZ.出库.任务汇总
                 Arrays = GetSm_StrategyInfoNew_Only(p_warehousecode, "005", _DBNo, Language);
                 if (Arrays[0] != "0")
                 {
+                    SetLock(p_warehousecode, false, _DBNo);
                     returns[0] = "-1";
                     returns[1] = string.Format(GetPointInfo("Public_clNotFound", Language, _DBNo), "005");
                     return returns;
                 }
                 s005 = Arrays[1];
+
+                string[] waveArr = GetGather_Waveno(_DBNo);
+                if (waveArr[0] != "0")
+                {
+                    SetLock(p_warehousecode, false, _DBNo);
+                    return waveArr;
+                }
+                gather_waveno = waveArr[1];
                 #endregion
 
                 #region 清空上次执行单据的汇总状态
@@ -389,7 +399,7 @@ namespace WMSService.HZ.出库.任务汇总
                                                 if (strAvailableQuantity[0, 0] == "0")
                                                 {
                                                     string strQty = strAvailableQuantity[1, 0];
-                                                    decimal dQty = decimal.Parse(strQty);
+                                                    decimal dQty = _pf.IsNumber(strQty) ? decimal.Parse(strQty) : 0;
                                                     if (Shortnum > (dQty - safetyQty))
                                                     {
                                                         Shortnum = dQty - safetyQty;
