@@ -69,6 +69,7 @@ namespace WMSService.HZ.出库.任务汇总
             string[,] sResult;
             string[] s;
             string[] sarray;
+            bool lockSet = false;
 
             try
             {
@@ -101,6 +102,7 @@ namespace WMSService.HZ.出库.任务汇总
                 {
                     return sarray;
                 }
+                lockSet = true;
 
                 if (p_warehousecode == string.Empty)
                 {
@@ -120,6 +122,7 @@ namespace WMSService.HZ.出库.任务汇总
                 string[] b002 = GetSm_StrategyInfoNew_Only(p_warehousecode, "002", DBNo, Language);
                 if (b002[0] != "0")
                 {
+                    SetLock(p_warehousecode, false, DBNo);
                     return b002;
                 }
                 else
@@ -130,6 +133,7 @@ namespace WMSService.HZ.出库.任务汇总
                 string[] b005 = GetSm_StrategyInfoNew_Only(p_warehousecode, "005", DBNo, Language);
                 if (b005[0] != "0")
                 {
+                    SetLock(p_warehousecode, false, DBNo);
                     return b005;
                 }
                 else
@@ -327,7 +331,7 @@ namespace WMSService.HZ.出库.任务汇总
                                                 if (ss[0, 0] == "0")
                                                 {
                                                     string localnum = ss[1, 0];
-                                                    decimal localnuminventory = decimal.Parse(localnum);
+                                                    decimal localnuminventory = _pf.IsNumber(localnum) ? decimal.Parse(localnum) : 0;
                                                     if (taskNum > localnuminventory - safetyQty)
                                                     {
                                                         taskNum = localnuminventory - safetyQty;
@@ -513,6 +517,10 @@ namespace WMSService.HZ.出库.任务汇总
             }
             catch (Exception ex)
             {
+                if (lockSet)
+                {
+                    SetLock(p_warehousecode, false, DBNo);
+                }
                 ReturnInfo[0] = "1";
                 ReturnInfo[1] = "汇总失败";
                 InLog("汇总失败", getErrorRowNow(ex.StackTrace, FileName) + "\r\n 错误信息:" + ex.Message, "", DBNo);
