@@ -250,9 +250,10 @@ namespace WMSService.Tests
         public void J10_DiffBz_CancelsAnOrderNotYetSummarised()
         {
             Sql("insert into so_order_h(ordercode,warehousecode,hstatus,ustatus) values('SO7L','J7L','N','1')",
-                "insert into so_order_h(ordercode,warehousecode,hstatus,ustatus) values('SO7M','J7L','Y','1')");
+                "insert into so_order_h(ordercode,warehousecode,hstatus,ustatus) values('SO7M','J7L','Y','1')",
+                "insert into so_order_h(ordercode,warehousecode,hstatus,ustatus) values('SO7L','J7O','N','1')");
             Assert.Equal(new[] { "0", "取消订单成功" }, Service.Call("create_uptask_diff_bz", "p_warehousecode", "J7L", "p_ownercode", "", "p_ordercode", "SO7L", "p_operatorcode", "U7", "DBNo", "0"));
-            Assert.Equal("X", Service.Sql("select ustatus from so_order_h where ordercode='SO7L'").Single());
+            Assert.Equal(new[] { "J7L|X", "J7O|1" }, Service.Sql("select warehousecode+'|'+ustatus from so_order_h where ordercode='SO7L' order by warehousecode").ToArray());
             Assert.Equal(new[] { "-1", "单据SO7M已汇总，请核实" }, Service.Call("create_uptask_diff_bz", "p_warehousecode", "J7L", "p_ownercode", "", "p_ordercode", "SO7M", "p_operatorcode", "U7", "DBNo", "0"));
             Assert.Equal(new[] { "-1", "单据NO7未找到，请核实" }, Service.Call("create_uptask_diff_bz", "p_warehousecode", "J7L", "p_ownercode", "", "p_ordercode", "NO7", "p_operatorcode", "U7", "DBNo", "0"));
         }

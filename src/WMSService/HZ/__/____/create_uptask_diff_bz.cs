@@ -42,7 +42,7 @@ namespace WMSService.HZ.出库.差异处理
             String[,] str;
             try
             {
-                strSQL = "select hstatus,ustatus from so_order_h where ordercode ='" + SqlValue(p_ordercode) + "' and warehousecode = '" + SqlValue(p_warehousecode) + "'";
+                strSQL = "select hstatus,ustatus from so_order_h where ordercode ='" + SqlValue(this.p_ordercode) + "' and warehousecode = '" + SqlValue(this.p_warehousecode) + "'";
                 str = _WMSService._QueryData(strSQL, DBNo);
                 // A first cell of "1" is treated as no row found, "0" as rows returned with the
                 // data starting at row 1, and "-1" as a query error whose text is in [0,1].
@@ -77,7 +77,7 @@ namespace WMSService.HZ.出库.差异处理
                     // The update repeats the state test (hstatus 'N', ustatus '0' or '1'), so a
                     // row whose state changed after the select is left untouched and still
                     // reported as cancelled.
-                    strSQL = "update so_order_h set ustatus ='X' where  ordercode = '" + SqlValue(p_ordercode) + "' and hstatus ='N' and ustatus in('0','1')";
+                    strSQL = "update so_order_h set ustatus ='X' where  ordercode = '" + SqlValue(this.p_ordercode) + "' and warehousecode = '" + SqlValue(this.p_warehousecode) + "' and hstatus ='N' and ustatus in('0','1')";
                     list.Add(strSQL);
 
 
