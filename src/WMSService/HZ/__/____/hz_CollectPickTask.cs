@@ -459,7 +459,7 @@ namespace WMSService.HZ.出库.任务回收
                     }
 
 
-                    sqlStr = "update WH_PICK set fhnum=picknum ,taskstatus='4',fhtaskstatus='Y'  where warehousecode = '" + p_warehousecode + "' and taskstatus='3'  and billtype in(select billid from bd_billtype_b where billtype in('S','D') and fhflag ='N') " + sqlBillType;
+                    sqlStr = "update WH_PICK set fhnum=picknum ,taskstatus='4',fhtaskstatus='Y'  where warehousecode = '" + p_warehousecode + "' and taskstatus='3'  and billtype in(select billid from bd_billtype_b where billtype in('S','T') and fhflag ='N') " + sqlBillType;
                     string[] reModifyBillStatus = _WMSService.ExecSQLS(new string[] { sqlStr }, DBNo);
                     if (reModifyBillStatus[0].Equals("-1"))
                     {
