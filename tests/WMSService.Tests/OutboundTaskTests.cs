@@ -110,6 +110,7 @@ namespace WMSService.Tests
             Sql("insert into wh_stock(warehousecode,storagecode,invcode,num,tasknum) values('J7D','J7D-0010021','I1',20,8)",
                 "insert into so_orderpool_h(hdcode,warehousecode,ustatus) values('P7D1','J7D','1')",
                 "insert into so_orderpool_b(hdcode,orderbid,invcode,ordernum,picknum,shortnum) values('P7D1',71,'I1',10,8,2)",
+                "insert into so_orderpool_b(hdcode,orderbid,invcode,ordernum,picknum,shortnum) values('P7D1',72,'I2',3,3,0)",
                 "insert into so_order_h(ordercode,warehousecode,hdcode,ustatus) values('SO7D1','J7D','P7D1','H')");
             string stock = Service.Sql("select max(ID) from wh_stock where warehousecode='J7D'").Single();
             Pick("J7D", "P7D1", "J7D-0010021", "I1", 5, 0, "m", ",stockID,sordrbid", "," + stock + ",71");
@@ -124,6 +125,7 @@ namespace WMSService.Tests
             Assert.Equal(0, Num("select count(*) from wh_pick where pickcode='P7D1'"));
             Assert.Equal(0, Num("select tasknum from wh_stock where ID=" + stock));
             Assert.Equal(0, Num("select picknum from so_orderpool_b where orderbid=71"));
+            Assert.Equal(3, Num("select picknum from so_orderpool_b where orderbid=72"));
             Assert.Equal("0", Service.Sql("select ustatus from so_orderpool_h where hdcode='P7D1'").Single());
             Assert.Equal("撤销任务汇总", Service.Sql("select OperationType from wh_operation_Order where OrderCode='SO7D1'").Single());
         }

@@ -128,7 +128,7 @@ namespace WMSService.HZ.出库.任务回滚
 
                 sqllist.Add(tempsql);
 
-                tempsql = "update so_orderpool_b set picknum = picknum - (select sum(tasknum) from wh_pick where 1=1 " + whereNOHDCode + " and sordrbid = so_orderpool_b.orderbid),shortnum=0,sjflag='' where hdcode in (select yordercode from wh_pick where 1=1 " + whereNOHDCode + ")";
+                tempsql = "update so_orderpool_b set picknum = picknum - (select sum(tasknum) from wh_pick where 1=1 " + whereNOHDCode + " and sordrbid = so_orderpool_b.orderbid),shortnum=0,sjflag='' where hdcode in (select yordercode from wh_pick where 1=1 " + whereNOHDCode + ") and orderbid in (select sordrbid from wh_pick where 1=1 " + whereNOHDCode + ")";
                 sqllist.Add(tempsql);
 
 
@@ -146,7 +146,7 @@ namespace WMSService.HZ.出库.任务回滚
 
 
                 //删除wh_pick_short
-                tempsql = "delete from wh_pick_short where 1=1 " + whereNOHDCode + " and pickcode in (select yordercode from wh_pick where 1=1 " + whereNOHDCode + ")";
+                tempsql = "delete from wh_pick_short where 1=1 " + whereNOHDCode + " and pickcode in (select isnull(yordercode,pickcode) from wh_pick where 1=1 " + whereNOHDCode + ")";
 
                 sqllist.Add(tempsql);
 
