@@ -216,7 +216,7 @@ namespace WMSService.HZ.出库.任务汇总
             sql += @" and so_order_h_receive.ustatus ='1' and so_order_h_receive.mtype =";
             sql += "'" + p_mtype + "'";
             sql += @" 
-                        ) ";
+                        ) and ustatus ='1' and warehousecode = '" + p_warehousecode + "' ";
             string[] execSQL1 = _WMSService.ExecSQL(sql, DBNo);
             if (execSQL1[0].Equals("-1"))
             {
@@ -357,7 +357,7 @@ namespace WMSService.HZ.出库.任务汇总
                                                         else
                                                         {
                                                             ReveiptDate = System.Convert.ToDateTime(ReceiptDate).AddDays(0).ToString("yyyy-MM-dd");
-                                                            break;
+                                                            day++;
                                                         }
                                                     }
                                                 }
@@ -779,6 +779,7 @@ namespace WMSService.HZ.出库.任务汇总
                                 try
                                 {
                                     odbcConnEx.BeginTraction();
+                                    bool detailError = false;
                                     #region  校验订单类型是否存在组装拆卸类型
                                     if (IsZZCX == "Y")
                                     {
@@ -1013,6 +1014,8 @@ namespace WMSService.HZ.出库.任务汇总
 
                                                     if (infos[0, 0] == "1")
                                                     {
+                                                        odbcConnEx.Rollback();
+                                                        detailError = true;
                                                         string ErrorString = "订单" + OrderCode + "无货主" + erpCorp + "对应ERP仓库" + erpWarehouse + "信息";
                                                         res[0] = "1";
                                                         res[1] += ErrorString + BreakOne;
@@ -1028,6 +1031,8 @@ namespace WMSService.HZ.出库.任务汇总
                                                     {
                                                         if (infos[1, 0].Equals(""))
                                                         {
+                                                            odbcConnEx.Rollback();
+                                                            detailError = true;
                                                             string ErrorString = "订单" + OrderCode + "货主" + erpCorp + "有未维护的是否整件原装出库信息";
                                                             res[0] = "1";
                                                             res[1] += ErrorString + BreakOne;
@@ -1076,6 +1081,8 @@ namespace WMSService.HZ.出库.任务汇总
                                                         {
                                                             if (result2[1, 0] == "")
                                                             {
+                                                                odbcConnEx.Rollback();
+                                                                detailError = true;
                                                                 string ErrorString = "订单" + OrderCode + "汇总出错,商品" + invCode + "包装含量不能为空";
                                                                 res[0] = "1";
                                                                 res[1] += ErrorString + BreakOne;
@@ -1089,6 +1096,8 @@ namespace WMSService.HZ.出库.任务汇总
                                                             bs = decimal.Parse(result2[1, 0]);
                                                             if (bs == 0)
                                                             {
+                                                                odbcConnEx.Rollback();
+                                                                detailError = true;
                                                                 string ErrorString = "订单" + OrderCode + "汇总出错,商品" + invCode + "包装含量不能为0";
                                                                 res[0] = "1";
                                                                 res[1] += ErrorString + BreakOne;
@@ -1102,6 +1111,8 @@ namespace WMSService.HZ.出库.任务汇总
                                                         }
                                                         else if (result2[0, 0] == "1")
                                                         {
+                                                            odbcConnEx.Rollback();
+                                                            detailError = true;
                                                             string ErrorString = "订单" + OrderCode + "汇总出错,商品" + invCode + "无主档信息";
                                                             res[0] = "1";
                                                             res[1] += ErrorString + BreakOne;
@@ -1210,6 +1221,8 @@ namespace WMSService.HZ.出库.任务汇总
                                         {
                                             if (result2[1, 0] == "")
                                             {
+                                                odbcConnEx.Rollback();
+                                                detailError = true;
                                                 string ErrorString = "订单" + OrderCode + "汇总出错,商品" + invCode + "包装含量不能为空";
                                                 res[0] = "1";
                                                 res[1] += ErrorString + BreakOne;
@@ -1223,6 +1236,8 @@ namespace WMSService.HZ.出库.任务汇总
                                             bs = decimal.Parse(result2[1, 0]);
                                             if (bs == 0)
                                             {
+                                                odbcConnEx.Rollback();
+                                                detailError = true;
                                                 string ErrorString = "订单" + OrderCode + "汇总出错,商品" + invCode + "包装含量不能为0";
                                                 res[0] = "1";
                                                 res[1] += ErrorString + BreakOne;
@@ -1236,6 +1251,8 @@ namespace WMSService.HZ.出库.任务汇总
                                         }
                                         else if (result2[0, 0] == "1")
                                         {
+                                            odbcConnEx.Rollback();
+                                            detailError = true;
                                             string ErrorString = "订单" + OrderCode + "汇总出错,商品" + invCode + "无主档信息";
                                             res[0] = "1";
                                             res[1] += ErrorString + BreakOne;
@@ -1286,6 +1303,10 @@ namespace WMSService.HZ.出库.任务汇总
                                                 addLog(OrderCode+"零件数1耗时:" + cha.TotalMilliseconds); last1 = DateTime.Now;
                                             }
                                         }
+                                    }
+                                    if (detailError)
+                                    {
+                                        continue;
                                     }
                                     sql = "update so_order_h_receive set ustatus ='H',remark_receive='' where ordercode ='" + OrderCode + "'";
                                     odbcConnEx.commandText = sql;
@@ -1467,7 +1488,7 @@ namespace WMSService.HZ.出库.任务汇总
                         select distinct so_order_h_receive.ordercode from so_order_h_receive,so_order_b_receive 
                         where so_order_h_receive.ordercode = so_order_b_receive.ordercode 
                         and so_order_h_receive.warehousecode = '" + p_warehousecode + @"' and so_order_h_receive.ustatus ='1'   
-                        ) ";
+                        ) and ustatus ='1' and warehousecode = '" + p_warehousecode + "' ";
             string[] execSQL1 = _WMSService.ExecSQL(sql, DBNo);
             if (execSQL1[0].Equals("-1"))
             {
@@ -1996,7 +2017,7 @@ namespace WMSService.HZ.出库.任务汇总
                                 odbcConnEx.ExecuteScalar();
 
                                 sql = @"insert into so_order_b(ordercode,invcode,invname,unitcode,rprice,ordernum,nmoney,producenum,storagecode,erp_orderbid,erp_corp,erp_warehouseid ,outnum,shortnum,fhnum,hdcodeb_ID,p_shop_id,p_product_id,clflag,ini_ID,bproducedate,eproducedate,BomCode_So,F_invcode,producedate,expirydate,orderbid_pre,FIsFree) 
-                                            select ordercode,b.invcode_c,dbo.getinvname(b.invcode_c) as invname,c.unitcode,0,ordernum*b.num,0,producenum,storagecode,erp_orderbid,erp_corp,erp_warehouseid ,outnum,shortnum,fhnum,hdcodeb_ID,p_shop_id,p_product_id,'Y',id,bproducedate,eproducedate,a.BomCode_So,a.F_invcode,producedate,expirydate,orderbid_pre,FIsFree  from so_order_b_receive a,v_bominfo b,bd_inventoryinfo c where a.BomCode_So=b.BomCode and a.invcode=c.invcode and b.invcode_f=c.invcode and  ordercode ='" + OrderCode + "' and isnull(BomCode_So,'')<>''";
+                                            select ordercode,b.invcode_c,dbo.getinvname(b.invcode_c) as invname,c.unitcode,0,ordernum*b.num,0,producenum,storagecode,erp_orderbid,erp_corp,erp_warehouseid ,outnum,shortnum,fhnum,hdcodeb_ID,p_shop_id,p_product_id,'Y',id,bproducedate,eproducedate,a.BomCode_So,a.F_invcode,producedate,expirydate,orderbid_pre,FIsFree  from so_order_b_receive a,v_bominfo b,bd_inventoryinfo c where a.BomCode_So=b.BomCode and a.invcode=b.invcode_f and b.invcode_c=c.invcode and  ordercode ='" + OrderCode + "' and isnull(BomCode_So,'')<>''";
                                 odbcConnEx.commandText = sql;
                                 odbcConnEx.ExecuteScalar();
 
@@ -2105,7 +2126,16 @@ namespace WMSService.HZ.出库.任务汇总
 
                 #endregion
 
-                res = create_order_Po(p_warehousecode, DBNo, Language);
+                try
+                {
+                    res = create_order_Po(p_warehousecode, DBNo, Language);
+                }
+                catch (Exception ex)
+                {
+                    res = new string[2];
+                    res[0] = "-1";
+                    res[1] = "汇总失败:" + getErrorRowNow(ex.StackTrace, FileName) + "\r\n 错误信息:" + ex.Message;
+                }
 
                 string[] py3 = SetLock(p_warehousecode, false, DBNo);
                 if (py3[0] != "0")
