@@ -86,7 +86,16 @@ namespace WMSService.HZ.出库.任务汇总
 					// create_order_Po clears the lock itself on its failure and empty paths. The
 					// second clear below also runs after success, so the lock ends up released on
 					// every path through here.
-					v = create_order_Po ( p_warehousecode , DBNo , Language ) ;
+					try
+					{
+						v = create_order_Po ( p_warehousecode , DBNo , Language ) ;
+					}
+					catch ( Exception ex )
+					{
+						v = new String[2] ;
+						v [ 0 ] = "-1" ;
+						v [ 1 ] = "汇总失败:" + getErrorRowNow ( ex . StackTrace , FileName ) + "\r\n 错误信息:" + ex . Message ;
+					}
 					String[] strReturn2 = SetLock ( p_warehousecode , false , DBNo ) ;
 					if ( strReturn2 [ 0 ] != "0" )
 					{
@@ -615,7 +624,7 @@ namespace WMSService.HZ.出库.任务汇总
 				+ " select distinct so_order_h_sap.ordercode from so_order_h_sap,so_order_b_sap "
 				+ " where so_order_h_sap.ordercode = so_order_b_sap.ordercode and ownercode='SH.01' "
 				+ "  and so_order_h_sap.warehousecode = '" + SqlEscape ( p_warehousecode ) + "' and so_order_h_sap.ustatus ='1'  "
-				+ "  ) " ;
+				+ "  ) and ustatus ='1' and warehousecode = '" + SqlEscape ( p_warehousecode ) + "' " ;
 			String[] strReturn = base . _WMSService . ExecSQL ( sql , DBNo ) ;
 			if ( strReturn [ 0 ] . Equals ( "-1" ) )
 			{
@@ -1118,7 +1127,7 @@ namespace WMSService.HZ.出库.任务汇总
 				+ " select distinct so_order_h_sap.ordercode from so_order_h_sap,so_order_b_sap "
 				+ " where so_order_h_sap.ordercode = so_order_b_sap.ordercode and ownercode='JN01' "
 				+ "  and so_order_h_sap.warehousecode = '" + SqlEscape ( p_warehousecode ) + "' and so_order_h_sap.ustatus ='1'  "
-				+ "  ) " ;
+				+ "  ) and ustatus ='1' and warehousecode = '" + SqlEscape ( p_warehousecode ) + "' " ;
 			String[] strReturn = base . _WMSService . ExecSQL ( sql , DBNo ) ;
 			if ( strReturn [ 0 ] . Equals ( "-1" ) )
 			{
