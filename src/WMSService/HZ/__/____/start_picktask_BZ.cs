@@ -21,6 +21,7 @@ namespace WMSService.HZ.出库.任务启动
             string[] lInfo = new string[2];
             string strSql = string.Empty;
             string lockStatus = "N";
+            bool lockSet = false;
             string[] result; 
 
             try
@@ -91,6 +92,7 @@ namespace WMSService.HZ.出库.任务启动
                     {
                         return lInfoLock;
                     }
+                    lockSet = true;
 
 
                     if (p_count == 0)
@@ -218,7 +220,7 @@ namespace WMSService.HZ.出库.任务启动
 
                                                 if (dpkgemerge == "0")
                                                 {
-                                                    strSql += " ,case when cc.pickroute = '0' then " +
+                                                    strSqlPre += " ,case when cc.pickroute = '0' then " +
                                                                " ( " +
                                                                " substring(aa.storagecode,5,3)" +
                                                                " ) " +
@@ -260,7 +262,7 @@ namespace WMSService.HZ.出库.任务启动
                                                 }
                                                 else if (dpkgemerge == "1")
                                                 {
-                                                    strSql += " ,case when cc.pickroute = '0' then " +
+                                                    strSqlPre += " ,case when cc.pickroute = '0' then " +
                                                                " ( " +
                                                                " substring(aa.storagecode,5,3)" +
                                                                " ) " +
@@ -303,7 +305,7 @@ namespace WMSService.HZ.出库.任务启动
                                                 }
                                                 else if (dpkgemerge == "2")
                                                 {
-                                                    strSql += " ,substring(aa.storagecode,11,1) " +
+                                                    strSqlPre += " ,substring(aa.storagecode,11,1) " +
 
                                                                " ,case when cc.pickroute = '0' then " +
                                                                " ( " +
@@ -437,6 +439,11 @@ namespace WMSService.HZ.出库.任务启动
             {
                 lInfo[0] = "-1"; lInfo[1] = "启动失败";
                 InLog("播种任务启动,抛出异常", getErrorRowNow(ex.StackTrace, FileName) + "\r\n 错误信息:" + ex.Message, p_pno, DBNo);
+                if (lockSet)
+                {
+                    SetLock(p_warehousecode, false, DBNo);
+                }
+                return lInfo;
             }
 
             lInfo[0] = "0"; lInfo[1] = "汇总成功";
