@@ -1436,7 +1436,7 @@ namespace WMSService.HZ.盘点.盘点差异汇总
             string s2s2s = string.Empty;
             List<WMSService.Tools.Copy_ColInfo> ss2ss = new List<WMSService.Tools.Copy_ColInfo>();
             ss2ss.Add(nn9D.GetCopy_ColInfo("ordercode", p_ordercode, "=", ""));
-            string[] ss2s = _WMSService.CopyData_Table("wh_stock", "wh_stock_checkbak", "备份", " where  storagecode in (select storagecode from wh_stock_checkdifference_tmp where ordercode ='" + p_ordercode + "' and warehousecode ='" + p_warehousecode + "') ", p_makercode, DBNo, false, Newtonsoft.Json.JsonConvert.SerializeObject(ss2ss));
+            string[] ss2s = _WMSService.CopyData_Table("wh_stock", "wh_stock_checkbak", "备份", " where  storagecode in (select storagecode from wh_stock_checkvouch where ordercode ='" + p_ordercode + "' and warehousecode ='" + p_warehousecode + "') ", p_makercode, DBNo, false, Newtonsoft.Json.JsonConvert.SerializeObject(ss2ss));
             if (ss2s[0] == "A")
             {
                 s2s2s = ss2s[1];
@@ -1445,7 +1445,7 @@ namespace WMSService.HZ.盘点.盘点差异汇总
             {
                 rst[0] = "-1";
                 rst[1] = "操作失败";
-                this.InLog("获取盘点前库存备份语句失败", "错误信息:" + ss2s[1] + "\r\n需要备份的表:wh_stock\r\n备份表:wh_stock_checkbak\r\n需备份表查询条件:where  storagecode in (select storagecode from wh_stock_checkdifference_tmp where ordercode ='" + p_ordercode + "' and warehousecode ='" + p_warehousecode + "')", p_makercode, DBNo);
+                this.InLog("获取盘点前库存备份语句失败", "错误信息:" + ss2s[1] + "\r\n需要备份的表:wh_stock\r\n备份表:wh_stock_checkbak\r\n需备份表查询条件:where  storagecode in (select storagecode from wh_stock_checkvouch where ordercode ='" + p_ordercode + "' and warehousecode ='" + p_warehousecode + "')", p_makercode, DBNo);
                 return rst;
             }
 
