@@ -65,13 +65,14 @@ namespace WMSService.HZ.盘点.盘点其他处理
                 {
                     // Finished tasks (status 3) and on-the-spot tasks (billtype 1) cannot be
                     // reset.
-                    if (chkqueryok[1, 1] == "3")
+                    for (int i = 1; i < chkqueryok.GetLength(0); i++)
+                    if (chkqueryok[i, 1] == "3")
                     {
                         messageall[0] = "1";
                         messageall[1] = GetPointInfo("Business_CheckTaskStatus3", Language, DBNo);
                         return messageall;
                     }
-                    else if (chkqueryok[1, 2] == "1")
+                    else if (chkqueryok[i, 2] == "1")
                     {
                         messageall[0] = "1";
                         messageall[1] = GetPointInfo("Business_CheckTask_Re_ImNo", Language, DBNo);
