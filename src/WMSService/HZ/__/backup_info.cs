@@ -68,6 +68,7 @@ namespace WMSService.HZ.备份
                     // The snapshot goes out as its own batch, separate from the archive steps that
                     // follow.
                     ts = _WMSService.ExecSQLS(lstr.ToArray(), DBNo);
+                    if (ts[0] != "0") throw new Exception(ts[1]);
                 }
 
 
@@ -86,6 +87,7 @@ namespace WMSService.HZ.备份
                 lstr.Add(strsql);
 
                 ts = _WMSService.ExecSQLS(lstr.ToArray(), DBNo);
+                if (ts[0] != "0") throw new Exception(ts[1]);
 
                 //wh_pick_short表超过一周的数据备份
                 lstr = new List<string>();
@@ -101,6 +103,7 @@ namespace WMSService.HZ.备份
                 lstr.Add(strsql);
 
                 ts = _WMSService.ExecSQLS(lstr.ToArray(), DBNo);
+                if (ts[0] != "0") throw new Exception(ts[1]);
 
 
                 //备份so_orderpool_b表超过半个月的数据
@@ -122,6 +125,7 @@ namespace WMSService.HZ.备份
                 lstr.Add(strsql);
 
                 ts = _WMSService.ExecSQLS(lstr.ToArray(), DBNo);
+                if (ts[0] != "0") throw new Exception(ts[1]);
 
                 //备份wh_pickbz拣货数据表备货数据 
 
@@ -143,6 +147,7 @@ namespace WMSService.HZ.备份
                 lstr.Add(strsql);
 
                 ts = _WMSService.ExecSQLS(lstr.ToArray(), DBNo);
+                if (ts[0] != "0") throw new Exception(ts[1]);
 
                
                 //备份wh_pickbz_short缺货备货表数据
@@ -157,6 +162,7 @@ namespace WMSService.HZ.备份
                 lstr.Add(strsql);
 
                 ts = _WMSService.ExecSQLS(lstr.ToArray(), DBNo);
+                if (ts[0] != "0") throw new Exception(ts[1]);
 
                 //备份so_orderpoolbz表数据
 
@@ -177,6 +183,7 @@ namespace WMSService.HZ.备份
                 lstr.Add(strsql);
 
                 ts = _WMSService.ExecSQLS(lstr.ToArray(), DBNo);
+                if (ts[0] != "0") throw new Exception(ts[1]);
 
                 //备份订单表数据
 
@@ -193,6 +200,7 @@ namespace WMSService.HZ.备份
                 lstr.Add(strsql);
 
                 ts = _WMSService.ExecSQLS(lstr.ToArray(), DBNo);
+                if (ts[0] != "0") throw new Exception(ts[1]);
 
 
                 lstr = new List<string>();
@@ -217,6 +225,7 @@ namespace WMSService.HZ.备份
                 lstr.Add(strsql);
 
                 ts = _WMSService.ExecSQLS(lstr.ToArray(), DBNo);
+                if (ts[0] != "0") throw new Exception(ts[1]);
 
 
                 //备份so_final数据表
@@ -237,6 +246,7 @@ namespace WMSService.HZ.备份
                 lstr.Add(strsql);
 
                 ts = _WMSService.ExecSQLS(lstr.ToArray(), DBNo);
+                if (ts[0] != "0") throw new Exception(ts[1]);
 
                 //备份WH_TASK_MOVEGOODS,超过一周的移库任务
 
@@ -252,6 +262,7 @@ namespace WMSService.HZ.备份
                 lstr.Add(strsql);
 
                 ts = _WMSService.ExecSQLS(lstr.ToArray(), DBNo);
+                if (ts[0] != "0") throw new Exception(ts[1]);
 
                 //备份盘点数据
                 lstr = new List<string>();
@@ -299,6 +310,7 @@ namespace WMSService.HZ.备份
                 lstr.Add(strsql);
 
                 ts = _WMSService.ExecSQLS(lstr.ToArray(), DBNo);
+                if (ts[0] != "0") throw new Exception(ts[1]);
 
 
 
@@ -314,6 +326,7 @@ namespace WMSService.HZ.备份
                 lstr.Add(strsql);
 
                 ts = _WMSService.ExecSQLS(lstr.ToArray(), DBNo);
+                if (ts[0] != "0") throw new Exception(ts[1]);
 
 
                 lstr = new List<string>();
@@ -325,6 +338,7 @@ namespace WMSService.HZ.备份
                 lstr.Add(strsql);
 
                 ts = _WMSService.ExecSQLS(lstr.ToArray(), DBNo);
+                if (ts[0] != "0") throw new Exception(ts[1]);
 
                 #endregion
 
