@@ -209,7 +209,7 @@ namespace WMSService.HZ.盘点
 
                                     DateTime saveTimeStart = DateTime.Now;
 
-                                    sqlStr = "insert into wh_stock_checktask (warehousecode,ownercode,orderdate,ordertime,groupcode,toolcode,areacode,storagecode,status,billtype,ordercode,makercode,invcode,erp_warehouseid,CheckType)   values('" + p_warehousecode + "','" + p_ownercode + "','" + submit_date + "',CONVERT(varchar(10),GETDATE(),24),'" + groupcode + "','" + megaboit + "','" + myArea + "','" + myStorageCode + "','0','0','" + ordercode + "','" + p_createcode + "','','" + p_erp_warehouseid + "','0')";
+                                    sqlStr = "insert into wh_stock_checktask (warehousecode,ownercode,orderdate,ordertime,groupcode,toolcode,areacode,storagecode,status,billtype,ordercode,makercode,invcode,erp_warehouseid,CheckType)   values('" + p_warehousecode.Replace("'", "''") + "','" + p_ownercode.Replace("'", "''") + "','" + submit_date + "',CONVERT(varchar(10),GETDATE(),24),'" + groupcode + "','" + megaboit + "','" + myArea + "','" + myStorageCode + "','0','0','" + ordercode.Replace("'", "''") + "','" + p_createcode.Replace("'", "''") + "','','" + (p_erp_warehouseid ?? "").Replace("'", "''") + "','0')";
                                     connexnction.commandText = sqlStr;
                                     connexnction.ExecuteNonQuery();
 
@@ -220,7 +220,7 @@ namespace WMSService.HZ.盘点
                                     sqlStr = "update wh_stock set freezestatus='1' where storagecode='" + myStorageCode + "'";
                                     if (p_erp_warehouseid != string.Empty)
                                     {
-                                        sqlStr = sqlStr + " and erp_warehouseid='" + p_erp_warehouseid + "'";
+                                        sqlStr = sqlStr + " and erp_warehouseid='" + (p_erp_warehouseid ?? "").Replace("'", "''") + "'";
                                     }
                                     connexnction.commandText = sqlStr;
                                     connexnction.ExecuteNonQuery();
@@ -494,7 +494,7 @@ namespace WMSService.HZ.盘点
                             {
                                 connexnction.BeginTraction();
 
-                                sqlStr = "select aa.storagecode,aa.areacode,aa.row,aa.floor,aa.col from  (select distinct storagecode,areacode,substring(storagecode,5,3) AS row ,substring(storagecode,11,2) AS floor,substring(storagecode,8,3) AS col,warehousecode from wh_stock  where id in ('" + myStockids + "')) aa,BD_AREAINFO cc where aa.areacode=cc.areacode and aa.warehousecode=cc.warehousecode";
+                                sqlStr = "select aa.storagecode,aa.areacode,aa.row,aa.floor,aa.col,(select toolcode from bd_storageinfo where storagecode=aa.storagecode) as toolcode from  (select distinct storagecode,areacode,substring(storagecode,5,3) AS row ,substring(storagecode,11,2) AS floor,substring(storagecode,8,3) AS col,warehousecode from wh_stock  where id in ('" + myStockids + "')) aa,BD_AREAINFO cc where aa.areacode=cc.areacode and aa.warehousecode=cc.warehousecode";
                                 sqlStr += " order by " + @"case when cc.pickroute = '0' then 
                                                             (  substring(aa.storagecode,5,3)  ) 
                                                              when cc.pickroute = '1' then 
@@ -588,13 +588,13 @@ namespace WMSService.HZ.盘点
 
                                     DateTime saveTimeStart = DateTime.Now; 
 
-                                    sqlStr = "insert into wh_stock_checktask (warehousecode,ownercode,orderdate,ordertime,groupcode,toolcode,areacode,storagecode,status,billtype,ordercode,makercode,invcode,erp_warehouseid,checktype)   values('" + p_warehousecode + "','" + p_ownercode + "','" + SubmitDate + "',CONVERT(varchar(10),GETDATE(),24),'" + strGroupCode + "','" + megaboit + "','" + myArea + "','" + myStorageCode + "','" + myorderType + "','0','" + ordercode + "','" + p_createcode + "','','" + p_erp_warehouseid + "','" + CheckType + "')";
+                                    sqlStr = "insert into wh_stock_checktask (warehousecode,ownercode,orderdate,ordertime,groupcode,toolcode,areacode,storagecode,status,billtype,ordercode,makercode,invcode,erp_warehouseid,checktype)   values('" + p_warehousecode.Replace("'", "''") + "','" + p_ownercode.Replace("'", "''") + "','" + SubmitDate + "',CONVERT(varchar(10),GETDATE(),24),'" + strGroupCode + "','" + megaboit + "','" + myArea + "','" + myStorageCode + "','" + myorderType + "','0','" + ordercode.Replace("'", "''") + "','" + p_createcode.Replace("'", "''") + "','','" + (p_erp_warehouseid ?? "").Replace("'", "''") + "','" + CheckType + "')";
                                     connexnction.commandText = sqlStr;
                                     connexnction.ExecuteNonQuery();
 
                                     sqlStr = "insert into wh_stock_checkvouch (warehousecode,ownercode,ordercode,areacode,toolcode,storagecode,INVCODE,producedate,expirydate,producenum,num,stockid,doman,dotime,dodate,status,groupcode,erp_warehouseid,producenum_in,producenum_Pro,producenum_supplier,YNum,Y_producedate,Y_expirydate,Y_producenum,Y_producenum_in,Y_producenum_Pro,Y_producenum_supplier,palletcode,Y_erp_warehouseid) " +
                                                "select warehousecode,ownercode,'" + ordercode + "',areacode,'" + megaboit + "',storagecode,INVCODE,producedate,expirydate,producenum,num,id,'','',dbo.getdatetime('date'),'" + myorderType + "','" + strGroupCode + "',erp_warehouseid,isnull(producenum_in,''),isnull(producenum_Pro,''),isnull(producenum_supplier,''),num,producedate,expirydate,producenum,isnull(producenum_in,''),isnull(producenum_Pro,''),isnull(producenum_supplier,''),isnull(palletcode,''),erp_warehouseid " +
-                                               " from wh_stock where warehousecode='" + p_warehousecode + "' and storagecode='" + myStorageCode + "' and ID in ('" + myStockids + "')";                   
+                                               " from wh_stock where warehousecode='" + p_warehousecode.Replace("'", "''") + "' and storagecode='" + myStorageCode + "' and ID in ('" + myStockids + "')";                   
                                     connexnction.commandText = sqlStr;
                                     connexnction.ExecuteNonQuery();
 
@@ -719,19 +719,19 @@ namespace WMSService.HZ.盘点
                 }
                 if (invcode != string.Empty)
                 {
-                    sqlCondition = sqlCondition + " and invcode in ('" + invcode.Replace(",", "','") + "')";
+                    sqlCondition = sqlCondition + " and invcode in ('" + invcode.Replace("'", "''").Replace(",", "','") + "')";
                 }
                 if (ownercode != string.Empty)
                 {
-                    sqlCondition = sqlCondition + " and ownercode='" + ownercode + "'";
+                    sqlCondition = sqlCondition + " and ownercode='" + ownercode.Replace("'", "''") + "'";
                 }
                 if (erp_warehouseid != string.Empty)
                 {
-                    sqlCondition = sqlCondition + " and erp_warehouseid='" + erp_warehouseid + "'";
+                    sqlCondition = sqlCondition + " and erp_warehouseid='" + (erp_warehouseid ?? "").Replace("'", "''") + "'";
                 }
                 if (areacode != string.Empty)
                 {
-                    sqlCondition = sqlCondition + " and areacode='" + areacode + "'";
+                    sqlCondition = sqlCondition + " and areacode='" + areacode.Replace("'", "''") + "'";
                 }
                 if (categorycode != string.Empty)
                 {
@@ -741,7 +741,7 @@ namespace WMSService.HZ.盘点
                 {
                     sqlCondition = sqlCondition + " and  ID in (select distinct StockID from  wh_stock_changeinfo  where type='02' and  CONVERT(varchar(10),DODATE,120)= CONVERT(varchar(10),getdate(),120)) ";
                 }
-                sqlCondition = sqlCondition + " and warehousecode='" + warehousecode + "'";
+                sqlCondition = sqlCondition + " and warehousecode='" + warehousecode.Replace("'", "''") + "'";
                 sqlCondition += " and num>0";
                 sqlStr = sqlStr + sqlCondition;
             }
@@ -756,25 +756,25 @@ namespace WMSService.HZ.盘点
                 }
                 if (invcode != string.Empty)
                 {
-                    sqlCondition = sqlCondition + " and invcode in ('" + invcode.Replace(",", "','") + "')";
+                    sqlCondition = sqlCondition + " and invcode in ('" + invcode.Replace("'", "''").Replace(",", "','") + "')";
                 }
                 if (ownercode != string.Empty)
                 {
-                    sqlCondition = sqlCondition + " and ownercode='" + ownercode + "'";
+                    sqlCondition = sqlCondition + " and ownercode='" + ownercode.Replace("'", "''") + "'";
                 }
                 if (erp_warehouseid != string.Empty)
                 {
-                    sqlCondition = sqlCondition + " and erp_warehouseid='" + erp_warehouseid + "'";
+                    sqlCondition = sqlCondition + " and erp_warehouseid='" + (erp_warehouseid ?? "").Replace("'", "''") + "'";
                 }
                 if (areacode != string.Empty)
                 {
-                    sqlCondition = sqlCondition + " and areacode='" + areacode + "'";
+                    sqlCondition = sqlCondition + " and areacode='" + areacode.Replace("'", "''") + "'";
                 }
                 if (categorycode != string.Empty)
                 {
                     sqlCondition = sqlCondition + " and invcode in( select invcode from bd_inventoryinfo where smallcategory='" + p_categorycode + "')";
                 }
-                sqlCondition = sqlCondition + " and warehousecode='" + warehousecode + "'";
+                sqlCondition = sqlCondition + " and warehousecode='" + warehousecode.Replace("'", "''") + "'";
                 if (stockchange == "Y")
                 {
                     //按异动
@@ -793,23 +793,23 @@ namespace WMSService.HZ.盘点
                     {
                         if (fInv == "0")
                         {
-                            conStorageCode = conStorageCode + " and bindcode in ('" + invcode.Replace(",", "','") + "')";
+                            conStorageCode = conStorageCode + " and bindcode in ('" + invcode.Replace("'", "''").Replace(",", "','") + "')";
                         }
                     }
                     if (ownercode != string.Empty)
                     {
                         if (fOwner == "0")
                         {
-                            conStorageCode = conStorageCode + " and ownercode='" + ownercode + "'";
+                            conStorageCode = conStorageCode + " and ownercode='" + ownercode.Replace("'", "''") + "'";
                         }
                     }
                     if (erp_warehouseid != string.Empty)
                     {
-                        conStorageCode += " and areacode in (select distinct areacode from bd_erpstoretoarea where erp_corp='" + ownercode + "' and  erp_warehouseid='" + erp_warehouseid + "' and warehousecode='" + warehousecode + "')";
+                        conStorageCode += " and areacode in (select distinct areacode from bd_erpstoretoarea where erp_corp='" + ownercode.Replace("'", "''") + "' and  erp_warehouseid='" + (erp_warehouseid ?? "").Replace("'", "''") + "' and warehousecode='" + warehousecode.Replace("'", "''") + "')";
                     }
                     if (areacode != string.Empty)
                     {
-                        conStorageCode = conStorageCode + " and areacode='" + areacode + "'";
+                        conStorageCode = conStorageCode + " and areacode='" + areacode.Replace("'", "''") + "'";
                     }
                     if (categorycode != string.Empty)
                     {
@@ -818,7 +818,7 @@ namespace WMSService.HZ.盘点
                             conStorageCode = conStorageCode + " and bindcode in( select invcode from bd_inventoryinfo where smallcategory = '" + p_categorycode + "')";
                         }
                     }
-                    conStorageCode = conStorageCode + " and warehousecode='" + warehousecode + "'";
+                    conStorageCode = conStorageCode + " and warehousecode='" + warehousecode.Replace("'", "''") + "'";
 
                     //库存中的库位,由于没做自动分配库位,绑定库存为0时,不需要盘点
                     //但为了在页面上显示该库位有盘点情况,需要加上去,让用户去处理绑定库存
@@ -1237,7 +1237,7 @@ namespace WMSService.HZ.盘点
             }
 
             string Lsno = string.Empty;//流水号
-            strdatetime = "select top 1 isnull((substring(ordercode,12,5)) ,'0') from wh_stockcheck_ordercode where warehousecode = '" + p_warehousecode + "' and orderdate =convert(varchar(10),getdate(),120) order by ordercode desc";
+            strdatetime = "select top 1 isnull((substring(ordercode,12,5)) ,'0') from wh_stockcheck_ordercode where warehousecode = '" + p_warehousecode.Replace("'", "''") + "' and orderdate =convert(varchar(10),getdate(),120) order by ordercode desc";
             string[,] strOrderID = _WMSService._QueryData(strdatetime, DBNo);
             if (strOrderID[0, 0] == "0")
             {
@@ -1258,7 +1258,7 @@ namespace WMSService.HZ.盘点
             }
 
             string OrderCode = "Z" + p_warehousecode.Trim() + sTime.Trim() + Lsno.Trim();
-            string strSql = "insert into wh_stockcheck_ordercode (warehousecode,ordercode,orderdate) values('" + p_warehousecode + "','" + OrderCode + "',convert(varchar(10),getdate(),120))";
+            string strSql = "insert into wh_stockcheck_ordercode (warehousecode,ordercode,orderdate) values('" + p_warehousecode.Replace("'", "''") + "','" + OrderCode.Replace("'", "''") + "',convert(varchar(10),getdate(),120))";
             string[] returnSql = _WMSService.ExecSQL(strSql, DBNo);
             if (returnSql[0] == "0")
             {
