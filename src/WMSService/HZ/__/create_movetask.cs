@@ -113,6 +113,7 @@ namespace WMSService.HZ.移库
             this.lockNum = "06";
 
             string isRunning = "N";
+            bool lockTaken = false;
 
             try
             {
@@ -290,6 +291,7 @@ namespace WMSService.HZ.移库
                         {
                             return SetLockYN;
                         }
+                        lockTaken = true;
                     }
                 }
 
@@ -482,6 +484,7 @@ namespace WMSService.HZ.移库
                                     }
                                     else if (result[0] == "-1")
                                     {
+                                        SetLock(p_warehousecode, false, DBNo);
                                         return result;
                                     }
                                 }
@@ -512,6 +515,7 @@ namespace WMSService.HZ.移库
                                     }
                                     else if (result[0] == "-1")
                                     {
+                                        SetLock(p_warehousecode, false, DBNo);
                                         return result;
                                     }
                                 }
@@ -533,7 +537,7 @@ namespace WMSService.HZ.移库
                                 yerp_corp = ownercode;
                                 nerp_corp = ownercode;
                                 //erpwarehouseid 对应erpcorp
-                                sql = "select  erp_corp,erp_warehouseid from bd_erpstoretoarea where areacode = '" + SqlText(p_yareacode) + "'"
+                                sql = "select  erp_corp,erp_warehouseid from bd_erpstoretoarea where areacode = '" + SqlText(areacode) + "'"
                                         + " and erp_corp='" + SqlText(yerp_corp) + "'  and warehousecode = '" + SqlText(p_warehousecode) + "'";
                                 string[,] q = _WMSService._QueryData(sql,DBNo);
                                 if (q[0, 0] == "1")
@@ -541,7 +545,7 @@ namespace WMSService.HZ.移库
                                     SetLock(p_warehousecode, false, DBNo);
 
                                     r_Info[0] = "1";
-                                    r_Info[1] = "区域:" + p_yareacode + "无ERP库区对应关系";
+                                    r_Info[1] = "区域:" + areacode + "无ERP库区对应关系";
                                     return r_Info;
                                 }
                                 if (q[0, 0] == "-1")
@@ -593,7 +597,7 @@ namespace WMSService.HZ.移库
                                                 + " ytoolcode,ntoolcode,y_erp_corp,y_erp_warehouseid,n_erp_corp,n_erp_warehouseid,ddockstatus,udockstatus) "
                                                 + " values('" + SqlText(p_warehousecode) + "','" + SqlText(p_ownercode) + "',"
                                                 + " CONVERT(varchar(10),  getdate() , 120 ),convert(varchar(10),getdate(),8),"
-                                                + " '" + SqlText(p_yareacode) + "','" + SqlText(p_areacode) + "','" + SqlText(invcode) + "',"
+                                                + " '" + SqlText(areacode) + "','" + SqlText(p_areacode) + "','" + SqlText(invcode) + "',"
                                                 + " '" + SqlText(storagecode) + "','" + SqlText(palletcode) + "','" + SqlText(nstoragecode1) + "','" + SqlText(nstoragecode2) + "',"
                                                 + " " + num + ",0,0,'m','" + SqlText(producedate) + "','" + SqlText(expirydate) + "','" + SqlText(producenum) + "','" + SqlText(p_makercode) + "',"
                                                 + " '" + SqlText(stockid) + "','" + SqlText(ytoolcode) + "','','"
@@ -643,6 +647,10 @@ namespace WMSService.HZ.移库
             }
             catch (Exception e)
             {
+                if (lockTaken)
+                {
+                    SetLock(p_warehousecode, false, DBNo);
+                }
                 r_Info[0] = "1";
                 r_Info[1] = "汇总失败";
 
@@ -1104,7 +1112,7 @@ namespace WMSService.HZ.移库
                 }
                 else if (_s[0, 0] == "-1")
                 {
-                    r_Info[0] = "0";
+                    r_Info[0] = "-1";
                     r_Info[1] = _s[0, 1];
                     return r_Info;
                 }
@@ -1217,7 +1225,7 @@ namespace WMSService.HZ.移库
 
                 steps = "原库位";
                 //查询下架库位erpwarehouse
-                sql = "select areacode,(select erp_warehouseid from bd_erpstoretoarea where warehousecode = a.warehousecode " +
+                sql = "select areacode,(select top 1 erp_warehouseid from bd_erpstoretoarea where warehousecode = a.warehousecode " +
                             "and areacode = a.areacode  and  erp_corp='" + SqlText(y_erp_corp) + "') from bd_storageinfo a where warehousecode = '" + SqlText(warehouseCode)
                             + "' and storagecode = '" + SqlText(ystoragecode) + "'";
                 s = api._QueryData(sql, DBNo);
@@ -1350,7 +1358,7 @@ namespace WMSService.HZ.移库
                 }
                 else if (_s[0, 0] == "-1")
                 {
-                    r_Info[0] = "0";
+                    r_Info[0] = "-1";
                     r_Info[1] = _s[0, 1];
                     return r_Info;
                 }
@@ -1659,7 +1667,7 @@ namespace WMSService.HZ.移库
                 }
                 else if (_s[0, 0] == "-1")
                 {
-                    r_Info[0] = "0";
+                    r_Info[0] = "-1";
                     r_Info[1] = _s[0, 1];
                     return r_Info;
                 }
