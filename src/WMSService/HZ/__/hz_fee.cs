@@ -10,6 +10,10 @@ namespace WMSService.HZ.计费
   public  class hz_fee: HzTemplet 
     {
         string FileName = "hz_fee.cs";
+        private static string EscapeSql(string s)
+        {
+            return s == null ? s : s.Replace("'", "''");
+        }
         #region 仓储费用汇总
 
 
@@ -71,6 +75,9 @@ namespace WMSService.HZ.计费
                 {
                     return results;
                 }
+                p_ownercode = EscapeSql(p_ownercode);
+                p_yr = EscapeSql(p_yr);
+                p_mth = EscapeSql(p_mth);
                 //生成汇总账单前，先检测待汇总月份是否已存在审核的账单，如果存在，则不允许操作
                 SQL = "select id from bd_owner_extotal where warehousecode='" + p_warehousecode + "' and ownercode='" + p_ownercode + "' and yr='" + p_yr + "' and mth='" + p_mth + "' and isnull(checkflag,'N')='Y'";
                 string[,] infocheck = _WMSService._QueryData(SQL, DBNo);
@@ -266,7 +273,7 @@ namespace WMSService.HZ.计费
                     returnSingle[0] = "2"; returnSingle[1] = "后台正在汇总。。。。。。。。。";
                     return returnSingle;
                 }
-                string[] results = SetLock(p_warehousecode, false, DBNo);
+                string[] results = SetLock(p_warehousecode, true, DBNo);
                 if (results[0] != "0")
                 {
                     return results;
@@ -292,7 +299,7 @@ namespace WMSService.HZ.计费
                 string ownercode = "";
                 if (p_ownercode.Trim().Length > 0)
                 {
-                    ownercode = " and ownercode ='" + p_ownercode + "'";
+                    ownercode = " and ownercode ='" + EscapeSql(p_ownercode) + "'";
                 }
                 SQL = "select id from bd_owner_perdaytotal where warehousecode ='" + p_warehousecode + "' and dt = '" + p_dt + "'" + ownercode;
                 string[,] info = _WMSService._QueryData(SQL, DBNo);
@@ -646,6 +653,7 @@ namespace WMSService.HZ.计费
                                 {
                                     rate = Convert.ToDouble(result13[1]);
                                     fixnum = Convert.ToDouble(result13[2]);
+                                    ContractCode = result13[3];
                                 }
                                 else if (result13[0] == "1")
                                 {
@@ -1036,13 +1044,17 @@ namespace WMSService.HZ.计费
                     returnSingle[0] = "2"; returnSingle[1] = "后台正在汇总。。。。。。。。。";
                     return returnSingle;
                 }
-                string[] results = SetLock(p_warehousecode, false, DBNo);
+                string[] results = SetLock(p_warehousecode, true, DBNo);
                 if (results[0] != "0")
                 {
                     return results;
                 }
                 string ownercode = "";
                 string ownercode1 = "";
+                p_ownercode = EscapeSql(p_ownercode);
+                p_invcode = EscapeSql(p_invcode);
+                p_dt_b = EscapeSql(p_dt_b);
+                p_dt_e = EscapeSql(p_dt_e);
            
                 if (p_ownercode.Trim().Length > 0)
                 {
@@ -1106,7 +1118,7 @@ namespace WMSService.HZ.计费
                                 odbcConnEx.ExecuteScalar();
                                 odbcConnEx.commandText = "insert into bd_storezzl (warehousecode,ownercode,erp_warehouseid,invcode,dt_b,dt_e,dtcnt,outnum,stock_average,rate,hzdate,hztime,hzman) select warehousecode,ownercode,erp_warehouseid,invcode,dt_b,dt_e,dtcnt,sum(outnum),sum(stock_average),rate,convert(varchar(10),getdate(),120),convert(varchar(10),getdate(),8),'" + doman + "' from bd_storezzl_tmp group by warehousecode,ownercode,erp_warehouseid,invcode,dt_b,dt_e,dtcnt,rate";
                                 odbcConnEx.ExecuteScalar();
-                                odbcConnEx.commandText = "update bd_storezzl set stock_average = stock_average/dtcnt where dt_b = '" + p_dt_b + "' and dt_e ='" + p_dt_e + "' " + ownercode;
+                                odbcConnEx.commandText = "update bd_storezzl set stock_average = stock_average/dtcnt where warehousecode ='" + p_warehousecode + "' and dt_b = '" + p_dt_b + "' and dt_e ='" + p_dt_e + "' " + ownercode;
                                 odbcConnEx.ExecuteScalar();
                                 odbcConnEx.commandText = "update bd_storezzl set rate =(case when stock_average>0 then cast(round(outnum/stock_average,2) as float) else 0 end) where dt_b = '" + p_dt_b + "' and dt_e ='" + p_dt_e + "' " + ownercode;
                                 odbcConnEx.ExecuteScalar();
@@ -1208,8 +1220,9 @@ namespace WMSService.HZ.计费
             string Islock = "N";
             string adjustmonth = p_yr;//调整期月
             string adjustyear = p_mth;//调整期年
-            string Bdate = p_BDate;//开始日期
-            string Edate = p_EDate;//截止日期
+            string Bdate = EscapeSql(p_BDate);//开始日期
+            string Edate = EscapeSql(p_EDate);//截止日期
+            p_ownercode = EscapeSql(p_ownercode);
             lockNum = "20";
             try
             {
