@@ -24,6 +24,7 @@ namespace WMSService.HZ.移库
             string[] result = new string[2];
             string sql = string.Empty;
             string mark = "N";
+            bool lockSet = false;
             //判断是否走汇总
             string[] result1 = this.GetSm_StrategyInfo(p_warehousecode, string.Empty, DBNo, Language);
             // Strategy settings must load first, because sm_StrategyInfo is read below for setting
@@ -92,6 +93,7 @@ namespace WMSService.HZ.移库
                 {
                     return rs;
                 }
+                lockSet = true;
                 // A group size of zero means use the default of 20 tasks per group.
                 if (p_count == 0)
                 {
@@ -382,6 +384,10 @@ namespace WMSService.HZ.移库
             }
             catch (Exception e)
             {
+                if (lockSet)
+                {
+                    this.SetLock(p_warehousecode, false, DBNo);
+                }
                 result[0] = "-1";
                 result[1] = "汇总失败";
                 InLog("移库失败,抛出异常", getErrorRowNow(e.StackTrace, FileName) + "\r\n 错误信息:" + e.Message, p_operator, DBNo);
