@@ -240,8 +240,8 @@ namespace WMSService.HZ.库位分配
                                             string bindtype = "N";
                                             cmd.BeginTraction();
                                             cmd.commandText = "insert into WH_INSTOCK (receiptid,warehouseCode,palletcode,storagecode,storagetype,invCode,num,mergecode,dodate,operatorcode,Status,producenum,producedate,expirydate,qualitydaynum,ordertype,ownerCode,tmppalletcode,checkcyflag,receiptdate,receipttime,receipttype,erp_corp,erp_warehouseid,inbatch,producenum_in,producenum_Pro,producenum_Supplier) " +
-                                            "values (" + _id + ",'" + warehouseCode + "','" + _palletcode + "','','','" + _invCode + "','" + _num + "','" + mergecode + "','" + _dodate + "','" + _operatorcode + "','" + ispiece + "','" +
-                                                _producenum + "','" + _producedate + "','" + _expirydate + "'," + _qualitydaynum + ",'" + _ordertype + "','" + ownerCode + "','" + _tmppalletcode + "','" + bindtype + "','" + _dodate + "','" + _dotime + "','" + _receipttype + "','" + _erp_corp + "','" + _erp_warehouseid + "','" + _inbatch + "','" + _producenum_in + "','" + _producenum_Pro + "','" + _producenum_Supplier + "')";
+                                            "values (" + _id + ",'" + warehouseCode + "','" + EscapeQuote(_palletcode) + "','','','" + EscapeQuote(_invCode) + "','" + EscapeQuote(_num) + "','" + EscapeQuote(mergecode) + "','" + EscapeQuote(_dodate) + "','" + EscapeQuote(_operatorcode) + "','" + ispiece + "','" +
+                                                EscapeQuote(_producenum) + "','" + EscapeQuote(_producedate) + "','" + EscapeQuote(_expirydate) + "'," + (_qualitydaynum == string.Empty ? "null" : _qualitydaynum) + ",'" + EscapeQuote(_ordertype) + "','" + ownerCode + "','" + EscapeQuote(_tmppalletcode) + "','" + bindtype + "','" + EscapeQuote(_dodate) + "','" + EscapeQuote(_dotime) + "','" + EscapeQuote(_receipttype) + "','" + EscapeQuote(_erp_corp) + "','" + EscapeQuote(_erp_warehouseid) + "','" + EscapeQuote(_inbatch) + "','" + EscapeQuote(_producenum_in) + "','" + EscapeQuote(_producenum_Pro) + "','" + EscapeQuote(_producenum_Supplier) + "')";
                                             cmd.ExecuteScalar();
 
                                             cmd.commandText = "update WH_RECEIPT set warestatus = '2' where id = " + _id;
@@ -263,8 +263,8 @@ namespace WMSService.HZ.库位分配
                                                 bindtype = "N";
                                                 cmd.BeginTraction();
                                                 cmd.commandText = "insert into WH_INSTOCK (receiptid,warehouseCode,palletcode,storagecode,storagetype,invCode,num,mergecode,dodate,operatorcode,Status,producenum,producedate,expirydate,qualitydaynum,ordertype,ownerCode,tmppalletcode,checkcyflag,receiptdate,receipttime,receipttype,erp_corp,erp_warehouseid,inbatch,producenum_in,producenum_Pro,producenum_Supplier) " +
-                                                "values (" + _id + ",'" + warehouseCode + "','" + _palletcode + "','" + arr[1] + "','" + arr[2] + "','" + _invCode + "','" + _num + "','" + mergecode + "','" + _dodate + "','" + _operatorcode + "','" + ispiece + "','" +
-                                                    _producenum + "','" + _producedate + "','" + _expirydate + "'," + _qualitydaynum + ",'" + _ordertype + "','" + ownerCode + "','" + _tmppalletcode + "','" + bindtype + "','" + _dodate + "','" + _dotime + "','" + _receipttype + "','" + _erp_corp + "','" + _erp_warehouseid + "','" + _inbatch + "','" + _producenum_in + "','" + _producenum_Pro + "','" + _producenum_Supplier + "')";
+                                                "values (" + _id + ",'" + warehouseCode + "','" + EscapeQuote(_palletcode) + "','" + arr[1] + "','" + arr[2] + "','" + EscapeQuote(_invCode) + "','" + EscapeQuote(_num) + "','" + EscapeQuote(mergecode) + "','" + EscapeQuote(_dodate) + "','" + EscapeQuote(_operatorcode) + "','" + ispiece + "','" +
+                                                    EscapeQuote(_producenum) + "','" + EscapeQuote(_producedate) + "','" + EscapeQuote(_expirydate) + "'," + (_qualitydaynum == string.Empty ? "null" : _qualitydaynum) + ",'" + EscapeQuote(_ordertype) + "','" + ownerCode + "','" + EscapeQuote(_tmppalletcode) + "','" + bindtype + "','" + EscapeQuote(_dodate) + "','" + EscapeQuote(_dotime) + "','" + EscapeQuote(_receipttype) + "','" + EscapeQuote(_erp_corp) + "','" + EscapeQuote(_erp_warehouseid) + "','" + EscapeQuote(_inbatch) + "','" + EscapeQuote(_producenum_in) + "','" + EscapeQuote(_producenum_Pro) + "','" + EscapeQuote(_producenum_Supplier) + "')";
                                                 cmd.ExecuteScalar();
 
                                                 cmd.commandText = "update WH_RECEIPT set warestatus = '2' where id = " + _id;
@@ -340,6 +340,11 @@ namespace WMSService.HZ.库位分配
         private static bool ContainsQuote(string value)
         {
             return value != null && value.IndexOf('\'') >= 0;
+        }
+
+        private static string EscapeQuote(string value)
+        {
+            return value == null ? value : value.Replace("'", "''");
         }
 
         /// <summary>
@@ -946,7 +951,7 @@ namespace WMSService.HZ.库位分配
                                 } 
                             }
 
-                            return rtn;
+                            if (rtn[0] == "0" || rtn[0] == "-1") return rtn;
                         }
                         else if (arr[0, 0] == "-1")
                         {
@@ -1010,7 +1015,7 @@ namespace WMSService.HZ.库位分配
                                 }
                             }
 
-                            return rtn;
+                            if (rtn[0] == "0" || rtn[0] == "-1") return rtn;
                         }
                         else if (arr[0, 0] == "-1")
                         {
@@ -1166,7 +1171,7 @@ namespace WMSService.HZ.库位分配
                                 }
                             }
 
-                            return rtn;
+                            if (rtn[0] == "0" || rtn[0] == "-1") return rtn;
                         }
                         else if (arr[0, 0] == "-1")
                         {
@@ -1231,7 +1236,7 @@ namespace WMSService.HZ.库位分配
                                 }
                             }
 
-                            return rtn;
+                            if (rtn[0] == "0" || rtn[0] == "-1") return rtn;
                         }
                         else if (arr[0, 0] == "-1")
                         {
