@@ -46,6 +46,7 @@ namespace WMSService.HZ.订单补货
             // lockNum selects this job's row in sm_hzlock.
             lockNum = "06";
             string lockstatus_done = "N";//解锁记录（1）
+            bool lockSet = false;
             _DBNo = DBNo;
             String strSql = string.Empty;
             try
@@ -140,6 +141,7 @@ namespace WMSService.HZ.订单补货
                 {
                     return result_done;
                 }
+                lockSet = true;
                 #endregion
 
                 #region   执行汇总
@@ -368,7 +370,7 @@ namespace WMSService.HZ.订单补货
                                         if (s101 == "0")
                                         {
                                             inFromStorageQty = inFromStorageQty - (_pf.IsNumber(SamInvinstorageStock[1, 0]) ? decimal.Parse(SamInvinstorageStock[1, 0]) : 0);
-                                            inFromStorageQty = Math.Ceiling(inFromStorageQty / package) * package;
+                                            inFromStorageQty = package > 0 ? Math.Ceiling(inFromStorageQty / package) * package : inFromStorageQty;
                                         }
                                         else if (s101 == "1")
                                         {
@@ -376,7 +378,7 @@ namespace WMSService.HZ.订单补货
                                             // is ignored and the demand is only rounded up to
                                             // whole packages. Example: 150 with package 12 gives
                                             // Math.Ceiling(12.5) * 12 = 156.
-                                            inFromStorageQty = Math.Ceiling(inFromStorageQty / package) * package;
+                                            inFromStorageQty = package > 0 ? Math.Ceiling(inFromStorageQty / package) * package : inFromStorageQty;
                                         }
                                     }
                                     else if (SamInvinstorageStock[0, 0] == "-1")
@@ -389,7 +391,7 @@ namespace WMSService.HZ.订单补货
                                     }
                                     else
                                     {
-                                        inFromStorageQty = Math.Ceiling(inFromStorageQty / package) * package;
+                                        inFromStorageQty = package > 0 ? Math.Ceiling(inFromStorageQty / package) * package : inFromStorageQty;
                                     }
 
                                     // Open tasks have a status other than '3' or 'X'. Only tasks
@@ -501,8 +503,8 @@ namespace WMSService.HZ.订单补货
                                     // Here erp_warehouseid is always matched, not only when the
                                     // demand sets it.
                                     string[] arrtemp3 = { "select a.id, a.storagecode,(num-tasknum) as stocknum,producedate,expirydate,producenum,b.areacode,a.palletcode,b.toolcode,isnull(a.producenum_in,'') as producenum_in,isnull(a.producenum_Pro,'') as producenum_Pro,isnull(a.producenum_supplier,'') as producenum_supplier from wh_stock a,bd_storageinfo b " +
-                                                         " where a.storagecode  = b.storagecode and b.warehousecode = '" + SqlText(p_warehousecode) + "' and a.ownercode = '" + SqlText(bownercode) + "' and a.erp_warehouseid='" + SqlText(erpWarehouseid) + "' and invcode = '" + SqlText(invcode) + "' and replenishstatus = '1' and a.freezestatus ='0' and b.freezestatus= '0' and (num-tasknum)/dbo.getpackage('" + SqlText(invcode) +
-							                             "')>0 and areatypecode = '0'   "};
+                                                         " where a.storagecode  = b.storagecode and b.warehousecode = '" + SqlText(p_warehousecode) + "' and a.ownercode = '" + SqlText(bownercode) + "' and a.erp_warehouseid='" + SqlText(erpWarehouseid) + "' and invcode = '" + SqlText(invcode) + "' and replenishstatus = '1' and a.freezestatus ='0' and b.freezestatus= '0' and (num-tasknum)>0" +
+							                             " and areatypecode = '0'   "};
                                     strSql = string.Concat(arrtemp3);
                                     //按批次管的商品
                                     if (is_producenum == "Y")
@@ -606,6 +608,7 @@ namespace WMSService.HZ.订单补货
                                     if (InvInwarehouse.Count == 0)
                                     {
                                         errW.Add(api.GetErrorMessage("未能生成补货任务", "货主【" + ownername + "】ERP仓库【" + warehousename + "】编码【" + invcode + "】名称【" + invname + "】，没有满足补货条件的库存"));
+                                        OdcSource.Rollback();
                                         continue;
                                     }
                                     else
@@ -1038,6 +1041,7 @@ namespace WMSService.HZ.订单补货
             {
                 // An exception outside the connection block returns a failure, and no rollback is
                 // needed here.
+                if (lockSet) SetLock(p_warehousecode, false, DBNo);
                 bh[0] = "1";
                 bh[1] = "汇总失败";
                 InLog("汇总失败,抛出异常", getErrorRowNow(ex.StackTrace, FileName) + "\r\n 错误信息:" + ex.Message + "\r\nsql语句:" + strSql, "", DBNo);
