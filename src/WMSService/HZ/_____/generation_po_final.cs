@@ -14,6 +14,7 @@ namespace WMSService.HZ.入库单生成
            string Strsql = String.Empty;
             lockNum = "04";
             string status = "N";
+            bool locked = false;
             string[,] pk, b, result;
            try
            {
@@ -68,9 +69,19 @@ namespace WMSService.HZ.入库单生成
                             {
                                 
                                 cmd.BeginTraction();
+                                pk = _WMSService._QueryData("select status from sm_hzlock with (updlock) where lockcode ='04' and warehousecode ='" + warehouseCode + "' ", cmd);
+                                if (pk[0, 0] == "0" && pk[1, 0] == "Y")
+                                {
+                                    cmd.Rollback();
+                                    conn.Close();
+                                    outResult[0] = "2";
+                                    outResult[1] = "后台正在汇总。。。。。。。。。";
+                                    return outResult;
+                                }
                                 cmd.commandText = "update sm_hzlock set status ='Y' where warehouseCode = '" + warehouseCode + "' and lockcode ='04'";
                                 cmd.ExecuteScalar();
                                 cmd.Commit();
+                                locked = true;
                                 conn.Close();
                             }
                             catch (Exception ex)
@@ -346,8 +357,8 @@ namespace WMSService.HZ.入库单生成
                                                         SetLock(warehouseCode, false, DBNo);
                                                         cmd.Rollback();
                                                         conn.Close();
-                                                        outResult[0] = "0";
-                                                        outResult[1] = "汇总成功";
+                                                        outResult[0] = "-1";
+                                                        outResult[1] = "汇总出错,开始处理超收数量，未找到对应的订单明细，Sql语句" + Strsql;
                                                         return outResult;
                                                     }
                                                     foreach (Hashtable ht_1 in lstbCode1)
@@ -564,6 +575,10 @@ namespace WMSService.HZ.入库单生成
             {
                 outResult[0] = "-1";
                 outResult[1] = "汇总失败,抛出异常:" + getErrorRowNow(ex.StackTrace,FileName) + "\r\n 错误信息:" + ex.Message;
+                if (locked)
+                {
+                    SetLock(warehouseCode, false, DBNo);
+                }
             }
             return outResult;
         }
