@@ -41,7 +41,7 @@ namespace WMSService.HttpRequest
             string methodName = Request["method"] != null ? Request["method"].ToString() : string.Empty;
             string aa = string.Empty;
             api.addLog(methodName);
-            for (int i = 1; i < Request.Form.Count; i++)
+            for (int i = 0; i < Request.Form.Count; i++)
             {
                 string aaa = Request.Form.AllKeys[i];
                 if (i == 0 && aaa == "method")
@@ -168,7 +168,7 @@ namespace WMSService.HttpRequest
                 api.addLog(cmm);
 
                 results[0] = "-1";
-                results[1] = "方法调用发生异常,请检查配置参数是否正确!" + cm + "--" + exx.StackTrace;
+                results[1] = "方法调用发生异常,请检查配置参数是否正确!";
                 return results;
             }
         }
