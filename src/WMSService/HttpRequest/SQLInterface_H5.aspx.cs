@@ -163,7 +163,7 @@ namespace WMSService.HttpRequest
                 string exMsg = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
                 string stackTrace = ex.InnerException != null ? ex.InnerException.StackTrace : ex.StackTrace;
                 api.addLog(exMsg); api.addLog(stackTrace);
-                result[0] = "-1"; result[1] = "方法调用发生异常,请检查配置参数是否正确!" + exMsg + "--" + stackTrace;
+                result[0] = "-1"; result[1] = "方法调用发生异常,请检查配置参数是否正确!";
                 return result;
             }
 
@@ -188,6 +188,8 @@ namespace WMSService.HttpRequest
 
         public QueryDataJson_H5(object result)
         {
+            if (result == null)
+                return;
 
             if (result.GetType() == typeof(string[,]))
             {
