@@ -111,10 +111,11 @@ namespace WMSService
         /// <returns></returns>
         public bool IfExists(string sqltxt)
         {
-            // Unlike the other execute methods, this does not call BeginTraction, so after a
-            // Commit the command still points at the finished transaction.
+            // Like the other execute methods, this calls BeginTraction, so after a
+            // Commit the command points at a fresh transaction.
             try
             {
+                BeginTraction();
                 odbcCommand.CommandText = sqltxt;
                 odbcDataReader = odbcCommand.ExecuteReader();
                 bool isHASRows = odbcDataReader.HasRows; 
@@ -220,9 +221,10 @@ namespace WMSService
         /// <returns></returns>
         public List<Hashtable> QueryData(string sqltxt)
         {
-            // This also skips BeginTraction, for the same reason as in IfExists.
+            // This also calls BeginTraction, for the same reason as in IfExists.
             try
             {
+                BeginTraction();
                 odbcCommand.CommandText = sqltxt;
                 odbcDataReader = odbcCommand.ExecuteReader();
                 var result = ReaderToString(odbcDataReader, odbcCommand);
