@@ -27,6 +27,11 @@ namespace WMSService.RF
         WMSService.HZ.HzTemplet ht = new WMSService.HZ.HzTemplet();
         string FileName = "ExTaskFunction.cs";
 
+        private static string EscapeSql(string value)
+        {
+            return value == null ? value : value.Replace("'", "''");
+        }
+
 
         public ExTaskFunction()
         {
@@ -43,7 +48,7 @@ namespace WMSService.RF
         public string[] GetUnConfirmTask(string warehouseCode, string operatorCode, string DBNo)
         {
             string[] returnStr = new string[2];
-            string sql = " select top 1 groupno From WH_PICK a Where a.warehouseCode = '" + warehouseCode + "' and a.taskstatus = '2' and pickman ='" + operatorCode + "' and not exists (select id from WH_PICK Where warehousecode = a.warehousecode and groupno = a.groupno and taskstatus in ('0','1'))";
+            string sql = " select top 1 groupno From WH_PICK a Where a.warehouseCode = '" + EscapeSql(warehouseCode) + "' and a.taskstatus = '2' and pickman ='" + EscapeSql(operatorCode) + "' and not exists (select id from WH_PICK Where warehousecode = a.warehousecode and groupno = a.groupno and taskstatus in ('0','1'))";
 
             string[,] retArray = api._QueryData(sql, DBNo);
 
@@ -137,7 +142,7 @@ namespace WMSService.RF
 
             if (carCode.Length > 0)
             {
-                sql = sql + " and pickcode in (select ordercode from so_order_h where carcode like  '%" + carCode + "%')";
+                sql = sql + " and pickcode in (select hdcode from so_order_h where carcode like  '%" + carCode + "%')";
             }
 
             //cl054=1转暂存区
@@ -865,7 +870,7 @@ namespace WMSService.RF
             string producenum = string.Empty;
 
             //调规则解析色母卡
-            string sql = "select * from dbo.getOwner_analyzing('" + ownerCode + "','" + barCode + "')";
+            string sql = "select * from dbo.getOwner_analyzing('" + EscapeSql(ownerCode) + "','" + EscapeSql(barCode) + "')";
 
             string[,] smArray = api._QueryData(sql, DBNo);
 
@@ -1006,7 +1011,7 @@ namespace WMSService.RF
         {
             string[] returnStr = new string[4];
 
-            string sql = "select ordercode,isnull(cellno,'') from wh_BoxInfo_boxid where warehousecode ='" + warehouseCode + "' and boxcode ='" + boxid + "'";
+            string sql = "select ordercode,isnull(cellno,'') from wh_BoxInfo_boxid where warehousecode ='" + EscapeSql(warehouseCode) + "' and boxcode ='" + EscapeSql(boxid) + "'";
 
             string[,] retArray = api._QueryData(sql, DBNo);
 
@@ -1348,6 +1353,13 @@ namespace WMSService.RF
             string sql = string.Empty;
 
 
+            if (!pf.IsNumber(ID))
+            {
+                returnStr[0] = "1";
+                returnStr[1] = "拣选明细ID无效,请检查";
+                return returnStr;
+            }
+
             sql = "select id,isnull(delstockpoint,''),StockID,num from wh_short_pick where id=" + ID + " and flag='0'";
             string[,] retArray = api._QueryData(sql, DBNo);
 
@@ -1537,6 +1549,19 @@ namespace WMSService.RF
                     returnStr[1] = "该商品不可拆零，请检查输入的拣选数量";
                     return returnStr;
                 }
+            }
+
+            if (!pf.IsNumber(num))
+            {
+                returnStr[0] = "1";
+                returnStr[1] = "拣选数量为无效数字,请检查";
+                return returnStr;
+            }
+            if (!pf.IsNumber(StockID))
+            {
+                returnStr[0] = "1";
+                returnStr[1] = "库存信息不存在或数量不足,请检查";
+                return returnStr;
             }
 
             sql = "select a.id from WH_STOCK a Where a.invcode='" + invCode + "' and a.id = " + StockID + " and (a.num-a.tasknum) >= " + num;
@@ -1928,7 +1953,7 @@ namespace WMSService.RF
         public string[] GetUnConfirmTask_BZ(string warehouseCode, string operatorCode, string DBNo)
         {
             string[] returnStr = new string[2];
-            string sql = " select top 1 groupno From WH_PICKBZ_h a Where a.warehouseCode = '" + warehouseCode + "' and a.taskstatus = '2' and pickman ='" + operatorCode + "' and not exists (select id from WH_PICKBZ_H Where warehousecode = a.warehousecode and groupno = a.groupno and taskstatus in ('0','1'))";
+            string sql = " select top 1 groupno From WH_PICKBZ_h a Where a.warehouseCode = '" + EscapeSql(warehouseCode) + "' and a.taskstatus = '2' and pickman ='" + EscapeSql(operatorCode) + "' and not exists (select id from WH_PICKBZ_H Where warehousecode = a.warehousecode and groupno = a.groupno and taskstatus in ('0','1'))";
 
             string[,] retArray = api._QueryData(sql, DBNo);
 
@@ -2444,6 +2469,13 @@ namespace WMSService.RF
             string sql = "";
 
 
+            if (!pf.IsNumber(id))
+            {
+                returnStr[0] = "1";
+                returnStr[1] = "该条任务不存在" + id;
+                return returnStr;
+            }
+
             sql = "select taskstatus, pickman from WH_PICKBZ_H where id = " + id;
 
             string[,] retArray = api._QueryData(sql, DBNo);
@@ -2794,7 +2826,7 @@ namespace WMSService.RF
                     returnStr[1] = "播种数不能超过剩余任务数,请检查";
                     return returnStr;
                 }
-                if (decimal.Parse(retArray[1, 3]) <= 0)
+                if (decimal.Parse(retArray[1, 3]) <= 0 || decimal.Parse(retArray[1, 3]) < num)
                 {
                     returnStr[0] = "1";
                     returnStr[1] = "播种数不能超过拣选数,请检查";
