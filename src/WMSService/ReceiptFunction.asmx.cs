@@ -22,6 +22,7 @@ namespace WMSService
         {
             string[] messageList = new string[2];
             string sql = String.Empty, ownercode = String.Empty;
+            MergeCode = (MergeCode ?? "").Replace("'", "''");
             sql = " select top 1 ownercode from wh_receipt where mergecode='" + MergeCode + "' and status='0'";
             string[,] resultstring = _QueryData(sql, DBNo);
             if (resultstring[0, 0] == "0")
@@ -161,13 +162,13 @@ namespace WMSService
 
                                     if (updateNumFlg)
                                     {
-                                        sql = "update wh_receipt set num=" + newReceNum + " ,producenum='"+producenum+"',BoxRule="+BoxRule+",BoxCnt="+BoxCnt+",status='S',confirmman='" + userID + "',confirmdate=dbo.getdatetime('date'),confirmtime=dbo.getdatetime('time')  where id=" + id + "";
+                                        sql = "update wh_receipt set num=" + decimal.Parse(newReceNum) + " ,producenum='"+(producenum ?? "").Replace("'", "''")+"',BoxRule="+decimal.Parse(BoxRule)+",BoxCnt="+decimal.Parse(BoxCnt)+",status='S',confirmman='" + (userID ?? "").Replace("'", "''") + "',confirmdate=dbo.getdatetime('date'),confirmtime=dbo.getdatetime('time')  where id=" + decimal.Parse(id) + "";
                                         OE.commandText = sql;
                                         OE.ExecuteScalar();
                                     }
                                     else
                                     {
-                                        sql = "update wh_receipt set status='S',confirmman='" + userID + "',confirmdate=dbo.getdatetime('date'),confirmtime=dbo.getdatetime('time') where id=" + id + "";
+                                        sql = "update wh_receipt set status='S',confirmman='" + (userID ?? "").Replace("'", "''") + "',confirmdate=dbo.getdatetime('date'),confirmtime=dbo.getdatetime('time') where id=" + decimal.Parse(id) + "";
                                         OE.commandText = sql;
                                         OE.ExecuteScalar();
                                     }
@@ -333,7 +334,7 @@ namespace WMSService
                                         sql = "insert into wh_receipt_group (warehouseCode,ownerCode,mergecode,invCode,num,surnum,producenum,expirydate,producedate"
                                         + ",ordercode,ordertype, erp_warehouseid,BomCode_group,orderbID,producenum_in,producenum_Pro,producenum_supplier) select warehouseCode,ownerCode,mergecode,invCode"
                                         + ",sum(num),sum(num),isnull(producenum,''),isnull(expirydate,''),isnull(producedate,''),ordercode,ordertype,erp_warehouseid,BomCode_receipt,orderbID,isnull(producenum_in,''),isnull(producenum_Pro,''),isnull(producenum_supplier,'') "
-                                        + " from wh_receipt where mergecode='" + MergeCode + "' and warehouseCode='" + warehousecode + "' and ownerCode='" + erp_corp + "' and status='S' and erp_warehouseid = '" + erp_warehouseid + "'"
+                                        + " from wh_receipt where mergecode='" + MergeCode + "' and warehouseCode='" + warehousecode + "' and ownerCode='" + erp_corp + "' and status='S' and erp_warehouseid = '" + erp_warehouseid + "' and isnull(ordercode,'') = '" + ordercode.Replace("'", "''") + "'"
                                         + " group by warehouseCode,ownerCode,mergecode,invCode,producenum,expirydate,producedate,ordercode,ordertype,erp_warehouseid,BomCode_receipt,orderbID,producenum_in,producenum_Pro,producenum_supplier  ";
 
                                         OE.commandText = sql;
