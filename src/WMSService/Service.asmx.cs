@@ -679,7 +679,7 @@ namespace WMSService
         public string[] getBillType_Receipt_TH(string DBNo)
         {
             string[] resultArr = null;
-            string strSql = "select billid+'--'+billname from bd_billtype_b where billtype in('D') and isflag = 'Y' order by billid";
+            string strSql = "select billid+'--'+billname from bd_billtype_b where billtype in('C') and isflag = 'Y' order by billid";
             string[,] data = _QueryData(strSql, DBNo);
             if (data[0, 0] == "0")
             {
