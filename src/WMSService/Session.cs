@@ -10,7 +10,7 @@ namespace WMSService
     {
         /// <summary>
         /// This static dictionary is shared by all Session instances in the process, and access to
-        /// it is not locked.
+        /// it is locked on the dictionary itself.
         /// </summary>
         private static Dictionary<string, Object> attribute = new Dictionary<string, Object>();
         /// <summary>
@@ -34,9 +34,12 @@ namespace WMSService
             else
             {
                 string result = string.Empty;
-                if (attribute.Keys.Contains(name))
+                lock (attribute)
                 {
-                    result = attribute[name] != null ? attribute[name].ToString() : string.Empty;
+                    if (attribute.Keys.Contains(name))
+                    {
+                        result = attribute[name] != null ? attribute[name].ToString() : string.Empty;
+                    }
                 }
                 return result;
             }
@@ -59,9 +62,12 @@ namespace WMSService
                 return Convert.ToDateTime(LocationTime).ToString("HH:mm:ss");
             else
             {
-                if (attribute.Keys.Contains(name))
+                lock (attribute)
                 {
-                    result = attribute[name] != null ? attribute[name] : null;
+                    if (attribute.Keys.Contains(name))
+                    {
+                        result = attribute[name] != null ? attribute[name] : null;
+                    }
                 }
                 return result;
             }
@@ -75,13 +81,16 @@ namespace WMSService
         {
             // This adds the key or overwrites its value. Null values are kept and read back as ""
             // or null.
-            if (attribute.Keys.Contains(name))
+            lock (attribute)
             {
-                attribute[name] = value;
-            }
-            else
-            {
-                attribute.Add(name, value);
+                if (attribute.Keys.Contains(name))
+                {
+                    attribute[name] = value;
+                }
+                else
+                {
+                    attribute.Add(name, value);
+                }
             }
         }
     }
