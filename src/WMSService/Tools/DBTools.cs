@@ -213,7 +213,7 @@ namespace WMSService.Tools
                     {
                         if (checkIsNumber(coltype))
                         {
-                            newColumn = newColumn.Replace(ReplaceFlag + infoItem.ColName.ToLower() + ReplaceFlag, infoItem.ColText == "" ? "null" : infoItem.ColText);
+                            newColumn = newColumn.Replace(ReplaceFlag + infoItem.ColName.ToLower() + ReplaceFlag, infoItem.ColText == "" ? "null" : ToSqlValue(infoItem.ColText, true));
                         }
                         else
                         {
@@ -224,7 +224,7 @@ namespace WMSService.Tools
                             }
                             else
                             {
-                                newColumn = newColumn.Replace(ReplaceFlag + infoItem.ColName.ToLower() + ReplaceFlag, "'" + infoItem.ColText + "'");
+                                newColumn = newColumn.Replace(ReplaceFlag + infoItem.ColName.ToLower() + ReplaceFlag, "'" + infoItem.ColText.Replace("'", "''") + "'");
                             }
                         }
                     }
@@ -515,7 +515,7 @@ namespace WMSService.Tools
                     }
                     else
                     {
-                        selectSql = selectSql.Replace(item.ColName, "'" + item.ColText + "'");
+                        selectSql = selectSql.Replace(item.ColName, "'" + (item.ColText ?? "").Replace("'", "''") + "'");
                     }
                 }
             }
@@ -832,6 +832,7 @@ namespace WMSService.Tools
             {
                 returns[0] = "1";
                 returns[1] = "数据表【" + TableName + "】不存在";
+                return returns;
             }
             insertsqlTmp1 = ti.GetInsertSql_UpHalf();
             Dictionary<string, string> tiList = ti.GetColumnTypeList();
@@ -965,6 +966,7 @@ namespace WMSService.Tools
             {
                 returns[0] = "1";
                 returns[1] = "数据表【" + TableName + "】不存在";
+                return returns;
             }
             insertsqlTmp1 = ti.GetInsertSql_UpHalf();
             Dictionary<string, string> tiList = ti.GetColumnTypeList();
