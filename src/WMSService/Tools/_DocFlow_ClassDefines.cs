@@ -204,14 +204,20 @@ namespace WMSService.Tools
                             }
                             else if (ci.ColType.ToLower() == "varbinary")
                             {
-                                // Varbinary is emitted with no size, whatever Length holds.
-                                OutValue = ci.ColType.ToLower();
+                                OutValue = ci.ColType.ToLower() + (ci.Length == -1 ? "(Max)" : "(" + ci.Length.ToString() + ")");
                             }
                             else
                             {
                                 // Every other type gets Length as a size, e.g. nvarchar with 20
-                                // gives "nvarchar(20)".
-                                OutValue = ci.ColType.ToLower() + "(" + ci.Length.ToString() + ")";
+                                // gives "nvarchar(20)"; Length -1 gives "(Max)" and bit takes no size.
+                                if (ci.ColType.ToLower() == "bit")
+                                {
+                                    OutValue = ci.ColType.ToLower();
+                                }
+                                else
+                                {
+                                    OutValue = ci.ColType.ToLower() + (ci.Length == -1 ? "(Max)" : "(" + ci.Length.ToString() + ")");
+                                }
                             }
                         }
                     }
@@ -269,11 +275,11 @@ namespace WMSService.Tools
                         }
                         else if (ctype == "varbinary")
                         {
-                            col_1 = ctype;
+                            col_1 = ctype + (ci.Length == -1 ? "(Max)" : "(" + ci.Length.ToString() + ")");
                         }
                         else
                         {
-                            col_1 = ctype + "(" + ci.Length.ToString() + ")";
+                            col_1 = ctype == "bit" ? ctype : ctype + (ci.Length == -1 ? "(Max)" : "(" + ci.Length.ToString() + ")");
                         }
                     }
                 }
@@ -282,17 +288,15 @@ namespace WMSService.Tools
 
             if (cl != null)
             {
-                // Split yields the existing names as typed, so the ToLower comparison below only
-                // matches when the table's own names are already lower case.
-                string[] exList = this.GetColumnList().Split(',');
+                // Split yields the existing names lower-cased, matching the ToLower comparison below.
+                string[] exList = this.GetColumnList(true).Split(',');
                 bool IsExits = false;
                 foreach (ColumnInfo ci in cl)
                 {
                     col_1 = System.String.Empty;
                     IsExits = false;
                  
-                    // An extra column whose name already exists in this table is not added as a
-                    // new type, but its name is still appended below with an empty type.
+                    // An extra column whose name already exists in this table is not added.
                     for (int i = 0; i < exList.GetLongLength(0); i++)
                     {
                         if (ci.ColName.ToLower() == exList[i])
@@ -304,9 +308,8 @@ namespace WMSService.Tools
 
                     if (!IsExits)
                     {
-                        // The NumberType match here uses ColType as given, so "Decimal" or "INT"
-                        // falls through to the length branch and gets a "(n)" suffix.
-                        if (NumberType.Contains(ci.ColType))  //如果是数值型
+                        // The NumberType match here uses the lower-cased ColType.
+                        if (NumberType.Contains(ci.ColType.ToLower()))  //如果是数值型
                         {
                             if (ci.ColType.ToLower() == "decimal")
                             {
@@ -319,9 +322,9 @@ namespace WMSService.Tools
                         }
                         else
                         {
-                            // The date check is case sensitive here, unlike the lower-cased checks
+                            // The date check is case insensitive here, like the lower-cased checks
                             // for the table's own columns.
-                            if (ci.ColType == "datetime" || ci.ColType == "date")
+                            if (ci.ColType.ToLower() == "datetime" || ci.ColType.ToLower() == "date")
                             {
                                 col_1 = ci.ColType;
                             }
@@ -340,16 +343,19 @@ namespace WMSService.Tools
                                 }
                                 else if (ci.ColType.ToLower() == "varbinary")
                                 {
-                                    col_1 = ci.ColType.ToLower();
+                                    col_1 = ci.ColType.ToLower() + (ci.Length == -1 ? "(Max)" : "(" + ci.Length.ToString() + ")");
                                 }
                                 else
                                 {
-                                    col_1 = ci.ColType.ToLower() + "(" + ci.Length.ToString() + ")";
+                                    col_1 = ci.ColType.ToLower() == "bit" ? "bit" : ci.ColType.ToLower() + (ci.Length == -1 ? "(Max)" : "(" + ci.Length.ToString() + ")");
                                 }
                             }
                         }
                     }
-                    OutValue += ci.ColName + " " + col_1 + ",";
+                    if (!IsExits)
+                    {
+                        OutValue += ci.ColName + " " + col_1 + ",";
+                    }
                 }
             }
             // Cuts the trailing comma; with no columns at all this removes the opening parenthesis
