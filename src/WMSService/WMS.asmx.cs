@@ -59,7 +59,7 @@ namespace WMSService    //自己的3a名称空间
                 return arr;
             }
 
-            strSQL = "select erp_warehouseid,ownercode,freezestatus,num,storagecode,(select freezestatus from bd_storageinfo where storagecode=wh_stock.storagecode and warehousecode=wh_stock.warehousecode),ID,isnull(producedate,''),isnull(expirydate,''),isnull(producenum_in,''),isnull(producenum_pro,''),isnull(producenum_supplier,''),invcode,dbo.getisgreenhouse(invcode,warehousecode),palletcode,containertype,containercnt from wh_stock where producenum='" + SqlEscape(producenum) + "' and  warehousecode='" + SqlEscape(warehouseCode) + "'";
+            strSQL = "select erp_warehouseid,ownercode,freezestatus,num,storagecode,(select freezestatus from bd_storageinfo where storagecode=wh_stock.storagecode and warehousecode=wh_stock.warehousecode),ID,isnull(producedate,''),isnull(expirydate,''),isnull(producenum_in,''),isnull(producenum_pro,''),isnull(producenum_supplier,''),invcode,dbo.getisgreenhouse(invcode,warehousecode),palletcode,containertype,isnull(containercnt,0) from wh_stock where producenum='" + SqlEscape(producenum) + "' and  warehousecode='" + SqlEscape(warehouseCode) + "'";
 
             String[,] orderArray = _QueryData(strSQL, DBNo);
             if (orderArray[0, 0] == "1")  //没有可用的批次库存
@@ -188,6 +188,12 @@ namespace WMSService    //自己的3a名称空间
 
                         }
                     }
+                }
+                else
+                {
+                    arr[0] = "-1";
+                    arr[1] = "领用失败";
+                    return arr;
                 }
             }
 
