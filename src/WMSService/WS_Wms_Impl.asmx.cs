@@ -77,7 +77,7 @@ namespace WMSService
                     var ownercode = resultStockID[1, 7];
                     num = resultStockID[1, 8];
                     #region 修改库存
-                    sqlstr = "select id from wh_stock where id<>" + SqlNumber(StockID) + " and invcode='" + SqlText(N_invcode) + "' and isnull(producenum,'')='" + SqlText(producenum) + "' and isnull(producedate,'')='" + SqlText(producedate) + "' and isnull(expirydate,'')='" + SqlText(expirydate) + "' and isnull(producenum_in,'')='" + SqlText(producenum_in) + "' and isnull(producenum_pro,'')='" + SqlText(producenum_pro) + "' and isnull(producenum_supplier,'')='" + SqlText(producenum_supplier) + "' and isnull(erp_warehouseid,'')='" + SqlText(erp_warehouseid) + "' and num-isnull(tasknum,0)>0";
+                    sqlstr = "select id from wh_stock where id<>" + SqlNumber(StockID) + " and invcode='" + SqlText(N_invcode) + "' and isnull(producenum,'')='" + SqlText(producenum) + "' and isnull(producedate,'')='" + SqlText(producedate) + "' and isnull(expirydate,'')='" + SqlText(expirydate) + "' and isnull(producenum_in,'')='" + SqlText(producenum_in) + "' and isnull(producenum_pro,'')='" + SqlText(producenum_pro) + "' and isnull(producenum_supplier,'')='" + SqlText(producenum_supplier) + "' and isnull(erp_warehouseid,'')='" + SqlText(erp_warehouseid) + "' and storagecode='" + SqlText(storagecode) + "' and warehousecode=(select warehousecode from wh_stock where id=" + SqlNumber(StockID) + ") and isnull(ownercode,'')='" + SqlText(ownercode) + "' and num-isnull(tasknum,0)>0 and (select isnull(tasknum,0) from wh_stock where id=" + SqlNumber(StockID) + ")=0";
                     resultStockID = _QueryData(sqlstr, DBNo);
                     if (resultStockID[0, 0] == "0")
                     {
@@ -277,7 +277,7 @@ namespace WMSService
 
 
             //检验能不能和其他的库存合并
-            sqlstr = "select id from wh_stock where id<>" + SqlNumber(StockID) + " and invcode='" + SqlText(N_invcode) + "' and isnull(producenum,'')='" + SqlText(producenum) + "' and isnull(producedate,'')='" + SqlText(producedate) + "' and isnull(expirydate,'')='" + SqlText(expirydate) + "' and isnull(producenum_in,'')='" + SqlText(producenum_in) + "' and isnull(producenum_pro,'')='" + SqlText(producenum_pro) + "' and isnull(producenum_supplier,'')='" + SqlText(producenum_supplier) + "' and isnull(erp_warehouseid,'')='" + SqlText(erp_warehouseid) + "' and num-isnull(tasknum,0)>0";
+            sqlstr = "select id from wh_stock where id<>" + SqlNumber(StockID) + " and invcode='" + SqlText(N_invcode) + "' and isnull(producenum,'')='" + SqlText(producenum) + "' and isnull(producedate,'')='" + SqlText(producedate) + "' and isnull(expirydate,'')='" + SqlText(expirydate) + "' and isnull(producenum_in,'')='" + SqlText(producenum_in) + "' and isnull(producenum_pro,'')='" + SqlText(producenum_pro) + "' and isnull(producenum_supplier,'')='" + SqlText(producenum_supplier) + "' and isnull(erp_warehouseid,'')='" + SqlText(erp_warehouseid) + "' and storagecode='" + SqlText(storagecode) + "' and warehousecode=(select warehousecode from wh_stock where id=" + SqlNumber(StockID) + ") and isnull(ownercode,'')='" + SqlText(ownercode) + "' and num-isnull(tasknum,0)>0 and (select isnull(tasknum,0) from wh_stock where id=" + SqlNumber(StockID) + ")=0";
             resultStatus = _QueryData(sqlstr, DBNo);
             if (resultStatus[0, 0] == "0") { NewstockID = resultStatus[1, 0]; }
             else if (resultStatus[0, 0] == "-1")
