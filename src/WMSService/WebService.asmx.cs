@@ -187,20 +187,22 @@ namespace WMSService
                 array2Return = _QueryData(strSQL, DBNo);
                 if (array2Return[0, 0] == "0")
                 {
-                    // In merged mode all detail rows sharing the FID are deleted, but only the
-                    // first returned row's quantity is subtracted from the order line and stock,
-                    // so the other rows' quantities stay counted.
+                    // In merged mode all detail rows sharing the FID are deleted, and each row's
+                    // quantity is subtracted from its order line and stock record.
                     strSQL = "delete from wh_transowner_detail where Fid='" + SqlValue(FID) + "'";
                     sqlList.Add(strSQL);
                     debugSQL = debugSQL + strSQL + ";";
 
-                    strSQL = "update so_transowner_b set realnum=realnum-" + array2Return[1, 2] + " where id=" + array2Return[1, 0];
-                    sqlList.Add(strSQL);
-                    debugSQL = debugSQL + strSQL + ";";
+                    for (int i = 1; i < array2Return.GetLongLength(0); i++)
+                    {
+                        strSQL = "update so_transowner_b set realnum=realnum-" + array2Return[i, 2] + " where id=" + array2Return[i, 0];
+                        sqlList.Add(strSQL);
+                        debugSQL = debugSQL + strSQL + ";";
 
-                    strSQL = "update wh_stock set tasknum=tasknum-" + array2Return[1, 2] + " where id=" + array2Return[1, 1];
-                    sqlList.Add(strSQL);
-                    debugSQL = debugSQL + strSQL + ";";
+                        strSQL = "update wh_stock set tasknum=tasknum-" + array2Return[i, 2] + " where id=" + array2Return[i, 1];
+                        sqlList.Add(strSQL);
+                        debugSQL = debugSQL + strSQL + ";";
+                    }
 
                 }
                 else if (array2Return[0, 0] == "1")//调拨单明细没找到
@@ -610,6 +612,7 @@ namespace WMSService
                         + " and a.tmswaveno='" + SqlValue(mergecode) + "' "
                         + "  and a.warehousecode = '" + SqlValue(warehousecode) + "' "
                         + "  and a.qhstatus='4' " + "and b.ordernum>0 "
+                        + "  and b.invcode='" + SqlValue(invcode) + "' "
                         + "  and a.ordercode in (select ordercode from WH_MERGEBILL Where warehousecode = '" + SqlValue(warehousecode) + "' and mergecode = '" + SqlValue(mergecode) + "') "
                         + "  Group by b.invcode having sum(b.ordernum-isnull(b.storenum,0))>(select isnull(SUM(num),0) from  wh_receipt where invcode=b.invcode and mergecode='" + SqlValue(mergecode) + "' and status<>'2') ";
             arrReturn = _QueryData(strSQL, DBNo);
@@ -730,6 +733,11 @@ namespace WMSService
                         strReturn[0] = "1";
                         strReturn[1] = "该单据对应的出库单尚未出库完成，不能收货";
                         return strReturn;
+                    }
+                    else if (arrRe2[0, 0] == "1")
+                    {
+                        strReturn[0] = "0";
+                        strReturn[1] = tmswaveno;
                     }
                     else if (arrRe2[0, 0] == "-1")
                     {
