@@ -646,7 +646,7 @@ namespace WMSService
                 result = allocationPallet.CheckPalletNumAndGoodsNum(warehouseCode, newStorageCode, goodsNum, palletNum, st_StorageType, invCode, isCheck, palletCode, Language);
             }
 
-            if (result[0] == "0") 
+            if (result[0] == "0" || result[0] == null) 
             {
                 result[0] = "0";
                 result[1] = st_StorageType;
