@@ -342,7 +342,7 @@ namespace WMSService
                                     lstButtonParam.Add(arrHzPara[k].Replace("\"", ""));
                                 }
                             }
-                            string[] result = InvokeMethod(strHzName, lstButtonParam.ToArray());
+                            string[] result = InvokeMethod(strButtonName, lstButtonParam.ToArray());
                             //result顺序1.方法名 2.再按勾选语言循环字符串格式{0}和{1}方法名,语言   3.按勾选货主+模板名称循环插入
                             lstHzResult.Add(string.Format(result[1], strHzName, strLanguageId));
                         }
@@ -360,7 +360,7 @@ namespace WMSService
                                 lstButtonParam.Add(arrHzPara[k].Replace("\"", ""));
                             }
                         }
-                        string[] result = InvokeMethod(strHzName, lstButtonParam.ToArray());
+                        string[] result = InvokeMethod(strButtonName, lstButtonParam.ToArray());
                         //result顺序1.方法名 2.再按勾选语言循环字符串格式{0}和{1}方法名,语言   3.按勾选货主+模板名称循环插入
                         lstHzResult.Add(string.Format(result[1], strHzName, strLanguageId));
                     }
@@ -368,6 +368,8 @@ namespace WMSService
 
                 //lstHzResult插入日志表
                 string[] strLogResult = ExecSQLS(lstHzResult.ToArray(), WarehouseCode);
+                strError[0] = strLogResult[0];
+                strError[1] = strLogResult[1];
             }
             else if (arrHzAll[0, 0] == "1")
             {
