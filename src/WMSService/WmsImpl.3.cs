@@ -246,7 +246,7 @@ namespace WMSService
             {
                 string detailChecked = WmsTools.OrderStatus.ClsStatus.CheckVouckStatusNew.detailChecked;
                 List<string> SQLList = new List<string>();
-                strSQL = "update WH_STOCK_CHECKVOUCH set status='1',num=0 where warehousecode = '" + SqlText(warehouseCode) + "' and storagecode = '" + SqlText(storageCode) + "' and ordercode = '" + SqlText(orderCode) + "' and status = '0'";
+                strSQL = "update WH_STOCK_CHECKVOUCH_Bom set status='1',num=0 where warehousecode = '" + SqlText(warehouseCode) + "' and storagecode = '" + SqlText(storageCode) + "' and ordercode = '" + SqlText(orderCode) + "' and status = '0'";
 
                 SQLList.Add(strSQL);
 
