@@ -90,6 +90,7 @@ namespace WMSService
                         if (Faile)
                         {
                             //本次对应的备份过程中存在失败的过程
+                            bl_Faile = true;
                             continue;
                         }
                         else
@@ -298,6 +299,8 @@ namespace WMSService
                             "错误信息:" + ResultV_ExecSql[1] + "\r\nsql语句:" + ResultV[1], userID, DBNo);
                         return result;
                     }
+                    result[0] = "0";
+                    result[1] = "同步成功";
                 }
             return result;
         }
