@@ -518,6 +518,12 @@ namespace WMSService
             OdbcConnEx tempTransaction = null;
             OdbcConnection tempOdbcConnection = null;
             tempOdbcConnection = OpenConnection(DBNo);
+            if (tempOdbcConnection == null)
+            {
+                resultStr[0] = "-1";
+                resultStr[1] = "提交失败";
+                return resultStr;
+            }
             using (tempOdbcConnection)
             {
                 if (tempOdbcConnection != null)
@@ -542,7 +548,9 @@ namespace WMSService
                             tempTransaction.commandText = strSql;
                             tempTransaction.ExecuteScalar();
 
-                            strSql = pf.GetStockChangeSQL(decimal.Parse(num), mxid, "(select max(ID) from wh_stock)", ClsStatus.TaskBillType.receiptStorage, "1");
+                            tempTransaction.commandText = "select max(ID) from wh_stock where palletcode='" + SqlValue(palletcode) + "' and storagecode='" + SqlValue(storagecode) +
+                                     "' and warehousecode='" + SqlValue(warehouseCode) + "' and invcode='" + SqlValue(inv_code) + "'";
+                            strSql = pf.GetStockChangeSQL(decimal.Parse(num), mxid, tempTransaction.GetFirstValue(), ClsStatus.TaskBillType.receiptStorage, "1");
                             tempTransaction.commandText = strSql;
                             tempTransaction.ExecuteScalar();
 
