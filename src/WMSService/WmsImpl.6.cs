@@ -77,7 +77,7 @@ namespace WMSService
             }
             stockid = string.Empty;
             //根据产品编码和自建批次获取ID
-            sql = "select id from wh_stock where invcode='" + SqlLiteralText(Y_invcode) + "' and  producenum='" + SqlLiteralText(producenum) + "'  and warehousecode='" + SqlLiteralText(warehousecode) + "'";
+            sql = "select id from wh_stock where invcode='" + SqlLiteralText(Y_invcode) + "' and  producenum='" + SqlLiteralText(producenum) + "'  and warehousecode='" + SqlLiteralText(warehousecode) + "' and num-isnull(tasknum,0)>0";
             data_check = _QueryData(sql, DBNo);
             if (data_check[0, 0] == "1")
             {
@@ -125,7 +125,8 @@ namespace WMSService
             //根据产品编码和其它标签信息判断相同产品在可用库位上是否有该批次存在
             sql = @"select id from wh_stock where id<>" + stockid + "  and invcode='" + SqlLiteralText(N_invcode) + "' and isnull(producenum,'')='" + SqlLiteralText(producenum_temp) + "' and isnull(producedate,'')='" + SqlLiteralText(producedate) + "' and isnull(expirydate,'')='" + SqlLiteralText(expirydate) + "' and " +
                 " isnull(producenum_in,'')='" +
-                    SqlLiteralText(producenum_in) + "' and isnull(producenum_pro,'')='" + SqlLiteralText(producenum_pro) + "' and isnull(producenum_supplier,'')='" + SqlLiteralText(producenum_supplier) + "' and isnull(erp_warehouseid,'')='" + SqlLiteralText(erp_warehouseid) + "' and num-isnull(tasknum,0)>0";
+                    SqlLiteralText(producenum_in) + "' and isnull(producenum_pro,'')='" + SqlLiteralText(producenum_pro) + "' and isnull(producenum_supplier,'')='" + SqlLiteralText(producenum_supplier) + "' and isnull(erp_warehouseid,'')='" + SqlLiteralText(erp_warehouseid) + "' and num-isnull(tasknum,0)>0" +
+                    " and warehousecode='" + SqlLiteralText(warehousecode) + "' and isnull(ownercode,'')='" + SqlLiteralText(ownercode) + "' and isnull(storagecode,'')=(select isnull(storagecode,'') from wh_stock where id=" + stockid + ") and (select isnull(tasknum,0) from wh_stock where id=" + stockid + ")=0";
             data_check = _QueryData(sql, DBNo);
             if (data_check[0, 0] == "0")
             {
@@ -240,9 +241,9 @@ namespace WMSService
                                     Byte[] fileData = Convert.FromBase64String(lst[j]);
                                     Image img = GetImageFromBase64(lst[j]);
                                     string file_guid = System.Guid.NewGuid().ToString("N");
-                                    string fileName = file_guid + data_name[j];//保存文件名
+                                    string fileName = file_guid + Path.GetFileName(data_name[j]);//保存文件名
                                     Image img_o = GetImageFromBase64(CutImage(fileData, 800, 800));
-                                    string fileName_o = "M" + file_guid + data_name[j];//保存文件名
+                                    string fileName_o = "M" + file_guid + Path.GetFileName(data_name[j]);//保存文件名
                                     string bcldjwjm = "~/upload/img_o/";
                                     string bcldjwjm_o = "~/upload/img_m/";
                                     string hzrq_pic = hzrq + "img_o/" + fileName;
@@ -555,9 +556,9 @@ namespace WMSService
                                     Byte[] fileData = Convert.FromBase64String(lst[j]);
                                     Image img = GetImageFromBase64(lst[j]);
                                     string file_guid = System.Guid.NewGuid().ToString("N");
-                                    string fileName = file_guid + data_name[j];//保存文件名
+                                    string fileName = file_guid + Path.GetFileName(data_name[j]);//保存文件名
                                     Image img_o = GetImageFromBase64(CutImage(fileData, 800, 800));
-                                    string fileName_o = "M" + file_guid + data_name[j];//保存文件名
+                                    string fileName_o = "M" + file_guid + Path.GetFileName(data_name[j]);//保存文件名
                                     string bcldjwjm = "~/upload/img_o/";
                                     string bcldjwjm_o = "~/upload/img_m/";
                                     string hzrq_pic = hzrq + "img_o/" + fileName;

@@ -59,7 +59,8 @@ namespace WMSService.Tests
         public void QCScan_MergesIntoStockOfTheNewGradeAndRefusesTheSameGrade()
         {
             string id = Stock("Q8Q");
-            Service.Sql("insert into wh_stock(warehousecode,ownercode,erp_warehouseid,storagecode,invcode,num,tasknum,freezestatus,producenum) values ('Q8Q','Q8QO','E','Q8Q-02','Q8QB',4,0,'0','Q8QP')");
+            Service.Sql("insert into wh_stock(warehousecode,ownercode,erp_warehouseid,storagecode,invcode,num,tasknum,freezestatus,producenum) values ('Q8Q','Q8QO','E','Q8Q-02','Q8QB',5,0,'0','Q8QP')," +
+                "('Q8Q','Q8QO','E','Q8Q-01','Q8QB',4,0,'0','Q8QP')");
 
             Assert.Equal(new[] { "1", "当前选择的等级与库存等级相同，不需要修改" }, Service.Call("Commit_QCScan", "warehousecode", "Q8Q", "producenum", "Q8QP", "data", "", "data_names", "",
                 "Y_invcode", "Q8QA", "N_invcode", "Q8QA", "remark", "", "zrzx", "Z", "ProCJ", "C", "userID", "qc", "DBNo", "0"));
@@ -68,7 +69,7 @@ namespace WMSService.Tests
 
             Assert.Equal(new[] { "0", "操作成功" }, r);
             Assert.Empty(Service.Sql("select id from wh_stock where id=" + id));
-            Assert.Equal("14.0000", Service.Sql("select cast(num as varchar) from wh_stock where warehousecode='Q8Q'")[0]);
+            Assert.Equal(new[] { "Q8Q-01|14.0000", "Q8Q-02|5.0000" }, Service.Sql("select storagecode+'|'+cast(num as varchar) from wh_stock where warehousecode='Q8Q' order by storagecode").ToArray());
             Assert.Equal("1|0", Service.Sql("select status+'|'+billtype from QC_order_h where warehousecode='Q8Q'")[0]);
         }
 
