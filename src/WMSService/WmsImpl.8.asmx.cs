@@ -123,7 +123,7 @@ namespace WMSService
                                     + "SELECT	@result_errno as N'@result_errno', @result as N'@result' ";
                                 // This query runs through _QueryData on its own connection, so the
                                 // batch is not part of the transaction opened on Conn.
-                                string[,] proBatch_EPR = _QueryData(sql, warehouseCode);
+                                string[,] proBatch_EPR = _QueryData(sql, DBNo);
                                 if (proBatch_EPR[0, 0] == "0")
                                 {
                                     // Row 1 holds the procedure's output row. A non-zero
@@ -143,7 +143,7 @@ namespace WMSService
                                         results[0] = "-1";
                                         results[1] = "提交失败";
                                         InLog("获取入库批次失败", "错误信息：\r\n" + proBatch_EPR[1, 1]
-                                        + "\r\nsql语句:" + sql, operatorCode, warehouseCode);
+                                        + "\r\nsql语句:" + sql, operatorCode, DBNo);
                                         return results;
                                     }
                                 }
@@ -153,7 +153,7 @@ namespace WMSService
                                     results[0] = "-1";
                                     results[1] = "提交失败";
                                     InLog("获取入库批次失败", "错误信息：\r\n" + proBatch_EPR[0, 1]
-                                    + "\r\nsql语句:" + sql, operatorCode, warehouseCode);
+                                    + "\r\nsql语句:" + sql, operatorCode, DBNo);
                                     return results;
                                 }
                                 #endregion
@@ -193,7 +193,7 @@ namespace WMSService
                        + " select  mergecode,mergecode,warehousecode,dbo.getdatetime('date')"
                                             + ",dbo.getdatetime('date'),dbo.getdatetime('time'),custcode_out,billtype,'1','N',0"
                                             + ",ownercode,ownercode,erp_warehouseid,"
-                                            + "'N','',InStockMan,dbo.getusername_f(InStockMan),ordertype,'N',isnull(zrzxcode,''),ErpReceiptType "
+                                            + "'N','','" + EscapeSqlText(operatorCode) + "',dbo.getusername_f('" + EscapeSqlText(operatorCode) + "'),ordertype,'N',isnull(zrzxcode,''),ErpReceiptType "
                                             + " from wh_receipt where  mergecode='" + finalCode + "' and status='2'";
                                 Conn.commandText = sql;
                                 Conn.ExecuteScalar();
@@ -738,9 +738,17 @@ namespace WMSService
                             + "zrzxcode='" + EscapeSqlText(zrzx) + "',deptno='" + EscapeSqlText(deptno) + "',custcode_out='" + EscapeSqlText(custcode) + "',invcode='" + EscapeSqlText(invcode) + "',"
                             + "num=" + CheckSqlNumber(num) + ",storagecode='" + EscapeSqlText(storagecode) + "',BoxRule=" + CheckSqlNumber(BoxRule) + ","
                             + "BoxCnt=" + CheckSqlNumber(BoxCnt) + ",ErpReceiptType='" + EscapeSqlText(ErpReceiptType) + "',YLLY='" + EscapeSqlText(YLLY) + "',YLBZ='" + EscapeSqlText(YLBZ) + "',YLPC='" + YLPC.Replace("'", "''") + "',"
-                            + "status='w',warestatus='w' where id=" + CheckSqlNumber(receiptID);
+                            + "status='w',warestatus='w' where status='0' and id=" + CheckSqlNumber(receiptID);
                             Conn.commandText = sql;
                             Conn.ExecuteScalar();
+                            Conn.commandText = "select count(*) from wh_receipt where status='w' and warestatus='w' and id=" + CheckSqlNumber(receiptID);
+                            if (Conn.GetFirstValue() == "0")
+                            {
+                                Conn.Rollback();
+                                result[0] = "1";
+                                result[1] = "该订单不存在待复核信息";
+                                return result;
+                            }
                             #endregion
 
                             #region 生成库存
@@ -826,9 +834,14 @@ namespace WMSService
 
 
                 }
+                else
+                {
+                    result[0] = "-1";
+                    result[1] = "操作失败";
+                    return result;
+                }
             }
-            // This is also reached when OpenConnection returns null, in which case nothing was
-            // written.
+            // Reached only after the transaction has been committed.
             result[0] = "0";
             return result;
         }

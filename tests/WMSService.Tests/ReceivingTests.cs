@@ -196,6 +196,20 @@ namespace WMSService.Tests
             Assert.NotEqual(first, second[1]);
             Assert.Equal(new[] { "5.0000", "5.0000" }, Service.Sql("select num from wh_receipt where invcode='I16a' and status='0' and producenum in ('" + first + "','" + second[1] + "')").ToArray());
             Assert.Equal("Y", Service.Sql("select isnoorder from wh_producenuminfo_2096 where producenum='" + first + "'")[0]);
+
+            // The review books the receipt into stock once; a second review of it is refused.
+            Service.Sql("insert into bd_ownerinfo(ownercode,bd_status) values ('O16a','N');"
+                + "insert into bd_erpstoretoarea(warehousecode,areacode,erp_corp,erp_warehouseid) values ('01','A16a','O16a','E9');"
+                + "insert into bd_storageinfo(warehousecode,storagecode,areacode,storagetype,ownercode,freezestatus) values ('01','L16a0010011','A16a','03','O16a','0');"
+                + "insert into bd_inventoryinfo(invcode,invname,unitcode,package) values ('I16a','Goods 16a','PCS',1);"
+                + "insert into bd_inventory_property(warehousecode,invcode,ctrstatus) values ('01','I16a','0')");
+            string receipt = Service.Sql("select id from wh_receipt where producenum='" + first + "'")[0];
+            string[] review = { "method", "CommitReview_Simple", "warehousecode", "01", "ownercode", "O16a", "erp_warehouseid", "E9", "zrzx", "", "deptno", "",
+                "custcode", "V16a", "invcode", "I16a", "producenum", first, "num", "5", "receiptID", receipt, "storagecode", "L16a0010011", "BoxRule", "1",
+                "BoxCnt", "5", "ErpReceiptType", "", "userID", "u16a", "DBNo", "0", "YLLY", "", "YLBZ", "", "YLPC", "" };
+            Assert.Equal("0", (string)Newtonsoft.Json.Linq.JObject.Parse(Service.Post("/WMSService/HttpRequest/RequestService.aspx", review))["code"]);
+            Assert.Equal("该订单不存在待复核信息", (string)Newtonsoft.Json.Linq.JObject.Parse(Service.Post("/WMSService/HttpRequest/RequestService.aspx", review))["msg"]);
+            Assert.Equal(new[] { "5.0000" }, Service.Sql("select num from wh_stock where invcode='I16a'").ToArray());
         }
 
         [Fact]
