@@ -79,6 +79,12 @@ namespace WMSService
 
 
             System.Data.Odbc.OdbcConnection conn = OpenConnection(DBNo);
+            if (conn == null)
+            {
+                strResult[0] = "-1";
+                strResult[1] = "提交失败";
+                return strResult;
+            }
             using (conn)
             {
                 if (conn != null)
@@ -443,6 +449,12 @@ namespace WMSService
                     }
                 }
             }
+            if (conn == null)
+            {
+                strResult[0] = "-1";
+                strResult[1] = "提交失败";
+                return strResult;
+            }
             strResult[0] = "0";
             strResult[1] = "操作成功";
             return strResult;
@@ -600,7 +612,7 @@ namespace WMSService
 
             #region 判断该货位上是否有完全匹配的库存，有则合并，没有则修改当前库存的物料编码
             N_ID = string.Empty;
-            sql = "select id from wh_stock where id<>" + Y_ID + " and invcode='" + EscapeSqlLiteral(N_invcode) + "' and isnull(producenum,'')='" + EscapeSqlLiteral(WMS_producenum) + "' and isnull(producedate,'')='" + EscapeSqlLiteral(WMS_producedate) + "' and isnull(expirydate,'')='" + EscapeSqlLiteral(WMS_expirydate) + "' and isnull(producenum_in,'')='" + EscapeSqlLiteral(WMS_producenum_in) + "' and isnull(producenum_pro,'')='" + EscapeSqlLiteral(WMS_producenum_pro) + "' and isnull(producenum_supplier,'')='" + EscapeSqlLiteral(WMS_producenum_supplier) + "' and isnull(erp_warehouseid,'')='" + EscapeSqlLiteral(WMS_erp_warehouseid) + "' and num-isnull(tasknum,0)>0";
+            sql = "select id from wh_stock where id<>" + Y_ID + " and warehousecode='" + EscapeSqlLiteral(warehousecode) + "' and isnull(storagecode,'')=(select isnull(storagecode,'') from wh_stock where id=" + Y_ID + ") and isnull(ownercode,'')='" + EscapeSqlLiteral(WMS_ownercode) + "' and invcode='" + EscapeSqlLiteral(N_invcode) + "' and isnull(producenum,'')='" + EscapeSqlLiteral(WMS_producenum) + "' and isnull(producedate,'')='" + EscapeSqlLiteral(WMS_producedate) + "' and isnull(expirydate,'')='" + EscapeSqlLiteral(WMS_expirydate) + "' and isnull(producenum_in,'')='" + EscapeSqlLiteral(WMS_producenum_in) + "' and isnull(producenum_pro,'')='" + EscapeSqlLiteral(WMS_producenum_pro) + "' and isnull(producenum_supplier,'')='" + EscapeSqlLiteral(WMS_producenum_supplier) + "' and isnull(erp_warehouseid,'')='" + EscapeSqlLiteral(WMS_erp_warehouseid) + "' and num-isnull(tasknum,0)>0 and (select isnull(tasknum,0) from wh_stock where id=" + Y_ID + ")=0";
             strQuery = _QueryData(sql, DBNo);
             if (strQuery[0, 0] == "0")
             {
@@ -652,6 +664,12 @@ namespace WMSService
 
 
             System.Data.Odbc.OdbcConnection conn = OpenConnection(DBNo);
+            if (conn == null)
+            {
+                strResult[0] = "-1";
+                strResult[1] = "提交失败";
+                return strResult;
+            }
             using (conn)
             {
                 if (conn != null)
