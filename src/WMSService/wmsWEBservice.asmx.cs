@@ -37,6 +37,7 @@ namespace WMSService
                             result[1] = "该单据对应的出库单尚未出库完成，不能收货";
                             return result;
                         }
+                        result[0] = "0";
                     }
                     else if (ckckstatus[0, 0] == "1")
                     {
@@ -106,7 +107,7 @@ namespace WMSService
             }
             if (!isInvCode)
             {
-                sSql = "select invcode from  bd_barcodeinfo where barcode='" + ToSqlLiteral(scancode) + "'";
+                sSql = "select invcode from  bd_barcodeinfo where barcode='" + ToSqlLiteral(scancode) + "' and invcode='" + ToSqlLiteral(invCode) + "'";
                 ckInvCode = _QueryData(sSql, DBNo);
                 if (ckInvCode[0, 0] == "0")
                 {
@@ -376,7 +377,7 @@ namespace WMSService
                 invCode, storageCodeSour, palletCodeSour,
                 storageCodeDesc, palletCodeDesc, num, num,
                 operatorCode, produceDate, expiryDate,
-                produceNum, storageTypeDesc, package, qualityDayNum, g_System, erp_warehouseid, producenum_in, producenum_Pro, producenum_supplier, erp_warehouseid_up);
+                produceNum, storageTypeDesc, package, qualityDayNum, DBNo, erp_warehouseid, producenum_in, producenum_Pro, producenum_supplier, erp_warehouseid_up);
             if (result[0] != "0")
             {
                 return result;
