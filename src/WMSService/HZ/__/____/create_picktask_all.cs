@@ -167,23 +167,23 @@ namespace WMSService.HZ.出库.任务汇总
                         }
                         s005 = strReturn005[1];
 
-                        sql = " and so_orderpoolbz_h.warehouseCode ='" + p_warehousecode + "' ";
+                        sql = " and so_orderpoolbz_h.warehouseCode ='" + p_warehousecode.Replace("'", "''") + "' ";
 
                         if (p_ownercode.Trim().Length > 0)
                         {
-                            sql = sql + " and so_orderpoolbz_b.erp_corp ='" + p_ownercode + "' ";
+                            sql = sql + " and so_orderpoolbz_b.erp_corp ='" + p_ownercode.Replace("'", "''") + "' ";
                         }
 
                         if (p_ordercode.Trim().Length > 0)
                         {
-                            sql = sql + " and so_orderpoolbz_h.hdcode = '" + p_ordercode + "' ";
+                            sql = sql + " and so_orderpoolbz_h.hdcode = '" + p_ordercode.Replace("'", "''") + "' ";
                         }
 
                         if (p_orderdate.Trim().Length > 0)
                         {
-                            sql = sql + " and so_orderpoolbz_h.cdate = '" + p_orderdate + "' ";
+                            sql = sql + " and so_orderpoolbz_h.cdate = '" + p_orderdate.Replace("'", "''") + "' ";
                         }
-                        sql = sql + " and so_orderpoolbz_h.hdcode in ('" + p_strinfo + "')";
+                        sql = sql + " and so_orderpoolbz_h.hdcode in ('" + string.Join("','", Array.ConvertAll((p_strinfo ?? "").Split(new[] { "','" }, StringSplitOptions.None), s => s.Replace("'", "''"))) + "')";
 
                         sql += p_sqlwhere.Trim();
 
@@ -449,7 +449,7 @@ namespace WMSService.HZ.出库.任务汇总
                                                         if (strReturnStock[0, 0] == "0")
                                                         {
                                                             string strPackageNum = strReturnStock[1, 0];
-                                                            sub = decimal.Parse(strPackageNum);
+                                                            sub = _pf.IsNumber(strPackageNum) ? decimal.Parse(strPackageNum) : 0;
                                                             if (goodsNum > (sub - safeNum))
                                                             {
                                                                 goodsNum = sub - safeNum;
