@@ -42,6 +42,7 @@ namespace WMSService.HZ.出库.差异处理
             string hzstatus = "N";
             this.p_warehousecode = p_warehousecode.Trim();
             this.p_ownercode = p_ownercode.Trim();
+            p_warehousecode = this.p_warehousecode;
 
             _DBNo = DBNo;
             try
