@@ -5,7 +5,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J27 backup, structure sync and table copy: DBTools reads a table's columns from SQL Server's catalog
+    /// Backup, structure sync and table copy: DBTools reads a table's columns from SQL Server's catalog
     /// (sysobjects, syscolumns, systypes) and writes the statements that create, widen and fill its backups.
     /// </summary>
     public class BackupTests
@@ -16,7 +16,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J27_DataBackUp_MovesRowsOlderThanTheirSaveDaysToTheBackupTable()
+        public void DataBackUp_MovesRowsOlderThanTheirSaveDaysToTheBackupTable()
         {
             Service.Sql("create table t27d(id int identity(1,1) primary key, code nvarchar(20), dodate varchar(10));" +
                 "create table t27d_backup(id int, code nvarchar(20), dodate varchar(10));" +

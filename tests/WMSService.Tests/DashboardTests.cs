@@ -5,7 +5,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J31: the dashboards search_board.ashx and search_board_humtury.ashx, called with warehouseCode (also
+    /// The dashboards search_board.ashx and search_board_humtury.ashx, called with warehouseCode (also
     /// their DBNo: Web.config's connection "01") and flag in the query string.
     /// </summary>
     public class DashboardTests
@@ -44,7 +44,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J31_DashboardComputesRatesFromTheWarehouseRows()
+        public void DashboardComputesRatesFromTheWarehouseRows()
         {
             var rate = Board("2");
             Assert.Equal("50", (string)rate["hlrate"]);

@@ -4,7 +4,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J25 storage fees: a contract's rules applied to the rows its configured statements extract, summed
+    /// Storage fees: a contract's rules applied to the rows its configured statements extract, summed
     /// into a bill (bd_owner_extotal_h) per owner and month.
     /// </summary>
     public class FeeTests
@@ -19,7 +19,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J25_FeeStandard_BillsTheOwnersStockByItsContract()
+        public void FeeStandard_BillsTheOwnersStockByItsContract()
         {
             Service.Sql("insert into bd_FeeBasis(basiscode,basisname,FeeColumn) values ('B25','件数','1');" +
                 "insert into bd_GetOperationSql(sqlstr,IsStock,isflag) values ('select ''$JSOrderCode$'',warehousecode,ownercode,'''','''',''$EDate$'','''','''',''C1'',invcode,expirydate,producedate,producenum,'''','''','''',num,0,0,0,'''','''',''N'','''' from wh_stock where ownercode=''$ownercode$''','1','Y');" +

@@ -5,7 +5,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J30: the HTTP gateways RequestService.aspx, RequestService_erp.aspx (form POST, method first) and
+    /// The HTTP gateways RequestService.aspx, RequestService_erp.aspx (form POST, method first) and
     /// SQLInterface_H5.aspx (query string, method first) call a WmsImpl method by name and answer JSON.
     /// </summary>
     public class GatewayTests
@@ -29,7 +29,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J30_GatewaysRunAMethodOnTheRowsAndAnswerJson()
+        public void GatewaysRunAMethodOnTheRowsAndAnswerJson()
         {
             foreach (string page in new[] { "RequestService.aspx", "RequestService_erp.aspx" })
             {
@@ -60,7 +60,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J36_AOneColumnListComesBackWholeAndAnItemsPacksFromItsMasterData()
+        public void AOneColumnListComesBackWholeAndAnItemsPacksFromItsMasterData()
         {
             Service.Sql("delete from bd_category_CP; insert into bd_category_CP(categorycode,categoryname) values ('C1','鲜果'),('C2','干果');" +
                 "insert into bd_unitinfo(unitcode,unitname) values ('J36U','瓶'); insert into bd_inventoryinfo(invcode,invname,unitcode,package) values ('J36I','饮料','J36U',24)");

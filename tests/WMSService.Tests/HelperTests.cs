@@ -5,12 +5,12 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J34: the shared helpers Session, StringExtension and DictionaryExtension, in-process.
+    /// The shared helpers Session, StringExtension and DictionaryExtension, in-process.
     /// </summary>
     public class HelperTests
     {
         [Fact]
-        public void J34_SessionIsSharedAndItsReservedNamesGiveTheClock()
+        public void SessionIsSharedAndItsReservedNamesGiveTheClock()
         {
             new Session().setAttribute("warehouse34", "W34");
             new Session().setAttribute("date", "stored");

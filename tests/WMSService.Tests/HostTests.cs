@@ -5,7 +5,7 @@ namespace WMSService.Tests
     public class HostTests
     {
         [Fact]
-        public void J01_ServiceDescribesItselfAndListsItsWebMethods()
+        public void ServiceDescribesItselfAndListsItsWebMethods()
         {
             Assert.Contains("WmsImpl", Service.Get("/WMSService/WmsImpl.asmx"));
             string wsdl = Service.Get("/WMSService/WmsImpl.asmx?WSDL");

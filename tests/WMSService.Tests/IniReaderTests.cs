@@ -5,7 +5,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J33: WmsConn.IniReader on a real INI file, through kernel32's profile functions (stubs/kernel32 under Mono).
+    /// WmsConn.IniReader on a real INI file, through kernel32's profile functions (stubs/kernel32 under Mono).
     /// </summary>
     public class IniReaderTests
     {
@@ -17,7 +17,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J33_SetValueWritesWhatGetValueAndReadKeysRead()
+        public void SetValueWritesWhatGetValueAndReadKeysRead()
         {
             var ini = NewIni("[db]\nServer = 127.0.0.1\n\n[log]\nLevel=1\n");
             ini.SetValue("db", "Database", "wms");

@@ -3,7 +3,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J03 order intake from ERP / SAP, J04 order cancel. Each test has its own warehouse (WR1, WR2, ...).
+    /// Order intake from ERP / SAP and order cancel. Each test has its own warehouse (WR1, WR2, ...).
     /// </summary>
     public class OrderIntakeTests
     {
@@ -27,7 +27,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J03_OrderReceiveMovesAnErpOrderIntoTheOrderPoolOnce()
+        public void OrderReceiveMovesAnErpOrderIntoTheOrderPoolOnce()
         {
             Master("WR1");
             SoReceive("WR1", "WR1-SO1", "1", "WR1O");
@@ -85,7 +85,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J04_CancelRequestsCancelOrdersNotYetPickedAndLeaveTheOthersPending()
+        public void CancelRequestsCancelOrdersNotYetPickedAndLeaveTheOthersPending()
         {
             Service.Sql("insert into sm_hzlock(lockcode,status,warehousecode) values ('14','N','WR4');"
                 + "insert into so_order_h_receive(warehousecode,ordercode,ustatus) values ('WR4','WR4-SO1','1'),('WR4','WR4-SO2','H');"

@@ -4,7 +4,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J06-J10: pick tasks as the wave summary leaves them (taskstatus m), then start, rollback,
+    /// Pick tasks as the wave summary leaves them (taskstatus m), then start, rollback,
     /// collection, outbound bill and differences. Each test has its own warehouse code.
     /// </summary>
     public class OutboundTaskTests
@@ -56,7 +56,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J06_StartPickTask_GroupsTheWaveInWalkingOrderAndNumbersEachWave()
+        public void StartPickTask_GroupsTheWaveInWalkingOrderAndNumbersEachWave()
         {
             Area("J7A");
             Lock("J7A", "01");
@@ -76,7 +76,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J06_StartPickTask_RefusesWhileRunningOrWithoutStrategy()
+        public void StartPickTask_RefusesWhileRunningOrWithoutStrategy()
         {
             Area("J7B");
             Lock("J7B", "01", "Y");
@@ -88,7 +88,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J06_StartPickTask_BZ_NumbersTheGroupAndTheSowingPlaces()
+        public void StartPickTask_BZ_NumbersTheGroupAndTheSowingPlaces()
         {
             Area("J7C");
             Lock("J7C", "07");
@@ -104,7 +104,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J07_Rollback_GivesBackTheStockAndPoolQuantitiesUnlessATaskHasStarted()
+        public void Rollback_GivesBackTheStockAndPoolQuantitiesUnlessATaskHasStarted()
         {
             Lock("J7D", "13");
             Sql("insert into wh_stock(warehousecode,storagecode,invcode,num,tasknum) values('J7D','J7D-0010021','I1',20,8)",
@@ -131,7 +131,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J07_DoPaper_MarksPaperTasksPickedInFull()
+        public void DoPaper_MarksPaperTasksPickedInFull()
         {
             Lock("J7E", "13");
             Pick("J7E", "P7E1", "J7E-0010021", "I1", 4, 0, "m", ",outtype", ",'1'");
@@ -158,7 +158,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J08_Collect_WritesPickedQuantitiesBackToTheOrder()
+        public void Collect_WritesPickedQuantitiesBackToTheOrder()
         {
             CollectSetup("J7F", "BF7", "N", "SO7F", 75, 10, 7);
             Assert.Equal(new[] { "0", "汇总成功" }, Collect("J7F"));
@@ -168,7 +168,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J08_Collect_ReviewedBillsWaitForTheReviewAndMarkTheShortfall()
+        public void Collect_ReviewedBillsWaitForTheReviewAndMarkTheShortfall()
         {
             CollectSetup("J7G", "BG7", "Y", "SO7G", 76, 6, 6);
             Assert.Equal("0", Collect("J7G")[0]);
@@ -183,7 +183,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J08_Collect_BZ_ClosesEmptyGroupsAndOrdersWithoutTasks()
+        public void Collect_BZ_ClosesEmptyGroupsAndOrdersWithoutTasks()
         {
             Lock("J7H", "08");
             Sql("insert into wh_pickbz_h(pickcode,warehouseCode,invCode,tasknum,picknum,taskstatus,groupno,tpalletcode,hdcodeb_ID) values('B7H','J7H','I1',5,0,'3','G7H','TP7H',78)",
@@ -203,7 +203,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J09_SoFinish_BillsTheCollectedQuantities()
+        public void SoFinish_BillsTheCollectedQuantities()
         {
             CollectSetup("J7", "BI7", "N", "SO7I", 77, 10, 7);
             Lock("J7", "03");
@@ -220,7 +220,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J09_SoFinish_BZ_BillsTheSownQuantities()
+        public void SoFinish_BZ_BillsTheSownQuantities()
         {
             Lock("J8", "11");
             Sql("insert into bd_inventoryinfo(invcode,invname,unitcode) values('I7J','Inv7J','EA')",
@@ -235,7 +235,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J10_DiffZg_TurnsTheReviewShortfallIntoADifferenceAndAPutAwayTask()
+        public void DiffZg_TurnsTheReviewShortfallIntoADifferenceAndAPutAwayTask()
         {
             Lock("J7K", "09");
             Sql("insert into bd_diff_palletinfo(warehousecode,palletcode) values('J7K','DP7')");
@@ -249,7 +249,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J10_DiffBz_CancelsAnOrderNotYetSummarised()
+        public void DiffBz_CancelsAnOrderNotYetSummarised()
         {
             Sql("insert into so_order_h(ordercode,warehousecode,hstatus,ustatus) values('SO7L','J7L','N','1')",
                 "insert into so_order_h(ordercode,warehousecode,hstatus,ustatus) values('SO7M','J7L','Y','1')",

@@ -3,7 +3,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J05 outbound wave summary and pick-task creation. Each test has its own two-letter warehouse
+    /// Outbound wave summary and pick-task creation. Each test has its own two-letter warehouse
     /// (the pool and wave numbers the code makes assume two letters); TimingSummary runs on warehouse 01,
     /// the DBNo it is given.
     /// </summary>
@@ -43,7 +43,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J05_AnalysisAndSummaryPickWholeCasesFromThePalletAndTheRestLoose()
+        public void AnalysisAndSummaryPickWholeCasesFromThePalletAndTheRestLoose()
         {
             Warehouse("6A", 3);
             Order("6A", "6A-SO1", "N");

@@ -3,7 +3,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J26 performance (hz_jixiao: each worker's month of work from the live and _backup tables into
+    /// Performance (hz_jixiao: each worker's month of work from the live and _backup tables into
     /// sm_performance) and turnover (hz_zzl) reports.
     /// </summary>
     public class PerformanceTests
@@ -15,7 +15,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J26_Jixiao_SumsEachWorkersMonthFromLiveAndBackupTables()
+        public void Jixiao_SumsEachWorkersMonthFromLiveAndBackupTables()
         {
             Service.Sql("insert into sm_hzlock(lockcode,lockname,status,warehousecode) values ('21','绩效','N','W26');" +
                 "insert into bd_inventoryinfo(invcode,invname,package,weight) values ('I26','商品26',12,5);" +

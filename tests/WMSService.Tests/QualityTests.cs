@@ -4,7 +4,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J28 quality control: a batch's grade (an item of the same grade group) changed on the handheld, directly
+    /// Quality control: a batch's grade (an item of the same grade group) changed on the handheld, directly
     /// or through an inspection order, with the photos it uploads.
     /// </summary>
     public class QualityTests
@@ -28,7 +28,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J28_InspectionOrder_FreezesTheBatchThenChangesItsGrade()
+        public void InspectionOrder_FreezesTheBatchThenChangesItsGrade()
         {
             string id = Stock("W28");
             Assert.Contains("<string>W28B</string>", Service.Post("/WMSService/WmsImpl.asmx/Get_LevelList_KeyValue", "warehousecode", "W28", "invcode", "W28A", "userID", "qc", "DBNo", "0"));

@@ -9,7 +9,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J32: GetSysQuery reads a query template (Sys_Query and its Sys_QueryDe* rows) from the system
+    /// GetSysQuery reads a query template (Sys_Query and its Sys_QueryDe* rows) from the system
     /// database (DBNo "0"), in-process; the colour filters are checked by JScriptCheck.
     /// </summary>
     public class QueryTempletTests
@@ -33,7 +33,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J32_TemplateIsReadWithItsColumnsInDisplayOrderAndTheOperatorsOwnSettings()
+        public void TemplateIsReadWithItsColumnsInDisplayOrderAndTheOperatorsOwnSettings()
         {
             Service.Sql("delete from Sys_Query where MenuID='M32'; delete from Sys_QueryDe where MenuID='M32'; "
                 + "delete from Sys_QueryDe_User where MenuID='M32'; delete from Sys_QueryDe_Filter where MenuID='M32'; "

@@ -5,7 +5,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J02 login/registration check and J29 stock and master-data queries, through the running service.
+    /// The login/registration check and the stock and master-data queries, through the running service.
     /// </summary>
     public class QueryTests
     {
@@ -16,7 +16,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J02_CheckLoginAnswersUnknownTypesAndMarksUnregisteredOnes()
+        public void CheckLoginAnswersUnknownTypesAndMarksUnregisteredOnes()
         {
             Service.Sql("delete from sys_sysinfo_type");
             string[] none = Service.Call("checkLogin_R_N", "warehouseCode", "W04", "operatorCode", "u04", "DBNo", "0");
@@ -30,7 +30,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J29_StockAndMasterDataQueriesReturnWhatTheRowsHold()
+        public void StockAndMasterDataQueriesReturnWhatTheRowsHold()
         {
             Service.Sql("insert into bd_unitinfo(unitcode,unitname) values('U04',N'箱');"
                 + "insert into BD_TOOLINFO(toolcode,toolname) values('T04',N'托盘04');"

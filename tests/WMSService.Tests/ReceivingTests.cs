@@ -3,7 +3,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J15 RF receiving, J17 inbound bills, J18 put-away: warehouse W09, every code carries the test's tag.
+    /// RF receiving, inbound bills and put-away: warehouse W09, every code carries the test's tag.
     /// </summary>
     public class ReceivingTests
     {
@@ -57,7 +57,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J15_ReceiveAgainstAnOrderAndConfirmIt()
+        public void ReceiveAgainstAnOrderAndConfirmIt()
         {
             string line = Order("15a");
             Assert.Equal("0", Receive("15a", line, "4")[0]);
@@ -107,7 +107,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J17_InboundBillFromTheConfirmedReceipts()
+        public void InboundBillFromTheConfirmedReceipts()
         {
             string line = Order("17a");
             Assert.Equal("0", Receive("17a", line, "10")[0]);
@@ -122,7 +122,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J18_PutAwayBooksTheStockLineByLine()
+        public void PutAwayBooksTheStockLineByLine()
         {
             Order("18a");
             string id = InStock("18a", "0");
@@ -183,7 +183,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J16_SimpleReceiptGetsANewBatchEachTime()
+        public void SimpleReceiptGetsANewBatchEachTime()
         {
             string[] fields = { "warehouseCode", "01", "palletcode", "P16a", "invCode", "I16a", "produceDate", "2026-01-01", "produceNum", "",
                 "expiryDate", "2027-01-01", "cl057", "", "num", "5", "operatorCode", "u16a", "qualityDayNum", "365", "DBNo", "0", "Language", "zh_cn",

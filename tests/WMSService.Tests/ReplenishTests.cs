@@ -3,7 +3,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J24 replenishment: demands for goods whose pick-location stock is below the minimum, turned into
+    /// Replenishment: demands for goods whose pick-location stock is below the minimum, turned into
     /// move tasks from storage locations (replenishstatus 1) to pick locations (replenishstatus 2).
     /// </summary>
     public class ReplenishTests
@@ -32,7 +32,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J24_ReplenishTime_MovesStockToAnEmptyPickLocationWhenBelowTheMinimum()
+        public void ReplenishTime_MovesStockToAnEmptyPickLocationWhenBelowTheMinimum()
         {
             Warehouse("W24", "");
             PickStock("W24", "", 20); // 2 packages < minimum 5
@@ -59,7 +59,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J24_CreateBHTask_StagesTheDemandAndCreatesTheTask()
+        public void CreateBHTask_StagesTheDemandAndCreatesTheTask()
         {
             Warehouse("W2B", "E2B");
 

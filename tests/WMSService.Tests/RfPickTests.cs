@@ -4,7 +4,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J11-J14: RF picking of started pick tasks, sowing, picking by order, review and staging.
+    /// RF picking of started pick tasks, sowing, picking by order, review and staging.
     /// Each test has its own warehouse and item codes.
     /// </summary>
     public class RfPickTests
@@ -49,7 +49,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J11_RfPicking_TakesTheGroupPicksInFullAndShortAndConfirmsIt()
+        public void RfPicking_TakesTheGroupPicksInFullAndShortAndConfirmsIt()
         {
             string stock = Base("J7P", "I7P", 20, 8);
             Pick("J7P", "PK7P", "I7P", 5, "0", "70000001", stock, "00000001");
@@ -78,7 +78,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J11_RfPicking_AGroupTakenByAnotherPickerCanNeitherBeTakenNorReleased()
+        public void RfPicking_AGroupTakenByAnotherPickerCanNeitherBeTakenNorReleased()
         {
             string stock = Base("J7Q", "I7Q", 20, 4);
             Pick("J7Q", "PK7Q", "I7Q", 4, "0", "70000002", stock, "00000001");
@@ -91,7 +91,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J11_GetExNewTask_OffersOnlyAreasThePickerMayPick()
+        public void GetExNewTask_OffersOnlyAreasThePickerMayPick()
         {
             string stock = Base("J7Y", "I7Y", 20, 4);
             Pick("J7Y", "PK7Y", "I7Y", 4, "0", "70000008", stock, "00000001");
@@ -103,7 +103,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J11_RfPicking_APalletHoldingAnotherPickCodeIsRefused()
+        public void RfPicking_APalletHoldingAnotherPickCodeIsRefused()
         {
             string stock = Base("J7R", "I7R", 20, 8);
             Pick("J7R", "PK7R1", "I7R", 4, "2", "70000003", stock, "00000001");
@@ -118,7 +118,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J11_Bandpicker_BindsPaperTasksToThePickerAndPallet()
+        public void Bandpicker_BindsPaperTasksToThePickerAndPallet()
         {
             Base("J7S", "I7S", 20, 0);
             Pick("J7S", "PK7S", "I7S", 4, "K", "70000004", "0", "00000001");
@@ -130,7 +130,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J12_RfPickingPackaged_PicksTheGroupThenSowsItIntoTheOrders()
+        public void RfPickingPackaged_PicksTheGroupThenSowsItIntoTheOrders()
         {
             string stock = Base("J7T", "I7T", 20, 6);
             Sql("insert into wh_pickbz_h(pickcode,warehouseCode,ownerCode,toolcode,areacode,storagecode,invCode,tasknum,picknum,taskstatus,groupno,orderno,stockID,hdcodeb_ID) values('PB7T','J7T','O1','T1','A1','J7T-0010021','I7T',6,0,'0','70000005','00000001'," + stock + ",0)",
@@ -173,7 +173,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J13_RfPickingByOrder_RecordsPicksWithinTheOrderAndBillsThem()
+        public void RfPickingByOrder_RecordsPicksWithinTheOrderAndBillsThem()
         {
             string stock = Base("J7U", "I7U", 20, 0);
             Sql("insert into so_order_h(ordercode,warehousecode,custcode,ustatus,billtype,ordertype) values('SO7U','J7U','C1','1','B7U','S')",
@@ -200,7 +200,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J14_Review_OneReviewerAtATimeAndTheCountAgainstThePicked()
+        public void Review_OneReviewerAtATimeAndTheCountAgainstThePicked()
         {
             Base("J7V", "I7V", 20, 0);
             Sql("insert into bd_customerinfo(custcode,custname) values('C7V','客户七')",
@@ -229,7 +229,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J14_Staging_BindsMovesAndMergesCells()
+        public void Staging_BindsMovesAndMergesCells()
         {
             Sql("insert into so_order_h(ordercode,warehousecode,ustatus) values('SO7W1','J7W','H')",
                 "insert into so_order_h(ordercode,warehousecode,ustatus) values('SO7W2','J7W','H')",
@@ -254,7 +254,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J14_ConfirmSoTask_BillsThePickedGroupAndLoading()
+        public void ConfirmSoTask_BillsThePickedGroupAndLoading()
         {
             Base("J7X", "I7X", 20, 0);
             Sql("insert into so_order_h(ordercode,warehousecode,hdcode,ustatus) values('SO7X','J7X','SO7X','H')",

@@ -4,7 +4,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J19 box and unique-code scanning. A code is type (1) + item (6) + production date (8) + serial (4) + line (2).
+    /// Box and unique-code scanning. A code is type (1) + item (6) + production date (8) + serial (4) + line (2).
     /// </summary>
     public class ScanningTests
     {
@@ -28,7 +28,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J19_PackScannedCodesIntoABox()
+        public void PackScannedCodesIntoABox()
         {
             Item("INV19A");
             string a = Code("6", "INV19A", "0001"), b = Code("6", "INV19A", "0002"), box = Code("9", "INV19A", "0001");

@@ -4,7 +4,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J22 stock-check tasks and settlement, J23 RF counting. Each test has its own two-letter
+    /// Stock-check tasks and settlement, and RF counting. Each test has its own two-letter
     /// warehouse (the check order code is "Z" + warehouse + date + a sequence read from position 12).
     /// </summary>
     public class StockCheckTests
@@ -57,7 +57,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J22_CountedLocationsSettleTheStockToTheCount()
+        public void CountedLocationsSettleTheStockToTheCount()
         {
             Seed("K1", ("K1AA00100201", 10), ("K1AA00100301", 5));
             Assert.Equal("0", CreateCheckTask("K1", "")[0]);
@@ -85,7 +85,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J22_ALocationAlreadyUnderCheckIsLeftOutOfANewCheck()
+        public void ALocationAlreadyUnderCheckIsLeftOutOfANewCheck()
         {
             Seed("K2", ("K2AA00100201", 4));
             Assert.Equal("0", CreateCheckTask("K2", "K2AA00100201")[0]);
@@ -96,7 +96,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J22_ARecountRestoresTheStockQuantitiesThenTheRecountSettles()
+        public void ARecountRestoresTheStockQuantitiesThenTheRecountSettles()
         {
             Seed("K3", ("K3AA00100201", 4));
             Assert.Equal("0", CreateCheckTask("K3", "K3AA00100201", "Create_CheckTask_Open", "1")[0]);
@@ -132,7 +132,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J22_BomDifferencesAreConfirmedIntoStock()
+        public void BomDifferencesAreConfirmedIntoStock()
         {
             Seed("K4", ("K4AA00100201", 3));
             string stockId = One("select id from wh_stock where warehousecode='K4'");
@@ -158,7 +158,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J23_AnOnTheSpotCountBelongsToItsOperator()
+        public void AnOnTheSpotCountBelongsToItsOperator()
         {
             Seed("K5", ("K5AA00100201", 4));
             string[] task = Service.Call("InsertCheckTask", "warehouseCode", "K5", "storageCode", "K5AA00100201", "operatorCode", "u1", "DBNo", "0");
@@ -176,7 +176,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J23_ABarcodeScannedForAnOwnerFindsThatOwnersItem()
+        public void ABarcodeScannedForAnOwnerFindsThatOwnersItem()
         {
             Seed("K7");
             Service.Sql("insert into bd_barcodeinfo (barcode,invcode) values ('690K7','K7I')");
@@ -185,7 +185,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J23_ReleasingAClaimedGroupVoidsItsCountLines()
+        public void ReleasingAClaimedGroupVoidsItsCountLines()
         {
             Seed("K6", ("K6AA00100201", 4));
             Assert.Equal("0", CreateCheckTask("K6", "K6AA00100201")[0]);

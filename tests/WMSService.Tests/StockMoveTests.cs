@@ -3,7 +3,7 @@ using Xunit;
 namespace WMSService.Tests
 {
     /// <summary>
-    /// J20 stock moves and J21 owner transfer, warehouse W11: owner O11 (area A11 = ERP E1, B11 = E2)
+    /// Stock moves and owner transfer, warehouse W11: owner O11 (area A11 = ERP E1, B11 = E2)
     /// and owner P11 (B11 = F2). W11A0010011 holds the source stock, W11A0020011 is frozen,
     /// W11B001/002/003 are empty 01 locations the task move allocates, W11B004 (transfers) and W11B005 (direct
     /// moves) come last in its order.
@@ -54,7 +54,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J20_TaskMoveRunsFromCreationThroughPickDownAndPutAway()
+        public void TaskMoveRunsFromCreationThroughPickDownAndPutAway()
         {
             string stockId = Stock("I11A", 60);
             Assert.Equal("0", CreateMoveTask("I11A")[0]);
@@ -83,7 +83,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J20_CancelReleasesTheReservedStockOnceAndThenRefuses()
+        public void CancelReleasesTheReservedStockOnceAndThenRefuses()
         {
             string stockId = Stock("I11B", 12);
             CreateMoveTask("I11B");
@@ -96,7 +96,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J20_MoveOneCarriesStockToANewRowAndLogsItsStockChange()
+        public void MoveOneCarriesStockToANewRowAndLogsItsStockChange()
         {
             string stockId = Stock("I11C", 12);
             Assert.Contains("\"ispiece\":\"1\"", Service.Call("GetInventoryInfos", "warehouseCode", "W11", "invCode", "I11C", "DBNo", "0")[1]);
@@ -112,7 +112,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J20_FrozenStockIsNotMoved()
+        public void FrozenStockIsNotMoved()
         {
             Stock("I11E", 12, "1");
             string[] r = Service.Call("CreateMoveTask_ErpwarehouseID", "warehouseCode", "W11", "ownerCode", "O11", "invCode", "I11E", "ystoragecode", "W11A0010011", "ypalletcode", "",
@@ -123,7 +123,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J21_OwnerTransferScanDeleteAndConfirmGivesTheStockToTheNewOwner()
+        public void OwnerTransferScanDeleteAndConfirmGivesTheStockToTheNewOwner()
         {
             string stockId = Stock("I11D", 30);
             Service.Sql("insert into so_transowner_h(ordercode,warehousecode,ownercode,erp_warehouseid,ownercode_in,erp_warehouseid_in,status) values('TO11','W11','O11','E1','P11','F2','0');"
@@ -153,7 +153,7 @@ namespace WMSService.Tests
         }
 
         [Fact]
-        public void J21_TransferFromAFrozenLocationIsRefused()
+        public void TransferFromAFrozenLocationIsRefused()
         {
             Seed();
             Assert.Equal(new[] { "1", "该库位已被冻结,请检查" }, Service.Call("checkStorageCode", "warehouseCode", "W11", "storageCode", "W11A0020011", "orderCode", "TO11",
