@@ -24,7 +24,7 @@ create table sys_sysinfo_type (
   SysType nvarchar(50),
   SysValue nvarchar(100)
 );
--- == stock and master-data queries (J29) ==
+-- == stock and master-data queries ==
 -- 商品主档
 create table bd_inventoryinfo (
   invcode nvarchar(50),
@@ -316,7 +316,7 @@ create function dbo.GetErpWarehouseIDName_new(@erp_warehouseid nvarchar(50), @wa
 begin return (select top 1 erp_warehousename from bd_erpstoreinfo where erp_warehouseid = @erp_warehouseid and erp_corp = @erp_corp) end;
 create function dbo.getisgreenhouse(@invcode nvarchar(50), @warehousecode nvarchar(50)) returns nvarchar(1) as
 begin return (select top 1 isnull(isgreenhouse, 'N') from BD_INVENTORY_PROPERTY where invcode = @invcode and warehousecode = @warehousecode) end;
--- == HTTP gateways and warehouse dashboards (J30, J31) ==
+-- == HTTP gateways and warehouse dashboards ==
 -- 仓库 (看板 flag 0)
 create table bd_warehouseinfo (
   warehousecode nvarchar(20),
@@ -448,7 +448,7 @@ create table board_humitureRate (
   monthall int
 );
 
--- == query templates (J32, WMSQueryTemplet.GetSysQuery) ==
+-- == query templates (WMSQueryTemplet.GetSysQuery) ==
 -- 查询模板主表: 每个菜单(MenuID)的模板(TempletID)
 create table Sys_Query (
   MenuID nvarchar(50),
@@ -665,7 +665,7 @@ create table sys_language (
   ID int identity(1,1),
   isflag nvarchar(10)
 );
--- == 移库与转货主 (J20 stock moves, J21 owner transfer) ==
+-- == 移库与转货主 (stock moves, owner transfer) ==
 -- 汇总控制锁 (lockcode 06: 移库补货任务汇总/启动)
 create table SM_HZLOCK (
   ID int identity(1,1) primary key,
@@ -982,7 +982,7 @@ insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_MoveTa
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_IsRunning','zh_cn','后台正在汇总,请稍后再试');
 
 create function dbo.getdatetime(@type varchar(10)) returns varchar(19) as begin return (case @type when 'date' then convert(varchar(10),getdate(),120) when 'time' then convert(varchar(8),getdate(),108) else convert(varchar(19),getdate(),120) end) end;
--- == 出库: 任务启动/回滚/回收/出库单/差异 (J06-J10) ==
+-- == 出库: 任务启动/回滚/回收/出库单/差异 ==
 -- 汇总控制锁: lockcode 01 任务启动, 02 出库回收, 03 生成出库单, 07 播种启动, 08 播种回收, 09 差异, 11 播种出库单, 13 任务回滚
 -- 业务策略 (strategycode -> strategytype)
 create table bd_customerinfo (
@@ -1713,7 +1713,7 @@ insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_H
 
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_TaskStatusNotRight','zh_cn','任务状态不合理,请刷新页面,重新操作');
 
--- == RF 拣选/播种/按单拣选/复核集货 (J11-J14) ==
+-- == RF 拣选/播种/按单拣选/复核集货 ==
 create table Sys_UserInfo (
   ID int identity(1,1),
   operatorcode nvarchar(50),
@@ -1847,7 +1847,7 @@ create function dbo.GetOrderCY(@ordercode nvarchar(50)) returns nvarchar(1) as b
 create function dbo.GetFinalBillCode(@type nvarchar(10), @warehousecode nvarchar(20)) returns nvarchar(50) as begin return (@type + @warehousecode + convert(varchar(8), getdate(), 112) + right('0000' + cast((select count(*) + 1 from wh_pool_orderCode where ordertype = @type and warehousecode = @warehousecode and orderdate = convert(varchar(10), getdate(), 120)) as varchar(10)), 4)) end;
 -- 货主条码解析: 返回 (flag, 条码@$@到期日yyyyMMdd@$@批号); 无货主解析规则时条码原样返回
 create function dbo.getOwner_analyzing(@ownercode nvarchar(50), @barcode nvarchar(200)) returns table as return (select '0' as flag, @barcode + '@$@@$@' as info);
--- == 出库: 订单接收、订单取消 (J03, J04) ==
+-- == 出库: 订单接收、订单取消 ==
 -- 汇总控制锁 (SetLock/GetLock, lockcode '12' 订单接收, '14' 订单取消, ...)
 -- 仓库策略 (GetSm_StrategyInfo*): strategycode 策略编号, strategytype 策略值
 -- 出库订单接收(ERP下发原单)
@@ -2585,7 +2585,7 @@ create function dbo.GetIsFHCY(@ordercode nvarchar(100)) returns nvarchar(10) as 
 create function dbo.getSO_PushOrderCode(@o_ordercode nvarchar(100)) returns nvarchar(100) as begin
   return (@o_ordercode + '-' + cast((select count(*) from so_order_h where o_ordercode = @o_ordercode) as nvarchar(10))) end;
 
--- == 出库: 订单分析、任务汇总 (J05) ==
+-- == 出库: 订单分析、任务汇总 ==
 -- 合单明细
 -- 合单单号流水
 create table so_orderpool_ordercode (
@@ -2823,7 +2823,7 @@ create table wh_pick_h (
   taskstatus nvarchar(100),
   gather_waveno nvarchar(100)
 );
--- == 盘点 (J22 stock-check tasks and settlement, J23 RF counting) ==
+-- == 盘点 (stock-check tasks and settlement, RF counting) ==
 create table QC_order_h (
   ID int identity(1,1) primary key,
   StockID int,
@@ -3294,7 +3294,7 @@ insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_Y
 
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Business_YOwnerDifferentNOwner','zh_cn','库位货主{0}与盘点货主{1}不一致');
 
--- == 补货 / 计费 / 绩效 (J24 J25 J26) ==
+-- == 补货 / 计费 / 绩效 ==
 -- 汇总控制锁 (HzTemplet.SetLock/GetLock): 每仓库每个 lockcode 一行, status Y 正在汇总 / N 空闲
 -- 仓库策略 (ownercode 空为仓库默认)
 -- 商品物流属性 (每仓库)
@@ -3551,7 +3551,7 @@ create table sm_performance (
 );
 insert into Sys_SysPoints(PointTitle,PointLanguage,pointinfo) values('Sys_WorkHZ_NoLock','zh_cn','缺少汇总控制状态sm_hzlock,请检查');
 
--- == 备份 / 表复制 / 质检 (J27 J28) ==
+-- == 备份 / 表复制 / 质检 ==
 -- 每日库存快照: wh_stock 的列加汇总日期
 create table wh_stock_everyday (
   ID int,
@@ -3676,7 +3676,7 @@ begin return (@storagecode) end;
 create function dbo.getMainUnit(@invcode nvarchar(50), @warehousecode nvarchar(20)) returns nvarchar(20) as
 begin return (select top 1 unitcode from bd_inventoryinfo where invcode = @invcode) end;
 
--- == 收货、入库单、上架、箱码扫描 (J15-J19) ==
+-- == 收货、入库单、上架、箱码扫描 ==
 -- 入库订单
 
 -- 汇总单与订单
@@ -4206,7 +4206,7 @@ create table wh_pick_noorder (
 );
 create function dbo.getInvGroup(@invcode nvarchar(100)) returns nvarchar(100) as begin return (select max(inventorygroup) from bd_inventoryinfo where invcode = @invcode) end;
 
--- == 标签补打、PDA 下拉列表 (J35, J36) ==
+-- == 标签补打、PDA 下拉列表 ==
 -- 成品类别 (GetCategory_CP): 类别编码与名称
 create table bd_category_CP (
   categorycode nvarchar(50),
@@ -4281,7 +4281,7 @@ TEXT 55 0 20 170 批次:' + @producenum + '
 BARCODE 128 1 1 60 20 210 ' + @producenum + '
 PRINT
 ') end;
--- == 移库与组套/按库存盘点 (J20, J23) ==
+-- == 移库与组套/按库存盘点 ==
 -- 周转工具名称 (wh_stock.containertype 存工具编码; 同 gettransfertool)
 create function dbo.getTransferToolName(@toolcode nvarchar(50)) returns nvarchar(100) as
 begin return (dbo.gettransfertool(@toolcode)) end;
@@ -4313,7 +4313,7 @@ returns table as return (
   select Invcode_c as invcode from v_BomInfo where Invcode_f = @invcode
 );
 
--- == 合单退货收货 (J15) ==
+-- == 合单退货收货 ==
 -- 商品的物流分类 (GetOrderInvInfo_TH_Union)
 create function dbo.Getlogiclass(@invcode nvarchar(50)) returns nvarchar(50) as begin return (select top 1 classcode from bd_logiclass_invcode where invcode = @invcode) end;
 -- 商品的收货比例 (GetOrderInvInfo_TH_Union)
@@ -4323,7 +4323,7 @@ create function dbo.getPoOrderSchedule_invcode_TH(@warehousecode nvarchar(50), @
 -- ERP仓库是否退货仓 (CheckStorageCode_TH)
 create function dbo.getIsTH(@erp_corp nvarchar(50), @erp_warehouseid nvarchar(50)) returns nvarchar(1) as begin return (select isnull(max(IsTH), 'N') from bd_erpstoreinfo where erp_corp = @erp_corp and erp_warehouseid = @erp_warehouseid) end;
 
--- == B2C 复核、发货 (J14) ==
+-- == B2C 复核、发货 ==
 -- 电子面单类型 (GetFHInfo_B2C)
 create table bd_epalletform (
   palletformcode nvarchar(50),
