@@ -37,7 +37,7 @@ namespace RF.ReceiptStorage
                          try
                          { 
 
-                             buf="select  status from  wh_receipt where ID='"+EscapeSqlText(ReceiptID)+"' ";
+                             buf="select  status from  wh_receipt where ID='"+SqlText(ReceiptID)+"' ";
                              string[,]kk = api._QueryData(buf, conn);
                              if (kk[0, 0] == "0")
                              {
@@ -45,16 +45,16 @@ namespace RF.ReceiptStorage
                                  if (st == "0")
                                  {
 
-                                     buf = "update wh_receipt set invcode='"+EscapeSqlText(invCode)+"',num='"+EscapeSqlText(num)+"',expirydate='" +
-                                         EscapeSqlText(expiryDate) + "',producedate='"+EscapeSqlText(produceDate)+"',operatorcode='"+EscapeSqlText(operatorCode)+"'   " +
-                                             ",ownercode='" + EscapeSqlText(ownercode) + "',erp_warehouseid='" + EscapeSqlText(erp_warehouseid) + "',erp_corp='" +
-                                                 EscapeSqlText(ownercode) + "',dodate=dbo.getdatetime('date'),dotime=dbo.getdatetime('time')" +
-                                                 ",inbatch=dbo.getdatetime('date')  ,producenum_in='" + EscapeSqlText(producenum_in) + "',producenum_pro='" +
-                                                 EscapeSqlText(producenum_pro) + "',producenum_supplier='" + EscapeSqlText(producenum_sp) + "',deptno='" + EscapeSqlText(deptno) +
-                                                 "',zrzxcode='" + EscapeSqlText(zrzxcode) + "',custcode_out='" + EscapeSqlText(custcode_out) + "',isgreenhouse='N'"+
-                                                 ",BoxRule='"+EscapeSqlText(BoxRule)+"',BoxCnt='"+EscapeSqlText(BoxCnt)+"',ErpReceiptType='"+ EscapeSqlText(ErpReceiptType) + "' "+
-                                                 ",YLLY='"+ EscapeSqlText(YLLY) + "',YLBZ='"+ EscapeSqlText(YLBZ) + "',YLPC='"+ YLPC.Replace("'", "''") + "' "+
-                                                 "where ID='" + EscapeSqlText(ReceiptID) 
+                                     buf = "update wh_receipt set invcode='"+SqlText(invCode)+"',num='"+SqlText(num)+"',expirydate='" +
+                                         SqlText(expiryDate) + "',producedate='"+SqlText(produceDate)+"',operatorcode='"+SqlText(operatorCode)+"'   " +
+                                             ",ownercode='" + SqlText(ownercode) + "',erp_warehouseid='" + SqlText(erp_warehouseid) + "',erp_corp='" +
+                                                 SqlText(ownercode) + "',dodate=dbo.getdatetime('date'),dotime=dbo.getdatetime('time')" +
+                                                 ",inbatch=dbo.getdatetime('date')  ,producenum_in='" + SqlText(producenum_in) + "',producenum_pro='" +
+                                                 SqlText(producenum_pro) + "',producenum_supplier='" + SqlText(producenum_sp) + "',deptno='" + SqlText(deptno) +
+                                                 "',zrzxcode='" + SqlText(zrzxcode) + "',custcode_out='" + SqlText(custcode_out) + "',isgreenhouse='N'"+
+                                                 ",BoxRule='"+SqlText(BoxRule)+"',BoxCnt='"+SqlText(BoxCnt)+"',ErpReceiptType='"+ SqlText(ErpReceiptType) + "' "+
+                                                 ",YLLY='"+ SqlText(YLLY) + "',YLBZ='"+ SqlText(YLBZ) + "',YLPC='"+ YLPC.Replace("'", "''") + "' "+
+                                                 "where ID='" + SqlText(ReceiptID) 
                                               +"'";
                                      conn.commandText = buf;
                                      conn.ExecuteScalar();                              
@@ -134,13 +134,13 @@ namespace RF.ReceiptStorage
             }
                 
             //判断商品提交数是否超过分配量
-            buf = "select ((select cast(isnull(sum(num),0) as float) from WH_RECEIPT Where warehousecode = a.warehouseCode and mergecode = '" + EscapeSqlText(mergeCode)
+            buf = "select ((select cast(isnull(sum(num),0) as float) from WH_RECEIPT Where warehousecode = a.warehouseCode and mergecode = '" + SqlText(mergeCode)
                 + "' and invcode = b.invcode and orderbid = b.id)+(select cast(isnull(sum(num),0) as float) from WH_RECEIPT_backup Where warehousecode = a.warehouseCode and mergecode = '" 
-                + EscapeSqlText(mergeCode) + "' and invcode = b.invcode and orderbid = b.id)) receiptnum,a.billtype,a.ordertype from PO_ORDER_H a,PO_ORDER_B b where a.ordercode = b.ordercode and b.invcode = '" + EscapeSqlText(invCode) + "' and a.warehousecode = '" 
-                + EscapeSqlText(warehouseCode) + "' and a.ordercode in (select ordercode from WH_MERGEBILL Where mergecode = '" + EscapeSqlText(mergeCode) + "')";
+                + SqlText(mergeCode) + "' and invcode = b.invcode and orderbid = b.id)) receiptnum,a.billtype,a.ordertype from PO_ORDER_H a,PO_ORDER_B b where a.ordercode = b.ordercode and b.invcode = '" + SqlText(invCode) + "' and a.warehousecode = '" 
+                + SqlText(warehouseCode) + "' and a.ordercode in (select ordercode from WH_MERGEBILL Where mergecode = '" + SqlText(mergeCode) + "')";
             if (ID != string.Empty)
             {
-                buf = buf + " and b.ID = '" + EscapeSqlText(ID) + "'";
+                buf = buf + " and b.ID = '" + SqlText(ID) + "'";
             }
             string[,] getReceiptNum = api._QueryData(buf, DBNo);
             //以下校验数据库操作正常
@@ -170,9 +170,9 @@ namespace RF.ReceiptStorage
             }
             //取得库位信息
             buf = "select top 1 storagecode,a.areacode,erp_warehouseid,storagetype from bd_storageinfo a,bd_erpstoretoarea b where " +
-                "a.warehousecode = b.warehousecode and a.areacode = b.areacode and storagecode ='" + EscapeSqlText(storageCode)
-                + "' and b.erp_corp='" + EscapeSqlText(erp_Corp) + "' and b.erp_warehouseid='" + EscapeSqlText(erp_warehouseId) + "' and a.warehousecode ='"
-                + EscapeSqlText(warehouseCode) + "'";
+                "a.warehousecode = b.warehousecode and a.areacode = b.areacode and storagecode ='" + SqlText(storageCode)
+                + "' and b.erp_corp='" + SqlText(erp_Corp) + "' and b.erp_warehouseid='" + SqlText(erp_warehouseId) + "' and a.warehousecode ='"
+                + SqlText(warehouseCode) + "'";
             string[,] getStorageInfo = api._QueryData(buf, DBNo);
             if (getStorageInfo[0, 0] == "1")
             {
@@ -201,13 +201,13 @@ namespace RF.ReceiptStorage
                             try
                             {
                                 string idbuf = "";
-                                string BOXSQL = " select id from WH_RECEIPT Where warehousecode = '" + EscapeSqlText(warehouseCode) + "' and mergecode = '" + EscapeSqlText(mergeCode)
-                             + "' and storagecode = '" + EscapeSqlText(storageCode) + "' and invcode = '" + EscapeSqlText(invCode) + "' and operatorcode='"
-                             + EscapeSqlText(operatorCode) +
+                                string BOXSQL = " select id from WH_RECEIPT Where warehousecode = '" + SqlText(warehouseCode) + "' and mergecode = '" + SqlText(mergeCode)
+                             + "' and storagecode = '" + SqlText(storageCode) + "' and invcode = '" + SqlText(invCode) + "' and operatorcode='"
+                             + SqlText(operatorCode) +
                              "' and isnull(producedate,'') = '"
-                             + EscapeSqlText(produceDate) + "'and isnull(expirydate,'') = '" + EscapeSqlText(expiryDate) + "' and isnull(producenum,'') = '" + EscapeSqlText(produceNum)
-                             + "' and ordertype = '" + EscapeSqlText(orderType) + "' and erp_warehouseid='" + EscapeSqlText(erp_warehouseId) + "' and isnull(producenum_in,'')='"
-                             + EscapeSqlText(producenum_in) + "' and isnull(producenum_pro,'')='" + EscapeSqlText(producenum_pro) + "' and isnull(producenum_supplier,'')='" + EscapeSqlText(producenum_sp) +
+                             + SqlText(produceDate) + "'and isnull(expirydate,'') = '" + SqlText(expiryDate) + "' and isnull(producenum,'') = '" + SqlText(produceNum)
+                             + "' and ordertype = '" + SqlText(orderType) + "' and erp_warehouseid='" + SqlText(erp_warehouseId) + "' and isnull(producenum_in,'')='"
+                             + SqlText(producenum_in) + "' and isnull(producenum_pro,'')='" + SqlText(producenum_pro) + "' and isnull(producenum_supplier,'')='" + SqlText(producenum_sp) +
                              "' and BoxRule=" + SqlNumberValue(BoxRule) + " and BoxCnt=" + SqlNumberValue(BoxCnt) +
                              " and status in('0','1') and warestatus ='2' and " + (ID == string.Empty ? "orderbid is null" : "orderbid = " + SqlNumberValue(ID));
                                 idbuf = BOXSQL;
@@ -233,12 +233,12 @@ namespace RF.ReceiptStorage
                                     + "warestatus,erp_warehouseid,erp_corp,receipttype,dodate,dotime,inbatch,storagecode,iscross,billtype,orderbid,"
                                     + "producenum_in,producenum_pro,producenum_supplier,BoxRule,BoxCnt)"
                                     + " values ('"
-                                    + EscapeSqlText(warehouseCode) + "','" + EscapeSqlText(mergeCode) + "','','" + EscapeSqlText(barCode) + "','" + EscapeSqlText(invCode) + "','" + EscapeSqlText(num) + "','" + EscapeSqlText(orderNum)
-                                    + "','" + EscapeSqlText(expiryDate) + "','" + EscapeSqlText(produceDate) + "','" + EscapeSqlText(produceNum) + "','" + EscapeSqlText(operatorCode) + "','0','" + EscapeSqlText(orderType)
-                                    + "','" + EscapeSqlText(erp_Corp) + "','2','" + EscapeSqlText(erp_warehouseId) + "','" + EscapeSqlText(erp_Corp)
+                                    + SqlText(warehouseCode) + "','" + SqlText(mergeCode) + "','','" + SqlText(barCode) + "','" + SqlText(invCode) + "','" + SqlText(num) + "','" + SqlText(orderNum)
+                                    + "','" + SqlText(expiryDate) + "','" + SqlText(produceDate) + "','" + SqlText(produceNum) + "','" + SqlText(operatorCode) + "','0','" + SqlText(orderType)
+                                    + "','" + SqlText(erp_Corp) + "','2','" + SqlText(erp_warehouseId) + "','" + SqlText(erp_Corp)
                                     + "','1',convert(varchar(10),getdate(),23),convert(varchar(10),getdate(),108),convert(varchar(10),getdate(),120),'"
-                                    + EscapeSqlText(storageCode) + "','Y','" + EscapeSqlText(areaCode) + "'," + SqlNumberValue(ID) + ",'" + EscapeSqlText(producenum_in) + "','" + EscapeSqlText(producenum_pro)
-                                    + "','" + EscapeSqlText(producenum_sp) + "'," + SqlNumberValue(BoxRule) + "," + SqlNumberValue(BoxCnt) + ")";
+                                    + SqlText(storageCode) + "','Y','" + SqlText(areaCode) + "'," + SqlNumberValue(ID) + ",'" + SqlText(producenum_in) + "','" + SqlText(producenum_pro)
+                                    + "','" + SqlText(producenum_sp) + "'," + SqlNumberValue(BoxRule) + "," + SqlNumberValue(BoxCnt) + ")";
 
                                     conn.ExecuteScalar();
                                 }
@@ -276,7 +276,7 @@ namespace RF.ReceiptStorage
         {
             string[] result = new string[2];
             string sqlCondition = " and invcode in (select invcode from WH_INSTOCK where warehousecode = '"
-                + EscapeSqlText(warehouseCode) + "' and palletcode = '" + EscapeSqlText(palletCode) + "')";
+                + SqlText(warehouseCode) + "' and palletcode = '" + SqlText(palletCode) + "')";
             string[,] resultInv = pb.GetInvcodeByBarcode(barcode,sqlCondition,DBNo);
             if (resultInv[0,0]== "0")
             {
@@ -326,11 +326,11 @@ namespace RF.ReceiptStorage
                 + ",a.ownercode,a.producenum_in,a.producenum_Pro,a.producenum_supplier,c.ctrdate,c.Isproducenum_in,c.Isproducenum_Pro,c.Isproducenum_Supplier "
                 + " from WH_INSTOCK a,BD_INVENTORYINFO b,BD_INVENTORY_PROPERTY c " +
                  " Where a.invcode = b.invcode and a.invcode = c.invcode and a.warehousecode = c.warehousecode and a.warehousecode = '"
-                + EscapeSqlText(warehouseCode) + "' and a.palletcode = '" + EscapeSqlText(palletCode) + "' and a.invcode = '" + EscapeSqlText(barcode)
+                + SqlText(warehouseCode) + "' and a.palletcode = '" + SqlText(palletCode) + "' and a.invcode = '" + SqlText(barcode)
                 + "' and a.status = '0'";
             if (ID != string.Empty)
             {
-                buf = buf + " and a.ID = '" + EscapeSqlText(ID) + "'";
+                buf = buf + " and a.ID = '" + SqlText(ID) + "'";
             }
             getInStock = api.QueryDataList(buf, DBNo);
             if (getInStock.Count == 1)
@@ -442,7 +442,7 @@ namespace RF.ReceiptStorage
                     return result;
                 }
                 //判断待上架信息是否已经被更新
-                string buf = "select id from WH_INSTOCK where id = '" + EscapeSqlText(id) +
+                string buf = "select id from WH_INSTOCK where id = '" + SqlText(id) +
                     "' and status = '0'";
                 string[,] checkInStockInfo = api._QueryData(buf, DBNo);
                 if (checkInStockInfo[0, 0] == "1")
@@ -462,31 +462,31 @@ namespace RF.ReceiptStorage
                 //修改整盘信息表的使用状态
                 if (storageType == ClsStatus.StorageType.type02)
                 {
-                    sqlL.Add("update BD_PALLETINFO set usestatus = '1' where palletcode = '" + EscapeSqlText(palletCode) + "'");
+                    sqlL.Add("update BD_PALLETINFO set usestatus = '1' where palletcode = '" + SqlText(palletCode) + "'");
                 }
                 else
                 {
                     sqlL.Add("update BD_PALLETINFO set usestatus = '0' from BD_PALLETINFO a where palletcode = '"
-                        + EscapeSqlText(palletCode) + "' and not exists (select palletcode from WH_INSTOCK where warehousecode = a.warehousecode and palletcode = a.palletcode and status = '0') ");
+                        + SqlText(palletCode) + "' and not exists (select palletcode from WH_INSTOCK where warehousecode = a.warehousecode and palletcode = a.palletcode and status = '0') ");
                 }
                 //累加待上架信息的已上架数量
                 sqlL.Add("update WH_INSTOCK set realnum = isnull(realnum,0) + " + num + ",bdotime = case when isnull(bdotime,'') = '' then convert(varchar(10),getdate(),108) else bdotime end,"
-                     + "operatorcode = '" + EscapeSqlText(operatorCode) + "' Where id = '" + EscapeSqlText(id) + "'");
+                     + "operatorcode = '" + SqlText(operatorCode) + "' Where id = '" + SqlText(id) + "'");
                 //上架明细
-                sqlL.Add("insert into wh_instock_detail(id,storagecode,invcode,num,operatorcode,dotime,dodate) values ('" + EscapeSqlText(id) + "','" + EscapeSqlText(newStorageCode) + "','" + EscapeSqlText(invCode) + "'," + num + ",'" + EscapeSqlText(operatorCode) +
+                sqlL.Add("insert into wh_instock_detail(id,storagecode,invcode,num,operatorcode,dotime,dodate) values ('" + SqlText(id) + "','" + SqlText(newStorageCode) + "','" + SqlText(invCode) + "'," + num + ",'" + SqlText(operatorCode) +
                     "',convert(varchar(8),getdate(),114),convert(varchar(10),getdate(),120))");
 
                 //全部上架后修改待上架信息状态为已经上架
-                sqlL.Add("update WH_INSTOCK set status = '1',edotime = convert(varchar(10),getdate(),108),operatorcode = '" + EscapeSqlText(operatorCode) + "' Where id = '" + EscapeSqlText(id) +
+                sqlL.Add("update WH_INSTOCK set status = '1',edotime = convert(varchar(10),getdate(),108),operatorcode = '" + SqlText(operatorCode) + "' Where id = '" + SqlText(id) +
                     "' and num = realnum");
 
 
                 //新增或修改库存 记账
-                buf = " select id from WH_STOCK where warehousecode = '" + EscapeSqlText(warehouseCode) + "' and invcode = '" + EscapeSqlText(invCode) +
-                          "' and storagecode = '" + EscapeSqlText(newStorageCode) + "' and isnull(palletcode,'') = '" + EscapeSqlText(palletCode) + "' and isnull(producedate,'') = '" + EscapeSqlText(produceDate)
-                          + "' and  isnull(expirydate,'') = '" + EscapeSqlText(expiryDate) + "' and  isnull(producenum,'') = '" + EscapeSqlText(produceNum) + "' and erp_warehouseid='" +
-                          EscapeSqlText(erp_warehouseId) + "' and isnull(producenum_in,'')='" + EscapeSqlText(producenum_in) + "' and isnull(producenum_pro,'')='" + EscapeSqlText(producenum_Pro) +
-                          "' and isnull(producenum_supplier,'')='" + EscapeSqlText(producenum_supplier) + "'";
+                buf = " select id from WH_STOCK where warehousecode = '" + SqlText(warehouseCode) + "' and invcode = '" + SqlText(invCode) +
+                          "' and storagecode = '" + SqlText(newStorageCode) + "' and isnull(palletcode,'') = '" + SqlText(palletCode) + "' and isnull(producedate,'') = '" + SqlText(produceDate)
+                          + "' and  isnull(expirydate,'') = '" + SqlText(expiryDate) + "' and  isnull(producenum,'') = '" + SqlText(produceNum) + "' and erp_warehouseid='" +
+                          SqlText(erp_warehouseId) + "' and isnull(producenum_in,'')='" + SqlText(producenum_in) + "' and isnull(producenum_pro,'')='" + SqlText(producenum_Pro) +
+                          "' and isnull(producenum_supplier,'')='" + SqlText(producenum_supplier) + "'";
                 string[,] checkStock1 = api._QueryData(buf, DBNo);
                 if (checkStock1[0, 0] == "0")
                 {
@@ -500,10 +500,10 @@ namespace RF.ReceiptStorage
                     sqlL.Add(" insert into WH_STOCK(ownercode,warehousecode,storagecode,palletcode,storagetype,inbatch,"
                         + "invcode,num,tasknum,package,qualitydaynum,producedate,expirydate,producenum,freezestatus,"
                             + "areacode,erp_warehouseid,producenum_in,producenum_pro,producenum_supplier) select ownercode,"
-                            + "warehousecode,'" + EscapeSqlText(newStorageCode) + "','" + EscapeSqlText(palletCode) + "',dbo.GetStorageType_New('" + EscapeSqlText(newStorageCode) + "'),inbatch,invcode,"
-                            + num + ",0,'" + EscapeSqlText(package) + "',qualitydaynum,producedate,expirydate,producenum,"
-                            + isFreezeStatus + ",'" + EscapeSqlText(areaCode) + "','" + EscapeSqlText(erp_warehouseId) + "',producenum_in,producenum_pro,producenum_supplier"
-                            + " from WH_INSTOCK where id = '" + EscapeSqlText(id) + "'");
+                            + "warehousecode,'" + SqlText(newStorageCode) + "','" + SqlText(palletCode) + "',dbo.GetStorageType_New('" + SqlText(newStorageCode) + "'),inbatch,invcode,"
+                            + num + ",0,'" + SqlText(package) + "',qualitydaynum,producedate,expirydate,producenum,"
+                            + isFreezeStatus + ",'" + SqlText(areaCode) + "','" + SqlText(erp_warehouseId) + "',producenum_in,producenum_pro,producenum_supplier"
+                            + " from WH_INSTOCK where id = '" + SqlText(id) + "'");
                     //添加库存变更 记账
                     sqlL.Add(pf.GetStockChangeSQL(num, id, ("(select max(ID) from wh_stock)"), WmsTools.OrderStatus.ClsStatus.TaskBillType.receiptStorage,
                         "1"));
@@ -529,11 +529,6 @@ namespace RF.ReceiptStorage
                 }
                 return result;
             }
-        }
-
-        private static string EscapeSqlText(string value)
-        {
-            return value == null ? value : value.Replace("'", "''");
         }
     }
 }

@@ -34,8 +34,8 @@ namespace RF.ReceiptStorage
                 return returnValue;
             }
             string rawWarehouseCode = warehouseCode;
-            warehouseCode = EscapeSqlText_THUnion(warehouseCode);
-            mergeCode = EscapeSqlText_THUnion(mergeCode);
+            warehouseCode = SqlText(warehouseCode);
+            mergeCode = SqlText(mergeCode);
             string sql = " select invname,invcode,dbo.getjian(cast(cast(num as decimal(15,2)) as float),dbo.GetPackage(invcode)) as package,cast(isnull(num,0) as float) as num from ( "
                        + " select invcode,invname,dbo.getPoOrderSchedule_invcode_TH('" + warehouseCode + "','" + mergeCode + "',invcode) as num from  po_order_h a,po_order_b b where a.ordercode=b.ordercode and  "
                        + " exists (select ordercode from  wh_mergebill where mergecode='" + mergeCode + "' and ordercode=b.ordercode) and a.warehousecode='" + warehouseCode + "' group by invcode,invname) aaa "
@@ -100,7 +100,7 @@ namespace RF.ReceiptStorage
                     {
                         try
                         {
-                            sql = "update WH_RECEIPT set status = '-',ConfirmMan='" + EscapeSqlText_THUnion(operatorCode) + "',ConfirmDate=convert(varchar(10),getdate(),120),ConfirmTime=convert(varchar(10),getdate(),114) "
+                            sql = "update WH_RECEIPT set status = '-',ConfirmMan='" + SqlText(operatorCode) + "',ConfirmDate=convert(varchar(10),getdate(),120),ConfirmTime=convert(varchar(10),getdate(),114) "
                                 + " Where warehousecode = '" + warehouseCode + "' and mergecode = '" + mergeCode + "' and status = '0'";
 
                             com.commandText = sql;
@@ -228,7 +228,7 @@ namespace RF.ReceiptStorage
                             }
 
                             #region 收货单状态，更新为完成
-                            sql = "update WH_RECEIPT set status = '2',ConfirmMan='" + EscapeSqlText_THUnion(operatorCode) + "',ConfirmDate=convert(varchar(10),getdate(),120),ConfirmTime=convert(varchar(10),getdate(),114) "
+                            sql = "update WH_RECEIPT set status = '2',ConfirmMan='" + SqlText(operatorCode) + "',ConfirmDate=convert(varchar(10),getdate(),120),ConfirmTime=convert(varchar(10),getdate(),114) "
                                 + " Where warehousecode = '" + warehouseCode + "' and mergecode = '" + mergeCode + "' and status = '-'";
 
 							com.commandText = sql;
@@ -325,11 +325,6 @@ namespace RF.ReceiptStorage
             }
             return returnValue;
 
-        }
-
-        private static string EscapeSqlText_THUnion(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
         }
         #endregion
 

@@ -172,39 +172,39 @@ namespace WMSService.HZ.出库.任务汇总
 
 
                 //对本次操作的条件进行预处理
-                string strWhere = " and a.warehouseCode ='" + Q(p_warehousecode) + "' and a.ownerCode ='" + Q(p_ownercode) + "' ";
+                string strWhere = " and a.warehouseCode ='" + SqlValue(p_warehousecode) + "' and a.ownerCode ='" + SqlValue(p_ownercode) + "' ";
 
                 if (p_custcode.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.custCode = '" + Q(p_custcode) + "' ";
+                    strWhere = strWhere + " and a.custCode = '" + SqlValue(p_custcode) + "' ";
                 }
                 if (p_groupcode.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.custCode in(select custCode from bd_grouptocust where groupcode ='" + Q(p_groupcode) + "') ";
+                    strWhere = strWhere + " and a.custCode in(select custCode from bd_grouptocust where groupcode ='" + SqlValue(p_groupcode) + "') ";
                 }
                 if (p_ordercode.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.ordercode = '" + Q(p_ordercode) + "' ";
+                    strWhere = strWhere + " and a.ordercode = '" + SqlValue(p_ordercode) + "' ";
                 }
                 if (p_orderdate.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.orderdate = '" + Q(p_orderdate) + "' ";
+                    strWhere = strWhere + " and a.orderdate = '" + SqlValue(p_orderdate) + "' ";
                 }
                 if (p_weekday.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.custCode in(select custCode from bd_grouptocust aa,bd_groupweek bb where aa.groupcode = bb.groupcode and  daynum ='" + Q(p_weekday) + "' )";
+                    strWhere = strWhere + " and a.custCode in(select custCode from bd_grouptocust aa,bd_groupweek bb where aa.groupcode = bb.groupcode and  daynum ='" + SqlValue(p_weekday) + "' )";
                 }
                 if (p_prearrivaldate.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.prearrivaldate = '" + Q(p_prearrivaldate) + "' ";
+                    strWhere = strWhere + " and a.prearrivaldate = '" + SqlValue(p_prearrivaldate) + "' ";
                 }
                 if (p_billtype.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.billtype = '" + Q(p_billtype) + "' ";
+                    strWhere = strWhere + " and a.billtype = '" + SqlValue(p_billtype) + "' ";
                 }
                 if (p_isurgent.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.isurgent = '" + Q(p_isurgent) + "' ";
+                    strWhere = strWhere + " and a.isurgent = '" + SqlValue(p_isurgent) + "' ";
                 }
 
                 if (p_strtype.Trim().Length == 0)
@@ -214,21 +214,21 @@ namespace WMSService.HZ.出库.任务汇总
 
                 if (p_strtype.Trim() == "1")
                 {
-                    strWhere = strWhere + " and a.custCode in ('" + QList(p_strinfo) + "')";
+                    strWhere = strWhere + " and a.custCode in ('" + SqlList(p_strinfo) + "')";
                 }
 
                 if (p_strtype.Trim() == "2")
                 {
-                    strWhere = strWhere + " and a.ordercode in ('" + QList(p_strinfo) + "')";
+                    strWhere = strWhere + " and a.ordercode in ('" + SqlList(p_strinfo) + "')";
                 }
 
                 if (p_strtype.Trim() == "3")
                 {
-                    strWhere = strWhere + " and a.custCode in ( select custCode from bd_grouptocust where warehouseCode = '" + Q(p_warehousecode) + "' and  groupcode in('" + QList(p_strinfo) + "'))";
+                    strWhere = strWhere + " and a.custCode in ( select custCode from bd_grouptocust where warehouseCode = '" + SqlValue(p_warehousecode) + "' and  groupcode in('" + SqlList(p_strinfo) + "'))";
                 }
                 if (p_strtype.Trim() == "4")
                 {
-                    strWhere = strWhere + " and a.shopid in ('" + QList(p_strinfo) + "')";
+                    strWhere = strWhere + " and a.shopid in ('" + SqlList(p_strinfo) + "')";
                 }
                 strWhere += p_sqlwhere.Trim();
                 if (p_rehztype.Trim().Length == 0)
@@ -822,14 +822,14 @@ namespace WMSService.HZ.出库.任务汇总
         }
 
 
-        private string Q(string v)
+        private string SqlValue(string v)
         {
             return v == null ? v : v.Replace("'", "''");
         }
 
-        private string QList(string v)
+        private string SqlList(string v)
         {
-            return v == null ? v : string.Join("','", v.Split(new string[] { "','" }, StringSplitOptions.None).Select(Q).ToArray());
+            return v == null ? v : string.Join("','", v.Split(new string[] { "','" }, StringSplitOptions.None).Select(SqlValue).ToArray());
         }
 
         //拣选波波次号为波次号插入系统日期
