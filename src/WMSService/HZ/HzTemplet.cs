@@ -216,9 +216,26 @@ namespace WMSService.HZ
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        private static string SqlEscape(string value)
+        protected static string SqlEscape(string value)
         {
             return value == null ? null : value.Replace("'", "''");
+        }
+
+        /// <summary>
+        /// 转义以','分隔的SQL列表中的单引号
+        /// </summary>
+        protected static string SqlList(string value)
+        {
+            if (value == null)
+            {
+                return value;
+            }
+            string[] parts = value.Split(new string[] { "','" }, StringSplitOptions.None);
+            for (int i = 0; i < parts.Length; i++)
+            {
+                parts[i] = SqlEscape(parts[i]);
+            }
+            return string.Join("','", parts);
         }
 
         //锁表

@@ -200,7 +200,7 @@ namespace WMSService.HZ.出库.任务汇总
                 #endregion
 
                 #region 数据筛选
-                string strinfo = string.Join("','", Array.ConvertAll((p_strinfo ?? "").Split(new[] { "','" }, StringSplitOptions.None), s => s.Replace("'", "''")));
+                string strinfo = SqlList(p_strinfo);
 
                 if (p_strtype.Trim().Length == 0)
                 {

@@ -172,39 +172,39 @@ namespace WMSService.HZ.出库.任务汇总
 
 
                 //对本次操作的条件进行预处理
-                string strWhere = " and a.warehouseCode ='" + SqlValue(p_warehousecode) + "' and a.ownerCode ='" + SqlValue(p_ownercode) + "' ";
+                string strWhere = " and a.warehouseCode ='" + SqlEscape(p_warehousecode) + "' and a.ownerCode ='" + SqlEscape(p_ownercode) + "' ";
 
                 if (p_custcode.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.custCode = '" + SqlValue(p_custcode) + "' ";
+                    strWhere = strWhere + " and a.custCode = '" + SqlEscape(p_custcode) + "' ";
                 }
                 if (p_groupcode.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.custCode in(select custCode from bd_grouptocust where groupcode ='" + SqlValue(p_groupcode) + "') ";
+                    strWhere = strWhere + " and a.custCode in(select custCode from bd_grouptocust where groupcode ='" + SqlEscape(p_groupcode) + "') ";
                 }
                 if (p_ordercode.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.ordercode = '" + SqlValue(p_ordercode) + "' ";
+                    strWhere = strWhere + " and a.ordercode = '" + SqlEscape(p_ordercode) + "' ";
                 }
                 if (p_orderdate.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.orderdate = '" + SqlValue(p_orderdate) + "' ";
+                    strWhere = strWhere + " and a.orderdate = '" + SqlEscape(p_orderdate) + "' ";
                 }
                 if (p_weekday.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.custCode in(select custCode from bd_grouptocust aa,bd_groupweek bb where aa.groupcode = bb.groupcode and  daynum ='" + SqlValue(p_weekday) + "' )";
+                    strWhere = strWhere + " and a.custCode in(select custCode from bd_grouptocust aa,bd_groupweek bb where aa.groupcode = bb.groupcode and  daynum ='" + SqlEscape(p_weekday) + "' )";
                 }
                 if (p_prearrivaldate.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.prearrivaldate = '" + SqlValue(p_prearrivaldate) + "' ";
+                    strWhere = strWhere + " and a.prearrivaldate = '" + SqlEscape(p_prearrivaldate) + "' ";
                 }
                 if (p_billtype.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.billtype = '" + SqlValue(p_billtype) + "' ";
+                    strWhere = strWhere + " and a.billtype = '" + SqlEscape(p_billtype) + "' ";
                 }
                 if (p_isurgent.Trim().Length > 0)
                 {
-                    strWhere = strWhere + " and a.isurgent = '" + SqlValue(p_isurgent) + "' ";
+                    strWhere = strWhere + " and a.isurgent = '" + SqlEscape(p_isurgent) + "' ";
                 }
 
                 if (p_strtype.Trim().Length == 0)
@@ -224,7 +224,7 @@ namespace WMSService.HZ.出库.任务汇总
 
                 if (p_strtype.Trim() == "3")
                 {
-                    strWhere = strWhere + " and a.custCode in ( select custCode from bd_grouptocust where warehouseCode = '" + SqlValue(p_warehousecode) + "' and  groupcode in('" + SqlList(p_strinfo) + "'))";
+                    strWhere = strWhere + " and a.custCode in ( select custCode from bd_grouptocust where warehouseCode = '" + SqlEscape(p_warehousecode) + "' and  groupcode in('" + SqlList(p_strinfo) + "'))";
                 }
                 if (p_strtype.Trim() == "4")
                 {
@@ -580,7 +580,7 @@ namespace WMSService.HZ.出库.任务汇总
                                         if (freezenum_res[0, 0] == "0")
                                         {
                                             string freezenum_str = freezenum_res[1, 0];
-                                            decimal freezenum_tem = _pf.IsNumber(freezenum_str) ? decimal.Parse(freezenum_str) : decimal.Parse("0");
+                                            decimal freezenum_tem = _pf.IsNumber(freezenum_str) ? decimal.Parse(freezenum_str) : 0;
                                             if (needpack > freezenum_tem - freezenum)
                                             {
                                                 needpack = freezenum_tem - freezenum;
@@ -821,16 +821,6 @@ namespace WMSService.HZ.出库.任务汇总
             return res;
         }
 
-
-        private string SqlValue(string v)
-        {
-            return v == null ? v : v.Replace("'", "''");
-        }
-
-        private string SqlList(string v)
-        {
-            return v == null ? v : string.Join("','", v.Split(new string[] { "','" }, StringSplitOptions.None).Select(SqlValue).ToArray());
-        }
 
         //拣选波波次号为波次号插入系统日期
         public string[] GetGather_Waveno(string DBNo)

@@ -183,7 +183,7 @@ namespace WMSService.HZ.出库.任务汇总
                         {
                             sql = sql + " and so_orderpoolbz_h.cdate = '" + p_orderdate.Replace("'", "''") + "' ";
                         }
-                        sql = sql + " and so_orderpoolbz_h.hdcode in ('" + string.Join("','", Array.ConvertAll((p_strinfo ?? "").Split(new[] { "','" }, StringSplitOptions.None), s => s.Replace("'", "''"))) + "')";
+                        sql = sql + " and so_orderpoolbz_h.hdcode in ('" + SqlList(p_strinfo) + "')";
 
                         sql += p_sqlwhere.Trim();
 

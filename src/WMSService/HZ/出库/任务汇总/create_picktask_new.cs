@@ -1518,23 +1518,6 @@ namespace WMSService.HZ.出库.任务汇总
             return value == null ? value : value.Replace("'", "''");
         }
 
-        /// <summary>
-        /// 转义以','分隔的SQL列表中的单引号
-        /// </summary>
-        private static string SqlList(string value)
-        {
-            if (value == null)
-            {
-                return value;
-            }
-            string[] parts = value.Split(new string[] { "','" }, StringSplitOptions.None);
-            for (int i = 0; i < parts.Length; i++)
-            {
-                parts[i] = SqlValue(parts[i]);
-            }
-            return string.Join("','", parts);
-        }
-
         #region 获取下一阶段单号
         /// <summary>
         /// 获取汇总时的出库单波次号
