@@ -240,8 +240,8 @@ namespace WMSService.HZ.库位分配
                                             string bindtype = "N";
                                             cmd.BeginTraction();
                                             cmd.commandText = "insert into WH_INSTOCK (receiptid,warehouseCode,palletcode,storagecode,storagetype,invCode,num,mergecode,dodate,operatorcode,Status,producenum,producedate,expirydate,qualitydaynum,ordertype,ownerCode,tmppalletcode,checkcyflag,receiptdate,receipttime,receipttype,erp_corp,erp_warehouseid,inbatch,producenum_in,producenum_Pro,producenum_Supplier) " +
-                                            "values (" + _id + ",'" + warehouseCode + "','" + EscapeQuote(_palletcode) + "','','','" + EscapeQuote(_invCode) + "','" + EscapeQuote(_num) + "','" + EscapeQuote(mergecode) + "','" + EscapeQuote(_dodate) + "','" + EscapeQuote(_operatorcode) + "','" + ispiece + "','" +
-                                                EscapeQuote(_producenum) + "','" + EscapeQuote(_producedate) + "','" + EscapeQuote(_expirydate) + "'," + (_qualitydaynum == string.Empty ? "null" : _qualitydaynum) + ",'" + EscapeQuote(_ordertype) + "','" + ownerCode + "','" + EscapeQuote(_tmppalletcode) + "','" + bindtype + "','" + EscapeQuote(_dodate) + "','" + EscapeQuote(_dotime) + "','" + EscapeQuote(_receipttype) + "','" + EscapeQuote(_erp_corp) + "','" + EscapeQuote(_erp_warehouseid) + "','" + EscapeQuote(_inbatch) + "','" + EscapeQuote(_producenum_in) + "','" + EscapeQuote(_producenum_Pro) + "','" + EscapeQuote(_producenum_Supplier) + "')";
+                                            "values (" + _id + ",'" + warehouseCode + "','" + SqlEscape(_palletcode) + "','','','" + SqlEscape(_invCode) + "','" + SqlEscape(_num) + "','" + SqlEscape(mergecode) + "','" + SqlEscape(_dodate) + "','" + SqlEscape(_operatorcode) + "','" + ispiece + "','" +
+                                                SqlEscape(_producenum) + "','" + SqlEscape(_producedate) + "','" + SqlEscape(_expirydate) + "'," + (_qualitydaynum == string.Empty ? "null" : _qualitydaynum) + ",'" + SqlEscape(_ordertype) + "','" + ownerCode + "','" + SqlEscape(_tmppalletcode) + "','" + bindtype + "','" + SqlEscape(_dodate) + "','" + SqlEscape(_dotime) + "','" + SqlEscape(_receipttype) + "','" + SqlEscape(_erp_corp) + "','" + SqlEscape(_erp_warehouseid) + "','" + SqlEscape(_inbatch) + "','" + SqlEscape(_producenum_in) + "','" + SqlEscape(_producenum_Pro) + "','" + SqlEscape(_producenum_Supplier) + "')";
                                             cmd.ExecuteScalar();
 
                                             cmd.commandText = "update WH_RECEIPT set warestatus = '2' where id = " + _id;
@@ -263,8 +263,8 @@ namespace WMSService.HZ.库位分配
                                                 bindtype = "N";
                                                 cmd.BeginTraction();
                                                 cmd.commandText = "insert into WH_INSTOCK (receiptid,warehouseCode,palletcode,storagecode,storagetype,invCode,num,mergecode,dodate,operatorcode,Status,producenum,producedate,expirydate,qualitydaynum,ordertype,ownerCode,tmppalletcode,checkcyflag,receiptdate,receipttime,receipttype,erp_corp,erp_warehouseid,inbatch,producenum_in,producenum_Pro,producenum_Supplier) " +
-                                                "values (" + _id + ",'" + warehouseCode + "','" + EscapeQuote(_palletcode) + "','" + arr[1] + "','" + arr[2] + "','" + EscapeQuote(_invCode) + "','" + EscapeQuote(_num) + "','" + EscapeQuote(mergecode) + "','" + EscapeQuote(_dodate) + "','" + EscapeQuote(_operatorcode) + "','" + ispiece + "','" +
-                                                    EscapeQuote(_producenum) + "','" + EscapeQuote(_producedate) + "','" + EscapeQuote(_expirydate) + "'," + (_qualitydaynum == string.Empty ? "null" : _qualitydaynum) + ",'" + EscapeQuote(_ordertype) + "','" + ownerCode + "','" + EscapeQuote(_tmppalletcode) + "','" + bindtype + "','" + EscapeQuote(_dodate) + "','" + EscapeQuote(_dotime) + "','" + EscapeQuote(_receipttype) + "','" + EscapeQuote(_erp_corp) + "','" + EscapeQuote(_erp_warehouseid) + "','" + EscapeQuote(_inbatch) + "','" + EscapeQuote(_producenum_in) + "','" + EscapeQuote(_producenum_Pro) + "','" + EscapeQuote(_producenum_Supplier) + "')";
+                                                "values (" + _id + ",'" + warehouseCode + "','" + SqlEscape(_palletcode) + "','" + arr[1] + "','" + arr[2] + "','" + SqlEscape(_invCode) + "','" + SqlEscape(_num) + "','" + SqlEscape(mergecode) + "','" + SqlEscape(_dodate) + "','" + SqlEscape(_operatorcode) + "','" + ispiece + "','" +
+                                                    SqlEscape(_producenum) + "','" + SqlEscape(_producedate) + "','" + SqlEscape(_expirydate) + "'," + (_qualitydaynum == string.Empty ? "null" : _qualitydaynum) + ",'" + SqlEscape(_ordertype) + "','" + ownerCode + "','" + SqlEscape(_tmppalletcode) + "','" + bindtype + "','" + SqlEscape(_dodate) + "','" + SqlEscape(_dotime) + "','" + SqlEscape(_receipttype) + "','" + SqlEscape(_erp_corp) + "','" + SqlEscape(_erp_warehouseid) + "','" + SqlEscape(_inbatch) + "','" + SqlEscape(_producenum_in) + "','" + SqlEscape(_producenum_Pro) + "','" + SqlEscape(_producenum_Supplier) + "')";
                                                 cmd.ExecuteScalar();
 
                                                 cmd.commandText = "update WH_RECEIPT set warestatus = '2' where id = " + _id;
@@ -340,11 +340,6 @@ namespace WMSService.HZ.库位分配
         private static bool ContainsQuote(string value)
         {
             return value != null && value.IndexOf('\'') >= 0;
-        }
-
-        private static string EscapeQuote(string value)
-        {
-            return value == null ? value : value.Replace("'", "''");
         }
 
         /// <summary>

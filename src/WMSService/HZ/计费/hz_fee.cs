@@ -10,10 +10,6 @@ namespace WMSService.HZ.计费
   public  class hz_fee: HzTemplet 
     {
         string FileName = "hz_fee.cs";
-        private static string EscapeSql(string s)
-        {
-            return s == null ? s : s.Replace("'", "''");
-        }
         #region 仓储费用汇总
 
 
@@ -75,9 +71,9 @@ namespace WMSService.HZ.计费
                 {
                     return results;
                 }
-                p_ownercode = EscapeSql(p_ownercode);
-                p_yr = EscapeSql(p_yr);
-                p_mth = EscapeSql(p_mth);
+                p_ownercode = SqlEscape(p_ownercode);
+                p_yr = SqlEscape(p_yr);
+                p_mth = SqlEscape(p_mth);
                 //生成汇总账单前，先检测待汇总月份是否已存在审核的账单，如果存在，则不允许操作
                 SQL = "select id from bd_owner_extotal where warehousecode='" + p_warehousecode + "' and ownercode='" + p_ownercode + "' and yr='" + p_yr + "' and mth='" + p_mth + "' and isnull(checkflag,'N')='Y'";
                 string[,] infocheck = _WMSService._QueryData(SQL, DBNo);
@@ -299,7 +295,7 @@ namespace WMSService.HZ.计费
                 string ownercode = "";
                 if (p_ownercode.Trim().Length > 0)
                 {
-                    ownercode = " and ownercode ='" + EscapeSql(p_ownercode) + "'";
+                    ownercode = " and ownercode ='" + SqlEscape(p_ownercode) + "'";
                 }
                 SQL = "select id from bd_owner_perdaytotal where warehousecode ='" + p_warehousecode + "' and dt = '" + p_dt + "'" + ownercode;
                 string[,] info = _WMSService._QueryData(SQL, DBNo);
@@ -1051,10 +1047,10 @@ namespace WMSService.HZ.计费
                 }
                 string ownercode = "";
                 string ownercode1 = "";
-                p_ownercode = EscapeSql(p_ownercode);
-                p_invcode = EscapeSql(p_invcode);
-                p_dt_b = EscapeSql(p_dt_b);
-                p_dt_e = EscapeSql(p_dt_e);
+                p_ownercode = SqlEscape(p_ownercode);
+                p_invcode = SqlEscape(p_invcode);
+                p_dt_b = SqlEscape(p_dt_b);
+                p_dt_e = SqlEscape(p_dt_e);
            
                 if (p_ownercode.Trim().Length > 0)
                 {
@@ -1220,9 +1216,9 @@ namespace WMSService.HZ.计费
             string Islock = "N";
             string adjustmonth = p_yr;//调整期月
             string adjustyear = p_mth;//调整期年
-            string Bdate = EscapeSql(p_BDate);//开始日期
-            string Edate = EscapeSql(p_EDate);//截止日期
-            p_ownercode = EscapeSql(p_ownercode);
+            string Bdate = SqlEscape(p_BDate);//开始日期
+            string Edate = SqlEscape(p_EDate);//截止日期
+            p_ownercode = SqlEscape(p_ownercode);
             lockNum = "20";
             try
             {
