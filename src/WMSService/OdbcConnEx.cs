@@ -6,7 +6,8 @@ using System.Data.Odbc;
 namespace WMSService
 {
     /// <summary>
-    /// Each instance holds one connection, one transaction and one reused command. Dispose does
+    /// Each instance holds one connection, one transaction and one reused command (a statement
+    /// with parameters gets a command of its own in the same transaction). Dispose does
     /// nothing, so the caller still owns the connection and must commit or roll back.
     /// </summary>
     public class OdbcConnEx:IDisposable 
@@ -77,6 +78,24 @@ namespace WMSService
             BeginTraction();
             odbcCommand.CommandText = commandText;
             odbcCommand.ExecuteNonQuery();
+        }
+
+        /// <summary>
+        /// 执行带参数(?)的Sql
+        /// </summary>
+        public void ExecuteNonQuery(string sqltxt, params object[] values)
+        {
+            BeginTraction();
+            using (OdbcCommand cmd = odbcConnection.CreateCommand())
+            {
+                cmd.Transaction = odbcTrainsaction;
+                cmd.CommandText = sqltxt;
+                foreach (object value in values)
+                {
+                    cmd.Parameters.AddWithValue("?", value ?? DBNull.Value);
+                }
+                cmd.ExecuteNonQuery();
+            }
         }
         
            

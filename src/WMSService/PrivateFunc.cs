@@ -279,9 +279,8 @@ namespace WMSService
         /// <returns></returns>
         public string AutoCompletion(string str,int length,string completionStr)
         {
-            // The loop starts at 1, so it pads to length-1 characters. When called with str.Length
-            // it adds nothing.
-            for (int i = 1; i < length - str.Length; i++)
+            // Pads on the left up to length characters. When called with str.Length it adds nothing.
+            for (int i = str.Length; i < length; i++)
             {
                 str = completionStr + str;
             }

@@ -35,8 +35,7 @@ namespace WMSService
         {
             // successflag[0] is "1" for a business stop, with the reason code in [1] (1 unknown
             // courier, 2 already rechecked, 3 cancelled and intercepted, 4 nothing left to ship, 5
-            // pick shortage), and is "-1" with a message on error. On full success the array is
-            // returned with no value set in [0].
+            // pick shortage), is "-1" with a message on error, and is "0" on full success.
             string[] successflag = new string[3];
             string sql = String.Empty;
             string ordercodetem = String.Empty;
@@ -47,6 +46,7 @@ namespace WMSService
 
             // Every value pasted into SQL is escaped first. deliverycode is used only in the first
             // query.
+            string rawPickcode = pickcode, rawUserID = userID;
             warehouseCode = EscapeSqlLiteral(warehouseCode);
             pickcode = EscapeSqlLiteral(pickcode);
             deliverycode = EscapeSqlLiteral(deliverycode);
@@ -342,6 +342,10 @@ namespace WMSService
                             accessDB.commandText = sql;
                             accessDB.ExecuteScalar();
 
+                            //记录订单已复核
+                            sql = "insert into WH_RECHECKTASK_B2C_Order(pickcode,ordercode,status,dodate,dotime,doman) values(?,?,'1',dbo.getdatetime('date'),dbo.getdatetime('time'),?)";
+                            accessDB.ExecuteNonQuery(sql, rawPickcode, returnedOrdercode, rawUserID);
+
                             //检查该波次是否还有未复核的订单
                             sql = "select ordercode from so_order_h where hdcode='" + pickcode + "' and not exists (select ordercode from WH_RECHECKTASK_B2C_Order where ordercode=so_order_h.ordercode )";
                             dt = accessDB.QueryData(sql);
@@ -362,13 +366,13 @@ namespace WMSService
                                 accessDB.commandText = sql;
                                 accessDB.ExecuteScalar();
                                 //将需要盘点的生成盘点单
-                                sql = " insert into wh_diff (rwflwid,rwtype,storagecode,invcode ,num,producenum  ,producedate,expirydate ,DODATE ,DOTIME,STAT ,warehousecode,ownercode,zrman,producenum_in,producenum_Pro,producenum_supplier,erp_warehouseid) SELECT cast(ID as varchar(20) ),'2','',invcode,sum(picknum-isnull(fhnum,0)),'','','',dbo.getdatetime('date'),dbo.getdatetime('time'),'1',warehousecode,ownercode,'" + userID + "','','','',erp_warehouseid  FROM wh_pick where pickcode='" + pickcode + "' and cyflag = 'Y' and  warehousecode = '" + warehouseCode + "'  group by invcode,warehousecode,ownercode,erp_warehouseid";
+                                sql = " insert into wh_diff (rwflwid,rwtype,storagecode,invcode ,num,producenum  ,producedate,expirydate ,DODATE ,DOTIME,STAT ,warehousecode,ownercode,zrman,producenum_in,producenum_Pro,producenum_supplier,erp_warehouseid) SELECT cast(ID as varchar(20) ),'2','',invcode,sum(picknum-isnull(fhnum,0)),'','','',dbo.getdatetime('date'),dbo.getdatetime('time'),'1',warehousecode,ownercode,'" + userID + "','','','',erp_warehouseid  FROM wh_pick where pickcode='" + pickcode + "' and cyflag = 'Y' and  warehousecode = '" + warehouseCode + "'  group by invcode,warehousecode,ownercode,erp_warehouseid,ID";
                                 accessDB.commandText = sql;
                                 accessDB.ExecuteScalar();
                                 //添加入库任务派发
                                 sql = "insert into WH_INSTOCK (wh_check_diff_flwid,warehouseCode,storagecode,storagetype,invCode,num,dodate, Status,producenum,producedate,expirydate,qualitydaynum,receipttype,ownerCode,palletcode,checkcyflag,erp_corp,erp_warehouseid, inbatch,producenum_in,producenum_Pro,producenum_supplier) " +
                                 " SELECT cast(ID as varchar(20) ),warehousecode,'','',invcode,sum(picknum-isnull(fhnum,0)),dbo.getdatetime('date'), '0','','','',(select top 1 qualitydaynum from bd_inventoryinfo where invcode = wh_pick.invcode),'f',ownercode,(select top 1 palletcode from bd_diff_palletinfo " +
-                                " where warehousecode = '" + warehouseCode + "'),'Y',ownercode,erp_warehouseid, dbo.getdatetime('date'),'','','' FROM wh_pick where pickcode='" + pickcode + "' and cyflag = 'Y' and  warehousecode = '" + warehouseCode + "'  group by invcode,warehousecode,ownercode,erp_warehouseid";
+                                " where warehousecode = '" + warehouseCode + "'),'Y',ownercode,erp_warehouseid, dbo.getdatetime('date'),'','','' FROM wh_pick where pickcode='" + pickcode + "' and cyflag = 'Y' and  warehousecode = '" + warehouseCode + "'  group by invcode,warehousecode,ownercode,erp_warehouseid,ID";
                                 accessDB.commandText = sql;
                                 accessDB.ExecuteScalar();
                                 //拣选单已完成
@@ -390,6 +394,7 @@ namespace WMSService
                                 // order's bookings are committed and the wave stays open.
                                 accessDB.Commit();
                             }
+                            successflag[0] = "0";
                         }
                         catch (Exception ex)
                         {
@@ -491,13 +496,13 @@ namespace WMSService
                                 accessDB.commandText = sql;
                                 accessDB.ExecuteScalar();
                                 //将需要盘点的生成盘点单
-                                sql = " insert into wh_diff (rwflwid,rwtype,storagecode,invcode ,num,producenum  ,producedate,expirydate ,DODATE ,DOTIME,STAT ,warehousecode,ownercode,zrman,producenum_in,producenum_Pro,producenum_supplier,erp_warehouseid) SELECT cast(ID as varchar(20) ),'2','',invcode,sum(picknum-isnull(fhnum,0)),'','','',dbo.getdatetime('date'),dbo.getdatetime('time'),'1',warehousecode,ownercode,'" + userID + "','','','',erp_warehouseid  FROM wh_pick where pickcode='" + pickcode + "' and cyflag = 'Y' and  warehousecode = '" + warehouseCode + "'  group by invcode,warehousecode,ownercode,erp_warehouseid";
+                                sql = " insert into wh_diff (rwflwid,rwtype,storagecode,invcode ,num,producenum  ,producedate,expirydate ,DODATE ,DOTIME,STAT ,warehousecode,ownercode,zrman,producenum_in,producenum_Pro,producenum_supplier,erp_warehouseid) SELECT cast(ID as varchar(20) ),'2','',invcode,sum(picknum-isnull(fhnum,0)),'','','',dbo.getdatetime('date'),dbo.getdatetime('time'),'1',warehousecode,ownercode,'" + userID + "','','','',erp_warehouseid  FROM wh_pick where pickcode='" + pickcode + "' and cyflag = 'Y' and  warehousecode = '" + warehouseCode + "'  group by invcode,warehousecode,ownercode,erp_warehouseid,ID";
                                 accessDB.commandText = sql;
                                 accessDB.ExecuteScalar();
                                 //添加入库任务派发
                                 sql = "insert into WH_INSTOCK (wh_check_diff_flwid,warehouseCode,storagecode,storagetype,invCode,num,dodate, Status,producenum,producedate,expirydate,qualitydaynum,receipttype,ownerCode,palletcode,checkcyflag,erp_corp,erp_warehouseid, inbatch,producenum_in,producenum_Pro,producenum_supplier) " +
                                 " SELECT cast(ID as varchar(20) ),warehousecode,'','',invcode,sum(picknum-isnull(fhnum,0)),dbo.getdatetime('date'), '0','','','',(select top 1 qualitydaynum from bd_inventoryinfo where invcode = wh_pick.invcode),'f',ownercode,(select top 1 palletcode from bd_diff_palletinfo " +
-                                " where warehousecode = '" + warehouseCode + "'),'Y',ownercode,erp_warehouseid, dbo.getdatetime('date'),'','','' FROM wh_pick where pickcode='" + pickcode + "' and cyflag = 'Y' and  warehousecode = '" + warehouseCode + "'  group by invcode,warehousecode,ownercode,erp_warehouseid";
+                                " where warehousecode = '" + warehouseCode + "'),'Y',ownercode,erp_warehouseid, dbo.getdatetime('date'),'','','' FROM wh_pick where pickcode='" + pickcode + "' and cyflag = 'Y' and  warehousecode = '" + warehouseCode + "'  group by invcode,warehousecode,ownercode,erp_warehouseid,ID";
                                 accessDB.commandText = sql;
                                 accessDB.ExecuteScalar();
                                 //拣选单已完成

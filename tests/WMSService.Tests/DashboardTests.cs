@@ -16,7 +16,7 @@ namespace WMSService.Tests
             "insert into board_warehouseinfo values('01',3,4,7,10),('01',1,1,7,5)",
             "insert into board_storerate values('01',10,5,4,1,0,0)",
             "insert into board_stocklist values('01','一号仓','A区',5,10,2,'2026-12-01'),('01','一号仓','B区',6,10,2,'2026-12-01')",
-            "insert into board_checkstock values('01',2026,4,2,10,3,30)",
+            "insert into board_checkstock values('01',2026,4,2,10,3,30),('01',2026,7,0,0,10,100),('01',2026,10,0,0,1,0)",
             "insert into board_dzstocklist values('01','一号仓','牛奶',12,30)",
             "insert into board_dzinfo values('01','一号仓',0.5)",
             "insert into board_dzlist values('01',1,2,3,4)",
@@ -64,6 +64,8 @@ namespace WMSService.Tests
             Assert.Equal(2, Board("3&num=5")["lists"].Count());
             Assert.Equal("80", (string)Board("4A&year=2026&month=4")["lists"][0]["dayrate"]);
             Assert.Equal("90", (string)Board("4B&year=2026&jd=2")["lists"][0]["dayrate"]);
+            Assert.Equal("90", (string)Board("4B&year=2026&jd=3")["lists"][0]["dayrate"]);
+            Assert.Equal("100", (string)Board("4B&year=2026&jd=4")["lists"][0]["dayrate"]);
             Assert.Equal("30", (string)Board("5")["lists"][0]["dzday"]);
             Assert.Equal("[\"一号仓\"]", (string)Board("6")["lbname"]);
             Assert.Equal("3", (string)Board("7")["ybsku"]);

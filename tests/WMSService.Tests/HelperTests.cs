@@ -32,5 +32,11 @@ namespace WMSService.Tests
             Assert.Equal("", rows.GetDataList(2));
             Assert.Equal("", new Dictionary<string, string> { { "a", "1" } }.GetValue("A"));
         }
+
+        [Fact]
+        public void PrivateFuncPadsToTheFullLength()
+        {
+            Assert.Equal("0001", new PrivateFunc().AutoCompletion("1", 4, "0"));
+        }
     }
 }

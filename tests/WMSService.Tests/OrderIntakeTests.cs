@@ -46,6 +46,13 @@ namespace WMSService.Tests
         {
             Assert.Equal(new[] { "1", "缺少订单接收的汇总控制状态sm_hzlock--12,请检查" },
                 Service.Call("Order_Receive", "p_warehousecode", "WR0", "DBNo", "0", "Language", "zh_cn"));
+            // a warehouse code with an apostrophe names no lock row either
+            Assert.Equal(new[] { "1", "缺少订单接收的汇总控制状态sm_hzlock--12,请检查" },
+                Service.Call("Order_Receive", "p_warehousecode", "WR'0", "DBNo", "0", "Language", "zh_cn"));
+            Assert.Equal(new[] { "1", "缺少订单接收的汇总控制状态sm_hzlock--12,请检查" },
+                Service.Call("So_Receive_New", "p_warehousecode", "WR'0", "DBNo", "0", "Language", "zh_cn"));
+            Assert.Equal(new[] { "1", "缺少入库订单接收的汇总控制状态sm_hzlock,请检查" },
+                Service.Call("Po_Receive", "p_warehousecode", "WR'0", "DBNo", "0", "Language", "zh_cn"));
 
             Master("WR2");
             SoReceive("WR2", "WR2-SO1", "1", "WR2X");
@@ -109,6 +116,14 @@ namespace WMSService.Tests
             Assert.Equal("0", Service.Call("Order_Cancel", "ordercode", "WR5-SO1", "warehousecode", "WR5", "userID", "U1", "DBNo", "0")[0]);
             Assert.Equal(new[] { "WR5-01|1|WR5I|3.0000|0" }, Service.Sql("select storagecode+'|'+storagetype+'|'+invcode+'|'+cast(num as nvarchar(20))+'|'+status from wh_instock_CancelFinal where ordercode='WR5-SO1'"));
             Assert.Equal(new[] { "0", "0" }, Service.Sql("select count(*) from so_order_h where ordercode='WR5-SO1' union all select count(*) from wh_short_pick where ordercode='WR5-SO1'"));
+
+            // a sale (2) with a shipment record goes on to the flag checks and, when none is set, is cancelled and logged with its type and ERP id
+            Service.Sql("insert into so_order_h(warehousecode,ordercode,billtype,erp_orderid,ustatus) values ('WR5','WR5-SO3','2','E''3','2'),('WR5','WR5-SO4','2','E4','2');"
+                + "insert into so_final_h(warehousecode,ordercode,status,incarflag) values ('WR5','WR5-SO3','0',null),('WR5','WR5-SO4','0','Y')");
+            Assert.Equal(new[] { "1", "订单已确认装车，不能撤销" }, Service.Call("Order_Cancel", "ordercode", "WR5-SO4", "warehousecode", "WR5", "userID", "U1", "DBNo", "0"));
+            Assert.Equal("0", Service.Call("Order_Cancel", "ordercode", "WR5-SO3", "warehousecode", "WR5", "userID", "U1", "DBNo", "0")[0]);
+            Assert.Equal(new[] { "0" }, Service.Sql("select count(*) from so_final_h where ordercode='WR5-SO3'"));
+            Assert.Equal(new[] { "2|E'3" }, Service.Sql("select billtype+'|'+erp_orderid from so_order_cancelLog where ordercode='WR5-SO3'"));
         }
     }
 }

@@ -190,6 +190,10 @@ namespace WMSService.Tests
                 "insert into bd_palletinfo(warehousecode,palletcode,usestatus) values('J7H','TP7H','1')",
                 "insert into so_order_h(ordercode,warehousecode,ustatus) values('SO7H','J7H','H')",
                 "insert into wh_pickbz_b(pickcode,ordercode,warehousecode,invcode,ordernum,outnum,clflag,orderstatus,outtype,hdcodeb_id) values('B7H','SO7H','J7H','I1',5,0,'N','0','2',79)");
+            // zeroed sowing details: only J7H's are closed, and J7P's order and task codes do not hold them back
+            Sql("insert into wh_pickbz_b(pickcode,ordercode,warehousecode,invcode,ordernum,outnum,clflag,orderstatus) values('B7Q','SO7Q','J7H','I1',5,0,'Y','0'),('B7S','SO7S','J7H','I1',5,0,'Y','0')",
+                "insert into wh_pickbz_b(pickcode,ordercode,warehousecode,invcode,ordernum,outnum,clflag,orderstatus) values('B7P','SO7P','J7P','I1',5,0,'Y','0'),('B7P','SO7Q','J7P','I1',5,1,'Y','0')",
+                "insert into wh_pickbz_h(pickcode,warehouseCode,invCode,tasknum,picknum,taskstatus,clflag) values('B7S','J7P','I1',5,0,'3','Y')");
             string[] call = { "p_warehousecode", "J7H", "DBNo", "0", "Language", "zh_cn" };
 
             Assert.Equal(new[] { "1", "未设定策略055,请检查" }, Service.Call("HZ_CollectPickTask_BZ", call));
@@ -200,6 +204,9 @@ namespace WMSService.Tests
             Assert.Equal("5", Service.Sql("select taskstatus from wh_pickbz_h where pickcode='B7H'").Single());
             Assert.Equal("0", Service.Sql("select usestatus from bd_palletinfo where palletcode='TP7H'").Single());
             Assert.Equal("L|L", Service.Sql("select b.orderstatus+'|'+h.ustatus from wh_pickbz_b b, so_order_h h where b.ordercode=h.ordercode and h.ordercode='SO7H'").Single());
+            Assert.Equal(new[] { "J7H|SO7Q|5", "J7H|SO7S|5", "J7P|SO7P|0", "J7P|SO7Q|0" },
+                Service.Sql("select warehousecode+'|'+ordercode+'|'+orderstatus from wh_pickbz_b where clflag='Y' and warehousecode in ('J7H','J7P') order by warehousecode,ordercode").ToArray());
+            Assert.Equal(new[] { "1", "缺少播种出库回收的汇总控制状态sm_hzlock--08,请检查" }, Service.Call("HZ_CollectPickTask_BZ", "p_warehousecode", "J7'H", "DBNo", "0", "Language", "zh_cn"));
         }
 
         [Fact]
@@ -253,10 +260,12 @@ namespace WMSService.Tests
         {
             Sql("insert into so_order_h(ordercode,warehousecode,hstatus,ustatus) values('SO7L','J7L','N','1')",
                 "insert into so_order_h(ordercode,warehousecode,hstatus,ustatus) values('SO7M','J7L','Y','1')",
-                "insert into so_order_h(ordercode,warehousecode,hstatus,ustatus) values('SO7L','J7O','N','1')");
+                "insert into so_order_h(ordercode,warehousecode,hstatus,ustatus) values('SO7L','J7O','N','1')",
+                "insert into so_order_h(ordercode,warehousecode,hstatus,ustatus) values('SO7N','J7L','N','2')");
             Assert.Equal(new[] { "0", "取消订单成功" }, Service.Call("create_uptask_diff_bz", "p_warehousecode", "J7L", "p_ownercode", "", "p_ordercode", "SO7L", "p_operatorcode", "U7", "DBNo", "0"));
             Assert.Equal(new[] { "J7L|X", "J7O|1" }, Service.Sql("select warehousecode+'|'+ustatus from so_order_h where ordercode='SO7L' order by warehousecode").ToArray());
             Assert.Equal(new[] { "-1", "单据SO7M已汇总，请核实" }, Service.Call("create_uptask_diff_bz", "p_warehousecode", "J7L", "p_ownercode", "", "p_ordercode", "SO7M", "p_operatorcode", "U7", "DBNo", "0"));
+            Assert.Equal(new[] { "-1", "单据SO7N当前状态不能取消，请核实" }, Service.Call("create_uptask_diff_bz", "p_warehousecode", "J7L", "p_ownercode", "", "p_ordercode", "SO7N", "p_operatorcode", "U7", "DBNo", "0"));
             Assert.Equal(new[] { "-1", "单据NO7未找到，请核实" }, Service.Call("create_uptask_diff_bz", "p_warehousecode", "J7L", "p_ownercode", "", "p_ordercode", "NO7", "p_operatorcode", "U7", "DBNo", "0"));
         }
     }

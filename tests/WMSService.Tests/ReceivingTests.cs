@@ -119,6 +119,9 @@ namespace WMSService.Tests
             Assert.Equal("3", Service.Sql("select orderstatus from po_order_h where ordercode='PO17a'")[0]);
             Assert.Equal("2", Service.Sql("select status from wh_receipt where mergecode='M17a'")[0]);
             Assert.Equal(new[] { "1", "货主号不能为空" }, Service.Call("generation_po_final", "warehouseCode", "W09", "ownerCode", "", "DBNo", "0"));
+            // codes with an apostrophe: an owner with nothing to bill, a warehouse with no lock row
+            Assert.Equal(new[] { "0", "汇总成功" }, Service.Call("generation_po_final", "warehouseCode", "W09", "ownerCode", "O17'a", "DBNo", "0"));
+            Assert.Equal(new[] { "1", "缺少入库单生成的汇总控制状态sm_hzlock--04,请检查" }, Service.Call("generation_po_final", "warehouseCode", "W'09", "ownerCode", "O17a", "DBNo", "0"));
         }
 
         [Fact]
@@ -210,6 +213,41 @@ namespace WMSService.Tests
             Assert.Equal("0", (string)Newtonsoft.Json.Linq.JObject.Parse(Service.Post("/WMSService/HttpRequest/RequestService.aspx", review))["code"]);
             Assert.Equal("该订单不存在待复核信息", (string)Newtonsoft.Json.Linq.JObject.Parse(Service.Post("/WMSService/HttpRequest/RequestService.aspx", review))["msg"]);
             Assert.Equal(new[] { "5.0000" }, Service.Sql("select num from wh_stock where invcode='I16a'").ToArray());
+        }
+
+        [Fact]
+        public void ReceiptWithBatchTakesMergeAndItemCodesWithAnApostrophe()
+        {
+            string line = Order("15f");
+            Service.Sql("update wh_mergebill set mergecode='M15''f' where mergecode='M15f';"
+                + "update po_order_b set invcode='I15''f' where invcode='I15f'; update bd_inventoryinfo set invcode='I15''f' where invcode='I15f';"
+                + "update bd_inventory_property set invcode='I15''f' where invcode='I15f'");
+            string[] fields = { "warehouseCode", "W09", "storageCode", "L15f0010011", "receiptType", "1", "mergeCode", "M15'f", "invCode", "I15'f",
+                "produceDate", "", "produceNum", "", "expiryDate", "", "orderType", "P", "cl057", "", "num", "4", "customerCode", "O15f",
+                "overchargeNum", "0", "orderNum", "10", "erp_Corp", "O15f", "erp_warehouseId", "E9", "barCode", "I15f", "operatorCode", "u15f",
+                "ID", line, "package", "1", "qualityDayNum", "0", "DBNo", "0", "Language", "zh_cn", "producenum_in", "", "producenum_pro", "",
+                "producenum_sp", "", "data", "", "data_names", "", "IsProducenum", "Y", "dhdate", System.DateTime.Today.ToString("yyyy-MM-dd"), "producenum_new", "" };
+            string[] first = Service.Call("CommitReceipt_2096", fields);
+            Assert.Equal("0", first[0]);
+            Assert.Equal("M15'f", Service.Sql("select ordercode from wh_producenuminfo_2096 where producenum='" + first[1] + "'")[0]);
+
+            // the same batch again adds to the receipt line
+            fields[13] = first[1];
+            fields[57] = "N";
+            Assert.Equal("0", Service.Call("CommitReceipt_2096", fields)[0]);
+            Assert.Equal(new[] { "I15'f|8.0000" }, Service.Sql("select invcode+'|'+cast(num as nvarchar(20)) from wh_receipt where mergecode='M15''f'").ToArray());
+        }
+
+        [Fact]
+        public void ApplyAbcTakesTheHandSetClassOfOneItemThenOfAll()
+        {
+            Service.Sql("insert into bd_inventory_property(warehousecode,invcode,abcdefinition) values ('W18A','I18''a','C'),('W18A','I18b','C');"
+                + "insert into abc_byhand(warehousecode,invcode,abctype) values ('W18A','I18''a','A'),('W18A','I18b','B')");
+            Assert.Equal("0", Service.Call("Apply_ABC_One", "warehousecode", "W18A", "invcode", "I18'a", "DoMan", "u18", "DBNo", "0")[0]);
+            Assert.Equal(new[] { "I18'a|A", "I18b|C" }, Service.Sql("select invcode+'|'+abcdefinition from bd_inventory_property where warehousecode='W18A' order by invcode").ToArray());
+            Assert.Equal(new[] { "I18'a|C|u18" }, Service.Sql("select invcode+'|'+abctype+'|'+doman from abc_apply_log where warehousecode='W18A'").ToArray());
+            Assert.Equal("0", Service.Call("Apply_ABC_ALL", "warehousecode", "W18A", "DoMan", "u18", "DBNo", "0")[0]);
+            Assert.Equal("B", Service.Sql("select abcdefinition from bd_inventory_property where invcode='I18b'")[0]);
         }
 
         [Fact]

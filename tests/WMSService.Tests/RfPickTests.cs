@@ -1,4 +1,5 @@
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace WMSService.Tests
@@ -278,6 +279,28 @@ namespace WMSService.Tests
             Assert.Equal(7, decimal.Parse(One("select outnum from so_order_b where ID=" + orderb)));
             Assert.Equal(7, decimal.Parse(One("select picknum from so_orderpool_b where ID=" + poolb)));
             Assert.Equal("2|5", One("select h.ustatus+'|'+p.taskstatus from so_order_h h, wh_pick p where h.ordercode=p.yordercode and h.ordercode='SO7X'"));
+        }
+
+        [Fact]
+        public void B2CRecheck_RecordsEachOrderAndClosesTheWaveAfterItsLast()
+        {
+            Sql("insert into so_order_h(ordercode,warehousecode,hdcode,ustatus) values('B7O1','J7B','B7W','2'),('B7O2','J7B','B7W','2')",
+                "insert into so_order_b(ordercode,invcode,unitcode,rprice,ordernum,outnum,erp_warehouseid,erp_corp) values('B7O1','I7B','EA',1,2,0,'E1','C1'),('B7O2','I7B','EA',1,2,0,'E1','C1')",
+                "insert into wh_deliveryExpress(warehousecode,ordercode,LogisticCode) values('J7B','B7O1','B7D1'),('J7B','B7O2','B7D2')",
+                "insert into so_orderpool_h(hdcode,warehousecode,ustatus) values('B7W','J7B','2')",
+                "insert into bd_diff_palletinfo(warehousecode,palletcode) values('J7B','TP7D')",
+                "insert into wh_pick(pickcode,warehouseCode,ownerCode,invCode,tasknum,picknum,fhnum,taskstatus,erp_warehouseid,erp_corp) values('B7W','J7B','O7','I7B',5,5,0,'3','E1','C1')");
+            string[] recheck = { "method", "CommitReCheck_B2C", "warehouseCode", "J7B", "pickcode", "B7W", "deliverycode", "B7D1", "userID", "J7BU1", "DBNo", "0" };
+            var first = JObject.Parse(Service.Post("/WMSService/HttpRequest/RequestService.aspx", recheck));
+            Assert.Equal("0", (string)first["code"]);
+            Assert.Equal("3", One("select taskstatus from wh_pick where pickcode='B7W'"));
+            var again = JObject.Parse(Service.Post("/WMSService/HttpRequest/RequestService.aspx", recheck));
+            Assert.Equal("1|2", (string)again["code"] + "|" + (string)again["msg"]);
+            recheck[7] = "B7D2";
+            Assert.Equal("0", (string)JObject.Parse(Service.Post("/WMSService/HttpRequest/RequestService.aspx", recheck))["code"]);
+            Assert.Equal("5|3", One("select p.taskstatus+'|'+h.ustatus from wh_pick p, so_orderpool_h h where p.pickcode=h.hdcode and h.hdcode='B7W'"));
+            Assert.Equal(1, decimal.Parse(One("select num from wh_diff where warehousecode='J7B'")));
+            Assert.Equal("TP7D", One("select palletcode from wh_instock where warehousecode='J7B'"));
         }
     }
 }

@@ -46,9 +46,9 @@ namespace WMSService.Tests
                 "producenum_supplier", "", "erp_warehouseid", inv == "" ? "" : "E1");
         }
 
-        static string[] Bill(string method, string wh, string order)
+        static string[] Bill(string method, string wh, string order, string maker = "u1")
         {
-            return Service.Call(method, new[] { "p_warehousecode", wh, "p_ordercode", order, "p_makercode", "u1" }.Concat(Lang).ToArray());
+            return Service.Call(method, new[] { "p_warehousecode", wh, "p_ordercode", order, "p_makercode", maker }.Concat(Lang).ToArray());
         }
 
         static string One(string sql)
@@ -72,9 +72,13 @@ namespace WMSService.Tests
             Assert.Equal("0", Service.Call("ConfirmCheckTask", "warehouseCode", "K1", "groupCode", group, "DBNo", "0")[0]);
             Assert.Equal("0", Service.Call("ConfirmCheckTaskFinal", "warehouseCode", "K1", "groupCode", group, "DBNo", "0")[0]);
             Assert.Equal("0", Bill("Create_CheckedDifference_Standard", "K1", order)[0]);
-            Assert.Equal("0", Bill("Create_PreCheckDock", "K1", order)[0]);
+            // an order code with an apostrophe names no counted order
+            Assert.Equal(new[] { "1", "该单号未生成盘点差异,请检查" }, Bill("Create_PreCheckDock", "K1", "K1'1"));
+            Assert.Equal("0", Bill("Create_PreCheckDock", "K1", order, "O'1")[0]);
             Assert.Equal("0", Bill("Create_CheckStock", "K1", order)[0]);
-            Assert.Equal("0", Bill("Create_CheckDock", "K1", order)[0]);
+            Assert.Equal("0", Bill("Create_CheckDock", "K1", order, "O'1")[0]);
+            Assert.Equal("O'1 O'1", One("select approvalcode+' '+auditorcode from wh_stock_checkbill_h where ordercode='" + order + "'"));
+            Assert.Equal("O'1", One("select doman from wh_stock_checkdock_h where ordercode='" + order + "'"));
 
             Assert.Equal(new[] { "K1AA00100201 8.0000 0", "K1AA00100301 0.0000 0" },
                 Service.Sql("select storagecode+' '+cast(num as varchar(20))+' '+freezestatus from wh_stock where warehousecode='K1' order by storagecode"));
@@ -147,6 +151,7 @@ namespace WMSService.Tests
             Assert.Equal("5.0000", One("select num from wh_stock where id=" + stockId));
             Assert.Equal("2.0000", One("select cynum from wh_stock_checkdock_b_bom where billcode='K4B1'"));
             Assert.Equal(new[] { "1", "该盘点任务单已全部生成库存，无需确认差异" }, Service.Call("Confirm_CY", "warehousecode", "K4", "ordercode", "K4B1", "userID", "u1", "DBNo", "0"));
+            Assert.Equal(new[] { "1", "盘点单K4'1不存在未确认的差异" }, Service.Call("Confirm_CY", "warehousecode", "K4", "ordercode", "K4'1", "userID", "u1", "DBNo", "0"));
 
             // a kit (invcode_f) whose parts were not counted alike is not confirmed
             Service.Sql("insert into bd_inventoryinfo (invcode,invname,package) values ('K4KIT','套装',1);"
@@ -155,6 +160,17 @@ namespace WMSService.Tests
                 + " values ('K4','K4O','K4B2','K4AA00100201','K4I',6," + stockId + ",'K4BOM','K4KIT','2')");
             Assert.Equal(new[] { "1", "盘点单K4B2中以下产品不齐套：套装" }, Service.Call("CheckDifference_SH", "p_warehousecode", "K4", "p_ordercode", "K4B2",
                 "p_makercode", "u1", "remark", "r", "DBNo", "0", "Language", "zh_cn"));
+        }
+
+        [Fact]
+        public void ADifferenceWithoutItsErpCompanyIsNotSummarised()
+        {
+            Seed("K8", ("K8AA00100201", 4));
+            Service.Sql("insert into wh_stock_checktask (warehousecode,ownercode,ordercode,groupcode,areacode,storagecode,status,billtype,checktype,makercode) values ('K8','K8O','K8D1','00000008','A1','K8AA00100201','2','0','2','u1');"
+                + "insert into wh_stock_checkvouch (warehousecode,ownercode,ordercode,groupcode,areacode,storagecode,invcode,num,status) values ('K8','K8O','K8D1','00000008','A1','K8AA00100201','K8I',3,'2');"
+                + "insert into wh_stock_checkdifference (warehousecode,ordercode,storagecode,invcode,ynum,num,cynum,cytype,erp_corp,erp_warehouseid) values ('K8','K8D1','K8AA00100201','K8I',4,3,-1,'0','','E1')");
+            Assert.Equal(new[] { "1", "盘点差异中有缺失ERP库区信息的明细,请检查" }, Bill("Create_PreCheckDock", "K8", "K8D1"));
+            Assert.Equal("0", One("select count(*) from wh_stock_checkbill_b where ordercode='K8D1'"));
         }
 
         [Fact]

@@ -114,8 +114,8 @@ namespace RF.ReceiptStorage
             //@istodo=1,允许分步式收货和快速收货同时通用
             //@istodo=0,分步式收货和快速收货只能单种模式使用,有快速收货就不能使用分步式收货
             //@istodo=2,分步式收货和快速收货只能单种模式使用,有分步式收货时就不能使用快速收货
-            sql = "select dbo.CheckReceiptType('" + mergeCode + "','Y','" + cl098 + "')";
-            result = api._QueryData(sql, DBNo);
+            sql = "select dbo.CheckReceiptType(?,'Y',?)";
+            result = api._QueryData(sql, DBNo, mergeCode, cl098);
             if (result[0, 0] == "0")
             {
                 //验证通过(根据自己的规则)(收货单关联单号查询,控制快速收货只能是白单(没有拆单过的单据))
@@ -137,14 +137,16 @@ namespace RF.ReceiptStorage
             #endregion
             #region 计算收货+收货备份数量是否超过订单数量
             //获取所有当前拆单对应的原单 收货数量
-            sql = "select ((select cast(isnull(sum(num),0) as float) from WH_RECEIPT Where warehousecode = a.warehouseCode and mergecode = '" + mergeCode + "' and invcode = b.invcode and orderbid = b.id)" +
-                "+(select cast(isnull(sum(num),0) as float) from WH_RECEIPT_backup Where warehousecode = a.warehouseCode and mergecode = '" + mergeCode + "' and invcode = b.invcode and orderbid = b.id))" +
-                " receiptnum,a.billtype,a.ordertype from PO_ORDER_H a,PO_ORDER_B b where a.ordercode = b.ordercode and b.invcode = '" + invCode + "' and a.warehousecode = '" + warehouseCode + "' and a.ordercode in (select ordercode from WH_MERGEBILL Where mergecode = '" + mergeCode + "')";
+            sql = "select ((select cast(isnull(sum(num),0) as float) from WH_RECEIPT Where warehousecode = a.warehouseCode and mergecode = ? and invcode = b.invcode and orderbid = b.id)" +
+                "+(select cast(isnull(sum(num),0) as float) from WH_RECEIPT_backup Where warehousecode = a.warehouseCode and mergecode = ? and invcode = b.invcode and orderbid = b.id))" +
+                " receiptnum,a.billtype,a.ordertype from PO_ORDER_H a,PO_ORDER_B b where a.ordercode = b.ordercode and b.invcode = ? and a.warehousecode = ? and a.ordercode in (select ordercode from WH_MERGEBILL Where mergecode = ?)";
+            List<object> values = new List<object> { mergeCode, mergeCode, invCode, warehouseCode, mergeCode };
             if (ID != string.Empty)
             {
-                sql += " and b.ID = " + ID;
+                sql += " and b.ID = ?";
+                values.Add(ID);
             }
-            result = api._QueryData(sql, DBNo);
+            result = api._QueryData(sql, DBNo, values.ToArray());
             if (result[0, 0] == "0")
             {
                 if (decimal.Parse(num) + decimal.Parse(result[1, 0]) > decimal.Parse(overchargeNum) + decimal.Parse(orderNum))
@@ -209,18 +211,18 @@ namespace RF.ReceiptStorage
             }
             //判断订单是否指定了批次先
             string producenum_pro_temp = string.Empty;
-            sql = "select isnull(producenum,'') from po_order_b where id=" + ID;
-            result = api._QueryData(sql, DBNo);
+            sql = "select isnull(producenum,'') from po_order_b where id=?";
+            result = api._QueryData(sql, DBNo, ID);
             if (result[0, 0] == "0")
             {
                 if (result[1, 0] == "")
                 {
                     //没指定生产批次就自动生成
                     sql = "DECLARE @result_errno int, @result varchar(4096)" +
-                  " EXEC	[dbo].[CreateUnCode_RK_2096] @invcode = NULL,@custcode=N'" + customerCode + "',@ordercode=N'" + mergeCode + "', @operatorcode = N'" + operatorCode + "',@dhdate=N'" + dhdate + "'" +
+                  " EXEC	[dbo].[CreateUnCode_RK_2096] @invcode = NULL,@custcode=?,@ordercode=?, @operatorcode = ?,@dhdate=?" +
                   ", @result_errno = @result_errno OUTPUT, @result = @result OUTPUT " +
                   "SELECT	@result_errno as N'@result_errno', @result as N'@result' ";
-                    result = api._QueryData(sql, DBNo);
+                    result = api._QueryData(sql, DBNo, customerCode, mergeCode, operatorCode, dhdate);
                     if (result[0, 0] == "0")
                     {
                         if (result[1, 0] == "0")
@@ -275,13 +277,13 @@ namespace RF.ReceiptStorage
                 produceNum = producenum_pro_temp;
             }
             #region 修改库存
-            sql = "select id from wh_stock where warehousecode  = '" + warehouseCode + "'" +
-                    "  and storagecode  = '" + erp_stotoarea_outofstock + "' and invcode= '" + invCode + "' and isnull(producedate,'') ='" + produceDate + "'" +
-                     " and isnull(expirydate,'') = '" + expiryDate + "' and isnull(producenum,'') ='" + produceNum + "'" +
-                     " and isnull(producenum_in,'')='" + producenum_in + "'" +
-                     " and isnull(producenum_pro,'')='" + producenum_pro + "'" +
-                     " and isnull(producenum_supplier,'')='" + producenum_sp + "'";
-            result = api._QueryData(sql, DBNo);
+            sql = "select id from wh_stock where warehousecode  = ?" +
+                    "  and storagecode  = ? and invcode= ? and isnull(producedate,'') =?" +
+                     " and isnull(expirydate,'') = ? and isnull(producenum,'') =?" +
+                     " and isnull(producenum_in,'')=?" +
+                     " and isnull(producenum_pro,'')=?" +
+                     " and isnull(producenum_supplier,'')=?";
+            result = api._QueryData(sql, DBNo, warehouseCode, erp_stotoarea_outofstock, invCode, produceDate, expiryDate, produceNum, producenum_in, producenum_pro, producenum_sp);
             if (result[0, 0] == "1")//没有该条库存数据
             {
             }
@@ -320,19 +322,19 @@ namespace RF.ReceiptStorage
                         try
                         {
                             string result_state = string.Empty;
-                            sql = " select id from WH_RECEIPT Where warehousecode = '" + warehouseCode + "' and mergecode = '" + mergeCode + "' and storagecode = '" + storageCode +
-                                "' and invcode = '" + invCode + "'  and operatorcode='" + operatorCode + "' and isnull(producedate,'') = '" + produceDate + "'" +
-                                "and isnull(expirydate,'') = '" + expiryDate + "' and isnull(producenum,'') = '" + produceNum + "' and ordertype = '" + orderType + "' " +
-                                 "and erp_warehouseid='" + erp_warehouseId + "' and isnull(producenum_in,'')='" + producenum_in + "'" +
-                                " and isnull(producenum_pro,'')='" + producenum_pro + "'" +
-                                " and isnull(producenum_supplier,'')='" + producenum_sp + "'" +
+                            sql = " select id from WH_RECEIPT Where warehousecode = '" + SqlText(warehouseCode) + "' and mergecode = '" + SqlText(mergeCode) + "' and storagecode = '" + SqlText(storageCode) +
+                                "' and invcode = '" + SqlText(invCode) + "'  and operatorcode='" + SqlText(operatorCode) + "' and isnull(producedate,'') = '" + SqlText(produceDate) + "'" +
+                                "and isnull(expirydate,'') = '" + SqlText(expiryDate) + "' and isnull(producenum,'') = '" + SqlText(produceNum) + "' and ordertype = '" + SqlText(orderType) + "' " +
+                                 "and erp_warehouseid='" + SqlText(erp_warehouseId) + "' and isnull(producenum_in,'')='" + SqlText(producenum_in) + "'" +
+                                " and isnull(producenum_pro,'')='" + SqlText(producenum_pro) + "'" +
+                                " and isnull(producenum_supplier,'')='" + SqlText(producenum_sp) + "'" +
                                 " and status in('0','1') and warestatus ='2' and " + (ID == string.Empty ? "orderbid is null" : "orderbid = " + SqlNumberValue(ID));
                             string[,] getReceiptID = api._QueryData(sql, ODBCExConn);
                           
                             if (getReceiptID[0, 0] == "0")
                             {
                                 result_state = getReceiptID[1, 0];
-                                ODBCExConn.commandText = "update WH_RECEIPT set num = num + " + num + " Where id = " + result_state + "";
+                                ODBCExConn.commandText = "update WH_RECEIPT set num = num + " + SqlNumberValue(num) + " Where id = " + result_state + "";
                                 ODBCExConn.ExecuteScalar();
                             }
                             else if (getReceiptID[0, 0] == "-1")
@@ -351,9 +353,9 @@ namespace RF.ReceiptStorage
                               
                                 if (IsProducenum == "Y")
                                 {
-                                    sql = "if not exists( select producenum from wh_ProduceNumInfo_2096 where producenum='" + produceNum + "')"
+                                    sql = "if not exists( select producenum from wh_ProduceNumInfo_2096 where producenum='" + SqlText(produceNum) + "')"
                                         + " insert into wh_ProduceNumInfo_2096(producenum,custcode,ordercode,IsNoOrder,AddMan,AddDate,AddTime) "
-                                        + "values('" + produceNum + "','" + customerCode + "','" + mergeCode + "','N','" + operatorCode + "',dbo.getdatetime('date'),dbo.getdatetime('time'))";
+                                        + "values('" + SqlText(produceNum) + "','" + SqlText(customerCode) + "','" + SqlText(mergeCode) + "','N','" + SqlText(operatorCode) + "',dbo.getdatetime('date'),dbo.getdatetime('time'))";
                                     ODBCExConn.commandText = sql;
                                     ODBCExConn.ExecuteScalar();
                                 }
@@ -362,11 +364,11 @@ namespace RF.ReceiptStorage
                                 //创建一条新的
                                 sql = " insert into WH_RECEIPT(warehousecode,mergecode,palletcode,barcode,invcode,num,ordernum,expirydate,producedate,producenum," +
                                     "operatorcode,status, ordertype,ownercode,warestatus,erp_warehouseid,erp_corp,receipttype,dodate,dotime,inbatch,storagecode,iscross,billtype,orderbid,producenum_in," +
-                                    "producenum_pro,producenum_supplier) values ('" + warehouseCode + "','" + mergeCode + "','','" + barCode + "','" + invCode + "'," +
-                                    num + "," + orderNum + ",'" + expiryDate + "','" + produceDate + "','" + produceNum + "','" + operatorCode + "','0','" +
-                                    orderType + "','" + erp_Corp + "','2','" + erp_warehouseId + "','" + erp_Corp + "'," +
+                                    "producenum_pro,producenum_supplier) values ('" + SqlText(warehouseCode) + "','" + SqlText(mergeCode) + "','','" + SqlText(barCode) + "','" + SqlText(invCode) + "'," +
+                                    SqlNumberValue(num) + "," + SqlNumberValue(orderNum) + ",'" + SqlText(expiryDate) + "','" + SqlText(produceDate) + "','" + SqlText(produceNum) + "','" + SqlText(operatorCode) + "','0','" +
+                                    SqlText(orderType) + "','" + SqlText(erp_Corp) + "','2','" + SqlText(erp_warehouseId) + "','" + SqlText(erp_Corp) + "'," +
                                     "'1',convert(varchar(10),getdate(),23),convert(varchar(10),getdate(),108),convert(varchar(10),getdate(),120),'" +
-                                    storageCode + "','Y','" + sysCustomerCode + "'," + SqlNumberValue(ID) + ",'" + producenum_in + "','" + producenum_pro + "','" + producenum_sp + "')";
+                                    SqlText(storageCode) + "','Y','" + SqlText(sysCustomerCode) + "'," + SqlNumberValue(ID) + ",'" + SqlText(producenum_in) + "','" + SqlText(producenum_pro) + "','" + SqlText(producenum_sp) + "')";
                                 ODBCExConn.commandText = sql;
                                 ODBCExConn.ExecuteScalar();
                                 
@@ -426,7 +428,7 @@ namespace RF.ReceiptStorage
                                     //插入表中照片的数据
                                     sql = "insert into sys_UpLoadFile(ordercode,FileNames,FilePath_O,FilePath_M,FilePath_Real_O,FilePath_Real_M,warehousecode,producenum,receiptid,"
                                         + "invcode,Upwaveno,UpLoadMan,UpLoadDate,UpLoadTime) "
-                                        + "values ('" + mergeCode + "','" + list_names[n] + "','" + path_img_o + "','" + path_img_m + "','" + real_path_img_o_nets + "','" + real_path_img_m_nets + "','" + warehouseCode + "','" + produceNum + "','" + result_state + "','" + invCode + "','" + operatorCode + "','" + operatorCode + "',dbo.getdatetime('date'),dbo.getdatetime('time'))";
+                                        + "values ('" + SqlText(mergeCode) + "','" + SqlText(list_names[n]) + "','" + SqlText(path_img_o) + "','" + SqlText(path_img_m) + "','" + SqlText(real_path_img_o_nets) + "','" + SqlText(real_path_img_m_nets) + "','" + SqlText(warehouseCode) + "','" + SqlText(produceNum) + "','" + result_state + "','" + SqlText(invCode) + "','" + SqlText(operatorCode) + "','" + SqlText(operatorCode) + "',dbo.getdatetime('date'),dbo.getdatetime('time'))";
                                     ODBCExConn.commandText = sql;
                                     ODBCExConn.ExecuteScalar();
                                 }

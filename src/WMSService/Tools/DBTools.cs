@@ -168,7 +168,7 @@ namespace WMSService.Tools
                                 //是数字的直接处理
                                 if (checkIsNumber(coltype))
                                 {
-                                    sqlwhere_Top += " and  " + infoItem.ColName + Operator + (infoItem.ColText == "" ? "null" : infoItem.ColText);
+                                    sqlwhere_Top += " and  " + infoItem.ColName + Operator + (infoItem.ColText == "" ? "null" : ToSqlValue(infoItem.ColText, true));
                                 }
                                 else
                                 {
@@ -179,7 +179,7 @@ namespace WMSService.Tools
                                     }
                                     else
                                     {
-                                        sqlwhere_Top = sqlwhere_Top + " and  " + infoItem.ColName + Operator + " '" + infoItem.ColText + "' ";
+                                        sqlwhere_Top = sqlwhere_Top + " and  " + infoItem.ColName + Operator + " " + ToSqlValue(infoItem.ColText, false) + " ";
                                     }
                                 }
                             }

@@ -544,9 +544,9 @@ namespace FineUIPro.Examples.autocomplete
                             {
                                 aW.dayrate = "100";
                             }
-                            else if (aW.dayall == "100")
+                            else if (aW.dayall == "0")
                             {
-                                aW.dayrate = "0";
+                                aW.dayrate = "100";
                             }
                             else
                             {

@@ -20,8 +20,8 @@ namespace WMSService.ActiveX.ABC
         {
             string[] strSqls=new string[2];
             strSqls[0] = @"insert into ABC_Apply_log(warehousecode,invcode,invname,abctype,doman,dodate,dotime) 
-                          select warehousecode,invcode,dbo.GetInvName(invcode),abcdefinition,'" + SqlValue(DoMan) + "',convert(varchar(10),getdate(),120),convert(varchar(8),getdate(),114) from bd_inventory_property where invcode in ('" + invcode + "') and warehousecode='" + SqlValue(warehousecode) + "'";
-            strSqls[1] = "update bd_inventory_property set abcdefinition=abc_byhand.abctype from abc_byhand where bd_inventory_property.invcode=abc_byhand.invcode and bd_inventory_property.warehousecode=abc_byhand.warehousecode and abc_byhand.invcode in ('" + invcode + "') and bd_inventory_property.warehousecode='" + SqlValue(warehousecode) + "'";
+                          select warehousecode,invcode,dbo.GetInvName(invcode),abcdefinition,'" + SqlValue(DoMan) + "',convert(varchar(10),getdate(),120),convert(varchar(8),getdate(),114) from bd_inventory_property where invcode in ('" + SqlValue(invcode) + "') and warehousecode='" + SqlValue(warehousecode) + "'";
+            strSqls[1] = "update bd_inventory_property set abcdefinition=abc_byhand.abctype from abc_byhand where bd_inventory_property.invcode=abc_byhand.invcode and bd_inventory_property.warehousecode=abc_byhand.warehousecode and abc_byhand.invcode in ('" + SqlValue(invcode) + "') and bd_inventory_property.warehousecode='" + SqlValue(warehousecode) + "'";
 
             string[] results=_WMSService.ExecSQLS(strSqls,DBNo);
 

@@ -33,8 +33,8 @@ namespace WMSService.HZ.入库单生成
                }
                #endregion
                //修改sm_hzlock表的某字段值
-                Strsql="select status from sm_hzlock where lockcode ='04' and warehousecode ='" + warehouseCode + "' ";
-                pk = _WMSService._QueryData(Strsql, DBNo);
+                Strsql="select status from sm_hzlock where lockcode ='04' and warehousecode =? ";
+                pk = _WMSService._QueryData(Strsql, DBNo, warehouseCode);
                 if (pk[0, 0] == "1")
                 {
                     outResult[0] = "1";
@@ -107,10 +107,10 @@ namespace WMSService.HZ.入库单生成
                                 cmd.BeginTraction();
                                 
                                 //3.查询生成入库单的信息--按照wh_mergebill查询对应的收货明细
-                                cmd.commandText = "update WH_RECEIPT set status='-' where warehouseCode='" + warehouseCode + "' and ownerCode='" + ownerCode + "' and status='1' and  "
+                                cmd.commandText = "update WH_RECEIPT set status='-' where warehouseCode='" + warehouseCode + "' and ownerCode='" + SqlEscape(ownerCode) + "' and status='1' and  "
                                    + "mergecode in (  select mergecode from wh_mergebill where warehouseCode = '" + warehouseCode + "' and  ordercode in (select  ordercode  from po_order_h where orderstatus='2' )   ) ";
                                 cmd.ExecuteScalar();
-                                Strsql = "select distinct mergecode,ordertype,IsCross from wh_receipt where warehouseCode='" + warehouseCode + "' and ownerCode='" + ownerCode + "' and status='-' order by mergecode";
+                                Strsql = "select distinct mergecode,ordertype,IsCross from wh_receipt where warehouseCode='" + warehouseCode + "' and ownerCode='" + SqlEscape(ownerCode) + "' and status='-' order by mergecode";
                                 List<Hashtable> lstmergecode = cmd.QueryData(Strsql);
                                 if (lstmergecode == null)
                                 {
@@ -151,14 +151,14 @@ namespace WMSService.HZ.入库单生成
                                         return outResult;
                                     }
                                     //修改订单状态为生成入库单  order_type wh_mergebill
-                                    cmd.commandText = "update  po_order_h set orderstatus='P' where ordercode in (select cc.ordercode from wh_mergebill cc  where cc.mergecode= '" + mergecode + "'  ) and warehouseCode='" + warehouseCode + "' and ownerCode='" + ownerCode + "' ";
+                                    cmd.commandText = "update  po_order_h set orderstatus='P' where ordercode in (select cc.ordercode from wh_mergebill cc  where cc.mergecode= '" + mergecode + "'  ) and warehouseCode='" + warehouseCode + "' and ownerCode='" + SqlEscape(ownerCode) + "' ";
                                     cmd.ExecuteScalar();
                                     #region 根据订单、仓库，ERP分组查询出订单信息
                                     //订单、仓库，ERP分组查询出订单信息扩展插入 增加活动生产商代码+1+1
                                     // 增加 erp_warehouseid 区分退货仓库
                                     Strsql = "select distinct ordercode,erp_warehouseid,ordertype,billtype,dbo.GetFinal_IsProduceNum(ordertype,billtype) as final_isproducenum from wh_receipt "
                                     +" where  mergecode='" + mergecode + "'"
-                                    + "and warehouseCode='" + warehouseCode + "' and ownerCode='" + ownerCode
+                                    + "and warehouseCode='" + warehouseCode + "' and ownerCode='" + SqlEscape(ownerCode)
                                     + "'  and  status='-'"
                                     + " order by ordercode,erp_warehouseid";
                                     List<Hashtable> lstOrderCode = cmd.QueryData(Strsql);
@@ -233,14 +233,14 @@ namespace WMSService.HZ.入库单生成
                                         cmd.ExecuteScalar();
                                         cmd.commandText = "insert into wh_receipt_group (warehouseCode,ownerCode,mergecode,invCode,num,surnum,producenum,expirydate,producedate,ordercode,ordertype, erp_warehouseid,BomCode_group,orderbID,producenum_in,producenum_Pro,producenum_supplier) "
                                          + "select warehouseCode,ownerCode,mergecode,invCode,sum(num),sum(num),isnull(producenum,''),isnull(expirydate,''),isnull(producedate,''),ordercode,ordertype,erp_warehouseid,BomCode_receipt,orderbID,isnull(producenum_in,''),isnull(producenum_Pro,''),isnull(producenum_supplier,'')  from wh_receipt where mergecode='" + mergecode + "' and warehouseCode='" + warehouseCode + "'"
-                                         + " and ownerCode='" + ownerCode + "' and status='-' and erp_warehouseid = '" + erp_warehouseid + "'"
+                                         + " and ownerCode='" + SqlEscape(ownerCode) + "' and status='-' and erp_warehouseid = '" + erp_warehouseid + "'"
                                          + " group by warehouseCode,ownerCode,mergecode,invCode,producenum,expirydate,producedate,ordercode,ordertype,erp_warehouseid,BomCode_receipt,orderbID,producenum_in,producenum_Pro,producenum_supplier";
                                         cmd.ExecuteScalar();
                                         #endregion
                                         #region 开始更新
                                         Strsql="select invCode,producenum,producedate,expirydate,num,BomCode_group,orderbID,producenum_in,producenum_Pro,"
                                        + "producenum_supplier from wh_receipt_group  " +
-                "where mergecode='" + mergecode + "' and warehouseCode='" + warehouseCode + "' and ownerCode='" + ownerCode + "'   and ordertype ='" + ordertype +
+                "where mergecode='" + mergecode + "' and warehouseCode='" + warehouseCode + "' and ownerCode='" + SqlEscape(ownerCode) + "'   and ordertype ='" + ordertype +
                 "' and erp_warehouseid='" + erp_warehouseid + "' order by orderbID,invCode,producenum,expirydate,producedate";
                                             List<Hashtable> ht_b = cmd.QueryData(Strsql);
                                             if (ht_b == null)
@@ -280,7 +280,7 @@ namespace WMSService.HZ.入库单生成
                                                 Strsql = "select aa.ordercode,aa.unitcode,(aa.ordernum-aa.storenum) as cnum,aa.inprice,aa.id,invname,invshortname,invspec,aa.erp_order_bid,isnull(aa.BomCode_B,'') as BomCode,aa.id from  po_order_b aa,po_order_h bb"
                                                 + " where aa.ordercode=bb.ordercode and aa.ordercode in (select ordercode from wh_mergebill Where  warehouseCode = '" + warehouseCode + "' and mergecode = '" + mergecode + "')"
                                                 + " and aa.invCode='" + final_invCode + "' and aa.id = "+final_orderbID
-                                                + " and bb.orderstatus='P'  and aa.ordernum>aa.storenum and warehouseCode='" + warehouseCode + "' and ownerCode='" + ownerCode + "' order by aa.ordercode,aa.id";
+                                                + " and bb.orderstatus='P'  and aa.ordernum>aa.storenum and warehouseCode='" + warehouseCode + "' and ownerCode='" + SqlEscape(ownerCode) + "' order by aa.ordercode,aa.id";
                                                 List<Hashtable> lstbCode = cmd.QueryData(Strsql);
                                                 if (lstbCode == null)
                                                 {
@@ -317,7 +317,7 @@ namespace WMSService.HZ.入库单生成
                                                     }
                                                     cmd.commandText = "update po_order_b set storenum = storenum+" + use_num + " where ordercode = '" + b_ordercode + "' and invCode = '" + final_invCode +"' and id =" + id;
                                                     cmd.ExecuteScalar();
-                                                    cmd.commandText = "update wh_receipt_group set surnum = surnum-" + use_num + " where mergecode = '" + mergecode + "' and warehouseCode = '" + warehouseCode + "' and ownerCode ='" + ownerCode  
+                                                    cmd.commandText = "update wh_receipt_group set surnum = surnum-" + use_num + " where mergecode = '" + mergecode + "' and warehouseCode = '" + warehouseCode + "' and ownerCode ='" + SqlEscape(ownerCode)  
                                                     + "'  and invCode = '" + final_invCode + "' and producenum = '" + final_producenum + "' and producedate = '" + final_producedate + "' and expirydate = '" + final_expirydate
                                                     + "' and ordercode = '" + ordercode + "' and surnum > 0 and ordertype= '" + ordertype + "' and erp_warehouseid = '" + erp_warehouseid
                                                     + "' and BomCode_Group='" + BomCode + "' and orderbID = " + final_orderbID +"  and producenum_in='"+final_producenum_in+"' and producenum_Pro='"+final_producenum_Pro+"'"
@@ -341,7 +341,7 @@ namespace WMSService.HZ.入库单生成
                                                 {
                                                     Strsql = "select aa.ordercode,aa.invname,aa.unitcode,(isnull(aa.ordernum,0)-isnull(aa.storenum,0)) as cnum,aa.inprice ,aa.id,aa.erp_order_bid,isnull(aa.BomCode_B,'') as BomCode from po_order_b aa,po_order_h bb"
                                                     + " where aa.ordercode=bb.ordercode  and aa.ordercode in (select ordercode from wh_mergebill Where  warehouseCode = '" + warehouseCode + "' and mergecode = '" + mergecode + "')"
-                                                    + " and aa.invCode='" + final_invCode + "' and aa.id=" + final_orderbID + " and bb.orderstatus='P'  and warehouseCode='" + warehouseCode + "' and ownerCode='" + ownerCode + "'  order by (isnull(ordernum,0)-isnull(storenum,0)) desc,aa.ordercode  ";
+                                                    + " and aa.invCode='" + final_invCode + "' and aa.id=" + final_orderbID + " and bb.orderstatus='P'  and warehouseCode='" + warehouseCode + "' and ownerCode='" + SqlEscape(ownerCode) + "'  order by (isnull(ordernum,0)-isnull(storenum,0)) desc,aa.ordercode  ";
                                                     List<Hashtable> lstbCode1 = cmd.QueryData(Strsql);
                                                     if (lstbCode1 == null)
                                                     {
@@ -380,7 +380,7 @@ namespace WMSService.HZ.入库单生成
                                                         cmd.commandText = "update po_order_b set storenum = isnull(storenum,0)+" + use_num +
                                                             " where ordercode = '" + b_ordercode + "' and invCode = '" + final_invCode + "' and id =" + id;
                                                         cmd.ExecuteScalar();
-                                                        cmd.commandText = "update wh_receipt_group set surnum = surnum-" + use_num + " where mergecode = '" + mergecode + "' and warehouseCode = '" + warehouseCode + "' and ownerCode ='" + ownerCode
+                                                        cmd.commandText = "update wh_receipt_group set surnum = surnum-" + use_num + " where mergecode = '" + mergecode + "' and warehouseCode = '" + warehouseCode + "' and ownerCode ='" + SqlEscape(ownerCode)
                                                         + "'  and invCode = '" + final_invCode + "' and producenum = '" + final_producenum + "' and producedate = '" + final_producedate + "' and expirydate = '" + final_expirydate
                                                         + "' and ordercode = '" + ordercode + "' and surnum > 0 and ordertype= '" + ordertype + "' and erp_warehouseid = '" + erp_warehouseid
                                                         + "' and BomCode_Group='" + BomCode + "' and orderbID="+final_orderbID+"  and producenum_in='"+final_producenum_in+"' and producenum_Pro='"+final_producenum_Pro+"'"
@@ -412,7 +412,7 @@ namespace WMSService.HZ.入库单生成
                                     + " select aa.ownerCode,aa.warehouseCode,'" + mergecode + "',dbo.trim(aa.ordercode)+cast(isnull(fordercount,0)+1 as char),aa.ordercode,CONVERT(varchar(10),getdate(),120), aa.prearrivaldate,aa.orderdate,aa.custCode,'" + tempStatus + "'" +
                                     ",'" + useWMS + "'," + printcount + ",billtype,erp_orderID,isFromDS,makercode,makername,auditorcode,auditorname,ordertype,isback from po_order_h aa "
                                     + " where  aa.ordercode in (select cc.ordercode from po_final_b_tmp cc where cc.mergecode='" + mergecode + "') and aa.ordercode in (select bb.ordercode from wh_mergebill bb"
-                                    + "\twhere bb.mergecode='" + mergecode + "')  and warehouseCode='" + warehouseCode + "' and ownerCode='" + ownerCode + "'";
+                                    + "\twhere bb.mergecode='" + mergecode + "')  and warehouseCode='" + warehouseCode + "' and ownerCode='" + SqlEscape(ownerCode) + "'";
                                         cmd.ExecuteScalar();
                                         if (final_IsProduceNum == "Y")
                                         {
@@ -505,10 +505,10 @@ namespace WMSService.HZ.入库单生成
                                         #endregion
                                         #region 开始修改相关状态
                                         cmd.commandText = "update wh_receipt set status='2' where mergecode='" + mergecode + "' and ISNULL(erp_warehouseid,'')='" + erp_warehouseid + "'" +
-                                                            "  and status='-' and warehouseCode='" + warehouseCode + "' and ownerCode='" + ownerCode + "'";
+                                                            "  and status='-' and warehouseCode='" + warehouseCode + "' and ownerCode='" + SqlEscape(ownerCode) + "'";
                                         cmd.ExecuteScalar();
                                         cmd.commandText = "update po_order_h  set orderstatus='P',fordercount=(fordercount+1) where ordercode in (select ordercode from wh_mergebill where mergecode='" + mergecode + "' )"
-                                         + " and orderstatus='P' and warehouseCode='" + warehouseCode + "' and ownerCode='" + ownerCode + "'";
+                                         + " and orderstatus='P' and warehouseCode='" + warehouseCode + "' and ownerCode='" + SqlEscape(ownerCode) + "'";
                                         cmd.ExecuteScalar();
                                         cmd.commandText = "delete from wh_receipt_group  where  warehouseCode = '" + warehouseCode + "' and mergecode='" + mergecode + "'  and ordertype= '" + ordertype +
                                         "'  ; ";
@@ -519,18 +519,18 @@ namespace WMSService.HZ.入库单生成
 
                                     #region 修改订单状态
                                     cmd.commandText = GetOrderOpationSQL_Where("po_order_h", "ordercode", " and ordercode in (select ordercode from wh_mergebill where "
-                                            + " warehouseCode = '" + warehouseCode + "' and mergecode='" + mergecode + "') and orderstatus='P' and warehouseCode='" + warehouseCode + "' and ownerCode='" + ownerCode + "' and dbo.CheckPoOrderDone(ordercode)='1'", "入库订单", "生成入库单", "", warehouseCode); ;
+                                            + " warehouseCode = '" + warehouseCode + "' and mergecode='" + mergecode + "') and orderstatus='P' and warehouseCode='" + warehouseCode + "' and ownerCode='" + SqlEscape(ownerCode) + "' and dbo.CheckPoOrderDone(ordercode)='1'", "入库订单", "生成入库单", "", warehouseCode); ;
                                     cmd.ExecuteScalar();
                                     cmd.commandText = "update po_order_h  set orderstatus='3' where ordercode in (select ordercode from wh_mergebill where "
                                        + " warehouseCode = '" + warehouseCode + "' and mergecode='" + mergecode + "') " +
-                                        " and orderstatus='P' and warehouseCode='" + warehouseCode + "' and ownerCode='" + ownerCode + "' and dbo.CheckPoOrderDone(ordercode)='1' ";
+                                        " and orderstatus='P' and warehouseCode='" + warehouseCode + "' and ownerCode='" + SqlEscape(ownerCode) + "' and dbo.CheckPoOrderDone(ordercode)='1' ";
                                     cmd.ExecuteScalar();
                                     cmd.commandText = GetOrderOpationSQL_Where("po_order_h", "ordercode", " and ordercode in (select ordercode from wh_mergebill where "
-                                            + " warehouseCode = '" + warehouseCode + "' and mergecode='" + mergecode + "') and orderstatus='P' and warehouseCode='" + warehouseCode + "' and ownerCode='" + ownerCode + "' and dbo.CheckPoOrderDone(ordercode)='0' ", "入库订单", "自动关闭", "", warehouseCode); ;
+                                            + " warehouseCode = '" + warehouseCode + "' and mergecode='" + mergecode + "') and orderstatus='P' and warehouseCode='" + warehouseCode + "' and ownerCode='" + SqlEscape(ownerCode) + "' and dbo.CheckPoOrderDone(ordercode)='0' ", "入库订单", "自动关闭", "", warehouseCode); ;
                                     cmd.ExecuteScalar();
                                     cmd.commandText = "update po_order_h  set orderstatus='4' where ordercode in (select ordercode from wh_mergebill where "
                                       + " warehouseCode = '" + warehouseCode + "' and mergecode='" + mergecode + "') " +
-                                       " and orderstatus='P' and warehouseCode='" + warehouseCode + "' and ownerCode='" + ownerCode + "' and dbo.CheckPoOrderDone(ordercode)='0' ";
+                                       " and orderstatus='P' and warehouseCode='" + warehouseCode + "' and ownerCode='" + SqlEscape(ownerCode) + "' and dbo.CheckPoOrderDone(ordercode)='0' ";
                                     cmd.ExecuteScalar();
                                     #endregion
                                   }

@@ -494,17 +494,17 @@ namespace WMSService.HZ.库位分配
             string sqlStockTask2 = string.Empty;
             string sqlStockTask3 = string.Empty;
             string sql2 = " select top 1 invcode from wh_instock where  storagecode = '" + storagecode + "' and " +
-                       " warehousecode = '" + warehouseCode + "' and invcode = '" + invcode + "'" +
+                       " warehousecode = '" + warehouseCode + "' and invcode = '" + SqlEscape(invcode) + "'" +
                        "and Status = '0'  union all " +
                        " select top 1 invcode from wh_task_movegoods where nstoragecode = '" + storagecode + "' and " +
-                       " warehousecode = '" + warehouseCode + "' and invcode = '" + invcode + "' and Status not in ('3','X')  union all " +
-                       " select top 1 invcode from wh_stock where  storagecode = '" + storagecode + "' and warehousecode = '" + warehouseCode + "' and invcode = '" + invcode + "' and num>0 ";
+                       " warehousecode = '" + warehouseCode + "' and invcode = '" + SqlEscape(invcode) + "' and Status not in ('3','X')  union all " +
+                       " select top 1 invcode from wh_stock where  storagecode = '" + storagecode + "' and warehousecode = '" + warehouseCode + "' and invcode = '" + SqlEscape(invcode) + "' and num>0 ";
             
             if (isCheckTask)
             {
                 sql2 = sql2 + " union all " +
                         " select top 1 invcode from WH_STOCK_CHECKVOUCH where  StorageCode = '" + storagecode + "' and warehousecode = '" + warehouseCode +
-                        "' and isnull(invcode,'')  = '" + invcode + "' and status not in ('3', 'X') ";
+                        "' and isnull(invcode,'')  = '" + SqlEscape(invcode) + "' and status not in ('3', 'X') ";
             }
             string[,] resultInvcode = _WMSService._QueryData(sql2, _DBNo);
             if (resultInvcode[0, 0] == "0")

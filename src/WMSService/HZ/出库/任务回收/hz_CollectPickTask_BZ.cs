@@ -29,8 +29,8 @@ namespace WMSService.HZ.出库.任务回收
                 }
                 // 1.第一段代码判断播种汇总锁的情况
 
-                sql = "select status from sm_hzlock where lockcode ='08' and warehousecode ='" + p_warehousecode + "'";
-                string[,] hzlockdata = _WMSService._QueryData(sql, DBNo);
+                sql = "select status from sm_hzlock where lockcode ='08' and warehousecode =?";
+                string[,] hzlockdata = _WMSService._QueryData(sql, DBNo, p_warehousecode);
                 if (hzlockdata[0, 0] == "1")
                 {
                     ret[0] = "1"; ret[1] = GetPointInfo("Sys_BZCKHSNoExist", Language, DBNo);
@@ -65,9 +65,9 @@ namespace WMSService.HZ.出库.任务回收
 
                 //划零的播种明细，所属播种任务均已完成且订单没有播种数量的，状态改为5
                 string[] sqls1 = new string[1];
-                sqls1[0] = "update wh_pickbz_b set orderstatus ='5' where orderstatus ='0' and clflag ='Y' " +
-                            " and pickcode not in(select pickcode from wh_pickbz_h where taskstatus <>'5' and clflag ='Y') " +
-                            " and ordercode not in(select ordercode from wh_pickbz_b where outnum>0 and clflag ='Y')";
+                sqls1[0] = "update wh_pickbz_b set orderstatus ='5' where warehousecode ='" + p_warehousecode + "' and orderstatus ='0' and clflag ='Y' " +
+                            " and pickcode not in(select pickcode from wh_pickbz_h where warehousecode ='" + p_warehousecode + "' and taskstatus <>'5' and clflag ='Y') " +
+                            " and ordercode not in(select ordercode from wh_pickbz_b where warehousecode ='" + p_warehousecode + "' and outnum>0 and clflag ='Y')";
                 string[] aajja = _WMSService.ExecSQLS(sqls1, DBNo);
                 if (aajja[0] != "0")
                 {

@@ -38,8 +38,8 @@ namespace WMSService.HZ.出库.任务汇总
             try
             {
                 #region  判断是否可以操作出库-订单接收
-                sql = "select status from sm_hzlock where lockcode ='12' and warehousecode ='" + p_warehousecode + "' ";
-                string[,] Result = _WMSService._QueryData(sql, DBNo);
+                sql = "select status from sm_hzlock where lockcode ='12' and warehousecode =? ";
+                string[,] Result = _WMSService._QueryData(sql, DBNo, p_warehousecode);
                 if (Result[0, 0] == "1")
                 {
                     res[0] = "1";
@@ -1399,8 +1399,8 @@ namespace WMSService.HZ.出库.任务汇总
             try
             {
                 #region  判断是否可以操作出库-订单接收
-                sql = "select status from sm_hzlock where lockcode ='12' and warehousecode ='" + p_warehousecode + "' ";
-                string[,] Result = _WMSService._QueryData(sql, DBNo);
+                sql = "select status from sm_hzlock where lockcode ='12' and warehousecode =? ";
+                string[,] Result = _WMSService._QueryData(sql, DBNo, p_warehousecode);
                 if (Result[0, 0] == "1")
                 {
                     res[0] = "1";
@@ -2087,8 +2087,8 @@ namespace WMSService.HZ.出库.任务汇总
             lockNum = "23";
             string isRun = "N";
             #region  判断是否可以操作出库-订单接收
-            sql = "select status from sm_hzlock where lockcode ='23' and warehousecode ='" + p_warehousecode + "' ";
-            string[,] Result = _WMSService._QueryData(sql, DBNo);
+            sql = "select status from sm_hzlock where lockcode ='23' and warehousecode =? ";
+            string[,] Result = _WMSService._QueryData(sql, DBNo, p_warehousecode);
             if (Result[0, 0] == "1")
             {
                 res[0] = "1";

@@ -75,8 +75,8 @@ namespace WMSService.HZ.出库.差异处理
                     List<string> list = new List<string>();
                   
                     // The update repeats the state test (hstatus 'N', ustatus '0' or '1'), so a
-                    // row whose state changed after the select is left untouched and still
-                    // reported as cancelled.
+                    // row in another state, or whose state changed after the select, is left
+                    // untouched; the re-read below then reports the cancel as failed.
                     strSQL = "update so_order_h set ustatus ='X' where  ordercode = '" + SqlValue(this.p_ordercode) + "' and warehousecode = '" + SqlValue(this.p_warehousecode) + "' and hstatus ='N' and ustatus in('0','1')";
                     list.Add(strSQL);
 
@@ -85,6 +85,13 @@ namespace WMSService.HZ.出库.差异处理
                     if (str2[0] != "0")
                     {
                         return str2;
+                    }
+                    str = _WMSService._QueryData("select ustatus from so_order_h where ordercode =? and warehousecode =? and ustatus ='X'", DBNo, this.p_ordercode, this.p_warehousecode);
+                    if (str[0, 0] != "0")
+                    {
+                        strRet[0] = "-1";
+                        strRet[1] = "单据" + p_ordercode + "当前状态不能取消，请核实";
+                        return strRet;
                     }
                 }
                 else if (str[0, 0] == "-1")

@@ -636,10 +636,12 @@ namespace WMSService.HZ.出库.订单取消
             string erp_orderid = string.Empty;
             string billtype = string.Empty;
             //检测是否为合单
-            sql = "select isnull(dshdcode,'') from so_order_h where ordercode='" + SqlText(ordercode) + "'";
+            sql = "select isnull(dshdcode,''),billtype,erp_orderid from so_order_h where ordercode='" + SqlText(ordercode) + "'";
             string[,] reOrder = _WMSService._QueryData(sql, DBNo);
             if (reOrder[0, 0] == "0")
             {
+                billtype = reOrder[1, 1];
+                erp_orderid = reOrder[1, 2];
                 if (reOrder[1, 0] != "")
                 {
                     ret[0] = "1";
@@ -776,7 +778,7 @@ namespace WMSService.HZ.出库.订单取消
             //写log
             sql = "insert into so_order_cancelLog(ordercode,CancelMan,CancelDate,CancelTime,sendflag,billtype,erp_orderid) values('"
                 + SqlText(ordercode) + "','" + SqlText(userID) + "',convert(varchar(10),getdate(),120),convert(varchar(8),getdate(),114),'N','"
-                + billtype + "','" + erp_orderid + "')";
+                + SqlText(billtype) + "','" + SqlText(erp_orderid) + "')";
             sqllist.Add(sql);
             allSql = allSql + sql + ";";//记录sql
 

@@ -23,8 +23,8 @@ namespace WMSService.HZ.盘点.盘点单汇总
             try
             {
                 //判断任务是否完成
-                sqlStr = "select ordercode from wh_stock_checktask where ordercode='" + p_ordercode + "' and warehousecode = '" + p_warehousecode + "' and status in('0','1','3','X')";
-                string[,] strTaskCheck = _WMSService._QueryData(sqlStr, DBNo);
+                sqlStr = "select ordercode from wh_stock_checktask where ordercode=? and warehousecode = ? and status in('0','1','3','X')";
+                string[,] strTaskCheck = _WMSService._QueryData(sqlStr, DBNo, p_ordercode, p_warehousecode);
                 if (strTaskCheck[0, 0] == "0")
                 {
                     re_Str[0] = "1";
@@ -39,8 +39,8 @@ namespace WMSService.HZ.盘点.盘点单汇总
                     return re_Str;
                 }
                 //2判断明细是否生成差异
-                sqlStr = "select warehousecode from wh_stock_checkvouch where ordercode = '" + p_ordercode + "' and status in('2') and warehousecode = '" + p_warehousecode + "'";
-                string[,] strVouchCheck = _WMSService._QueryData(sqlStr, DBNo);
+                sqlStr = "select warehousecode from wh_stock_checkvouch where ordercode = ? and status in('2') and warehousecode = ?";
+                string[,] strVouchCheck = _WMSService._QueryData(sqlStr, DBNo, p_ordercode, p_warehousecode);
                 if (strVouchCheck[0, 0] == "1")
                 {
                     re_Str[0] = "1";
@@ -69,8 +69,8 @@ namespace WMSService.HZ.盘点.盘点单汇总
                     InLog("查询盘点差异单失败", strCheck[0, 1] + " sql语句:" + sqlStr, p_makercode, DBNo);
                     return re_Str;
                 }
-                sqlStr = "select ordercode from wh_stock_checkdifference where ordercode='' and ((ISNULL(erp_corp,'')='') or (ISNULL(erp_warehouseid,'')=''))";
-                string[,] strLine = _WMSService._QueryData(sqlStr, DBNo);
+                sqlStr = "select ordercode from wh_stock_checkdifference where ordercode=? and ((ISNULL(erp_corp,'')='') or (ISNULL(erp_warehouseid,'')=''))";
+                string[,] strLine = _WMSService._QueryData(sqlStr, DBNo, p_ordercode);
                 if (strLine[0, 0] == "0")
                 {
                     re_Str[0] = "1";
@@ -117,7 +117,7 @@ namespace WMSService.HZ.盘点.盘点单汇总
                                 //插入单据头表
                                 sqlStr = "insert into wh_stock_checkbill_h (warehousecode, ownercode, areacode, ordercode, orderdate, applicantcode, approvalcode"
                                        + ",auditorcode, printstatus, iprintcount, status,hstatus) " +
-                                    " select top 1 warehousecode, ownercode, areacode, ordercode, CONVERT(char(10),GETDATE(),120),makercode, '" + p_makercode + "', '" + p_makercode + "' ," +
+                                    " select top 1 warehousecode, ownercode, areacode, ordercode, CONVERT(char(10),GETDATE(),120),makercode, '" + SqlEscape(p_makercode) + "', '" + SqlEscape(p_makercode) + "' ," +
                                     " 'N',0,'0','N' from wh_stock_checktask  where ordercode='" + p_ordercode + "' and warehousecode ='" + p_warehousecode + "'";
                                 _conn.commandText = sqlStr;
                                 _conn.ExecuteScalar();
@@ -257,8 +257,8 @@ namespace WMSService.HZ.盘点.盘点单汇总
             try
             {
                 //判断任务是否完成
-                sqlStr = "select ordercode from wh_stock_checktask_bom where warehousecode = '" + p_warehousecode + "' and ordercode ='" + p_ordercode + "' and status ='3'";
-                string[,] strUnDone = _WMSService._QueryData(sqlStr, DBNo);
+                sqlStr = "select ordercode from wh_stock_checktask_bom where warehousecode = ? and ordercode = ? and status ='3'";
+                string[,] strUnDone = _WMSService._QueryData(sqlStr, DBNo, p_warehousecode, p_ordercode);
                 if (strUnDone[0, 0] != "0")
                 {
                     re_Str[0] = "1";
@@ -330,7 +330,7 @@ namespace WMSService.HZ.盘点.盘点单汇总
                                         return re_Str;
                                     }
                                     sqlStr = "insert into wh_stock_checkdock_h (warehousecode,ownercode,billcode,ordercode,erp_corp,erp_warehouseid,billdate,billtime,status,doman,dockstatus) values ('"
-                                        + p_warehousecode + "','" + _owner + "','" + _getMaxas + "','" + p_ordercode + "','" + _expr_corp + "','" + _erp_warehouseid + "',convert(varchar(10),getdate(),120),convert(varchar(10),getdate(),8),'1','" + p_makercode + "','N')";
+                                        + p_warehousecode + "','" + _owner + "','" + _getMaxas + "','" + p_ordercode + "','" + _expr_corp + "','" + _erp_warehouseid + "',convert(varchar(10),getdate(),120),convert(varchar(10),getdate(),8),'1','" + SqlEscape(p_makercode) + "','N')";
                                     _conn.commandText = sqlStr;
                                     _conn.ExecuteScalar();
                                     sqlStr = "select INVCODE,isnull(yproducedate,'') as producedate,isnull(yexpirydate,'') as expirydate,isnull(yproducenum,'') as producenum,sum(cynum) as cynum,SUM(ynum) as ynum,SUM(num) as num "
@@ -465,8 +465,8 @@ namespace WMSService.HZ.盘点.盘点单汇总
                     ifPrintRed = "X";
                 }
                 //判断任务是否完成
-                sqlStr = "select ordercode,billtype from wh_stock_checktask where warehousecode = '" + p_warehousecode + "' and ordercode ='" + p_ordercode + "' and status ='3'";
-                string[,] strUnDone = _WMSService._QueryData(sqlStr, DBNo);
+                sqlStr = "select ordercode,billtype from wh_stock_checktask where warehousecode = ? and ordercode = ? and status ='3'";
+                string[,] strUnDone = _WMSService._QueryData(sqlStr, DBNo, p_warehousecode, p_ordercode);
                 if (strUnDone[0, 0] != "0")
                 {
                     re_Str[0] = "1";
@@ -538,7 +538,7 @@ namespace WMSService.HZ.盘点.盘点单汇总
                                         return re_Str;
                                     }
                                     sqlStr = "insert into wh_stock_checkdock_h (warehousecode,ownercode,billcode,ordercode,erp_corp,erp_warehouseid,billdate,billtime,status,doman,dockstatus,dockstatus_red) values ('"
-                                        + p_warehousecode + "','" + _owner + "','" + _getMaxas + "','" + p_ordercode + "','" + _expr_corp + "','" + _erp_warehouseid + "',convert(varchar(10),getdate(),120),convert(varchar(10),getdate(),8),'1','" + p_makercode + "','"
+                                        + p_warehousecode + "','" + _owner + "','" + _getMaxas + "','" + p_ordercode + "','" + _expr_corp + "','" + _erp_warehouseid + "',convert(varchar(10),getdate(),120),convert(varchar(10),getdate(),8),'1','" + SqlEscape(p_makercode) + "','"
                                         + ifPrintRed + "','"
                                         + ifPrintRed + "')";
                                     _conn.commandText = sqlStr;
@@ -685,7 +685,7 @@ namespace WMSService.HZ.盘点.盘点单汇总
                             try
                             {
                                 _conn.BeginTraction();
-                                sqlStr = "select b.storagecode,b.palletcode,b.invcode,ynum,num,cynum,yproducedate,yexpirydate,yproducenum,producedate,expirydate,producenum,(select top 1 storagetype from bd_storageinfo where storagecode = b.storagecode) as storagetype,b.erp_corp,b.erp_warehouseid from wh_stock_checkbill_h a,wh_stock_checkbill_b b  where a.ordercode=b.ordercode and a.ordercode='" + p_ordercode + "' and a.warehousecode = '" + p_warehousecode + "' and status='0' order by storagecode,b.invcode,b.cynum";
+                                sqlStr = "select b.storagecode,b.palletcode,b.invcode,ynum,num,cynum,yproducedate,yexpirydate,yproducenum,producedate,expirydate,producenum,(select top 1 storagetype from bd_storageinfo where storagecode = b.storagecode) as storagetype,b.erp_corp,b.erp_warehouseid from wh_stock_checkbill_h a,wh_stock_checkbill_b b  where a.ordercode=b.ordercode and a.ordercode='" + SqlEscape(p_ordercode) + "' and a.warehousecode = '" + SqlEscape(p_warehousecode) + "' and status='0' order by storagecode,b.invcode,b.cynum";
                                 List<Hashtable> htabdetailInfo = _conn.QueryData(sqlStr);
 
 
@@ -991,8 +991,8 @@ namespace WMSService.HZ.盘点.盘点单汇总
             List<string> sqlList = new List<string>();
             string _type = string.Empty;
             //检测任务是否已完成
-            _sqlStr = "select distinct  status from  wh_stock_checktask_bom where ordercode='" + ordercode + "'   and warehousecode='" + warehousecode + "' order by status ";
-            string[,] _strArr = _WMSService._QueryData(_sqlStr, DBNo);
+            _sqlStr = "select distinct  status from  wh_stock_checktask_bom where ordercode=?   and warehousecode=? order by status ";
+            string[,] _strArr = _WMSService._QueryData(_sqlStr, DBNo, ordercode, warehousecode);
             if (_strArr[0, 0] == "0")
             {
                 if (_strArr[1, 0] == "1")
@@ -1027,8 +1027,8 @@ namespace WMSService.HZ.盘点.盘点单汇总
                 return re_Str;
             }
             //判断是否已产生盘点差异
-            _sqlStr = "select id from wh_stock_checkvouch_bom where ordercode='" + ordercode + "' and status<>'2' and warehousecode='" + warehousecode + "'";
-            _strArr = _WMSService._QueryData(_sqlStr, DBNo);
+            _sqlStr = "select id from wh_stock_checkvouch_bom where ordercode=? and status<>'2' and warehousecode=?";
+            _strArr = _WMSService._QueryData(_sqlStr, DBNo, ordercode, warehousecode);
             if (_strArr[0, 0] == "0")
             {
                 re_Str[0] = "1";
@@ -1048,8 +1048,8 @@ namespace WMSService.HZ.盘点.盘点单汇总
                 return re_Str;
             }
             //获取货主,erp_warehouseid,checktype,deptcode
-            _sqlStr = "select distinct ownercode,erp_warehouseid,checktype,deptcode from  wh_stock_checkdifference_bom where ordercode='" + ordercode + "' and warehousecode='" + warehousecode + "' and isnull(status,'0')='0'";
-            _strArr = _WMSService._QueryData(_sqlStr, DBNo);
+            _sqlStr = "select distinct ownercode,erp_warehouseid,checktype,deptcode from  wh_stock_checkdifference_bom where ordercode=? and warehousecode=? and isnull(status,'0')='0'";
+            _strArr = _WMSService._QueryData(_sqlStr, DBNo, ordercode, warehousecode);
             if (_strArr[0, 0] == "0")
             {
                 _expr_corp = _strArr[1, 0];
@@ -1156,7 +1156,7 @@ namespace WMSService.HZ.盘点.盘点单汇总
             _sqlStr = "insert into wh_stock_checkdock_b_bom(billcode,invcode,cynum,stocknum,pdnum) select ordercode,invcode,sum(isnull(Cy_num,0)) as Cy_num,sum(isnull(stocknum,0)),sum(isnull(N_num,0)) from wh_stock_checkdifference_bom where ordercode='" + ordercode + "' and isnull(invcode_f,'')=''  and isnull(status,'0')='0' group by ordercode,invcode having  sum(isnull(Cy_num,0))<>0";
             sqlList.Add(_sqlStr);
             //生成盘点差异汇总单
-            _sqlStr = "insert into wh_stock_checkdock_h_bom(warehousecode,ownercode,billcode,erp_corp,erp_warehouseid,billdate,billtime,doman,dockstatus,dockstatus_red,checktype,deptcode) values('" + warehousecode + "','" + _expr_corp + "','" + ordercode + "','" + _expr_corp + "','" + _warehouse_id + "',convert(varchar(10),getdate(),120),convert(varchar(8),getdate(),114),'" + userID + "','N','N','" + _type + "','" + _owner + "')";
+            _sqlStr = "insert into wh_stock_checkdock_h_bom(warehousecode,ownercode,billcode,erp_corp,erp_warehouseid,billdate,billtime,doman,dockstatus,dockstatus_red,checktype,deptcode) values('" + warehousecode + "','" + _expr_corp + "','" + ordercode + "','" + _expr_corp + "','" + _warehouse_id + "',convert(varchar(10),getdate(),120),convert(varchar(8),getdate(),114),'" + SqlEscape(userID) + "','N','N','" + _type + "','" + _owner + "')";
             sqlList.Add(_sqlStr);
             //实物数量反写库存
             _sqlStr = "select ownercode,areacode,storagecode,palletcode,invcode,producedate,expirydate,producenum,Cy_Num,isnull(stockid,''),erp_warehouseid,ID,checktype,deptcode,isnull(producenum_in,''),isnull(producenum_Pro,''),isnull(producenum_supplier,'') from  wh_stock_checkdifference_bom where ordercode='" + ordercode + "' and warehousecode='" + warehousecode + "' and isnull(status,'0')='0' ";
@@ -1220,7 +1220,7 @@ namespace WMSService.HZ.盘点.盘点单汇总
                         sqlList.Add(_sqlStr);
                     }
 
-                    _sqlStr = "update wh_stock_checkdifference_bom set QRMan='" + userID + "',QRDate=convert(varchar(10),getdate(),120),QRTime=convert(varchar(8),getdate(),114),status='1' where id=" + _id;
+                    _sqlStr = "update wh_stock_checkdifference_bom set QRMan='" + SqlEscape(userID) + "',QRDate=convert(varchar(10),getdate(),120),QRTime=convert(varchar(8),getdate(),114),status='1' where id=" + _id;
                     sqlList.Add(_sqlStr);
                 }
                 // 释放库存
@@ -1307,7 +1307,7 @@ namespace WMSService.HZ.盘点.盘点单汇总
                                 _conn.BeginTraction();
                                 if (RedPrint_Strategy == "0")//0 没有红冲打印
                                 {
-                                    sqlStr = "select b.storagecode,b.palletcode,b.invcode,ynum,num,cynum,yproducedate,yexpirydate,yproducenum,producedate,expirydate,producenum,(select top 1 storagetype from bd_storageinfo where storagecode = b.storagecode) as storagetype,b.erp_corp,b.erp_warehouseid,yproducenum_in,producenum_in,yproducenum_pro,producenum_pro,yproducenum_supplier,producenum_supplier from wh_stock_checkbill_h a,wh_stock_checkbill_b b  where a.ordercode=b.ordercode and a.ordercode='" + p_ordercode + "' and a.warehousecode = '" + p_warehousecode + "' and status='0' order by storagecode,b.invcode,b.cynum";
+                                    sqlStr = "select b.storagecode,b.palletcode,b.invcode,ynum,num,cynum,yproducedate,yexpirydate,yproducenum,producedate,expirydate,producenum,(select top 1 storagetype from bd_storageinfo where storagecode = b.storagecode) as storagetype,b.erp_corp,b.erp_warehouseid,yproducenum_in,producenum_in,yproducenum_pro,producenum_pro,yproducenum_supplier,producenum_supplier from wh_stock_checkbill_h a,wh_stock_checkbill_b b  where a.ordercode=b.ordercode and a.ordercode='" + SqlEscape(p_ordercode) + "' and a.warehousecode = '" + SqlEscape(p_warehousecode) + "' and status='0' order by storagecode,b.invcode,b.cynum";
                                     List<Hashtable> htabdetailInfo = _conn.QueryData(sqlStr);
 
 
@@ -1476,30 +1476,30 @@ namespace WMSService.HZ.盘点.盘点单汇总
                                 }
                                 }
                                 //释放库位
-                                _conn.commandText = " update bd_storageinfo set freezestatus='0',freezetype='' where storagecode in (select storagecode from wh_stock_checktask where ordercode='" + p_ordercode + "' and warehousecode = '" + p_warehousecode + "' and status<>'X')";
+                                _conn.commandText = " update bd_storageinfo set freezestatus='0',freezetype='' where storagecode in (select storagecode from wh_stock_checktask where ordercode='" + SqlEscape(p_ordercode) + "' and warehousecode = '" + SqlEscape(p_warehousecode) + "' and status<>'X')";
                                 _conn.ExecuteScalar();
                                 //释放库存
-                                _conn.commandText = " update wh_stock set freezestatus='0' where storagecode in (select storagecode from wh_stock_checktask where ordercode='" + p_ordercode + "' and warehousecode = '" + p_warehousecode + "')";
+                                _conn.commandText = " update wh_stock set freezestatus='0' where storagecode in (select storagecode from wh_stock_checktask where ordercode='" + SqlEscape(p_ordercode) + "' and warehousecode = '" + SqlEscape(p_warehousecode) + "')";
                                 _conn.ExecuteScalar();
                                 //更新单据头表
-                                _conn.commandText = " update wh_stock_checkbill_h set status='1',orderdate=CONVERT(varchar(10),GETDATE(),120),ordertime = CONVERT(varchar(10),GETDATE(),8)  where ordercode='" + p_ordercode + "' and warehousecode = '" + p_warehousecode + "' ";
+                                _conn.commandText = " update wh_stock_checkbill_h set status='1',orderdate=CONVERT(varchar(10),GETDATE(),120),ordertime = CONVERT(varchar(10),GETDATE(),8)  where ordercode='" + SqlEscape(p_ordercode) + "' and warehousecode = '" + SqlEscape(p_warehousecode) + "' ";
                                 _conn.ExecuteScalar();
                                 //更新明细表
-                                _conn.commandText = " update wh_stock_checkvouch set status='3' where ordercode='" + p_ordercode + "' and warehousecode = '" + p_warehousecode + "' and status<>'X'";
+                                _conn.commandText = " update wh_stock_checkvouch set status='3' where ordercode='" + SqlEscape(p_ordercode) + "' and warehousecode = '" + SqlEscape(p_warehousecode) + "' and status<>'X'";
                                 _conn.ExecuteScalar();
                                 //更新任务表
-                                _conn.commandText = " update wh_stock_checktask set status='3' where ordercode='" + p_ordercode + "' and warehousecode = '" + p_warehousecode + "'";
+                                _conn.commandText = " update wh_stock_checktask set status='3' where ordercode='" + SqlEscape(p_ordercode) + "' and warehousecode = '" + SqlEscape(p_warehousecode) + "'";
                                 _conn.ExecuteScalar();
                                 //更新作废的任务
-                                _conn.commandText = " update wh_stock_checktask set status='X' where ordercode='" + p_ordercode + "' and warehousecode = '" + p_warehousecode + "' " +
-                                    " and storagecode not in(select storagecode from wh_stock_checkvouch where ordercode = '" + p_ordercode + "')";
+                                _conn.commandText = " update wh_stock_checktask set status='X' where ordercode='" + SqlEscape(p_ordercode) + "' and warehousecode = '" + SqlEscape(p_warehousecode) + "' " +
+                                    " and storagecode not in(select storagecode from wh_stock_checkvouch where ordercode = '" + SqlEscape(p_ordercode) + "')";
                                 _conn.ExecuteScalar();
 
 
 
 
                                 _conn.Commit();
-                                _conn.commandText = " delete from wh_stock where num<=0 and storagecode in (select storagecode from  wh_stock_checktask where  ordercode='" + p_ordercode + "' and warehousecode = '" + p_warehousecode + "' and status='3')";
+                                _conn.commandText = " delete from wh_stock where num<=0 and storagecode in (select storagecode from  wh_stock_checktask where  ordercode='" + SqlEscape(p_ordercode) + "' and warehousecode = '" + SqlEscape(p_warehousecode) + "' and status='3')";
                                 _conn.ExecuteScalar();
                                 _conn.Commit();
                             }
