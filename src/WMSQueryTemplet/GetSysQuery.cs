@@ -186,13 +186,13 @@ namespace WMSQueryTemplet
                 string[] strCol;
                 if (result[1][0, 0] == "0")
                 {
-                    strCol = pf.Split(Sys_QueryDe.GetSQL(Sys_QueryDe.excludeList), ",", false);
+                    string[,] tempCol = api.QueryDataNew_Column(dataCheckRow.Keys.ElementAt(1), "0");
                     Sys_QueryDe_0 = new Sys_QueryDe[result[1].GetLength(0)];
                     for (int i = 0; i < result[1].GetLength(0); i++)
                     {
                         Sys_QueryDe_0[i] = new Sys_QueryDe();
                         Sys_QueryDe_0[i].excludeList = Sys_QueryDe.excludeList;
-                        Sys_QueryDe_0[i].SetValue(result[1], strCol, i);
+                        Sys_QueryDe_0[i].SetValue(result[1], tempCol, i);
                     }
                 }
                 else if (result[1][0, 0] == "-1")
@@ -258,13 +258,13 @@ namespace WMSQueryTemplet
                 }
                 if (result[5][0, 0] == "0")
                 {
-                    strCol = pf.Split(Sys_QueryDetail.GetSQL(Sys_QueryDetail.excludeList), ",", false);
+                    string[,] tempCol = api.QueryDataNew_Column(dataCheckRow.Keys.ElementAt(5), "0");
                     Sys_QueryDetail_0 = new Sys_QueryDetail[result[5].GetLength(0)];
                     for (int i = 0; i < result[5].GetLength(0); i++)
                     {
                         Sys_QueryDetail_0[i] = new Sys_QueryDetail();
                         Sys_QueryDetail_0[i].excludeList = Sys_QueryDetail.excludeList;
-                        Sys_QueryDetail_0[i].SetValue(result[5], strCol, i);
+                        Sys_QueryDetail_0[i].SetValue(result[5], tempCol, i);
                     }
                 }
                 else if (result[5][0, 0] == "-1")
@@ -505,6 +505,66 @@ namespace WMSQueryTemplet
                     {
                         sys_QueryDe_Button[i] = new Sys_QueryDe_Button();
                         sys_QueryDe_Button[i].SetValue(Sys_QueryDe_Button_List[i - 1]);
+                    }
+                    //删除校验、打印列表和多语言列表不在缓存中, 从数据库读取
+                    string strSql = sys_QueryDe_DelCheck_0.GetQuerySQL(sys_QueryDe_DelCheck_0.excludeList, htList);
+                    string[,] tempRet = api.QueryDataNew(strSql, api.g_System);
+                    if (tempRet[0, 0] == "0")
+                    {
+                        string[,] tempCol = api.QueryDataNew_Column(strSql, api.g_System);
+                        sys_QueryDe_DelCheck = new Sys_QueryDe_DelCheck[tempRet.GetLength(0)];
+                        for (int i = 0; i < tempRet.GetLength(0); i++)
+                        {
+                            sys_QueryDe_DelCheck[i] = new Sys_QueryDe_DelCheck();
+                            sys_QueryDe_DelCheck[i].SetValue(tempRet, tempCol, i);
+                            if (sys_QueryDe_DelCheck[i].CheckSQL != null)
+                            {
+                                sys_QueryDe_DelCheck[i].CheckSQL = sys_QueryDe_DelCheck[i].CheckSQL.Replace("\"", "'");
+                            }
+                        }
+                    }
+                    else if (tempRet[0, 0] == "-1")
+                    {
+                        result_err[0] = tempRet[0, 0];
+                        result_err[1] = "获取删除校验配置失败,原因:" + tempRet[0, 1];
+                        return;
+                    }
+                    strSql = Sys_QueryDe_PrintInfo_0.GetQuerySQL(Sys_QueryDe_PrintInfo_0.excludeList, htList);
+                    tempRet = api.QueryDataNew(strSql, api.g_System);
+                    if (tempRet[0, 0] == "0")
+                    {
+                        string[,] tempCol = api.QueryDataNew_Column(strSql, api.g_System);
+                        this.Sys_QueryDe_PrintInfo = new Sys_QueryDe_PrintInfo[tempRet.GetLength(0)];
+                        for (int i = 0; i < tempRet.GetLength(0); i++)
+                        {
+                            this.Sys_QueryDe_PrintInfo[i] = new Sys_QueryDe_PrintInfo();
+                            this.Sys_QueryDe_PrintInfo[i].SetValue(tempRet, tempCol, i);
+                        }
+                    }
+                    else if (tempRet[0, 0] == "-1")
+                    {
+                        result_err[0] = tempRet[0, 0];
+                        result_err[1] = "获取主表打印列表失败,原因:" + tempRet[0, 1];
+                        return;
+                    }
+                    tempRet = api.QueryDataNew("select distinct '\"' + lanauageID + '\":\"' + lanauageName + '\",' from sys_language for xml path('')", api.g_System);
+                    if (tempRet[0, 0] == "0")
+                    {
+                        LanguageList = tempRet[1, 0];
+                        if (LanguageList != string.Empty)
+                        {
+                            LanguageList = "{" + LanguageList.Substring(0, LanguageList.Length - 1) + "}";
+                        }
+                    }
+                    else if (tempRet[0, 0] == "1")
+                    {
+                        LanguageList = "{}";
+                    }
+                    else if (tempRet[0, 0] == "-1")
+                    {
+                        result_err[0] = tempRet[0, 0];
+                        result_err[1] = "获取多语言列表失败,原因:" + tempRet[0, 1];
+                        return;
                     }
                 }
             }

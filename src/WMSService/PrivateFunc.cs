@@ -29,12 +29,11 @@ namespace WMSService
         }
         public string GetColName(string colName)
         {
-            // The match is case-sensitive and checks for "AS" anywhere past position 0. For
-            // example, "a.qty AS num" gives "num", but a name such as "BASE" is also cut, giving
-            // "E".
-            if (colName.IndexOf("AS") > 0)
+            // The match is case-sensitive and checks for the word " AS " past position 0. For
+            // example, "a.qty AS num" gives "num", and a name such as "BASE" stays whole.
+            if (colName.IndexOf(" AS ") > 0)
             {
-                colName = colName.Substring(colName.IndexOf("AS") + 2).Trim();
+                colName = colName.Substring(colName.IndexOf(" AS ") + 4).Trim();
             }
             return colName;
         }

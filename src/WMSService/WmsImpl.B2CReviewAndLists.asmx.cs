@@ -408,6 +408,11 @@ namespace WMSService
                         }
                     }
                 }
+                else
+                {
+                    successflag[0] = "-1";
+                    successflag[1] = "复核失败";
+                }
             }
             return successflag;
         }
@@ -446,8 +451,6 @@ namespace WMSService
             userID = EscapeSqlLiteral(userID);
             using (OdbcConnection dc = OpenConnection(DBNo))
             {
-                // If OpenConnection returns null, nothing runs but success is still reported
-                // below.
                 if (dc != null)
                 {
                     dc.Open();
@@ -525,6 +528,12 @@ namespace WMSService
                             return successflag;
                         }
                     }
+                }
+                else
+                {
+                    successflag[0] = "-1";
+                    successflag[1] = "操作失败";
+                    return successflag;
                 }
             }
             // On success [0] is "0" and [1] echoes IsRe. Any IsRe value other than "1" is treated

@@ -141,6 +141,12 @@ namespace WMSService
             if (str[0, 0] == "0")
             {
                 outplatcode = str[1, 0];
+                if (str[1, 1] == string.Empty)
+                {
+                    result[0] = "1";
+                    result[1] = "未查询到拣选单号" + ordercode + "的拣选任务,请检查";
+                    return result;
+                }
                 // From here on, ordercode holds the source order, so later checks and the insert
                 // use that value.
                 ordercode = str[1, 1];
@@ -433,7 +439,7 @@ namespace WMSService
                 // Finds order-pool lines where ordernum minus the total picked quantity is still
                 // above zero. For example, 10 ordered minus 7 picked leaves 3, so the line is
                 // listed.
-                sql = "select hdcode,(select isnull(CyFlag,'N') from so_orderpool_h where hdcode = a.hdcode) from so_orderpool_b a where hdcode='" + EscapeSqlLiteral(ordercode) + "' and ordernum-(select sum(picknum) from wh_pick where yordercode=a.hdcode and sordrbid = a.orderbid) > 0";
+                sql = "select hdcode,(select isnull(CyFlag,'N') from so_orderpool_h where hdcode = a.hdcode) from so_orderpool_b a where hdcode='" + EscapeSqlLiteral(ordercode) + "' and ordernum-isnull((select sum(picknum) from wh_pick where yordercode=a.hdcode and sordrbid = a.orderbid),0) > 0";
                 str = _QueryData(sql, DBNo);
                 if (str[0, 0] == "0")
                 {
@@ -665,6 +671,12 @@ namespace WMSService
                             return result;
                         }
                     }
+                }
+                else
+                {
+                    result[0] = "-1";
+                    result[1] = "操作失败";
+                    return result;
                 }
             }
             result[0] = "0";

@@ -279,7 +279,11 @@ namespace WMSService
                     // Pending rows (status '0') for the same scope are deleted first, in the same
                     // batch as the inserts. Re-running the method therefore replaces the earlier
                     // pending candidates instead of adding more.
-                    sqlstr = @" delete from wh_replenish_incode where   warehouseCode='" + QuoteSqlText(warehousecode) + "'  and   ownerCode='" + QuoteSqlText(ownercode) + "' and status='0' ";
+                    sqlstr = @" delete from wh_replenish_incode where   warehouseCode='" + QuoteSqlText(warehousecode) + "' and status='0' ";
+                    if (ownercode != string.Empty)
+                    {
+                        sqlstr = sqlstr + " and ownerCode='" + QuoteSqlText(ownercode) + "'";
+                    }
                     if (erp_warehouseid != string.Empty)
                     {
                         sqlstr = sqlstr + " and erp_warehouseid='" + QuoteSqlText(erp_warehouseid) + "'";
@@ -307,7 +311,7 @@ namespace WMSService
                         // and a minnum of 12 qualifies the good. rate is stored only for goods
                         // with ctrstatus 'Y'; all others get 0.
                         sqlstr = " insert into wh_replenish_incode(warehouseCode,ownerCode,invCode,producenum,storagecode,hztime,status,bproducedate,eproducedate,rate,ctrtype,producenum_in,producenum_Pro,producenum_supplier,leftnum,erp_warehouseid,areacode) " +
-                            " select a.warehousecode,'" + QuoteSqlText(ownerstr_h) + "',a.invcode,'','',dbo.getdatetime('datetime'),'0','','',case when a.ctrstatus='Y' then " + rate + " else 0 end ,'" + QuoteSqlText(ctrtype) + "','','','',0,'" + QuoteSqlText(erp_warehouseid_h) + "','" + QuoteSqlText(areacode) + "' from bd_inventory_property a" +
+                            " select a.warehousecode,'" + QuoteSqlText(ownerstr_h) + "',a.invcode,'','',dbo.getdatetime('datetime'),'0','','',case when a.ctrstatus='Y' then " + rate + " else 0 end ,'" + QuoteSqlText(ctrtype) + "','','','',0,'" + QuoteSqlText(erp_warehouseid_h) + "','" + QuoteSqlText(areacode_h) + "' from bd_inventory_property a" +
                             " left join " +
                             " (select a.warehousecode,a.ownercode,a.erp_warehouseid,a.areacode,a.invcode,sum(num-tasknum) num from wh_stock a,bd_storageinfo b where a.storagecode=b.storagecode" +
                             " and a.warehousecode=b.warehousecode and a.freezestatus='0' and b.freezestatus='0'   and b.replenishstatus='2'" +

@@ -20,7 +20,7 @@ namespace WMSService.Tests
             "insert into board_dzstocklist values('01','一号仓','牛奶',12,30)",
             "insert into board_dzinfo values('01','一号仓',0.5)",
             "insert into board_dzlist values('01',1,2,3,4)",
-            "insert into board_outstockrate values('01','一号仓',3,4)",
+            "insert into board_outstockrate values('01','一号仓',3,4),('01','一号仓北',1,6)",
             "insert into board_inoutrate values('01',1,4,0,5)",
             "insert into board_stockreport values('01',1,2,3,4,5,6)",
             "insert into board_task values('[1]','week','01',1),('[2]','week','01',2),('[3]','week','01',3),('[4]','week','01',4),('[m4]','month','01',4),('[m1]','month','01',1),('[m2]','month','01',2),('[m3]','month','01',3)",
@@ -69,7 +69,7 @@ namespace WMSService.Tests
             Assert.Equal("30", (string)Board("5")["lists"][0]["dzday"]);
             Assert.Equal("[\"一号仓\"]", (string)Board("6")["lbname"]);
             Assert.Equal("3", (string)Board("7")["ybsku"]);
-            Assert.Equal("75", (string)Board("8")["rate"]);
+            Assert.Equal("40", (string)Board("8")["rate"]);  // 4 of 10 over both warehouse names
             Assert.Equal("25", (string)Board("9")["info1"]);
             Assert.Equal("6", (string)Board("10")["lastweeksku"]);
             Assert.Equal("[4]", (string)Board("11")["info4"]);

@@ -52,16 +52,17 @@ namespace WMSService.Tests
             Service.Sql("insert into bd_FeeBasis(basiscode,basisname,FeeColumn) values ('B27','件数','1');" +
                 "insert into bd_OrderTypeToFeeItem(ordertype,billtype,billname,ExpenseCode,FeeItem) values ('S27','1','出库单','02','01');" +
                 "insert into bd_GetOperationSql(sqlstr,IsStock,isflag) values ('select ''$JSOrderCode$'',''Q7'',''$ownercode$'',''SO'',''B''+cast(id as varchar),pickdate,''S27'',''1'',''C1'',invcode,'''','''','''','''','''','''',picknum,0,0,0,'''','''',''N'','''' from wh_pick where pickman=''Q7P'' and pickdate between ''$BDate$'' and ''$EDate$''','0','Y');" +
-                "insert into wh_pick(invcode,picknum,pickman,pickdate,clflag) values ('I27',30,'Q7P','2026-11-03','N'),('I27',7,'Q7P','2026-12-01','N')");
+                "insert into wh_pick(invcode,picknum,pickman,pickdate,clflag) values ('I27',30,'Q7P','2026-11-03','N'),('I27',150,'Q7P','2026-11-05','N'),('I27',7,'Q7P','2026-12-01','N')");
             Contract("Q7", "C27", "('C27','02','B27','01','','',1,0,'1','1',0,100),('C27','02','B27','01','','',0.5,0,'1','1',100,999999),('C27','02','B27','01','','',0,0,'1','0',0,0)");
 
             string[] r = Service.Call("HZ_Fee_Standard", "p_warehousecode", "Q7", "p_ownercode", "Q7O", "p_contractcode", "C27",
                 "p_yr", "2026", "p_mth", "11", "BDate", "2026-11-01", "EDate", "2026-11-30", "userID", "u27", "DBNo", "0");
 
             Assert.Equal(new[] { "0", "汇总成功" }, r);
-            Assert.Equal(new[] { "30.0000|1.0000|30.0000|0.0000|100.0000|出库单", "30.0000|0.5000|15.0000|100.0000|999999.0000|出库单" },
+            // each bill at the one level its total falls in: 30 up to 100, 150 above 100
+            Assert.Equal(new[] { "30.0000|1.0000|30.0000|0.0000|100.0000|出库单", "150.0000|0.5000|75.0000|100.0000|999999.0000|出库单" },
                 Service.Sql("select cast(num as varchar)+'|'+cast(rate as varchar)+'|'+cast(money as varchar)+'|'+cast(level as varchar)+'|'+cast(upper as varchar)+'|'+billname from bd_owner_perdaytotal where ownercode='Q7O' order by rate desc").ToArray());
-            Assert.Equal("45.0000", Service.Sql("select cast(totalamt as varchar) from bd_owner_extotal_h where ownercode='Q7O'")[0]);
+            Assert.Equal("105.0000", Service.Sql("select cast(totalamt as varchar) from bd_owner_extotal_h where ownercode='Q7O'")[0]);
         }
 
         [Fact]

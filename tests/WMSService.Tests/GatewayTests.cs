@@ -92,6 +92,9 @@ namespace WMSService.Tests
             Assert.Equal("0", (string)Post("RequestService.aspx", "method", "B2C_FHCY", "warehouseCode", "W30", "pickcode", "G24P", "ordercode", "G24O1",
                 "deliverycode", "", "IsRe", "0", "userID", "G24", "DBNo", "0")["code"]);
             Assert.Equal(new[] { "L", "3" }, Service.Sql("select ustatus from so_order_h where hdcode='G24P' order by ordercode"));
+            // a database number with no connection runs nothing and says so
+            Assert.Equal("-1", (string)Post("RequestService.aspx", "method", "B2C_FHCY", "warehouseCode", "W30", "pickcode", "G24P", "ordercode", "G24O2",
+                "deliverycode", "", "IsRe", "0", "userID", "G24", "DBNo", "9")["code"]);
             // reshipping the wave's last unchecked order closes the wave
             Service.Sql("insert into WH_RECHECKTASK_B2C_Order(pickcode,ordercode,status) values ('G24P','G24O1','1')");
             Assert.Equal("0", (string)Post("RequestService.aspx", "method", "B2C_FHCY", "warehouseCode", "W30", "pickcode", "G24P", "ordercode", "G24O2",

@@ -194,6 +194,9 @@ namespace WMSService.Tests
             Sql("insert into wh_pickbz_b(pickcode,ordercode,warehousecode,invcode,ordernum,outnum,clflag,orderstatus) values('B7Q','SO7Q','J7H','I1',5,0,'Y','0'),('B7S','SO7S','J7H','I1',5,0,'Y','0')",
                 "insert into wh_pickbz_b(pickcode,ordercode,warehousecode,invcode,ordernum,outnum,clflag,orderstatus) values('B7P','SO7P','J7P','I1',5,0,'Y','0'),('B7P','SO7Q','J7P','I1',5,1,'Y','0')",
                 "insert into wh_pickbz_h(pickcode,warehouseCode,invCode,tasknum,picknum,taskstatus,clflag) values('B7S','J7P','I1',5,0,'3','Y')");
+            // group G7V is not through: beside its empty picked task one is still being picked
+            Sql("insert into wh_pickbz_h(pickcode,warehouseCode,invCode,tasknum,picknum,taskstatus,groupno,tpalletcode) values('B7V','J7H','I1',5,0,'3','G7V','TP7V'),('B7V','J7H','I2',4,0,'1','G7V','TP7V')",
+                "insert into bd_palletinfo(warehousecode,palletcode,usestatus) values('J7H','TP7V','1')");
             string[] call = { "p_warehousecode", "J7H", "DBNo", "0", "Language", "zh_cn" };
 
             Assert.Equal(new[] { "1", "未设定策略055,请检查" }, Service.Call("HZ_CollectPickTask_BZ", call));
@@ -203,6 +206,8 @@ namespace WMSService.Tests
             Assert.Equal(new[] { "0", "汇总成功" }, Service.Call("HZ_CollectPickTask_BZ", call));
             Assert.Equal("5", Service.Sql("select taskstatus from wh_pickbz_h where pickcode='B7H'").Single());
             Assert.Equal("0", Service.Sql("select usestatus from bd_palletinfo where palletcode='TP7H'").Single());
+            Assert.Equal(new[] { "I1|3", "I2|1" }, Service.Sql("select invcode+'|'+taskstatus from wh_pickbz_h where pickcode='B7V' order by invcode").ToArray());
+            Assert.Equal("1", Service.Sql("select usestatus from bd_palletinfo where palletcode='TP7V'").Single());
             Assert.Equal("L|L", Service.Sql("select b.orderstatus+'|'+h.ustatus from wh_pickbz_b b, so_order_h h where b.ordercode=h.ordercode and h.ordercode='SO7H'").Single());
             Assert.Equal(new[] { "J7H|SO7Q|5", "J7H|SO7S|5", "J7P|SO7P|0", "J7P|SO7Q|0" },
                 Service.Sql("select warehousecode+'|'+ordercode+'|'+orderstatus from wh_pickbz_b where clflag='Y' and warehousecode in ('J7H','J7P') order by warehousecode,ordercode").ToArray());
@@ -224,6 +229,22 @@ namespace WMSService.Tests
             Assert.Equal("2", Service.Sql("select ustatus from so_order_h where ordercode='SO7I'").Single());
             Assert.Equal("3", Service.Sql("select ustatus from so_orderpool_h where hdcode='SO7I'").Single());
             Assert.Equal("2", Service.Sql("select status from so_order_finish where ordercode='SO7I'").Single());
+        }
+
+        [Fact]
+        public void SoFinish_AnOrderWithoutLinesLeavesTheRestOfThePoolBilled()
+        {
+            Lock("J6", "03");
+            Sql("insert into so_orderpool_h(hdcode,warehousecode,ustatus) values('P6A','J6','2')",
+                "insert into so_order_h(ordercode,warehousecode,hdcode,ustatus) values('SO6A1','J6','P6A','H'),('SO6A2','J6','P6A','H')",
+                "insert into so_order_b(ordercode,invcode,invname,unitcode,rprice,ordernum,outnum,erp_corp) values('SO6A1','I1','Inv1','EA',2,5,5,'C7')",
+                "insert into so_order_preprocess_b(warehousecode,ordercode,invcode,realnum,rprice,orderbID) select 'J6',ordercode,invcode,5,2,ID from so_order_b where ordercode='SO6A1'",
+                "insert into so_order_preprocess_b(warehousecode,ordercode,invcode,realnum,rprice) values('J6','SO6A2','I1',0,2)");
+
+            Assert.Equal(new[] { "0", "汇总成功" }, Service.Call("Create_So_Finish", "p_warehousecode", "J6", "DBNo", "0"));
+            Assert.Equal("5.0000|10.00", Service.Sql("select cast(realnum as varchar(20))+'|'+cast(nmoney as varchar(20)) from SO_FINAL_B where ordercode='SO6A1'").Single());
+            Assert.Equal("3", Service.Sql("select ustatus from so_order_h where ordercode='SO6A1'").Single());
+            Assert.Equal("3", Service.Sql("select ustatus from so_orderpool_h where hdcode='P6A'").Single());
         }
 
         [Fact]

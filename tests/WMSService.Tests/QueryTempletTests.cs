@@ -56,6 +56,38 @@ namespace WMSService.Tests
         }
 
         [Fact]
+        public void FiltersAreFoundByTheColumnNameOrItsAlias()
+        {
+            Service.Sql("delete from Sys_Query where MenuID='M38'; delete from Sys_QueryDe_Filter where MenuID='M38'; "
+                + "insert into Sys_Query(MenuID,TempletID,TempletName,TableName) values('M38','T1','库存','wh_stock'); "
+                + "insert into Sys_QueryDe_Filter(MenuID,TempletID,ColNameFilter,Condition1,Value1,IsNumber1,LinkCondition,Condition2,Color) "
+                + "values('M38','T1','BASEQTY','>','5','1','','','Red'),('M38','T1','a.qty AS num','>','1','1','','','Blue')");
+            var query = Load("M38");
+            Assert.Equal("Red", query.getSys_QueryDe_FilterByColName("BASEQTY").Single().Color);
+            Assert.Equal("Blue", query.getSys_QueryDe_FilterByColName("num").Single().Color);
+            Assert.Empty(query.getSys_QueryDe_FilterByColName("CASEQTY"));
+        }
+
+        [Fact]
+        public void APreloadedTemplateAlsoHasItsDeleteChecksPrintInfoAndLanguages()
+        {
+            Service.Sql("delete from Sys_Query where MenuID='M49'; delete from Sys_QueryDe where MenuID='M49'; "
+                + "delete from Sys_QueryDe_DelCheck where MenuID='M49'; delete from Sys_QueryDe_PrintInfo where MenuID='M49'; "
+                + "insert into Sys_Query(MenuID,TempletID,TempletName,TableName) values('M49','T1','仓库查询','bd_warehouseinfo'); "
+                + "insert into Sys_QueryDe(MenuID,TempletID,serial,ColName,ColRemark,ColWidth,DisplayOrders) values('M49','T1',1,'warehousename','仓库名称',120,1); "
+                + "insert into Sys_QueryDe_DelCheck(MenuID,TempletID,CheckSQL) values('M49','T1','select 1'); "
+                + "insert into Sys_QueryDe_PrintInfo(MenuID,TempletID) values('M49','T1')");
+            new GetSysQuery().GetAllQuery(null, new System.ComponentModel.DoWorkEventArgs(null));
+
+            var query = new GetSysQuery(new Dictionary<string, string> { { "MenuID", "M49" }, { "TempletID", "T1" } });
+            Assert.Equal("0", query.result_err[0]);
+            Assert.Equal("仓库查询", query.sys_Query.TempletName);
+            Assert.Contains(query.sys_QueryDe_DelCheck, d => d.CheckSQL == "select 1");
+            Assert.Contains(query.Sys_QueryDe_PrintInfo, p => p.MenuID == "M49");
+            Assert.NotNull(query.LanguageList);
+        }
+
+        [Fact]
         public void AnUnknownTemplateLeavesNoQuery()
         {
             var query = Load("M32-none");

@@ -170,6 +170,9 @@ namespace WMSService.Tests
             Assert.Equal("1", Service.Sql("select status from wh_receipt_uniquecode where invsn='SN15e'")[0]);
             Assert.Equal("2", Service.Sql("select status from wh_inbox where invsn='SN15e'")[0]);
             Assert.Equal(new[] { "1", "未找到未确认的组盘明细,请先确认" }, Service.Call("ConfirmReceipt", "warehouseCode", "W09", "mergeCode", "M15e", "operatorCode", "u15e", "DBNo", "0"));
+            // a confirmed line is not deleted on its own either
+            Assert.Equal(new[] { "1", "组盘信息已经确认,无法删除" }, Service.Call("DeleteReceipt_One", "warehouseCode", "W09", "operatorCode", "u15e", "id", id, "DBNo", "0"));
+            Assert.Equal("1", Service.Sql("select status from wh_receipt where id=" + id)[0]);
         }
 
         [Fact]

@@ -78,6 +78,33 @@ namespace WMSService.Tests
         }
 
         [Fact]
+        public void CreateBHTask_FillsALocationBoundToTheItemsCategory()
+        {
+            Warehouse("W2E", "E2E");
+            Service.Sql("update bd_inventoryinfo set smallcategory='C0101' where invcode='W2EI';" +
+                "insert into bd_storageinfo(warehousecode,storagecode,areacode,ownercode,replenishstatus,freezestatus,ispiece,picktype,areatypecode,bindtype,bindcode,abcdefinition,storagetype_cc) values ('W2E','W2E-P3','P','W2EO','2','0','1','0','0','2','C01','0','1')");
+
+            string[] r = Service.Call("Create_BHTask", "warehousecode", "W2E", "ownercode", "W2EO", "erp_warehouseid", "E2E", "areacode", "",
+                "invcode", "W2EI", "groupcnt", "1", "ctrtype", "0", "rate", "0", "IsStart", "N", "userID", "u24", "DBNo", "0");
+
+            Assert.Equal(new[] { "0", "操作成功" }, r);
+            // the location bound to category C01 comes before the owner's unbound W2E-P1
+            Assert.Equal(new[] { "W2E-R1|W2E-P3" }, Service.Sql("select ystoragecode+'|'+nstoragecode from wh_task_movegoods where warehousecode='W2E'").ToArray());
+        }
+
+        [Fact]
+        public void CreateBHTask_ForEveryOwnerStagesEachDemandOnceUnderItsMappingsArea()
+        {
+            Warehouse("W2F", "E2F");
+            Service.Sql("update sm_hzlock set status='Y' where warehousecode='W2F' and lockcode='06'"); // a summary runs: demands stay pending
+
+            for (int i = 0; i < 2; i++)
+                Assert.Equal("1", Service.Call("Create_BHTask", "warehousecode", "W2F", "ownercode", "", "erp_warehouseid", "", "areacode", "",
+                    "invcode", "", "groupcnt", "1", "ctrtype", "0", "rate", "0", "IsStart", "N", "userID", "u24", "DBNo", "0")[0]);
+            Assert.Equal(new[] { "W2FO|E2F|P|0" }, Service.Sql("select ownercode+'|'+erp_warehouseid+'|'+areacode+'|'+status from wh_replenish_incode where warehousecode='W2F'").ToArray());
+        }
+
+        [Fact]
         public void CreateBHTask_ForAnAreaIsNotBlockedByATaskIntoAnotherArea()
         {
             Warehouse("W2D", "E2D");

@@ -252,6 +252,7 @@ namespace WMSService.Tests
             Assert.Equal("0", Call("MergeJh", "warehouseCode", "J7W", "ordercode", "PK7W1", "cellno", "C73", "cellnonew", "C72", "operatorCode", "J7WU1")[0]);
             Assert.Equal(new[] { "0", "七号口,", "C72," }, Call("getJhInfo", "warehouseCode", "J7W", "ordercode", "PK7W1", "operatorCode", "J7WU1").Take(3).ToArray());
             Assert.Equal(new[] { "1", "该格子号不存在,请联系信息员" }, Call("BindJh", "warehouseCode", "J7W", "ordercode", "PK7W2", "cellno", "C79", "operatorCode", "J7WU1").Take(2).ToArray());
+            Assert.Equal(new[] { "1", "未查询到拣选单号PK7W9的拣选任务,请检查" }, Call("BindJh", "warehouseCode", "J7W", "ordercode", "PK7W9", "cellno", "C71", "operatorCode", "J7WU1").Take(2).ToArray());
         }
 
         [Fact]
@@ -267,6 +268,10 @@ namespace WMSService.Tests
             Sql("insert into wh_pick(pickcode,yordercode,warehouseCode,ownerCode,invCode,tasknum,picknum,taskstatus,groupno,sordrbid,orderbID,producenum) values('PK7X','SO7X','J7X','O7','I7X',10,7,'2','70000007'," + orderb + "," + poolb + ",'L7')");
 
             Assert.Equal(new[] { "1", "该单据尚未拣选完成,要差异出库请与管理员联系" }, Call("ConfirmSoTask_Old", "warehouseCode", "J7X", "ordercode", "SO7X", "operatorCode", "J7XU1"));
+            // a line with no pick task at all is not picked either
+            Sql("insert into so_order_h(ordercode,warehousecode,hdcode,ustatus) values('SO7Y','J7X','SO7Y','H')",
+                "insert into so_orderpool_b(hdcode,orderbid,invcode,ordernum,picknum) values('SO7Y',0,'I7X',10,0)");
+            Assert.Equal(new[] { "1", "该单据尚未拣选完成,要差异出库请与管理员联系" }, Call("ConfirmSoTask_Old", "warehouseCode", "J7X", "ordercode", "SO7Y", "operatorCode", "J7XU1"));
             Sql("update so_orderpool_h set CyFlag='Y' where hdcode='SO7X'");
             Assert.Equal("0", Call("ConfirmSoTask_Old", "warehouseCode", "J7X", "ordercode", "SO7X", "operatorCode", "J7XU1")[0]);
             Assert.Equal("Y|3", One("select h.incarflag+'|'+p.taskstatus from so_order_h h, wh_pick p where h.ordercode=p.yordercode and h.ordercode='SO7X'"));

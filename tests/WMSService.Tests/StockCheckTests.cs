@@ -163,6 +163,24 @@ namespace WMSService.Tests
         }
 
         [Fact]
+        public void AKitWithAPartOutOfStockHadNoKitsBeforeTheCount()
+        {
+            Seed("K9", ("K9AA00100201", 5));
+            Service.Sql("insert into bd_inventoryinfo (invcode,invname,ownercode,package,qualitydaynum) values ('K9J','盘点配件','K9O',1,365),('K9KIT','套装','K9O',1,365);"
+                + "insert into bd_inventory_property (warehousecode,invcode,storagetype_cc,minfloor,maxfloor,ctrstatus,qualitydaynum) values ('K9','K9J','01',1,9,'N',365);"
+                + "insert into bd_bom (BomCode,Invcode_f,ownercode) values ('K9BOM','K9KIT','K9O');"
+                + "insert into bd_BomChild (BomCode,Invcode_c,Num) values ('K9BOM','K9I',1),('K9BOM','K9J',1);"
+                + "insert into v_stock_invsum (warehousecode,ownercode,erp_warehouseid,invcode,Num) values ('K9','K9O','E1','K9I',5);"
+                + "insert into wh_stock_checktask_bom (warehousecode,ownercode,groupcode,areacode,storagecode,status,billtype,ordercode,makercode) values ('K9','K9O','B9','A1','K9AA00100201','2','0','K9B1','u1');"
+                + "insert into wh_stock_checkdifference_bom (warehousecode,ownercode,ordercode,areacode,storagecode,palletcode,invcode,producedate,expirydate,producenum,stocknum,stockid,N_num,Cy_num,bomcode,invcode_f,erp_warehouseid,status,checktype,deptcode)"
+                + " values ('K9','K9O','K9B1','A1','K9AA00100201','','K9J','2026-01-01','2027-01-01','P1',0,'',3,3,'K9BOM','K9KIT','E1','0','C1','D1')");
+
+            Assert.Equal(new[] { "0", "确认成功" }, Service.Call("Confirm_CY", "warehousecode", "K9", "ordercode", "K9B1", "userID", "u1", "DBNo", "0"));
+            // part K9J had no stock row, so there were no kits before; the 3 counted parts make 3
+            Assert.Equal("3.0000 0.0000 3.0000", One("select cast(cynum as varchar(20))+' '+cast(stocknum as varchar(20))+' '+cast(pdnum as varchar(20)) from wh_stock_checkdock_b_bom where billcode='K9B1' and invcode='K9KIT'"));
+        }
+
+        [Fact]
         public void ADifferenceWithoutItsErpCompanyIsNotSummarised()
         {
             Seed("K8", ("K8AA00100201", 4));
@@ -198,6 +216,19 @@ namespace WMSService.Tests
             Service.Sql("insert into bd_barcodeinfo (barcode,invcode) values ('690K7','K7I')");
             Assert.Equal(new[] { "0", "K7I" }, Service.Call("GetCheckTaskInvcodeInfo", "warehouseCode", "K7", "ownerCode", "K7O", "barCode", "690K7", "DBNo", "0"));
             Assert.Equal("1", Service.Call("GetCheckTaskInvcodeInfo", "warehouseCode", "K7", "ownerCode", "K6O", "barCode", "690K7", "DBNo", "0")[0]);
+        }
+
+        [Fact]
+        public void AClaimThatIsNotSavedIsNotHandedOut()
+        {
+            Seed("KQ", ("KQAA00100201", 4));
+            Assert.Equal("0", CreateCheckTask("KQ", "KQAA00100201")[0]);
+            Service.Sql("insert into wh_stock_checktask_bom (warehousecode,ownercode,groupcode,areacode,storagecode,status,billtype,ordercode,makercode) values ('KQ','KQO','QB','A1','KQAA00100201','0','0','KQB1','u1')");
+            // an operator code longer than the task's operatorcode column: the claim's update fails
+            string[] claim = { "warehouseCode", "KQ", "areaCode", "A1", "toolCode", "", "orderDate", "", "operatorCode", new string('u', 51), "DBNo", "0" };
+            Assert.Contains("领取任务失败,请重试", Service.Post("/WMSService/WmsImpl.asmx/GetNewCheckTask", claim));
+            Assert.Contains("领取任务失败,请重试", Service.Post("/WMSService/WmsImpl.asmx/GetNewCheckTask_Bom", claim));
+            Assert.Equal(new[] { "0" }, Service.Sql("select status from wh_stock_checktask where warehousecode='KQ' union all select status from wh_stock_checktask_bom where warehousecode='KQ'").Distinct());
         }
 
         [Fact]

@@ -150,9 +150,9 @@ namespace RF.ReceiptStorage
                     // select and this update, those rows are not overwritten.
                     sqlStr = "update WH_STOCK_CHECKTASK set status = '1',operatorcode = '" + SqlText(operatorCode) + "' where warehouseCode = '" + SqlText(warehouseCode) + "' and groupCode = '" + SqlText(result) + "' and billtype = '0'  and status = '0' and checktype='0'";
                     string[] execResult = api.ExecSQL(sqlStr, DBNo);
-                    // Only a result of "1" is treated as failure here. Any other code returns the
-                    // task list as claimed.
-                    if (execResult[0] == "1")
+                    // An update that failed, or that matched no row because another operator
+                    // claimed the group first, is a failure, so the claim is read back.
+                    if (execResult[0] != "0" || api._QueryData("select top 1 groupcode from WH_STOCK_CHECKTASK where warehouseCode = ? and groupCode = ? and billtype = '0' and status = '1' and operatorcode = ? and checktype='0'", DBNo, warehouseCode, result, operatorCode)[0, 0] != "0")
                     {
                         // The same array is reused for the error reply, so the caller sees "-1"
                         // and the message in row 0.
@@ -541,7 +541,7 @@ namespace RF.ReceiptStorage
                 result[2] = ordercode_back; 
                 return result;
             }
-            else if (data[0, 1] == "-1")
+            else if (data[0, 0] == "-1")
             {
                 result[0] = "1";
                 result[1] = "获取占用单号信息出错,请重试!";
@@ -572,7 +572,7 @@ namespace RF.ReceiptStorage
                 // five-digit sequence.
                 ordercode = warehouseCode + timeStr + orderno;
 
-                groupCode = groupCode != string.Empty ? groupCode : "00000000";
+                groupCode = data[1, 3] != string.Empty ? data[1, 3] : "00000000";
                 int groupInt = Convert.ToInt32(groupCode);
                 // Same padding trick with eight digits. For example, "00000007" gives 7 +
                 // 100000001 = 100000008, and Substring(1,8) gives "00000008".
@@ -1132,7 +1132,7 @@ namespace RF.ReceiptStorage
                     // that only rows still unclaimed are taken.
                     sqlStr = "update WH_STOCK_CHECKTASK_bom set status = '1',operatorcode = '" + SqlText(operatorCode) + "' where warehouseCode = '" + SqlText(warehouseCode) + "' and groupCode = '" + SqlText(result) + "' and billtype = '0'  and status = '0'";
                     string[] execResult = api.ExecSQL(sqlStr,DBNo);
-                    if (execResult[0] == "1")
+                    if (execResult[0] != "0" || api._QueryData("select top 1 groupcode from WH_STOCK_CHECKTASK_bom where warehouseCode = ? and groupCode = ? and billtype = '0' and status = '1' and operatorcode = ?", DBNo, warehouseCode, result, operatorCode)[0, 0] != "0")
                     {
                         data2[0, 0] = "-1";
                         data2[0, 1] = "领取任务失败,请重试" + execResult[1];
@@ -1314,7 +1314,7 @@ namespace RF.ReceiptStorage
                 {
                     sqlStr = "update WH_STOCK_CHECKTASK set status = '1',operatorcode = '" + SqlText(operatorCode) + "' where warehouseCode = '" + SqlText(warehouseCode) + "' and groupCode = '" + SqlText(result) + "' and billtype = '0'  and status = '0'  and checktype='1'";
                     string[] execResult = api.ExecSQL(sqlStr,DBNo);
-                    if (execResult[0] == "1")
+                    if (execResult[0] != "0" || api._QueryData("select top 1 groupcode from WH_STOCK_CHECKTASK where warehouseCode = ? and groupCode = ? and billtype = '0' and status = '1' and operatorcode = ? and checktype='1'", DBNo, warehouseCode, result, operatorCode)[0, 0] != "0")
                     {
                         data2[0, 0] = "-1";
                         data2[0, 1] = "领取任务失败,请重试" + execResult[1];

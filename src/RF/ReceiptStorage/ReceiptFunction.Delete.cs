@@ -195,6 +195,12 @@ namespace RF.ReceiptStorage
                 PalletCode = ArrStr[1, 0];
                 strStatus = ArrStr[1, 1];
                 warestatus = ArrStr[1, 2];
+                if (strStatus != "0")
+                {
+                    arr[0] = "1";
+                    arr[1] = "组盘信息已经确认,无法删除";
+                    return arr;
+                }
                 if (warestatus != WmsTools.OrderStatus.ClsStatus.AllocateStatus.unAllocated)
                 {
                     strSQL = "select id from wh_instock where receiptid='" + SqlText(id) + "' and isnull(realnum,0)>0";

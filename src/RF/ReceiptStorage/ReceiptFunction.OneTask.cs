@@ -348,14 +348,13 @@ public string[] CommitReceiptOne(string warehouseCode, string palletCode, string
                                 }
 
                                 int i = 0;//单头标识
-                                string salt = "select replace(replace(replace(replace(convert(varchar,getdate(),121),'-',''),':',''),'.',''),' ','')";
-                                string[,] saltRes = api._QueryData(salt, DBNo);
-                                if (saltRes[0, 0] == "-1")
+                                string[] saltRes = api.GetFinalBillCode(warehouseCode, "FRK", operatorCode, DBNo);
+                                if (saltRes[0] != "0")
                                 {
                                     cmd.Rollback();
                                     conn.Close();
                                     result[0] = "-1";
-                                    result[1] = "确认失败:" + saltRes[0, 1];
+                                    result[1] = "确认失败:" + saltRes[1];
                                     return result;
                                 }
                                 foreach (Hashtable getInvInfoHas in getInvInfoSqlRes)
@@ -372,7 +371,7 @@ public string[] CommitReceiptOne(string warehouseCode, string palletCode, string
                                         cmd.commandText = string.Format
                                         (
                                             "insert into po_final_h(billcode,  ordercode, warehouseCode,  orderdate, billdate, billtime,custCode,  billtype,  status, printstatus, iprintcount,ownerCode,erp_corp,erp_warehouseid,dockstatus,erp_orderID,isFromDS,makercode) values ('{0}', '{1}', '{2}',convert(varchar(10),getdate(),23), convert(varchar(10),getdate(),23), convert(varchar(10),getdate(),108), '{6}', '{7}', '{8}', '{9}', '{10}', '{11}', '{12}', '{13}', '{14}', '{15}', '{16}','{17}')",
-                                            saltRes[1, 0], orderCode, warehouseCode, string.Empty, string.Empty, string.Empty, custCode, "1", "1", "N", "0", erp_corp, erp_corp, erp_warehouseid, "N", string.Empty, "N",operatorCode
+                                            saltRes[1], orderCode, warehouseCode, string.Empty, string.Empty, string.Empty, custCode, "1", "1", "N", "0", erp_corp, erp_corp, erp_warehouseid, "N", string.Empty, "N",operatorCode
                                         );
                                         cmd.ExecuteScalar();
                                     }
@@ -382,7 +381,7 @@ public string[] CommitReceiptOne(string warehouseCode, string palletCode, string
                                     cmd.commandText = string.Format
                                     (
                                         "insert into po_final_b (billcode,  invCode,  invname,  invspec, unitcode, producenum,  expirydate,producedate, inprice, num,erp_order_bid)  values ('{0}', '{1}', dbo.getinvname('" + invcode + "'), dbo.getinvspec('" + invcode + "'), dbo.getunitcode('" + invcode + "'), '{5}', '{6}', '{7}', '{8}', '{9}', '{10}')",
-                                        saltRes[1, 0], invcode, string.Empty, string.Empty, string.Empty, producenum, expirydate, producedate, 0, num, string.Empty
+                                        saltRes[1], invcode, string.Empty, string.Empty, string.Empty, producenum, expirydate, producedate, 0, num, string.Empty
                                     );
                                     cmd.ExecuteScalar();
 

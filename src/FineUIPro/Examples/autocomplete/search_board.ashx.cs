@@ -686,8 +686,14 @@ namespace FineUIPro.Examples.autocomplete
                         OutStockRate aW = new OutStockRate();
                         aW.errNo = "0";
 
-                        aW.ordercnt = ss[1, 2];
-                        aW.finishcnt = ss[1, 1];
+                        decimal finishcnt = 0, ordercnt = 0;
+                        for (int i = 1; i < ss.GetLength(0); i++)
+                        {
+                            finishcnt += Convert.ToDecimal(ss[i, 1]);
+                            ordercnt += Convert.ToDecimal(ss[i, 2]);
+                        }
+                        aW.ordercnt = ordercnt.ToString();
+                        aW.finishcnt = finishcnt.ToString();
                         if (Convert.ToDecimal(aW.ordercnt) != 0)
                         {
                             aW.rate = (Math.Round(Convert.ToDecimal(aW.finishcnt) * 100 / Convert.ToDecimal(aW.ordercnt), 2)).ToString();

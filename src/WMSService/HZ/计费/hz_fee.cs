@@ -1613,7 +1613,7 @@ namespace WMSService.HZ.计费
                                                             }
                                                         }
                                                     }
-                                                    SQL = " select billcode,sum("+temp1.FeeColumn+"*num) as sumnum from bd_FeeInfo_Detail where JSOrderCode='" + p_ordercode + "' and ordertype='" + tabOrderType + "' and billtype='" + tabBillType + "'" + en_supWhere + " group by billcode";
+                                                    SQL = " select billcode,sum("+temp1.FeeColumn+"*num) as sumnum from bd_FeeInfo_Detail where JSOrderCode='" + p_ordercode + "' and ordertype='" + tabOrderType + "' and billtype='" + tabBillType + "'" + en_supWhere + " group by billcode having sum(" + temp1.FeeColumn + "*num) > " + temp1.level + " and sum(" + temp1.FeeColumn + "*num) <= " + temp1.Upper;
                                                     List<Hashtable> levelItemValueTB = odbcConnEx.QueryData(SQL);
                                                     if (levelItemValueTB == null)
                                                     {
@@ -1625,8 +1625,17 @@ namespace WMSService.HZ.计费
                                                         returnSingle[1] = "汇总账单失败";
                                                         return returnSingle;
                                                     }
+                                                    string s_billcodes = string.Empty;//合计业务量在本级阶梯内的单据
+                                                    foreach (Hashtable ht2 in levelItemValueTB)
+                                                    {
+                                                        s_billcodes += ",'" + SqlEscape(_pf.IfNull(ht2["billcode"])) + "'";
+                                                    }
+                                                    if (s_billcodes == string.Empty)
+                                                    {
+                                                        continue;
+                                                    }
 
-                                                    SQL = "insert into bd_owner_perdaytotal(  hdate,warehousecode,ownercode,Contractcode,Expensecode,itemcode,basiscode,num,yr,mth,dt,Catolorycode,ordercode,billcode,invcode,producenum,expirydate,producedate,producenum_in,producenum_pro,producenum_supplier,feetype,fixednum,rate,money,billbid,deliveryarea,JSOrderCode,billname,IsLevel,Level,Upper,LevelType) select dbo.getdatetime('date'),warehousecode,ownercode,'" + p_contractcode + "','" + tabExpenseCode + "','" + tabFeeItem + "','" + temp1.basiscode + "'," + temp1.FeeColumn + "*num," + p_yr + "," + p_mth + ",billdate,Catolorycode_fee,ordercode,billcode,invcode,producenum,expirydate,producedate,producenum_in,producenum_pro,producenum_supplier,'" + temp1.feetype + "'," + temp1.fixednum + "," + temp1.rate + "," + temp1.FeeColumn + "*num*" + temp1.rate + ",final_bid,'" + temp1.deliveryarea + "',JSOrderCode,dbo.GetbillName(billtype,ordertype),'" + temp1.IsLevel + "'," + temp1.level + "," + temp1.Upper + ",'" + temp1.LevelType + "'  from bd_FeeInfo_Detail where JSOrderCode='" + p_ordercode + "' and ordertype='" + tabOrderType + "' and billtype='" + tabBillType + "'" + s_catColumn + en_supWhere;
+                                                    SQL = "insert into bd_owner_perdaytotal(  hdate,warehousecode,ownercode,Contractcode,Expensecode,itemcode,basiscode,num,yr,mth,dt,Catolorycode,ordercode,billcode,invcode,producenum,expirydate,producedate,producenum_in,producenum_pro,producenum_supplier,feetype,fixednum,rate,money,billbid,deliveryarea,JSOrderCode,billname,IsLevel,Level,Upper,LevelType) select dbo.getdatetime('date'),warehousecode,ownercode,'" + p_contractcode + "','" + tabExpenseCode + "','" + tabFeeItem + "','" + temp1.basiscode + "'," + temp1.FeeColumn + "*num," + p_yr + "," + p_mth + ",billdate,Catolorycode_fee,ordercode,billcode,invcode,producenum,expirydate,producedate,producenum_in,producenum_pro,producenum_supplier,'" + temp1.feetype + "'," + temp1.fixednum + "," + temp1.rate + "," + temp1.FeeColumn + "*num*" + temp1.rate + ",final_bid,'" + temp1.deliveryarea + "',JSOrderCode,dbo.GetbillName(billtype,ordertype),'" + temp1.IsLevel + "'," + temp1.level + "," + temp1.Upper + ",'" + temp1.LevelType + "'  from bd_FeeInfo_Detail where JSOrderCode='" + p_ordercode + "' and ordertype='" + tabOrderType + "' and billtype='" + tabBillType + "'" + s_catColumn + en_supWhere + " and billcode in(" + s_billcodes.Substring(1) + ")";
                                                     odbcConnEx.commandText = SQL;
                                                     odbcConnEx.ExecuteScalar();
                                                 }

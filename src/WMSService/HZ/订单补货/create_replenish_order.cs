@@ -227,8 +227,8 @@ namespace WMSService.HZ.订单补货
 
                                 // Columns in order: maxnum times package, ABC class, storage type,
                                 // bound class code, category class code, package, shelf-life days,
-                                // ctrstatus, ctrdate, then the three batch-number flags.
-                                string[] arrtemp = { "select isnull(maxnum,0)*dbo.getpackage(a.invcode),abcdefinition,storagetype_cc,(select top 1 classcode from bd_logiclass_invcode where warehousecode = '" + SqlText(p_warehousecode) + "' and invcode = a.invcode), (select top 1 classcode from bd_logiclass_category where categorycode like smallcategory + '%'),dbo.getpackage(a.invcode) as package,b.qualitydaynum,ctrstatus,ctrdate,Isproducenum_in,Isproducenum_Pro,Isproducenum_supplier " +
+                                // ctrstatus, ctrdate, the three batch-number flags, then the small category.
+                                string[] arrtemp = { "select isnull(maxnum,0)*dbo.getpackage(a.invcode),abcdefinition,storagetype_cc,(select top 1 classcode from bd_logiclass_invcode where warehousecode = '" + SqlText(p_warehousecode) + "' and invcode = a.invcode), (select top 1 classcode from bd_logiclass_category where categorycode like smallcategory + '%'),dbo.getpackage(a.invcode) as package,b.qualitydaynum,ctrstatus,ctrdate,Isproducenum_in,Isproducenum_Pro,Isproducenum_supplier,a.smallcategory " +
                                                     "from bd_inventoryinfo a left join bd_inventory_property b on a.invcode = b.invcode  where a.invcode='" + SqlText(invcode) + "' and b.warehousecode='" + SqlText(p_warehousecode) + "' "};
                                 strSql = string.Concat(arrtemp);
 
@@ -260,6 +260,7 @@ namespace WMSService.HZ.订单补货
                                     is_producenum_in = invInfo[1, 9];
                                     is_producenum_Pro = invInfo[1, 10];
                                     is_producenum_supplier = invInfo[1, 11];
+                                    classcode = invInfo[1, 12];
 
                                     decimal inFromStorageQty = _pf.IsNumber(invInfo[1, 0]) ? decimal.Parse(invInfo[1, 0]) : 0;//待移动数量
                                     // Move at least the demand quantity. Example: maxnum 10 times

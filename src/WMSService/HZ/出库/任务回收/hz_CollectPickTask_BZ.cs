@@ -90,8 +90,8 @@ namespace WMSService.HZ.出库.任务回收
                             try
                             {
                                 sql = "select groupno,tpalletcode,SUM(picknum)AS pick from wh_pickbz_h " +
-                                                    "where warehousecode ='" + p_warehousecode + "' and  taskstatus = '3' " +
-                                                    "group by groupno ,tpalletcode having SUM(picknum)=0 ";
+                                                    "where warehousecode ='" + p_warehousecode + "' " +
+                                                    "group by groupno ,tpalletcode having SUM(picknum)=0 and MIN(taskstatus)='3' and MAX(taskstatus)='3' ";
                                 List<Hashtable> ls5 = odex2.QueryData(sql);
                                 if (ls5 == null)
                                 {

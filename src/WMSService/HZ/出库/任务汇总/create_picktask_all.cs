@@ -1333,7 +1333,7 @@ namespace WMSService.HZ.出库.任务汇总
                 str_return[1] = "create_picktask_all.GetOrdercode,汇总失败,生成单号2出错:" + strOut[0, 1] + " sql语句" + mSql;
                 return str_return;
             }
-            ordercode = this.p_warehousecode.Trim() + strDate.Trim() + orderNo.Trim();
+            ordercode = p_warehousecode.Trim() + strDate.Trim() + orderNo.Trim();
             string sql = "insert into so_orderpool_ordercode (warehousecode,ordercode,orderdate) values('"
                 +p_warehousecode+"','"+ordercode+"',convert(varchar(10),getdate(),120))";
             string[] str_ordercode=_WMSService.ExecSQL(sql ,DBNo);
@@ -1392,7 +1392,7 @@ namespace WMSService.HZ.出库.任务汇总
                 str_return[1] = "create_picktask_all.GetOrdercode_bz,汇总失败,生成播种合单2出错:" + strOut[0, 1] + " sql语句" + mSql;
                 return str_return;
             }
-            ordercode = this.p_warehousecode.Trim() + strDate.Trim() + orderNo.Trim();
+            ordercode = p_warehousecode.Trim() + strDate.Trim() + orderNo.Trim();
             string sql = "insert into so_orderpoolbz_ordercode (warehousecode,ordercode,orderdate) values('"
                 + p_warehousecode + "','" + ordercode + "',convert(varchar(10),getdate(),120))";
             string[] str_ordercode = _WMSService.ExecSQL(sql, DBNo);

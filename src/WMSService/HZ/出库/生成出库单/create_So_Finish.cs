@@ -305,11 +305,7 @@ namespace WMSService.HZ.出库.生成出库单
                                             }
                                             else if (h_024.Count == 0)
                                             {
-                                                SetLock(p_warehousecode, false, DBNo);//将锁关闭
-                                                conn.Close();
-                                                RetStr[0] = "0";
-                                                RetStr[1] = "汇总成功";
-                                                return RetStr;
+                                                continue;
                                             }
                                             foreach (Hashtable h_025 in h_024)
                                             {

@@ -1094,7 +1094,7 @@ namespace WMSService.HZ.盘点.盘点单汇总
                     _erp_wh_bom = _strArr[i, 2];
                     _owner_bom = _strArr[i, 3];
                     //计算原始套开件数
-                    _sqlStr = "select isnull(min(FLOOR(b.Num/a.Num)),0) from v_BomInfo a left join v_stock_invsum b on a.Invcode_c=b.invcode and b.ownercode='" + _owner_bom + "' and b.erp_warehouseid ='" + _erp_wh_bom + "'  and b.warehousecode='" + warehousecode + "' where a.Invcode_f='" + _invcode_bom + "' and a.BomCode='" + _bomcode_bom + "'";
+                    _sqlStr = "select isnull(min(FLOOR(isnull(b.Num,0)/a.Num)),0) from v_BomInfo a left join v_stock_invsum b on a.Invcode_c=b.invcode and b.ownercode='" + _owner_bom + "' and b.erp_warehouseid ='" + _erp_wh_bom + "'  and b.warehousecode='" + warehousecode + "' where a.Invcode_f='" + _invcode_bom + "' and a.BomCode='" + _bomcode_bom + "'";
                     string[,] _strNum = _WMSService._QueryData(_sqlStr, DBNo);
                     if (_strNum[0, 0] == "0")
                     {
