@@ -82,7 +82,8 @@ namespace WMSService.Tests
         {
             Warehouse("W2E", "E2E");
             Service.Sql("update bd_inventoryinfo set smallcategory='C0101' where invcode='W2EI';" +
-                "insert into bd_storageinfo(warehousecode,storagecode,areacode,ownercode,replenishstatus,freezestatus,ispiece,picktype,areatypecode,bindtype,bindcode,abcdefinition,storagetype_cc) values ('W2E','W2E-P3','P','W2EO','2','0','1','0','0','2','C01','0','1')");
+                "insert into bd_storageinfo(warehousecode,storagecode,areacode,ownercode,replenishstatus,freezestatus,ispiece,picktype,areatypecode,bindtype,bindcode,abcdefinition,storagetype_cc) values ('W2E','W2E-P3','P','W2EO','2','0','1','0','0','2','C01','0','1');" +
+                "insert into wh_instock(warehousecode,invcode,num,status) values ('W2E','W2EJ',1,'0')"); // an inbound not yet given a location
 
             string[] r = Service.Call("Create_BHTask", "warehousecode", "W2E", "ownercode", "W2EO", "erp_warehouseid", "E2E", "areacode", "",
                 "invcode", "W2EI", "groupcnt", "1", "ctrtype", "0", "rate", "0", "IsStart", "N", "userID", "u24", "DBNo", "0");

@@ -680,7 +680,7 @@ namespace WMSService.HZ.订单补货
                                                          " and a.ownercode = '" + SqlText(bownercode) + "' " +
                                                          "   and producedate = '" + SqlText(produceDate) + "' and expirydate = '" + SqlText(invalidDate) + "' and producenum = '" + SqlText(proNum) + "' and replenishstatus = '2' and ispiece = '1'  and isnull(a.producenum_in,'')='" + SqlText(producenum_in_i) +
                                                          "' and isnull(a.producenum_Pro,'')='" + SqlText(producenum_Pro_i) + "' and isnull(a.producenum_supplier,'')='" + SqlText(producenum_supplier_i) + "' and a.freezestatus = '0' and b.freezestatus = '0' and b.picktype ='0' and b.areatypecode = '0'" +
-                                                         " and b.storagecode not in (  select  nstoragecode   from wh_task_movegoods  where     status not in ('3','X' )    )  and b.storagecode not in   (select storagecode from wh_instock  where Status = '0')" 
+                                                         " and b.storagecode not in (  select  isnull(nstoragecode,'')   from wh_task_movegoods  where     status not in ('3','X' )    )  and b.storagecode not in   (select isnull(storagecode,'') from wh_instock  where Status = '0')" 
                                                          + " and  b.warehousecode = '" + SqlText(p_warehousecode) + "' " + storageRule
                                                          };
 
@@ -708,7 +708,7 @@ namespace WMSService.HZ.订单补货
                                                                   " and replenishstatus = '2' and ispiece = '1'  and bindtype= '1' and bindcode = '" + SqlText(invcode) + "' and (abcdefinition = '" + SqlText(abc_o) + "' or abcdefinition ='0') " +
                                                                   " and b.freezestatus = '0' and b.picktype ='0' and b.areatypecode = '0'" +
                                                                   " and storagetype_cc = '" + SqlText(storagetype_o) + "' " +
-                                                                  " and b.storagecode not in (  select  nstoragecode   from wh_task_movegoods  where     status not in ('3','X' )    )  and b.storagecode not in   (select storagecode from wh_instock  where Status = '0')  " +
+                                                                  " and b.storagecode not in (  select  isnull(nstoragecode,'')   from wh_task_movegoods  where     status not in ('3','X' )    )  and b.storagecode not in   (select isnull(storagecode,'') from wh_instock  where Status = '0')  " +
                                                                   " and b.storagecode not in(select storagecode from wh_stock)  " + tailStorageRule + " order by substring(storagecode,5,3),substring(storagecode,8,3),substring(storagecode,11,2)"
                                                                    };
 
@@ -724,7 +724,7 @@ namespace WMSService.HZ.订单补货
                                                                   " and replenishstatus = '2' and ispiece = '1'  and bindtype= '2' and charindex(dbo.trim(bindcode),dbo.trim('" + SqlText(classcode) + "')) = 1 and (abcdefinition = '" + SqlText(abc_o) + "' or abcdefinition ='0') " +
                                                                   " and b.freezestatus = '0' and b.picktype ='0' and b.areatypecode = '0'" +
                                                                   " and storagetype_cc = '" + SqlText(storagetype_o) + "' " +
-                                                                  " and b.storagecode not in (  select  nstoragecode   from wh_task_movegoods  where     status not in ('3','X' )    )  and b.storagecode not in   (select storagecode from wh_instock  where Status = '0')  " +
+                                                                  " and b.storagecode not in (  select  isnull(nstoragecode,'')   from wh_task_movegoods  where     status not in ('3','X' )    )  and b.storagecode not in   (select isnull(storagecode,'') from wh_instock  where Status = '0')  " +
                                                                   " and b.storagecode not in(select storagecode from wh_stock)  " + tailStorageRule + " order by substring(storagecode,5,3),substring(storagecode,8,3),substring(storagecode,11,2)"
                                                                    };
 
